@@ -1,0 +1,14 @@
+using Startup;
+
+namespace App.RaceResults
+{
+	/// <summary>
+	/// Placeholder state that adds nothing to SceneState.
+	/// </summary>
+	public class RaceLoadingScreen : SceneState
+	{
+		public RaceLoadingScreen()
+		{
+		}
+	}
+}

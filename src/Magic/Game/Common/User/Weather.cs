@@ -1,0 +1,13 @@
+namespace Magic.Game.Common.User {
+	/// <summary>
+	/// ICE, SUN and SNOW take 2, 3 and 4 implicitly; RAIN jumps to 6, so no member is 5.
+	/// </summary>
+	public enum Weather {
+		DEFAULT = 1,
+		ICE,
+		SUN,
+		SNOW,
+		RAIN = 6,
+	}
+
+}

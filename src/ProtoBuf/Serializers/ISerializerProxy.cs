@@ -1,0 +1,10 @@
+namespace ProtoBuf.Serializers
+{
+    internal interface ISerializerProxy
+    {
+        /// <summary>
+        /// Returns the IProtoSerializer that this proxy supplies to callers.
+        /// </summary>
+        IProtoSerializer Serializer { get; }
+    }
+}

@@ -1,0 +1,12 @@
+using UnityEngine;
+
+namespace Startup
+{
+	[ExecuteInEditMode]
+	public class EditModeHook : MonoBehaviour
+	{
+		public void Awake()
+		{
+		}
+	}
+}

@@ -1,0 +1,6 @@
+namespace Startup {
+    public class EmptyMarker
+    {
+        public EmptyMarker() {}
+    }
+}

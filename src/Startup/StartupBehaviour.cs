@@ -1,0 +1,11 @@
+using UnityEngine;
+
+namespace Startup
+{
+	public class StartupBehaviour : MonoBehaviour
+	{
+		public StartupBehaviour()
+		{
+		}
+	}
+}

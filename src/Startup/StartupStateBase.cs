@@ -1,0 +1,6 @@
+namespace Startup
+{
+	public abstract class StartupStateBase : SceneState
+	{
+	}
+}
