@@ -5,11 +5,9 @@ using App.Gameplay;
 using App.RaceResults;
 using App2;
 using Core;
-using Framework;
-using Services;
 using Startup;
 
-public class Game : Manager
+public class Game : App2.AppContext
 {
 	#region tracking events
 	public const string TRACKINGEVENT_LOADTRACK = "loadtrack";

@@ -279,7 +279,7 @@ namespace Startup {
       return t;
     }
 
-    public void QueuePostLoadingAction(string q, k.Callback r) {
+    public void QueuePostLoadingAction(string q, Callbacks.Callback r) {
       ResourceRequest request = new ResourceRequest {
         Name = q,
         Kind = ResourceKind.PostAction,
@@ -462,6 +462,17 @@ namespace Startup {
     public static T TickGuarded<T>() where T : SceneState {
       return SceneState.FindSingletonChild(typeof(T)) as T;
     }
+
+    public static T Get<T>() where T : SceneState { return TickGuarded<T>(); }
+    public static T GetState<T>() where T : SceneState { return TickGuarded<T>(); }
+    public static T aM<T>() where T : SceneState { return TickGuarded<T>(); }
+    public static T GetService<T>() where T : SceneState { return TickGuarded<T>(); }
+    public static T EngineCall<T>() where T : SceneState { return TickGuarded<T>(); }
+
+    /// <summary>
+    /// Opens the singleton state of type T on top of this one.
+    /// </summary>
+    public T ak<T>() where T : SceneState { return PreUpdate<T>(); }
 
     /// <summary>
     /// This returns the existing instance of the type if there is one. Otherwise it creates a
@@ -930,7 +941,7 @@ namespace Startup {
     private class ResourceRequest {
       public State Status;
       public string Name;
-      public k.Callback PostActionCallback;
+      public Callbacks.Callback PostActionCallback;
       public ResourceKind Kind;
 
       public override bool Equals(object q) {

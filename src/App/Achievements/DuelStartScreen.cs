@@ -164,7 +164,7 @@ namespace App.Achievements
 			App.States.LoadingScreen q = Startup.SceneState.TickGuarded<App.States.LoadingScreen>();
 			if (((Core.ControlNode)q).IsActive())
 			{
-				this.raceManager.QueuePostLoadingAction("InitScene", new k.Callback(this.InitializeScreen));
+				this.raceManager.QueuePostLoadingAction("InitScene", new Callbacks.Callback(this.InitializeScreen));
 			}
 			else
 			{

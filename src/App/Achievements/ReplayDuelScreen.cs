@@ -28,7 +28,7 @@ namespace App.Achievements
 			if (((Core.ControlNode)q).IsActive())
 			{
 				// Queued the same way as DuelStartScreen, because LoadReplay needs a ready world.
-				this.raceManager.QueuePostLoadingAction("InitScene", new k.Callback(this.LoadReplay));
+				this.raceManager.QueuePostLoadingAction("InitScene", new Callbacks.Callback(this.LoadReplay));
 			}
 			else
 			{

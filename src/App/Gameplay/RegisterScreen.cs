@@ -88,7 +88,7 @@ namespace App.Gameplay
                 if (transfer.CreateScriptProxy())
                 {
                     SaveOnlineStatistic(true);
-                    Physics.DigaCommandSender connection = EngineCall<StateNetworkTransfer>().GetActiveConnection();
+                    J.DigaCommandSender connection = EngineCall<StateNetworkTransfer>().GetActiveConnection();
                     Logger.Assert(transfer.GetIsCompleted() || connection != null);
 
                     if (!transfer.GetIsCompleted() && connection != null)

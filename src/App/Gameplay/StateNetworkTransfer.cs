@@ -17,6 +17,7 @@ using Magic.Platform.Unity;
 using Physics;
 using Startup;
 using i;
+using J;
 using U = UnityEngine;
 namespace App.Gameplay {
 	/// <summary>

@@ -414,9 +414,9 @@ namespace App.Hud
 			}
 			// Post-load actions are queued in this order: world init, then shader swatch spawn,
 			// then clear.
-			QueuePostLoadingAction("InitWorld", new k.Callback(OnInitWorld));
-			QueuePostLoadingAction("CookShadersEnable", new k.Callback(SpawnShaderSwatches));
-			QueuePostLoadingAction("CookShadersDisable", new k.Callback(ClearShaderSwatches));
+			QueuePostLoadingAction("InitWorld", new Callbacks.Callback(OnInitWorld));
+			QueuePostLoadingAction("CookShadersEnable", new Callbacks.Callback(SpawnShaderSwatches));
+			QueuePostLoadingAction("CookShadersDisable", new Callbacks.Callback(ClearShaderSwatches));
 			// The final world flag is true on every platform except iPhone and Android.
 			bool ag = (Logger.C() != MagicBuildTarget.iPhone && Logger.C() != MagicBuildTarget.Android);
 			SetWorld(new RaceWorld(LevelName, TrackId, RaceGameMode, TrackIdx, ag));

@@ -14,7 +14,7 @@ using App.Gameplay;
 using Ads;
 using Core;
 using i;
-using k;
+using Callbacks;
 using App.Hud;
 
 using Magic.Gui.Unity;

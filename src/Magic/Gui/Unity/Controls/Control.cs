@@ -1707,7 +1707,7 @@ namespace Magic.Gui.Unity.Controls
 						if (btn != null)
 						{
 							io_handled = true;
-							btn.Click();
+							btn.Click?.Invoke(btn);
 						}
 					}
 				}

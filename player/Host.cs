@@ -1,0 +1,130 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using Core;
+using Startup;
+using UnityEngine;
+
+namespace Player
+{
+    /// <summary>
+    /// Does the host's part: settings, the scenes as the scene files would hold them, frames, input.
+    /// </summary>
+    public class Host
+    {
+        private readonly HashSet<SceneState> active = new HashSet<SceneState>();
+        private readonly List<string> entered = new List<string>();
+
+        /// <summary>
+        /// Sets up the engine for the platform, with the game's data under assets and saved data under data.
+        /// </summary>
+        public Host(RuntimePlatform platform, string assets, string data)
+        {
+            Engine.Reset();
+            Engine.Platform = platform;
+            Engine.AssetsPath = assets;
+            Engine.PersistentDataPath = data;
+            Directory.CreateDirectory(data);
+            Engine.SceneBuilder = BuildScene;
+            Application.LoadLevel("Init");
+        }
+
+        /// <summary>
+        /// The repository's Assets folder, found from the working folder or the program's folder.
+        /// </summary>
+        public static string FindAssets()
+        {
+            foreach (string start in new[] { Directory.GetCurrentDirectory(), AppContext.BaseDirectory })
+            {
+                for (DirectoryInfo dir = new DirectoryInfo(start); dir != null; dir = dir.Parent)
+                {
+                    string path = Path.Combine(dir.FullName, "Assets");
+                    if (Directory.Exists(Path.Combine(path, "Resources")))
+                    {
+                        return path;
+                    }
+                }
+            }
+            throw new DirectoryNotFoundException("Assets folder not found");
+        }
+
+        /// <summary>
+        /// Scenes are not shipped: each holds what the code expects of it.
+        /// </summary>
+        private static void BuildScene(string name)
+        {
+            if (name.StartsWith("Init"))
+            {
+                new GameObject("MainGame").AddComponent<App.MainGame>();
+            }
+        }
+
+        /// <summary>
+        /// Runs n frames and notes the states that became active.
+        /// </summary>
+        public void Frames(int n)
+        {
+            for (int i = 0; i < n && Engine.Running; i++)
+            {
+                Engine.Step();
+                foreach (SceneState state in UnityEngine.Object.FindObjectsOfType<SceneState>())
+                {
+                    if (state.IsActive() && active.Add(state))
+                    {
+                        entered.Add(state.GetType().Name);
+                    }
+                }
+                active.RemoveWhere(state => !state || !state.IsActive());
+            }
+        }
+
+        /// <summary>
+        /// The names of the states entered since the last call.
+        /// </summary>
+        public List<string> TakeEntered()
+        {
+            List<string> result = new List<string>(entered);
+            entered.Clear();
+            return result;
+        }
+
+        public List<GUI.DrawCall> Screen
+        {
+            get { return GUI.Frame; }
+        }
+
+        /// <summary>
+        /// Taps the first drawn element whose text is text; false when none is drawn.
+        /// </summary>
+        public bool Tap(string text)
+        {
+            GUI.DrawCall call = GUI.Frame.FirstOrDefault(c => c.Text == text) ?? GUI.Frame.FirstOrDefault(c => c.Text != null && c.Text.Contains(text));
+            if (call == null)
+            {
+                return false;
+            }
+            Input.QueueTap(call.Rect.center.x, call.Rect.center.y);
+            Frames(3);
+            return true;
+        }
+
+        public void Tap(float x, float y)
+        {
+            Input.QueueTap(x, y);
+            Frames(3);
+        }
+
+        public void Key(KeyCode key)
+        {
+            Input.QueueKey(key);
+            Frames(3);
+        }
+
+        public void Type(string text)
+        {
+            Input.QueueText(text);
+            Frames(2);
+        }
+    }
+}

@@ -1,0 +1,84 @@
+using System;
+using System.Globalization;
+using System.IO;
+using UnityEngine;
+
+namespace Player
+{
+    /// <summary>
+    /// The start: reads commands from standard input and prints the screen after each.
+    /// Commands: frames N, tap X Y, tap TEXT, key NAME, type TEXT, quit.
+    /// Options: --platform NAME (a RuntimePlatform, default LinuxPlayer), --data FOLDER (saved data).
+    /// Other arguments are the game's own (the launcher's -magic -edition -game -versionhash -testserver).
+    /// </summary>
+    public static class Program
+    {
+        public static int Main(string[] args)
+        {
+            RuntimePlatform platform = RuntimePlatform.LinuxPlayer;
+            string data = Path.Combine(Directory.GetCurrentDirectory(), ".data");
+            for (int i = 0; i < args.Length - 1; i++)
+            {
+                if (args[i] == "--platform")
+                {
+                    platform = (RuntimePlatform)Enum.Parse(typeof(RuntimePlatform), args[i + 1]);
+                }
+                else if (args[i] == "--data")
+                {
+                    data = Path.GetFullPath(args[i + 1]);
+                }
+            }
+            Host host = new Host(platform, Host.FindAssets(), data);
+            string line;
+            while (Engine.Running && (line = Console.ReadLine()) != null)
+            {
+                string[] words = line.Trim().Split(new[] { ' ' }, 2);
+                string rest = words.Length > 1 ? words[1].Trim() : string.Empty;
+                switch (words[0])
+                {
+                    case "frames":
+                        host.Frames(int.Parse(rest));
+                        break;
+                    case "tap":
+                        string[] point = rest.Split(' ');
+                        float x, y;
+                        if (point.Length == 2 && float.TryParse(point[0], NumberStyles.Float, CultureInfo.InvariantCulture, out x) && float.TryParse(point[1], NumberStyles.Float, CultureInfo.InvariantCulture, out y))
+                        {
+                            host.Tap(x, y);
+                        }
+                        else if (!host.Tap(rest.Trim('"')))
+                        {
+                            Console.WriteLine("not on screen: " + rest);
+                        }
+                        break;
+                    case "key":
+                        host.Key((KeyCode)Enum.Parse(typeof(KeyCode), rest, true));
+                        break;
+                    case "type":
+                        host.Type(rest);
+                        break;
+                    case "quit":
+                        Application.Quit();
+                        break;
+                    case "":
+                        continue;
+                    default:
+                        Console.WriteLine("commands: frames N, tap X Y, tap TEXT, key NAME, type TEXT, quit");
+                        continue;
+                }
+                Print(host);
+            }
+            return 0;
+        }
+
+        private static void Print(Host host)
+        {
+            Console.WriteLine("-- states entered: " + string.Join(", ", host.TakeEntered()));
+            Console.WriteLine("-- screen (frame " + Time.frameCount + "):");
+            foreach (GUI.DrawCall call in host.Screen)
+            {
+                Console.WriteLine(string.Format(CultureInfo.InvariantCulture, "   {0} [{1:0},{2:0} {3:0}x{4:0}] {5}", call.Kind, call.Rect.x, call.Rect.y, call.Rect.width, call.Rect.height, call.Text));
+            }
+        }
+    }
+}

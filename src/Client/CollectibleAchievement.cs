@@ -1,0 +1,52 @@
+namespace Client {
+    /// <summary>
+    /// A collectible achievement: type id (aJW), collected amount (aJw), level (aJy), index within
+    /// the type (ajA) and the amounts needed for this (aJZ) and the next level (aJz).
+    /// </summary>
+    public class CollectibleAchievement : IAchievementData {
+        private int id;
+        private int count;
+        public int aJy;
+        public int ajA;
+        public int aJZ;
+        public int aJz;
+
+        public CollectibleAchievement(int l, int m, int n, int o, int p, int q) {
+            id = l;
+            count = m;
+            aJy = n;
+            ajA = o;
+            aJZ = p;
+            aJz = q;
+        }
+
+        public int aJW {
+            get { return id; }
+        }
+
+        public int aJw {
+            get { return count; }
+        }
+
+        public int TypeId {
+            get { return id; }
+        }
+
+        public int Level {
+            get { return aJy; }
+        }
+
+        public int Index {
+            get { return ajA; }
+        }
+
+        public override bool Equals(object l) {
+            CollectibleAchievement other = l as CollectibleAchievement;
+            return other != null && other.id == id && other.ajA == ajA && other.aJy == aJy;
+        }
+
+        public override int GetHashCode() {
+            return (id * 397 + ajA) * 397 + aJy;
+        }
+    }
+}

@@ -1,0 +1,7 @@
+namespace J {
+    /// <summary>
+    /// Raised by DigaCommandSender: The connection broke off; DigaCommandSender.b() can resend.
+    /// </summary>
+    public class CommandCancelledEvent {
+    }
+}

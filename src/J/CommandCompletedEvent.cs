@@ -1,0 +1,16 @@
+using i;
+
+namespace J {
+    /// <summary>
+    /// Raised by DigaCommandSender when the server refused the login: its message and error code.
+    /// </summary>
+    public class CommandCompletedEvent {
+        public string atI;
+        public GhostData.ErrorCodes ath;
+
+        public CommandCompletedEvent(string l, GhostData.ErrorCodes m) {
+            atI = l;
+            ath = m;
+        }
+    }
+}

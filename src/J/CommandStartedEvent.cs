@@ -1,0 +1,7 @@
+namespace J {
+    /// <summary>
+    /// Raised by DigaCommandSender: The connection could not be established.
+    /// </summary>
+    public class CommandStartedEvent {
+    }
+}

@@ -1,0 +1,7 @@
+namespace Networking {
+    /// <summary>
+    /// A unit of data passed through an IPacketSink.
+    /// </summary>
+    public class Packet {
+    }
+}

@@ -1,0 +1,180 @@
+// Stands in for the Facebook SDK's FB class (init, login, Graph API, app requests, install and app events, canvas pay). No Facebook service is reachable: a login is cancelled unless a test sets FB.LoginUser.
+using System;
+using System.Collections.Generic;
+using System.Text.Json;
+using Facebook;
+using UnityEngine;
+
+public static class FB {
+    /// <summary>
+    /// Test hook: the account a login signs in to. Null (the default) means there is no Facebook
+    /// service, so every login ends as cancelled and the user stays logged out.
+    /// </summary>
+    public static TestUser LoginUser;
+
+    private static string appId;
+    private static TestUser user;
+    private static int lastObjectId;
+
+    public static bool IsLoggedIn {
+        get { return user != null; }
+    }
+
+    public static void Init(Action onInitComplete, string appId, bool cookie, bool logging, bool status, bool xfbml, bool frictionlessRequests) {
+        FB.appId = appId;
+        if (onInitComplete != null) {
+            onInitComplete();
+        }
+    }
+
+    /// <summary>Signs in to LoginUser; without one the dialog counts as cancelled.</summary>
+    public static void Login(string scope, FacebookDelegate callback) {
+        user = LoginUser;
+        Dictionary<string, object> answer = new Dictionary<string, object>();
+        answer["is_logged_in"] = user != null;
+        answer["user_id"] = user != null ? user.Id : string.Empty;
+        if (user == null) {
+            answer["cancelled"] = true;
+        } else {
+            answer["access_token"] = appId + "|" + user.Id;
+            answer["granted_scopes"] = scope;
+        }
+        Reply(callback, answer);
+    }
+
+    public static void Logout() {
+        user = null;
+    }
+
+    /// <summary>
+    /// Answers the Graph paths from the logged-in user: "me", "me/friends" (with an optional
+    /// "?fields=" list), and posts to "me/photos" or "&lt;id&gt;/feed" for the user or a friend.
+    /// </summary>
+    public static void API(string query, HttpMethod method, FacebookDelegate callback, WWWForm formData = null) {
+        if (user == null) {
+            Fail(callback, "An active access token must be used to query information about the current user.");
+            return;
+        }
+        string path = query;
+        string[] fields = null;
+        int questionMark = query.IndexOf('?');
+        if (questionMark >= 0) {
+            path = query.Substring(0, questionMark);
+            foreach (string parameter in query.Substring(questionMark + 1).Split('&')) {
+                if (parameter.StartsWith("fields=")) {
+                    fields = parameter.Substring("fields=".Length).Split(',');
+                }
+            }
+        }
+        if (method == HttpMethod.GET && path == "me") {
+            Dictionary<string, object> me = new Dictionary<string, object>();
+            me["id"] = user.Id;
+            me["name"] = user.Name;
+            if (!string.IsNullOrEmpty(user.Email)) {
+                me["email"] = user.Email;
+            }
+            Reply(callback, me);
+            return;
+        }
+        if (method == HttpMethod.GET && path == "me/friends") {
+            List<object> data = new List<object>();
+            foreach (TestUser friend in user.Friends) {
+                Dictionary<string, object> entry = new Dictionary<string, object>();
+                foreach (string field in fields ?? new[] { "id", "name" }) {
+                    if (field == "id") {
+                        entry["id"] = friend.Id;
+                    } else if (field == "name") {
+                        entry["name"] = friend.Name;
+                    } else if (field == "installed") {
+                        entry["installed"] = friend.Installed;
+                    }
+                }
+                data.Add(entry);
+            }
+            Dictionary<string, object> answer = new Dictionary<string, object>();
+            answer["data"] = data;
+            Reply(callback, answer);
+            return;
+        }
+        if (method == HttpMethod.POST && (path == "me/photos" || path.EndsWith("/feed"))) {
+            string owner = path.Substring(0, path.IndexOf('/'));
+            if (owner == "me") {
+                owner = user.Id;
+            }
+            if (owner != user.Id && user.Friends.Find(f => f.Id == owner) == null) {
+                Fail(callback, "(#100) Unknown profile " + owner);
+                return;
+            }
+            Dictionary<string, object> posted = new Dictionary<string, object>();
+            posted["id"] = owner + "_" + (++lastObjectId);
+            Reply(callback, posted);
+            return;
+        }
+        Fail(callback, "Unsupported " + method + " request: " + query);
+    }
+
+    /// <summary>The request dialog sends to all of the user's friends; with none it is cancelled.</summary>
+    public static void AppRequest(string message, string title, FacebookDelegate callback) {
+        if (user == null) {
+            Fail(callback, "not logged in");
+            return;
+        }
+        Dictionary<string, object> answer = new Dictionary<string, object>();
+        if (user.Friends.Count == 0) {
+            answer["cancelled"] = true;
+        } else {
+            List<object> to = new List<object>();
+            foreach (TestUser friend in user.Friends) {
+                to.Add(friend.Id);
+            }
+            answer["request"] = (++lastObjectId).ToString();
+            answer["to"] = to;
+        }
+        Reply(callback, answer);
+    }
+
+    public static void PublishInstall(FacebookDelegate callback) {
+        Fail(callback, "no Facebook service reachable to publish the install of app " + appId);
+    }
+
+    private static void Reply(FacebookDelegate callback, Dictionary<string, object> answer) {
+        if (callback != null) {
+            callback(new FBResult(JsonSerializer.Serialize(answer)));
+        }
+    }
+
+    private static void Fail(FacebookDelegate callback, string error) {
+        if (callback != null) {
+            callback(new FBResult(null, error));
+        }
+    }
+
+    public class TestUser {
+        public string Id;
+        public string Name;
+        public string Email;
+        /// <summary>Whether this user, as a friend, has the game installed.</summary>
+        public bool Installed;
+        public List<TestUser> Friends = new List<TestUser>();
+    }
+
+    public static class AppEvents {
+        /// <summary>There is no analytics service behind it: the event is only written to the log.</summary>
+        public static void LogEvent(string logEvent, float valueToSum, Dictionary<string, object> parameters) {
+            Debug.Log("Facebook app event " + logEvent + " (" + valueToSum + ", " + (parameters == null ? 0 : parameters.Count) + " parameters)");
+        }
+    }
+
+    /// <summary>Canvas payments.</summary>
+    public static class B {
+        /// <summary>Pay: no payment is ever taken, so every order ends unpaid.</summary>
+        public static void A(string product, string action, int quantity, int? quantityMin, int? quantityMax, string requestId, string pricepointId, string testCurrency, FacebookDelegate callback) {
+            Fail(callback, "order of " + quantity + " x " + product + " (" + action + ") not paid: no payment service");
+        }
+    }
+
+    /// <summary>Base of the SDK's per-platform loader components.</summary>
+    public abstract class FacebookComponent : MonoBehaviour {
+        protected abstract IFacebook fb { get; }
+    }
+}
