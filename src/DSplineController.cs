@@ -5,6 +5,11 @@ using ClientUpdate;
 [AddComponentMenu("Spline/DSpline Controller")]
 
 public class DSplineController : SplineControllerBase {
+
+    // The base's names for the control points, their collection and the spline time.
+    private Transform[] mControlPoints { get { return controlPoints; } set { controlPoints = value; } }
+    private float mToTime { get { return elapsedTime; } set { elapsedTime = value; } }
+    private Transform[] PopulateNodes() { return CollectControlPoints(); }
     
     /// <summary>
     /// Set in ResetSpline, so Advance needs Start to have run first.
@@ -132,7 +137,7 @@ public class DSplineController : SplineControllerBase {
             // gives 0.2.
             float currTime = distFromStart / totalLen;
 			
-            if (OrientationMode == SplineControllerBase.EOrientationMode.NODE_Y) {
+            if (OrientationMode == SplineControllerBase.EOrientationMode.NODE) {
                 interpolator.AddControlPoint(new Vector3D(trNodes[c].position), new CameraPose(trNodes[c].rotation), currTime, new Point2(0.0f, 1.0f));
             
 			} else if (OrientationMode == SplineControllerBase.EOrientationMode.TANGENT) {

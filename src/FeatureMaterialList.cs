@@ -48,6 +48,10 @@ public class FeatureMaterialList : MonoBehaviour
 		return null;
 	}
 
+	// The vehicle code looks materials up as Find, by physics key or by index.
+	public FeatureMaterial Find(Physics.ContactInfo material) { return FindMaterialByKey(material); }
+	public FeatureMaterial Find(int index) { return GetMaterialAt(index); }
+
 	public FeatureMaterial GetMaterialAt(int index)
 	{
 		if (index >= 0 && index < Materials.Count)

@@ -5,6 +5,7 @@ using App.Gameplay;
 using App.RaceResults;
 using App2;
 using Core;
+using H;
 using Startup;
 
 public class Game : App2.AppContext

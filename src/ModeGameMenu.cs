@@ -20,6 +20,13 @@ public class ModeGameMenu : ModeMenu
     private Camera mCameraAds;
 
     public String MessageOfTheDay = string.Empty;
+
+    /// <summary>
+    /// The state opened in place of the main menu; none in the main menu mode itself.
+    /// </summary>
+    protected virtual SceneState any {
+        get { return null; }
+    }
     public ModeGameMenu()
     {
 

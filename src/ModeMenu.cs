@@ -6,12 +6,9 @@ using App.States;
 using App.Gameplay;
 using App.Configuration;
 using H;
-using Magic.Game.Common.Hardware;
-using Magic.Game.Common.Local;
 using Magic.Game.Common.Online;
 using Magic.Game.Common.Profile;
 using Magic.Gui.Unity.Controls;
-using Magic.Gui.Unity.Factory;
 using Magic.Gui.Unity.Reader;
 using Property = Magic.Game.Common.Online.Property;
 

@@ -195,7 +195,7 @@ public class Skidmarks : MonoBehaviour{
         // multiplying with it.
         float alphaValue = 1f;
         if (mTrackAlpha && mTrackAlpha.Target != null) {
-            alphaValue = mTrackAlpha.Opacity();
+            alphaValue = mTrackAlpha.Opacity;
         }
         if (mHumanoidTiltScaler && mHumanoidTiltScaler.Target != null) {
             alphaValue = mHumanoidTiltScaler.Alpha; 

@@ -211,14 +211,14 @@ public class XmlLocalSettingsApp
 			}
 			else if (userLocalVal != null && i < userLocalVal.Length)
 			{
-				result[i] = combine(userLocalVal[i], ProtoNullable<T>.Empty(), noValue);
+				result[i] = combine(userLocalVal[i], ProtoNullable<T>.Empty, noValue);
 			}
 			else
 			{
 				// Reached only past the end of the user array, so the shared array must exist and
 				// be long enough here.
 				Logger.Assert(sharedVal != null);
-				result[i] = combine(ProtoNullable<T>.Empty(), sharedVal[i], noValue);
+				result[i] = combine(ProtoNullable<T>.Empty, sharedVal[i], noValue);
 			}
 		}
 
@@ -230,12 +230,12 @@ public class XmlLocalSettingsApp
 	/// </summary>
 	private T combine<T>(ProtoNullable<T> userLocalVal, ProtoNullable<T> sharedVal, T noValue) where T : struct
 	{
-		if (sharedVal.HasValue())
+		if (sharedVal.HasValue)
 		{
 			return sharedVal.GetValue();
 		}
 
-		if (userLocalVal.HasValue())
+		if (userLocalVal.HasValue)
 		{
 			return userLocalVal.GetValue();
 		}

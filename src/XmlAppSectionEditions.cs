@@ -135,7 +135,7 @@ public class XmlAppEdition
     public bool IsFacebookEnabled()
     {
         // Only on the default platform does the runtime check also have to allow Facebook.
-        if (Logger.GetPlatform() == AppPlatform.Default)
+        if (Logger.GetAppPlatform() == AppPlatform.Default)
         {
             return Facebook && Logger.CanUseFacebook();
         }

@@ -64,7 +64,7 @@ public class XmlDictionary<TValue> : System.Xml.Serialization.IXmlSerializable
     public void WriteXml(System.Xml.XmlWriter writer)
     {
         writer.WriteAttributeString("entries", XmlToString());
-        if (OnlineSaved.HasValue())
+        if (OnlineSaved.HasValue)
             writer.WriteAttributeString("OnlineSaved", OnlineSaved.GetValue().ToString());
     }
 

@@ -57,7 +57,7 @@ namespace Ads
     
     public override void OnActivate()
     {
-      base.Start();
+      base.OnActivate();
       this.bannerStore = new BannerStore();
       this.dataStore = new DigaDataStore();
       this.texturedMaterials = new System.Collections.Generic.List<UnityEngine.Material>();

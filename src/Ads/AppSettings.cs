@@ -18,7 +18,7 @@ namespace Ads {
         public bool GetOverrideEnabled() {
             // Outside the standalone build the override always counts as enabled; the stored flag
             // only matters for standalone.
-            if (global::Core.Logger.I() != MagicBuildTarget.Standalone) {
+            if (global::Core.Logger.I() != MagicPlatform.STANDALONE) {
                 return true;
             }
             else {
@@ -37,7 +37,7 @@ namespace Ads {
             if (global::Core.Logger.A(global::App2.DebugFlags.aaR)) {
                 return "developer.1.developer";
             }
-            if (global::Core.Logger.I() != MagicBuildTarget.Standalone) {
+            if (global::Core.Logger.I() != MagicPlatform.STANDALONE) {
                 // Outside standalone the key is game id, current update version and X() joined by
                 // dots.
                 return Wr + "." + global::Startup.SceneState.TickGuarded<global::ClientUpdate.UpdateManager>().CurrentVersion() + "." + this.X();
@@ -51,7 +51,7 @@ namespace Ads {
         [System.Runtime.CompilerServices.SpecialName]
         public void SetVersionHash(string q) {
             // The hash is only kept in standalone builds, the only place BuildVersionKey reads it.
-            if (global::Core.Logger.I() == MagicBuildTarget.Standalone) {
+            if (global::Core.Logger.I() == MagicPlatform.STANDALONE) {
                 this.versionHash = q;
             }
         }
@@ -61,7 +61,7 @@ namespace Ads {
         public override void A() {
             // Only standalone builds without the debug flag read launcher data; others keep the
             // settings already loaded.
-            if (global::Core.Logger.I() == MagicBuildTarget.Standalone && !global::Core.Logger.A(global::App2.DebugFlags.aaR)) {
+            if (global::Core.Logger.I() == MagicPlatform.STANDALONE && !global::Core.Logger.A(global::App2.DebugFlags.aaR)) {
                 Startup.PluginState q_ = global::Startup.SceneState.TickGuarded<Startup.PluginState>();
                 if (q_.platformPlugin != null) {
                     //New WatchdogProcess

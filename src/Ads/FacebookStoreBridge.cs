@@ -818,7 +818,7 @@ namespace Ads
 					if (request != null && !request.E())
 					{
 						XmlProfile xmlProfile = SceneState.TickGuarded<ProfileStore>().GetCurrentProfile();
-						xmlProfile.Player.SocialNetworkType = XmlPlayer.SocialNetworkTypes.Facebook;
+						xmlProfile.Player.SocialNetworkType = (int)SocialNetworkType.FACEBOOK;
 						xmlProfile.Player.SocialId = request.FbId();
 						xmlProfile.Player.SocialName = this.socialName;
 						SceneState.TickGuarded<ProfileStore>().SaveConfig();
@@ -854,7 +854,7 @@ namespace Ads
 			XmlProfile xmlProfile = SceneState.TickGuarded<ProfileStore>().GetCurrentProfile();
 			xmlProfile.Player.SocialId = string.Empty;
 			xmlProfile.Player.SocialName = string.Empty;
-			xmlProfile.Player.SocialNetworkType = XmlPlayer.SocialNetworkTypes.None;
+			xmlProfile.Player.SocialNetworkType = -1;
 			base.HandleError();
 		}
 

@@ -78,6 +78,11 @@ namespace Ads
             return items;
         }
 
+        public ItemCounts A()
+        {
+            return Items();
+        }
+
         public List<H.IViewHost.Purchase> Purchases()
         {
             // Created lazily because protobuf-net may leave the list null when the saved data has
@@ -329,6 +334,11 @@ namespace Ads
         /// it a plain grant. With m &gt; 0 it fails when the source lacks m units, and then nothing
         /// is changed or recorded.
         /// </summary>
+        public bool A(string l, int m, string n, int o, bool p = true)
+        {
+            return AddItem(l, m, n, o, p);
+        }
+
         public bool AddItem(string l, int m, string n, int o, bool p = true)
         {
             if (m == 0 || DecreaseItem(l, m))

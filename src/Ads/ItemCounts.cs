@@ -74,6 +74,11 @@ namespace Ads
             return itemCounts;
         }
 
+        public int A(string l)
+        {
+            return GetCount(l);
+        }
+
         public int GetCount(string l)
         {
             if (entries.ContainsKey(l))

@@ -93,6 +93,20 @@ namespace Ads {
         }
 
         /// <summary>
+        /// The xml instance, under the name most callers use.
+        /// </summary>
+        public XmlType aE() {
+            return this.GetConfig();
+        }
+
+        /// <summary>
+        /// Save the xml object, under the name most callers use.
+        /// </summary>
+        public void ae() {
+            this.SaveConfig();
+        }
+
+        /// <summary>
         /// Don't load instances from the user file.
         /// </summary>
         public void DisableAutoLoad() {

@@ -28,7 +28,7 @@ public class ServiceBehaviour : GameBehaviourBase
     {
         if (null == this.inventory)
         {
-            this.inventory = InAppInventory.Load(this, StringTable.Get("b"));
+            this.inventory = InAppInventory.Load(this, App2.StringTable.Lookup("b"));
         }
     }
 }

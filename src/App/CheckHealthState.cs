@@ -7,7 +7,6 @@ using Startup;
 
 using Magic.Gui.Unity.Reader;
 using Magic.Gui.Unity.Controls;
-using Magic.Gui.Unity.Game;
 
 namespace App
 {
@@ -33,7 +32,7 @@ namespace App
 		protected override void OnOpened()
 		{
 			if (GetParent() is SceneState) {
-				(GetParent() as SceneState).al<RaceStartMenu>();
+				(((Core.ControlNode)this).GetParent() as SceneState).al<RaceStartMenu>();
 			}
 		}
 		

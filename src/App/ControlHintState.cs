@@ -7,7 +7,6 @@ using App.Hud;
 
 using Magic.Gui.Unity.Reader;
 using Magic.Gui.Unity.Controls;
-using Magic.Gui.Unity.Game;
 
 namespace App
 {

@@ -55,12 +55,12 @@ public class EconomyDebugMenu : App.States.DebugMenuScreen {
     this.AddChild(uploader);
   }
   private void AddCoins() {
-    // 60000 is passed to AddCurrency as an int under currency code "c".
+    // 60000 is passed to AddItem as an int under currency code "c".
     double coins = 60000;
     bool notify = true;
 
     var viewHost = TickGuarded<H.IViewHost>();
-    viewHost.GetStore().AddCurrency(String.Empty, 0, "c",
+    viewHost.GetStore().AddItem(String.Empty, 0, "c",
       (int)coins, notify);
   }
   private void ResetInventory() {
@@ -68,7 +68,7 @@ public class EconomyDebugMenu : App.States.DebugMenuScreen {
   }
   private void PrintInventory() {
     H.IViewHost viewHost = TickGuarded<H.IViewHost>();
-    viewHost.GetStore().DumpInventory();
+    viewHost.GetStore().LogInventory();
   }
   public void OpenEconomyPanel() {
     this.CanvasEconomy.IsVisible = true;

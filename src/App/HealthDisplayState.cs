@@ -5,7 +5,6 @@ using Ads;
 
 using Magic.Gui.Unity.Reader;
 using Magic.Gui.Unity.Controls;
-using Magic.Gui.Unity.Game;
 
 
 namespace App
@@ -116,7 +115,7 @@ namespace App
 		public override void OnChildRemoved(ref bool q)
 		{
 			if (GetParent()!=null && GetParent() is SceneState) {
-				(GetParent() as SceneState).OnChildRemoved(ref q);
+				(((Core.ControlNode)this).GetParent() as SceneState).OnChildRemoved(ref q);
 			}
 		}
 		

@@ -12,6 +12,7 @@ namespace App
 	using App.States;
 	using App2;
 	using Core;
+	using H;
 	using Services;
 	using Startup;
 	using Magic.Gui.Unity.Controls;

@@ -1,6 +1,7 @@
 namespace App {
 
 using System;
+using Magic.Game.Common.Online;
 using Magic.Game.Common.Profile;
 
 public class OnlineProfileSyncer : App.States.StateMenu {

@@ -1,9 +1,7 @@
 namespace App {
 using Magic.Game.Common.Profile;
 using Magic.Gui.Unity.Controls;
-using Magic.Gui.Unity.Controls.Locales;
 using Magic.Gui.Unity.Reader;
-using Magic.Gui.Unity.Router;
 using System;
 using System.Collections.Generic;
 using UnityEngine;

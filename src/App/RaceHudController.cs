@@ -242,7 +242,7 @@ namespace App
 			hudTimeAttack.SetActive(true);
 		}
 		
-		protected override void a(string q, bool r)
+		protected override void updateHudRaceTime(string q, bool r)
 		{
 			TextMesh l = hudPlayer.Text;
 			if (l==null) {

@@ -1,6 +1,5 @@
 using Magic.Gui.Unity.Reader;
 using Magic.Gui.Unity.Controls;
-using Magic.Gui.Unity.Game;
 
 using App.Screens;
 using App.States;

@@ -5,7 +5,6 @@ namespace App {
 
 using System;
 using Magic.Gui.Unity.Controls;
-using Magic.Gui.Unity.Controls.Locales;
 using Magic.Gui.Unity.Reader;
 
 /// <summary>
@@ -92,7 +91,7 @@ public class UserBarMenu : Startup.SceneState {
   }
   public override void OnChildRemoved(ref bool q) {
     if (this.GetParent() != null && this.GetParent() is Startup.SceneState) {
-      (this.GetParent() as Startup.SceneState).OnChildRemoved(ref q);
+      (((Core.ControlNode)this).GetParent() as Startup.SceneState).OnChildRemoved(ref q);
     }
   }
   public override void Tick() {
@@ -118,7 +117,7 @@ public class UserBarMenu : Startup.SceneState {
     int stars = 0;
     // Without in-app billing the star count shows 0, e.g. "0/45".
     if (xmlGameEdition.InAppBilling) {
-      stars = TickGuarded<HealthEconomy>().CurrentStars();
+      stars = TickGuarded<HealthEconomy>().CurrentStars;
     }
     this.LabelStars.SetText(stars.ToString() + "/" + this.totalStars.ToString());
     if (ButtonFbConnect != null && ButtonFbInvite != null) {

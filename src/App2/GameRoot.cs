@@ -313,7 +313,7 @@ namespace App2
                 }
             }
 
-            SceneState.AddChild( this );
+            SceneState.UpdateActivePath( this );
             SceneState.DisableRecursive( this );
             SceneState.EnableRecursive( this );
             // Traversal depth for the next frame's Update and OnGUI comes from the activation

@@ -81,7 +81,7 @@ namespace App2
 					this.request.bytes.Length
 				}), null);
 				this.IsLoaded = true;
-				if (App.Configuration.AppConfigLoader.IsLoaded() && !UnityEngine.Application.isEditor)
+				if (App.Configuration.AppConfigLoader.IsLoaded && !UnityEngine.Application.isEditor)
 				{
 					App.Configuration.AppConfigLoader.Load(true);
 				}

@@ -1,7 +1,7 @@
-using UnityEngine;
-
 // GameRoot keeps its node lists under the older name of this type.
 global using TrackedComponent = App2.ScreenContext;
+
+using UnityEngine;
 
 namespace App2
 {

@@ -56,6 +56,26 @@ namespace ClientUpdate
 			this.timeCallbacks.Remove(l);
 		}
 
+		public void A(Action l, int m)
+		{
+			this.ScheduleAfterFrames(l, m);
+		}
+
+		public void A(Action l, double m)
+		{
+			this.ScheduleAfterSeconds(l, m);
+		}
+
+		public void A(Action l)
+		{
+			this.ScheduleAfterFrames(l, 0);
+		}
+
+		public void A()
+		{
+			this.ClearAll();
+		}
+
 		public void Update()
 		{
 			this.timeCallbacks.Update(Logger.i());

@@ -471,11 +471,11 @@ namespace ClientUpdate
 				query = string.Format("r={0}&d={1}&i={2}&p={3}&e={4}&h={5}", new object[]
 				{
 					CreateSessionId(),
-					WWW.EscapeURL(Core.Logger.e().a()),
+					WWW.EscapeURL(Core.Logger.e().DeviceId),
 					Core.Logger.f(),
 					platform,
 					edition,
-					Core.Logger.e().A()
+					Core.Logger.e().EncodedInfo
 				});
 			}
 			else
@@ -483,10 +483,10 @@ namespace ClientUpdate
 				query = string.Format("r={0}&d={1}&i={2}&e={3}&h={4}", new object[]
 				{
 					CreateSessionId(),
-					WWW.EscapeURL(Core.Logger.e().a()),
+					WWW.EscapeURL(Core.Logger.e().DeviceId),
 					Core.Logger.f(),
 					edition,
-					Core.Logger.e().A()
+					Core.Logger.e().EncodedInfo
 				});
 			}
 			return GetServerBaseUrl() + "/_" + config.X() + ".txt.bin?" + query;

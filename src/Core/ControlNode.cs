@@ -351,7 +351,7 @@ namespace Core {
             return handled;
         }
 
-        protected void OnChildRemoved(ScreenContext state) {
+        protected internal void OnChildRemoved(ScreenContext state) {
             if(this.StateEntered != null) {
                 this.StateEntered(state);
             }
@@ -360,7 +360,7 @@ namespace Core {
             }
         }
 
-        protected void RaiseStateExited(ScreenContext state) {
+        protected internal void RaiseStateExited(ScreenContext state) {
             if(this.StateExited != null) {
                 this.StateExited(state);
             }
@@ -369,7 +369,7 @@ namespace Core {
             }
         }
 
-        protected void RaiseStateChanged(ScreenContext state) {
+        protected internal void RaiseStateChanged(ScreenContext state) {
             if(this.StateChanged != null) {
                 this.StateChanged(state);
             }

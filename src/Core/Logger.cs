@@ -95,6 +95,7 @@ namespace Core {
         public static void Log(string q, UnityEngine.Object r) { Write("log", null, q, null); }
         public static void Log(LogCat q, string r) { Write("log", q, r, null); }
         public static void Log(LogCat q, string r, UnityEngine.Object s) { Write("log", q, r, null); }
+        public static void Log(LogCat q, string r, Exception s, UnityEngine.Object t) { Write("log", q, r, s); }
         public static void Write(string q) { Write("log", null, q, null); }
         public static void e(string q) { Write("log", null, q, null); }
         public static void CONSOLE(string q) { Write("log", null, q, null); }
@@ -111,7 +112,7 @@ namespace Core {
         public static void LogLine(LogCat q, string r, UnityEngine.Object s) { Write("log", q, r, null); }
         public static void A(LogCat q, string r) { Write("log", q, r, null); }
         public static void A(LogCat q, string r, Exception s, UnityEngine.Object t = null) { Write("error", q, r, s); }
-        public static void B(string q, UnityEngine.Object r) { Write("log", null, q, null); }
+        public static void B(string q, UnityEngine.Object r = null) { Write("log", null, q, null); }
         public static void B(LogCat q, string r, UnityEngine.Object s = null) { Write("log", q, r, null); }
 
         public static void Warning(string q, UnityEngine.Object r = null) { Write("warning", null, q, null); }
@@ -120,12 +121,12 @@ namespace Core {
         public static void LogWarning(LogCat q, string r, UnityEngine.Object s = null) { Write("warning", q, r, null); }
         public static void Warn(string q, UnityEngine.Object r) { Write("warning", null, q, null); }
         public static void a(string q, UnityEngine.Object r) { Write("warning", null, q, null); }
-        public static void a(string q, bool r) { Write("warning", null, q, null); }
         public static void a(LogCat q, string r, UnityEngine.Object s = null) { Write("warning", q, r, null); }
 
         public static void LogError(string q, UnityEngine.Object r = null) { Write("error", null, q, null); }
         public static void LogError(LogCat q, string r, UnityEngine.Object s = null) { Write("error", q, r, null); }
         public static void Error(string q, UnityEngine.Object r = null) { Write("error", null, q, null); }
+        public static void Error(LogCat q, string r, UnityEngine.Object s = null) { Write("error", q, r, null); }
         public static void ERROR(string q) { Write("error", null, q, null); }
         public static void ERROR(LogCat q, string r) { Write("error", q, r, null); }
         public static void LogErrorLine(string q, UnityEngine.Object r) { Write("error", null, q, null); }
@@ -224,7 +225,11 @@ namespace Core {
         public static bool RequiresEmptySkin() { return UnityEngine.Application.isEditor == false && I() != MagicPlatform.WEBPLAYER; }
         public static bool CanUseFacebook() { return I() != MagicPlatform.STANDALONE; }
         public static void SetPluginMode(bool q) { pluginMode = q; }
-        public static bool IsPluginMode() { return pluginMode; }
+
+        /// <summary>
+        /// True when the game itself shows the licence: it was not started through the launcher's plugin, which shows it.
+        /// </summary>
+        public static bool L() { return !pluginMode; }
 
         /// <summary>
         /// Which update server the build talks to.
@@ -280,8 +285,8 @@ namespace Core {
 
         public static bool IsFlagSet(DebugFlags q) {
             bool[] flags = g().GsRuntimeFlags;
-            int index = Array.IndexOf(Enum.GetValues(typeof(DebugFlags)), q);
-            return flags != null && index >= 0 && index < flags.Length && flags[index];
+            int index = (int)q;
+            return flags != null && index < flags.Length && flags[index];
         }
         public static bool A(DebugFlags q) { return IsFlagSet(q); }
         public static bool IsEnabled(DebugFlags q) { return IsFlagSet(q); }
@@ -298,7 +303,7 @@ namespace Core {
             return string.Join(",", Enum.GetValues(typeof(DebugFlags)).Cast<DebugFlags>().Where(IsFlagSet).Select(x => x.ToString()).ToArray());
         }
 
-        public static bool IsRelease() { return !IsFlagSet(DebugFlags.Cheats); }
+        public static bool IsRelease() { return H().GsGuiHide; }
         public static bool IsDebugMode() { return IsFlagSet(DebugFlags.DebugOptions); }
         public static bool IsQAMode() { return IsFlagSet(DebugFlags.Cheats); }
         public static bool IsHudHidden() { return H().GsGuiHide; }

@@ -22,7 +22,7 @@ namespace Startup
 		{
 			base.OnActivate();
 
-			if (GetState<AppContext>().ProfileExchangeServer == null)
+			if (GetState<App2.AppContext>().ProfileExchangeServer == null)
 			{
 				statusText = "Overload MagicApplication.ProfileExchangeServer to enable this feature";
 				Core.Logger.LogError(statusText);
@@ -39,7 +39,7 @@ namespace Startup
 			GUI.enabled = this.request == null; // no running requests
 			if (GUI.Button(new Rect(200, 160, 140, 90), "Send"))
 			{
-				this.request = new WWW(GetState<AppContext>().ProfileExchangeServer + "?cmd=GetProfile&name=" + Uri.EscapeDataString(profileName));
+				this.request = new WWW(GetState<App2.AppContext>().ProfileExchangeServer + "?cmd=GetProfile&name=" + Uri.EscapeDataString(profileName));
 				statusText = "Downloading...";
 			}
 

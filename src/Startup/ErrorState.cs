@@ -27,9 +27,9 @@ namespace Startup
 				splashMissing = splashTexture == null;
 			}
 
-			if (labelStyle == null && AppContext.GetInstance().Skin != null)
+			if (labelStyle == null && App2.AppContext.GetInstance().Skin != null)
 			{
-				labelStyle = new GUIStyle(AppContext.GetInstance().Skin.FindStyle("Label"))
+				labelStyle = new GUIStyle(App2.AppContext.GetInstance().Skin.FindStyle("Label"))
 				{
 					alignment = TextAnchor.MiddleCenter,
 					normal = {textColor = Color.black}
@@ -50,7 +50,7 @@ namespace Startup
 			{
 				SceneState.GetState<ClientUpdate.UpdateManager>().EnterSafeMode();
 				// should happen as defined by loading strategy; this is just an emergency exit!
-				AppContext.AbortLoading();
+				App2.AppContext.AbortLoading();
 			}
 		}
 

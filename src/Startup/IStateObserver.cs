@@ -17,8 +17,18 @@ namespace Startup {
     }
 
     /// <summary>
+    /// A state's declared edge: a static field named "Edge..." whose type names the state it leads to.
+    /// </summary>
+    public abstract class StateConstant {
+        /// <summary>
+        /// The edge's label.
+        /// </summary>
+        public string yF;
+    }
+
+    /// <summary>
     /// Asks a state to change to the singleton state of type T.
     /// </summary>
-    public class StateChangeRequest<T> {
+    public class StateChangeRequest<T> : StateConstant {
     }
 }

@@ -56,5 +56,17 @@ namespace Startup {
             }
             return Core.Logger.GetStoragePath() + "/" + key;
         }
+
+        public void a(string key, string value) {
+            SaveString(key, value);
+        }
+
+        public string C(string key) {
+            return LoadString(key);
+        }
+
+        public T b<T>(string key) where T : class {
+            return LoadObject<T>(key);
+        }
     }
 }

@@ -90,7 +90,7 @@ namespace Startup {
     }
 
     protected void SetRegistered(bool q) {
-      ControlNode.Root.RaiseRootEvent(this, q);
+      ControlNode.Root.SetScreenLock(this, q);
     }
 
     public override void Awake() {
@@ -229,7 +229,7 @@ namespace Startup {
       this.EnteredFromState = null;
       this.SetLateEnabled(false);
       this.resourceRequests = null;
-      ControlNode.Root.RaiseRootEvent(this, false);
+      ControlNode.Root.SetScreenLock(this, false);
     }
 
     protected override void Activate(ControlNode q) {
@@ -473,6 +473,14 @@ namespace Startup {
     /// Opens the singleton state of type T on top of this one.
     /// </summary>
     public T ak<T>() where T : SceneState { return PreUpdate<T>(); }
+    public T PushState<T>() where T : SceneState { return PreUpdate<T>(); }
+    public T ActivateSubState<T>() where T : SceneState { return PreUpdate<T>(); }
+
+    /// <summary>
+    /// Changes this state to the singleton state of type T.
+    /// </summary>
+    public void al<T>() where T : SceneState { EnsureRoot<T>(); }
+    public void ChangeToState<T>() where T : SceneState { EnsureRoot<T>(); }
 
     /// <summary>
     /// This returns the existing instance of the type if there is one. Otherwise it creates a
@@ -780,13 +788,13 @@ namespace Startup {
     /// path claims it. Every earlier state child is then marked, along with all its descendants. A
     /// node with no active child still counts as active when KeepActive is set.
     /// </summary>
-    public static bool AddChild(ControlNode q) {
+    public static bool UpdateActivePath(ControlNode q) {
       bool flag = false;
       for (int i = q.Children.Count - 1; i >= 0; i--) {
         SceneState state = q.Children[i] as SceneState;
         if (state != null) {
           if (!flag) {
-            flag = SceneState.AddChild(state);
+            flag = SceneState.UpdateActivePath(state);
           } else {
             SceneState.MarkDescendantsActive(state);
           }

@@ -36,7 +36,7 @@ namespace Startup
 
 		public override void OnDeactivate()
 		{
-			this.labelStyle = new GUIStyle(AppContext.GetInstance().Skin.FindStyle("Label"))
+			this.labelStyle = new GUIStyle(App2.AppContext.GetInstance().Skin.FindStyle("Label"))
 			{
 				alignment = TextAnchor.MiddleCenter,
 				normal = {textColor = Color.black}
@@ -49,9 +49,9 @@ namespace Startup
 			base.ResetSubstate();
 			this.UpdateScreenSize();
 
-			if (AppContext.GetInstance().Skin == null)
+			if (App2.AppContext.GetInstance().Skin == null)
 			{
-				AppContext.GetInstance().Skin = GUI.skin;
+				App2.AppContext.GetInstance().Skin = GUI.skin;
 			}
 
 			if (this.loadingFailed)
@@ -103,11 +103,11 @@ namespace Startup
 
 			GUI.DrawTexture(this.loadingFrameRect, this.loadingFrames[(int) (this.animationTime / SplashScreenState.FrameDuration)]);
 
-			if (AppContext.GetInstance().Skin != null)
+			if (App2.AppContext.GetInstance().Skin != null)
 			{
 				if (this.labelStyle == null || layoutChanged)
 				{
-					this.labelStyle = new GUIStyle(AppContext.GetInstance().Skin.FindStyle("Label"))
+					this.labelStyle = new GUIStyle(App2.AppContext.GetInstance().Skin.FindStyle("Label"))
 					{
 						alignment = TextAnchor.MiddleCenter,
 						normal = {textColor = LabelTextColor}

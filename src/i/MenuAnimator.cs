@@ -1,6 +1,7 @@
 // The game's own GUI widget: a button that slides a sub menu canvas open and shut (missing from the first commit, written from its callers).
 using System;
 using Magic.Gui.Unity.Controls;
+using Startup;
 using UnityEngine;
 
 namespace i
@@ -20,6 +21,7 @@ namespace i
 		private readonly Action mf_preShowAction;
 		private readonly Action<float> mf_animationProgress;
 
+		private Action mf_afterClose;
 		private bool mf_open;
 		private float mf_progress;
 		private float mf_shownY;
@@ -43,6 +45,16 @@ namespace i
 		}
 
 		/// <summary>
+		/// Shuts the menu of the owner state and then calls the action (at once when it is shut)
+		/// </summary>
+		public void A(SceneState owner, Action afterClose)
+		{
+			mf_open = false;
+			mf_afterClose = afterClose;
+			Update(false);
+		}
+
+		/// <summary>
 		/// Moves the animation on; relayout: the screen was laid out again, so the canvas's place
 		/// is read again.
 		/// </summary>
@@ -57,13 +69,18 @@ namespace i
 
 			float target = mf_open ? 1f : 0f;
 
-			if (mf_progress == target)
+			if (mf_progress != target)
 			{
-				return;
+				mf_progress = Mathf.MoveTowards(mf_progress, target, Time.deltaTime / Duration);
+				Apply();
 			}
 
-			mf_progress = Mathf.MoveTowards(mf_progress, target, Time.deltaTime / Duration);
-			Apply();
+			if (mf_progress == 0f && mf_afterClose != null)
+			{
+				Action action = mf_afterClose;
+				mf_afterClose = null;
+				action();
+			}
 		}
 
 		private void OnButtonClicked(Button button)

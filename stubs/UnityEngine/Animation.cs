@@ -45,6 +45,13 @@ namespace UnityEngine {
         public float weight { get; set; }
         public int layer { get; set; }
         public float speed { get; set; }
+
+        /// The transforms this state animates; none added means the whole hierarchy.
+        public readonly System.Collections.Generic.List<Transform> MixingTransforms = new System.Collections.Generic.List<Transform>();
+
+        public void AddMixingTransform(Transform mix, bool recursive = true) {
+            MixingTransforms.Add(mix);
+        }
         public WrapMode wrapMode { get; set; }
 
         /// The clip's length; a state without a clip has length 0.

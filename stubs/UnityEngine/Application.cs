@@ -50,6 +50,11 @@ namespace UnityEngine {
             Engine.RequestLevel(Engine.Scenes[index]);
         }
 
+        /// Adds the scene's objects at the end of this frame and keeps the loaded ones.
+        public static void LoadLevelAdditive(string name) {
+            Engine.RequestLevel(name, true);
+        }
+
         /// Sends OnApplicationQuit to the live scripts and ends the player loop.
         public static void Quit() {
             Engine.Quit();

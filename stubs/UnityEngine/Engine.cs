@@ -40,6 +40,7 @@ namespace UnityEngine {
         static readonly List<PendingInvoke> s_Invokes = new List<PendingInvoke>();
         static readonly List<KeyValuePair<Object, float>> s_PendingDestroys = new List<KeyValuePair<Object, float>>();
         static string s_PendingLevel;
+        static bool s_PendingAdditive;
         static float s_FixedTimeDebt;
 
         internal static float s_Time;
@@ -95,7 +96,7 @@ namespace UnityEngine {
             if (s_PendingLevel != null) {
                 string level = s_PendingLevel;
                 s_PendingLevel = null;
-                LoadLevelNow(level);
+                LoadLevelNow(level, s_PendingAdditive);
             }
             Input.EndFrame();
             s_FrameCount++;
@@ -503,13 +504,14 @@ namespace UnityEngine {
 
         // ---- application ----
 
-        internal static void RequestLevel(string name) {
+        internal static void RequestLevel(string name, bool additive = false) {
             s_PendingLevel = name;
+            s_PendingAdditive = additive;
         }
 
-        static void LoadLevelNow(string name) {
+        static void LoadLevelNow(string name, bool additive) {
             foreach (GameObject go in s_GameObjects.ToArray()) {
-                if (!go.m_Destroyed && go.transform.m_Parent == null && !go.m_KeepOnLoad) {
+                if (!additive && !go.m_Destroyed && go.transform.m_Parent == null && !go.m_KeepOnLoad) {
                     DestroyNow(go);
                 }
             }

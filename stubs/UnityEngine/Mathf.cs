@@ -49,5 +49,16 @@ namespace UnityEngine {
             if (delta > 180f) delta -= 360f;
             return a + delta * Clamp01(t);
         }
+
+        public static float MoveTowards(float current, float target, float maxDelta) {
+            if (Abs(target - current) <= maxDelta) {
+                return target;
+            }
+            return current + Sign(target - current) * maxDelta;
+        }
+
+        public static float Sign(float f) {
+            return f >= 0f ? 1f : -1f;
+        }
     }
 }

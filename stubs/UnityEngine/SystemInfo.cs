@@ -30,6 +30,21 @@ namespace UnityEngine {
             get { return Environment.ProcessorCount; }
         }
 
+        /// Megahertz, as /proc/cpuinfo reports the first core; 0 where it can't be read.
+        public static int processorFrequency {
+            get {
+                try {
+                    foreach (string line in System.IO.File.ReadLines("/proc/cpuinfo")) {
+                        if (line.StartsWith("cpu MHz")) {
+                            return (int)double.Parse(line.Substring(line.IndexOf(':') + 1).Trim(), System.Globalization.CultureInfo.InvariantCulture);
+                        }
+                    }
+                } catch (Exception) {
+                }
+                return 0;
+            }
+        }
+
         /// Megabytes.
         public static int systemMemorySize {
             get { return (int)(GC.GetGCMemoryInfo().TotalAvailableMemoryBytes / (1024 * 1024)); }

@@ -315,6 +315,7 @@ namespace App.Configuration {
 					this.currentScene = new SceneInfo { Name = scene.Name, ResourcePath = scene.Name };
 				}
 				this.Complete(scene, true);
+				Core.ControlNode.RaiseRootEvent(new SceneChangedEvent(), true);
 				return;
 			}
 			scene.SceneIssued = true;

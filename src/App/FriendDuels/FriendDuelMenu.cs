@@ -4,9 +4,7 @@ using System.Linq;
 using UnityEngine;
 using Magic.Game;
 using Magic.Game.Common;
-using Magic.Game.Common.Car;
 using Magic.Game.Common.User;
-using Magic.Game.Common.Io;
 using Magic.Gui.Unity.Reader;
 using Magic.Gui.Unity.Controls;
 
@@ -59,7 +57,7 @@ namespace App.FriendDuels
 				global::App.Gameplay.StateSearchPlayers searchMessage=message as global::App.Gameplay.StateSearchPlayers;
 				if (searchMessage.SelectedPlayer != null)
 				{
-					this.OnChallengeLookupReceived(searchMessage.SelectedPlayer.aJO);
+					this.OnChallengeLookupReceived(searchMessage.SelectedPlayer.PlayerName);
 				}
 			}
 			else if (message is FriendDuelMenu2)
@@ -817,7 +815,7 @@ namespace App.FriendDuels
 			global::Startup.SceneState.TickGuarded<global::ModeMenu>().OnModeSelected();
 			// Ghosts are cleared before the opponent's ghost is added, so nothing from an earlier
 			// duel stays.
-			global::Startup.SceneState.TickGuarded<global::App.Hud.RaceManager>().ghostManager.a((List<global::Client.Ghost.GhostEntryData>)null);
+			global::Startup.SceneState.TickGuarded<global::App.Hud.RaceManager>().ghostManager.ReplaceEntries((List<global::Client.Ghost.GhostEntryData>)null);
 			// A ghost is added only when the duel carries ghost data in aLx.
 			if (!string.IsNullOrEmpty(this.currentDuel.aLx))
 			{
@@ -826,9 +824,9 @@ namespace App.FriendDuels
 				ghost.ajf=this.currentDuel.aLv;
 				ghost.ajG=false;
 				ghost.ajH=this.currentDuel.alq;
-				global::Startup.SceneState.TickGuarded<global::App.Hud.RaceManager>().ghostManager.A(ghost);
+				global::Startup.SceneState.TickGuarded<global::App.Hud.RaceManager>().ghostManager.AddEntry(ghost);
 			}
-			global::Startup.SceneState.TickGuarded<global::App.Hud.RaceManager>().ghostManager.A(this.currentDuel.alR);
+			global::Startup.SceneState.TickGuarded<global::App.Hud.RaceManager>().ghostManager.SetLeaderRank(this.currentDuel.alR);
 			global::Startup.SceneState.TickGuarded<global::App.Hud.RaceManager>().initialState=this.currentDuel.alR;
 		}
 		

@@ -11,7 +11,6 @@ using i;
 
 using UnityEngine;
 
-using Magic.Game.Common.Vehicle;
 using Magic.Gui.Unity.Controls;
 using Magic.Gui.Unity.Reader;
 
@@ -172,7 +171,7 @@ namespace App.FriendDuels
 
         protected virtual void RefreshLevelItem(LevelItem levelitem)
         {
-            int currentstars = TickGuarded<HealthEconomy>().CurrentStars();
+            int currentstars = TickGuarded<HealthEconomy>().CurrentStars;
             // A level is unlocked when total stars reach StarsForUnlock, when the level name is an
             // owned item, or when the debug flag is set.
             bool unlocked = currentstars >= levelitem.Level.StarsForUnlock || TickGuarded<HealthEconomy>().HasItem(levelitem.Level.Name) || Logger.A(DebugFlags.aas);
@@ -215,7 +214,7 @@ namespace App.FriendDuels
 
             if (menuStoryState != null)
             {
-                return menuStoryState.IsAutoFill();
+                return menuStoryState.IsAutoFill;
             }
 
             ProfileDeleteMenu menuOnlineState = state as ProfileDeleteMenu;

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Xml;
 using System;
-using Fabric.Runtime;
 using Startup;
 using UnityEngine;
 

@@ -1,9 +1,5 @@
 using System.Collections.Generic;
-using Fabric.Runtime;
 using Magic.Game;
-using Magic.Game.Client.Common.Profile;
-using Magic.Game.Common.Edition;
-using Magic.Game.Common.State;
 using Magic.Game.Common.User;
 using Magic.Game.Common.Profile;
 using Magic.Gui.Unity.Controls;

@@ -1,14 +1,9 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Fabric.Runtime;
-using Magic.Game.Common.State;
 using Magic.Game.Common.User;
-using Magic.Game.Client.Common;
 using Magic.Game.Common.Profile;
 using Magic.Gui.Unity.Controls;
-using Magic.Game.Common.Edition;
-using Magic.Game.Client.Common.Profile;
 using Magic.Gui.Unity.Reader;
 using UnityEngine;
 using Magic.Game;
@@ -207,7 +202,7 @@ namespace App.FriendDuels
 			{
 				Color color = label.h();
 				color.a = 1f;
-				label.A( color );
+				label.SetTextColor( color );
 				label.A( StringTable.TranslateOrDefault( r.ajP, r.ajP ) );
 			}
 			label = q.GetControlById<Label>( "LabelResult" );
@@ -297,8 +292,8 @@ namespace App.FriendDuels
 			ghostEntry.ajH.ajR = this.duel.alB.Value;
 			SceneState.TickGuarded<LoadingScreen>().PreviousScreen = SceneState.TickGuarded<ModeGameArgs>();
 			SceneState.TickGuarded<ModeMenu>().OnModeSelected();
-			SceneState.TickGuarded<RaceManager>().ghostManager.A( ghostEntry );
-			SceneState.TickGuarded<RaceManager>().ghostManager.A( this.duel.alR );
+			SceneState.TickGuarded<RaceManager>().ghostManager.AddEntry( ghostEntry );
+			SceneState.TickGuarded<RaceManager>().ghostManager.SetLeaderRank( this.duel.alR );
 			SceneState.TickGuarded<RaceManager>().initialState = this.duel.alR;
 		}
 

@@ -1,8 +1,5 @@
-using Fabric.Runtime;
-using Magic.Data.Game;
 using Magic.Game;
 using Magic.Game.Common;
-using Magic.Game.Common.State;
 using Magic.Game.Common.User;
 using Magic.Game.Common.Profile;
 using Magic.Gui.Unity.Controls;

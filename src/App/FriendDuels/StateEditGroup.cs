@@ -82,10 +82,10 @@ namespace App.FriendDuels
                 StateSearchPlayers results = evt as StateSearchPlayers;
                 // don't add the search result, if the user 
                 // is the current user or already added
-                if (results.SelectedPlayer != null && !results.SelectedPlayer.aJO.Equals(this.ownNickname, StringComparison.CurrentCultureIgnoreCase)) {
+                if (results.SelectedPlayer != null && !results.SelectedPlayer.PlayerName.Equals(this.ownNickname, StringComparison.CurrentCultureIgnoreCase)) {
                     gp.gQ item = new gp.gQ();
-                    item.aju = results.SelectedPlayer.aJO;
-                    item.ajV = results.SelectedPlayer.aJo;
+                    item.aju = results.SelectedPlayer.PlayerName;
+                    item.ajV = results.SelectedPlayer.PlayerId;
                     // A candidate already held under this id is kept, and the new object is
                     // dropped.
                     if (candidates.ContainsKey(item.ajV) == false) {
@@ -581,7 +581,7 @@ namespace App.FriendDuels
 
             canvas.RefreshLayout();
 
-            canvas.SetBottomValue(start);
+            canvas.A(start);
         }
 
         private void RefreshLists()

@@ -1,7 +1,5 @@
-using Fabric.Runtime;
 using Magic.Game.Common;
 using Magic.Game.Common.Profile;
-using Magic.Game.Common.State;
 using Magic.Game.Common.User;
 using Magic.Gui.Unity.Controls;
 using Magic.Gui.Unity.Reader;
@@ -311,7 +309,7 @@ namespace App.FriendDuels
 			RegisterScreen registerScreen = q as RegisterScreen;
 			if ( registerScreen != null )
 			{
-				return registerScreen.IsAutoFill();
+				return registerScreen.IsAutoFill;
 			}
 			ProfileDeleteMenu deleteMenu = q as ProfileDeleteMenu;
 			return deleteMenu == null || deleteMenu.wasCancelled;

@@ -2,14 +2,12 @@ using System;
 using Magic.Gui.Unity.Controls;
 using Magic.Gui.Unity.Reader;
 using System.Collections.Generic;
-using Magic.Gui.Unity.Helper;
 using Core;
 using Startup;
 using App.States;
 using App2;
 using Client;
 using i;
-using Magic.Game.Common.Local;
 using Magic.Game.Common.Online;
 using Canvas = Magic.Gui.Unity.Controls.Canvas;
 
@@ -183,7 +181,7 @@ namespace App.Gameplay
 			if (AgbAccepted)
 			{
 				GetState<ProfileStore>().RemoveCurrentProfile();
-				GetState<ProfileStore>().Save();
+				GetState<ProfileStore>().SaveConfig();
 				RemoveSelf();
 			}
 			else if (EnteredFromState is SignupMenuState)

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using Magic.Gui.Unity.Controls;
 using Magic.Gui.Unity.Reader;
-using Magic.Gui.Unity.Helper;
 using Core;
 using Startup;
 using App.Configuration;

@@ -1,19 +1,13 @@
 using System;
 using Magic.Gui.Unity.Controls;
 using Magic.Gui.Unity.Reader;
-using Magic.Gui.Unity.Helper;
 using Core;
 using Startup;
 using App.States;
 using App2;
 using Client;
-using Magic.Game.Common.DefaultProfiles;
-using Magic.Game.Common.Hardware;
-using Magic.Game.Common.Local;
 using Magic.Game.Common.Online;
 using Magic.Game.Common.Profile;
-using Magic.Game.Common.Tools;
-using Magic.Gui.Unity.Factory;
 
 namespace App.Gameplay
 {
@@ -77,11 +71,11 @@ namespace App.Gameplay
 				if (!transfer.GetIsCompleted())
 				{
 					var connection = GetState<StateNetworkTransfer>().GetActiveConnection();
-					XmlProfile profile = GetState<ProfileStore>().LoginOrCreate(connection.LoginName, connection.Password);
-					profile.Player.SocialId = connection.SocialId;
-					profile.Player.SocialNetworkType = connection.SocialNetworkType;
-					profile.Player.SocialName = connection.SocialName;
-					profile.Player.ShowAgb = connection.ShowAgb;
+					XmlProfile profile = GetState<ProfileStore>().LoginOrCreate(connection.UserName, connection.Password);
+					profile.Player.SocialId = connection.atP;
+					profile.Player.SocialNetworkType = connection.atO;
+					profile.Player.SocialName = connection.ato;
+					profile.Player.ShowAgb = connection.atK;
 					// The location is requested only for a real profile whose player data was
 					// never saved online.
 					if (!profile.IsDefaultProfile && !profile.Player.OnlineSaved)
@@ -180,16 +174,16 @@ namespace App.Gameplay
 					}
 					// After a sync, each table's saved flag is always set, so "unknown" turns into
 					// "not saved online" and triggers an upload later.
-					if (!currentProfile.Controls.OnlineSaved.HasValue())
+					if (!currentProfile.Controls.OnlineSaved.HasValue)
 					{
 						currentProfile.Controls.OnlineSaved = false;
 					}
-					if (!currentProfile.Settings.OnlineSaved.HasValue())
+					if (!currentProfile.Settings.OnlineSaved.HasValue)
 					{
 						currentProfile.Settings.OnlineSaved = false;
 					}
 				}
-				GetState<ProfileStore>().Save();
+				GetState<ProfileStore>().SaveConfig();
 				return true;
 			}
 			return false;

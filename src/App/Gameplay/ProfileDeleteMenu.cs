@@ -70,7 +70,7 @@ namespace App.Gameplay
 		{
 	        if (!String.IsNullOrEmpty(profile.Player.SocialId))
 	        {
-	            if (profile.Player.SocialNetworkType == SocialPlatform.Facebook)
+	            if (profile.Player.SocialNetworkType == (int)SocialNetworkType.FACEBOOK)
 	            {
 	                OnProfileDeleted();
 	            }
@@ -93,7 +93,7 @@ namespace App.Gameplay
 
 		private void BackInProfileManagement()
 		{
-			GetState<ProfileStore>().Save();
+			GetState<ProfileStore>().SaveConfig();
 			RemoveSelf();
 		}
 	}

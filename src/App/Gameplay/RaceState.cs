@@ -196,6 +196,14 @@ namespace App.Gameplay
             this.loaded = q;
         }
 
+        /// <summary>
+        /// True in a replay, the name the HUD and menus use for CreateScriptProxy.
+        /// </summary>
+        public bool aK()
+        {
+            return this.CreateScriptProxy();
+        }
+
         public float PreUpdate()
         {
             return 660f;

@@ -21,7 +21,7 @@ namespace App.Gameplay
         {
             base.OnSubmit();
 
-            XmlUserConfig userConfig = EngineCall<UserConfigStore>().GetUserConfig();
+            XmlUserConfig userConfig = EngineCall<UserConfigStore>().GetConfig();
             XmlProfile currentXmlProfile = EngineCall<ProfileStore>().GetCurrentProfile();
             RegisterData request = new RegisterData()
             {

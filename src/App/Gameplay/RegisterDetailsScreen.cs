@@ -63,7 +63,7 @@ namespace App.Gameplay {
         protected override void OnSubmit() {
             base.OnSubmit();
 
-            XmlUserConfig userSetting = EngineCall<UserConfigStore>().GetUserConfig();
+            XmlUserConfig userSetting = EngineCall<UserConfigStore>().GetConfig();
             XmlProfile currentXmlProfile = EngineCall<ProfileStore>().GetCurrentProfile();
             RegisterData registerData = new RegisterData {
                 NicknameNew = TextInputNickname.GetText(),

@@ -111,7 +111,7 @@ namespace App.Gameplay
                         }
 
                         IsAutoFill = false;
-                        profiles.Save();
+                        profiles.SaveConfig();
                     }
 
                     RemoveSelf();
@@ -355,7 +355,7 @@ namespace App.Gameplay
         /// </summary>
         private void SaveOnlineStatistic(bool register) {
             XmlProfile profile = EngineCall<ProfileStore>().GetCurrentProfile();
-            XmlUserConfig config = EngineCall<UserConfigStore>().GetUserConfig();
+            XmlUserConfig config = EngineCall<UserConfigStore>().GetConfig();
             String gui = "online";
             Dictionary<String, String> placeholders = new Dictionary<String, String>();
             placeholders.Add("register", register ? "1" : "0");

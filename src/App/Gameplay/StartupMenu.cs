@@ -73,7 +73,7 @@ namespace App.Gameplay
 			RegisterScreen register = aMessage as RegisterScreen;
 			if (register != null)
 			{
-				return register.IsAutoFill();
+				return register.IsAutoFill;
 			}
 				
 			ProfileDeleteMenu profileDelete = aMessage as ProfileDeleteMenu;

@@ -13,7 +13,6 @@ using Magic.Game.Common.User;
 using Magic.Gui.Unity;
 using Magic.Gui.Unity.Controls;
 using Magic.Gui.Unity.Reader;
-using Magic.Platform.Unity;
 using Physics;
 using Startup;
 using i;

@@ -9,7 +9,6 @@ using Magic.Game;
 using Magic.Gui.Unity;
 using Magic.Gui.Unity.Controls;
 using Magic.Gui.Unity.Reader;
-using Magic.Platform.Unity;
 using Startup;
 using U = UnityEngine;
 namespace App.Gameplay {

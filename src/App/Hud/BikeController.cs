@@ -640,7 +640,7 @@ namespace App.Hud {
 			Vector3D gripVelocity = this.PositionDelta;
 			this.PendingDrop = MathUtil.Max(0f, this.PendingDrop);
 			this.SpeedMultiplier = MathUtil.Max(0f, this.SpeedMultiplier);
-			base.SetState((this.Velocity > 0.1f) ? RunnerState.Riding : RunnerState.Idle);
+			base.SetState((this.Velocity > 0.1f) ? RunnerState.Running : RunnerState.Idle);
 			bool collided = false;
 			// The collision pass can move the position and replace velocity. When it returns true
 			// after a crash, the tick stops here.
@@ -654,7 +654,7 @@ namespace App.Hud {
 			}
 			float slippery = 0f;
 			float slowdown = 0f;
-			if (this.Session.FeatureMaterials() != null && this.SecondaryContact.Material != null && this.PrimaryContact.Material != null) {
+			if (this.Session.FeatureMaterials != null && this.SecondaryContact.Material != null && this.PrimaryContact.Material != null) {
 				float noise = this.sampler.Next();
 				// Squaring the random value biases the noise toward small values. It adds at most
 				// 0.1 to slipperiness.
@@ -674,8 +674,8 @@ namespace App.Hud {
 				if (this.groundHit.Point.Y + 0.3f > this.position.Y) {
 					onGround = true;
 					// Accelerating overrides Riding, and Braking then overrides both.
-					base.SetState((this.PendingDrop > 0f) ? RunnerState.Accelerating : base.GetState());
-					base.SetState((this.SpeedMultiplier > 0f && this.Velocity > 0.1f) ? RunnerState.Braking : base.GetState());
+					base.SetState((this.PendingDrop > 0f) ? RunnerState.Sliding : base.GetState());
+					base.SetState((this.SpeedMultiplier > 0f && this.Velocity > 0.1f) ? RunnerState.Jumping : base.GetState());
 					float averageCompression = (this.frontSuspension.Compression + this.backSuspension.Compression) * 0.5f;
 					// Suspension push scales with average compression. The 0.02/dt factor keeps
 					// the upward speed per second the same at other step sizes. Damping takes back
@@ -781,9 +781,9 @@ namespace App.Hud {
 				Vector3D rayEnd = nextPosition + Vector3D.Down * 10f + this.direction * 1f;
 				RayHit hit;
 				if (this.Physics.Raycast(out hit, rayStart, rayEnd, true)) {
-					this.RecordGroundSample(this.TargetLane + forwardStep, hit.Normal, hit.Point.Y, this.Session.FeatureMaterials().Find(hit.Info));
+					this.RecordGroundSample(this.TargetLane + forwardStep, hit.Normal, hit.Point.Y, this.Session.FeatureMaterials.Find(hit.Info));
 				} else {
-					this.RecordGroundSample(this.TargetLane + forwardStep, Vector3D.Up, -10000f, this.Session.FeatureMaterials().DefaultMaterial);
+					this.RecordGroundSample(this.TargetLane + forwardStep, Vector3D.Up, -10000f, this.Session.FeatureMaterials.DefaultMaterial);
 				}
 			}
 			Vector3D groundNormal;
@@ -952,12 +952,12 @@ namespace App.Hud {
 				// The ground layer takes part in the body test only while wheel contact is stable.
 				// It is switched off again right after, so other queries do not see it.
 				if (!this.contactChanged) {
-					this.Session.TrackPhysics().SetShapesEnabled(CollisionShapeBuilder.CollisionLayer.Ground, true);
+					this.Session.TrackPhysics.SetShapesEnabled(CollisionShapeBuilder.CollisionLayer.Ground, true);
 				}
 				this.bodyCollider.Refresh();
 				this.Physics.Collide(this.bodyCollider);
 				if (!this.contactChanged) {
-					this.Session.TrackPhysics().SetShapesEnabled(CollisionShapeBuilder.CollisionLayer.Ground, false);
+					this.Session.TrackPhysics.SetShapesEnabled(CollisionShapeBuilder.CollisionLayer.Ground, false);
 				}
 			}
 		}
@@ -1017,10 +1017,10 @@ namespace App.Hud {
 				}
 				// Primes body contacts with the ground layer on, then switches that layer off
 				// again.
-				this.Session.TrackPhysics().SetShapesEnabled(CollisionShapeBuilder.CollisionLayer.Ground, true);
+				this.Session.TrackPhysics.SetShapesEnabled(CollisionShapeBuilder.CollisionLayer.Ground, true);
 				this.bodyCollider.Refresh();
 				this.Physics.Collide(this.bodyCollider);
-				this.Session.TrackPhysics().SetShapesEnabled(CollisionShapeBuilder.CollisionLayer.Ground, false);
+				this.Session.TrackPhysics.SetShapesEnabled(CollisionShapeBuilder.CollisionLayer.Ground, false);
 			}
 			return true;
 		}
@@ -1269,7 +1269,7 @@ namespace App.Hud {
 				}
 				if (hitCount > 0) {
 					normal.Normalize();
-					material = this.Session.FeatureMaterials().Find(info);
+					material = this.Session.FeatureMaterials.Find(info);
 					probed = true;
 					return true;
 				}
@@ -1283,7 +1283,7 @@ namespace App.Hud {
 					if (this.Physics.Raycast(out hit, rayStart, rayEnd, true)) {
 						normal = hit.Normal;
 						height = hit.Point.Y;
-						material = this.Session.FeatureMaterials().Find(hit.Info);
+						material = this.Session.FeatureMaterials.Find(hit.Info);
 						probed = true;
 						return true;
 					}
@@ -1301,7 +1301,7 @@ namespace App.Hud {
 					if (this.Physics.Raycast(out hit, rayStart, rayEnd, true)) {
 						normal = hit.Normal;
 						height = hit.Point.Y;
-						material = this.Session.FeatureMaterials().Find(hit.Info);
+						material = this.Session.FeatureMaterials.Find(hit.Info);
 						if (this.drawDebug) {
 							Debug.DrawLine(rayStart.ToUnity(), hit.Point.ToUnity(), Color.white);
 							Debug.DrawLine(hit.Point.ToUnity(), rayEnd.ToUnity(), Color.grey);
@@ -1319,7 +1319,7 @@ namespace App.Hud {
 					if (this.Physics.Raycast(out hit, rayStart, rayEnd, true)) {
 						normal = hit.Normal;
 						height = hit.Point.Y;
-						material = this.Session.FeatureMaterials().Find(hit.Info);
+						material = this.Session.FeatureMaterials.Find(hit.Info);
 						if (this.drawDebug) {
 							Debug.DrawLine(rayStart.ToUnity(), hit.Point.ToUnity(), Color.white);
 							Debug.DrawLine(hit.Point.ToUnity(), rayEnd.ToUnity(), Color.grey);
@@ -1379,7 +1379,7 @@ namespace App.Hud {
 				}
 				if (hitCount > 0) {
 					normal.Normalize();
-					material = this.Session.FeatureMaterials().Find(info);
+					material = this.Session.FeatureMaterials.Find(info);
 					probed = true;
 					return true;
 				}
@@ -1393,7 +1393,7 @@ namespace App.Hud {
 				if (this.Physics.Raycast(out hit, rayStart, rayEnd, true)) {
 					normal = hit.Normal;
 					height = hit.Point.Y;
-					material = this.Session.FeatureMaterials().Find(hit.Info);
+					material = this.Session.FeatureMaterials.Find(hit.Info);
 					probed = true;
 					return true;
 				}
@@ -1409,7 +1409,7 @@ namespace App.Hud {
 				if (this.Physics.Raycast(out hit, rayStart, rayEnd, true)) {
 					normal = hit.Normal;
 					height = hit.Point.Y;
-					material = this.Session.FeatureMaterials().Find(hit.Info);
+					material = this.Session.FeatureMaterials.Find(hit.Info);
 					if (this.drawDebug) {
 						Debug.DrawLine(rayStart.ToUnity(), hit.Point.ToUnity(), Color.white);
 						Debug.DrawLine(hit.Point.ToUnity(), rayEnd.ToUnity(), Color.grey);
@@ -1423,7 +1423,7 @@ namespace App.Hud {
 				if (this.Physics.Raycast(out hit, rayStart, rayEnd, true)) {
 					normal = hit.Normal;
 					height = hit.Point.Y;
-					material = this.Session.FeatureMaterials().Find(hit.Info);
+					material = this.Session.FeatureMaterials.Find(hit.Info);
 					if (this.drawDebug) {
 						Debug.DrawLine(rayStart.ToUnity(), hit.Point.ToUnity(), Color.white);
 						Debug.DrawLine(hit.Point.ToUnity(), rayEnd.ToUnity(), Color.grey);
@@ -1534,7 +1534,7 @@ namespace App.Hud {
 			}
 			// A steep wall at the front while clipping is a crash, or while falling a step back to
 			// the previous position.
-			if (frontHeight > this.SecondaryContact.Point.Y && frameClip > 0f && MathUtil.Abs(frontNormal.Dot(Vector3D.Up)) < 0.1f && !placing) {
+			if (frontHeight > this.SecondaryContact.ContactPoint.Y && frameClip > 0f && MathUtil.Abs(frontNormal.Dot(Vector3D.Up)) < 0.1f && !placing) {
 				if (this.IsFalling) {
 					pos = this.previousPosition;
 				} else {
@@ -1545,14 +1545,14 @@ namespace App.Hud {
 			}
 			int frontFeature = 1;
 			int backFeature = 1;
-			if (this.Session.FeatureMap() != null) {
+			if (this.Session.FeatureMap != null) {
 				Color color;
-				if (this.Session.FeatureMap().TrySample(frontBase, out color, false)) {
+				if (this.Session.FeatureMap.GetFeature(frontBase, out color, false)) {
 					// Feature map alpha, scaled to 0..255, selects the surface material. 1 is used
 					// when the map is missing or not sampled.
 					frontFeature = (int)(color.a * 255f);
 				}
-				if (this.Session.FeatureMap().TrySample(backBase, out color, false)) {
+				if (this.Session.FeatureMap.GetFeature(backBase, out color, false)) {
 					backFeature = (int)(color.a * 255f);
 				}
 			}
@@ -1562,9 +1562,9 @@ namespace App.Hud {
 				Logger.Log(LogCat.PHYSICS, "crash by featuremap/any height");
 				return false;
 			}
-			this.SecondaryContact.Material = this.Session.FeatureMaterials().Find(frontFeature);
-			this.PrimaryContact.Material = this.Session.FeatureMaterials().Find(backFeature);
-			this.SecondaryContact.Point = frontBase;
+			this.SecondaryContact.Material = this.Session.FeatureMaterials.Find(frontFeature);
+			this.PrimaryContact.Material = this.Session.FeatureMaterials.Find(backFeature);
+			this.SecondaryContact.ContactPoint = frontBase;
 			this.SecondaryContact.Normal = frontNormal;
 			this.SecondaryContact.Direction = this.direction;
 			// Compression is penetration as a fraction of the 0.3 travel. For example, 0.15 deep
@@ -1575,15 +1575,15 @@ namespace App.Hud {
 			if (frontMaterial != null && this.SecondaryContact.InContact) {
 				this.SecondaryContact.Material = frontMaterial;
 			}
-			this.SecondaryContact.Material = this.SecondaryContact.Material ?? this.Session.FeatureMaterials().DefaultMaterial;
-			this.PrimaryContact.Point = backBase;
+			this.SecondaryContact.Material = this.SecondaryContact.Material ?? this.Session.FeatureMaterials.DefaultMaterial;
+			this.PrimaryContact.ContactPoint = backBase;
 			this.PrimaryContact.Normal = backNormal;
 			this.PrimaryContact.Direction = this.direction;
 			this.backSuspension.Compression = MathUtil.Clamp(backDepth / 0.3f, 0f, 1f);
 			if (backMaterial != null && this.PrimaryContact.InContact) {
 				this.PrimaryContact.Material = backMaterial;
 			}
-			this.PrimaryContact.Material = this.PrimaryContact.Material ?? this.Session.FeatureMaterials().DefaultMaterial;
+			this.PrimaryContact.Material = this.PrimaryContact.Material ?? this.Session.FeatureMaterials.DefaultMaterial;
 			if (this.drawDebug) {
 				Debug.DrawLine(frontBase.ToUnity(), backBase.ToUnity(), Color.blue);
 				Vector3D center = (frontBase + backBase) * 0.5f;
@@ -1591,11 +1591,11 @@ namespace App.Hud {
 			}
 			// Touching the crash material with either wheel crashes the bike, but probing
 			// continues.
-			if (this.SecondaryContact.InContact && this.SecondaryContact.Material == this.Session.FeatureMaterials().ContactCrashMaterial) {
+			if (this.SecondaryContact.InContact && this.SecondaryContact.Material == this.Session.FeatureMaterials.ContactCrashMaterial) {
 				Logger.Log(LogCat.PHYSICS, "crash by featuremap/groundcontact front wheel, " + frontDepth.ToString("0.00"));
 				this.GetSpinAngle();
 			}
-			if (this.PrimaryContact.InContact && this.PrimaryContact.Material == this.Session.FeatureMaterials().ContactCrashMaterial) {
+			if (this.PrimaryContact.InContact && this.PrimaryContact.Material == this.Session.FeatureMaterials.ContactCrashMaterial) {
 				Logger.Log(LogCat.PHYSICS, "crash by featuremap/groundcontact back wheel " + backDepth.ToString("0.00"));
 				this.GetSpinAngle();
 			}
@@ -1682,11 +1682,11 @@ namespace App.Hud {
 				RayHit hit;
 				if (this.Physics.Raycast(out hit, rayStart, rayEnd, true)) {
 					this.groundSamples[i].Normal = hit.Normal;
-					this.groundSamples[i].Material = this.Session.FeatureMaterials().Find(hit.Info);
+					this.groundSamples[i].Material = this.Session.FeatureMaterials.Find(hit.Info);
 					this.groundSamples[i].Height = hit.Point.Y;
 				} else {
 					this.groundSamples[i].Normal = Vector3D.Up;
-					this.groundSamples[i].Material = this.Session.FeatureMaterials().DefaultMaterial;
+					this.groundSamples[i].Material = this.Session.FeatureMaterials.DefaultMaterial;
 					this.groundSamples[i].Height = this.position.Y;
 				}
 			}

@@ -267,16 +267,16 @@ namespace App.Hud {
 			}
 			float slowdown = 0f;
 			Color mapColor;
-			if (this.Session.FeatureMap() && this.Session.FeatureMap().A(this.position, out mapColor, false)) {
+			if (this.Session.FeatureMap && this.Session.FeatureMap.GetFeature(this.position, out mapColor, false)) {
 				// The map colour's grey level picks the material index 0..255; an index past the
 				// list's end is treated as a crash.
 				int materialIndex = (int)(mapColor.grayscale * 255f);
-				if (materialIndex >= this.Session.FeatureMaterials().Materials.Count) {
+				if (materialIndex >= this.Session.FeatureMaterials.Materials.Count) {
 					this.Crash();
 					global::Core.Logger.A(LogCat.PHYSICS, "feature map crash");
 					return;
 				}
-				slowdown = this.Session.FeatureMaterials().Materials[materialIndex].Slowdown;
+				slowdown = this.Session.FeatureMaterials.Materials[materialIndex].Slowdown;
 			}
 			this.SetState((this.Velocity > 0.1f) ? RunnerBase.RunnerState.Running : RunnerBase.RunnerState.Idle);
 			nextVelocity += this.Body.CorrectionForce;

@@ -51,8 +51,8 @@ namespace App.Hud {
 
 		public void Initialize(RaceWorld track) {
 			Track = track;
-			World = track.TickClock();
-			GameObject interactives = track.LevelSetup().a().Interactives;
+			World = track.TickClock;
+			GameObject interactives = track.LevelSetup.a().Interactives;
 			if (interactives == null) {
 				return;
 			}
@@ -169,9 +169,9 @@ namespace App.Hud {
 							// The ground test runs on every tenth tick, staggered by index, and
 							// only while falling.
 							if ((World.aUW + i) % 10 == 0 && item.Velocity.agM < 0f && World.A(out groundHit, item.Position + ClientUpdate.Vector3D.agR * 2f, item.Position + ClientUpdate.Vector3D.agn * 2f, true)) {
-								FeatureMaterial featureMaterial = Track.FeatureMaterials().A(groundHit.aUR);
+								FeatureMaterial featureMaterial = Track.FeatureMaterials.FindMaterialByKey(groundHit.aUR);
 								// Landing on the crash material does not stop the item.
-								if (groundHit.aUs.agM > item.Position.agM - item.Radius && (featureMaterial != Track.FeatureMaterials().ContactCrashMaterial)) {
+								if (groundHit.aUs.agM > item.Position.agM - item.Radius && (featureMaterial != Track.FeatureMaterials.ContactCrashMaterial)) {
 									item.Position.agM = groundHit.aUs.agM + item.Radius;
 									item.Active = false;
 									item.State = InteractiveManager.InteractiveState.Fallen;

@@ -111,16 +111,16 @@ namespace App.Hud {
                 // A zero-length heading, as on the first step, is seeded from the spline direction
                 // at parameter 0.
                 if (this.heading.C() == 0f)
-                    this.TrackSampler.A(out this.heading, 0f);
+                    this.TrackSampler.TryGetTangent(out this.heading, 0f);
 
                 var debugText = GameObject.Find("guidebug").GetComponent<GUIText>();
                 if (debugText != null) {
                     debugText.text = "dist: " + (int)(this.Distance);
                 }
 
-                var position = this.TrackSampler.a(this.Distance);
-                var trackParam = this.TrackSampler.b(this.Distance);
-                this.TrackSampler.A(out this.trackDirection, trackParam);
+                var position = this.TrackSampler.GetPositionAtLength(this.Distance);
+                var trackParam = this.TrackSampler.GetNormalizedTime(this.Distance);
+                this.TrackSampler.TryGetTangent(out this.trackDirection, trackParam);
                 this.trackDirection.B();
 
                 var side = global::ClientUpdate.Vector3D.A(global::ClientUpdate.Vector3D.agR, this.trackDirection);

@@ -460,7 +460,7 @@ namespace App.Hud
 			{
 				if (ResetSubstate() != null && GetWorld().IsRaceActive())
 				{
-					ResetSubstate().Update(ref raceRecord.Telemetry, GetWorld().TickClock().aUW);
+					ResetSubstate().Update(ref raceRecord.Telemetry, GetWorld().TickClock.aUW);
 				}
 				GetWorld().Update();
 			}

@@ -115,6 +115,10 @@ namespace App.Hud {
             public ClientUpdate.Vector3D Normal;
             public ClientUpdate.Vector3D ContactPoint;
             public ClientUpdate.Vector3D Direction;
+            /// <summary>Whether the ground probe under this contact found ground.</summary>
+            public bool HasProbe;
+            public bool InContact { get { return IsOnGround; } set { IsOnGround = value; } }
+            public FeatureMaterial Material { get { return Surface; } set { Surface = value; } }
         }
 
         public virtual ContactData GetPrimaryContact() {

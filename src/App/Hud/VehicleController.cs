@@ -405,7 +405,7 @@ namespace App.Hud
             Wheel front = Physics2.FrontWheel();
             WheelState state = front.State;
             telemetry.JC = state.contactForwardDir;
-            telemetry.Jb = front.ContactForward();
+            telemetry.Jb = front.ContactForward;
             telemetry.JD = state.InContact;
             // Surface value defaults to 0 when a wheel reports no surface.
             telemetry.Jc = 0;
@@ -417,7 +417,7 @@ namespace App.Hud
             Wheel rear = Physics2.RearWheel();
             state = rear.State;
             telemetry.iy = state.contactForwardDir;
-            telemetry.iY = rear.ContactForward();
+            telemetry.iY = rear.ContactForward;
             telemetry.iz = state.InContact;
             telemetry.iZ = 0;
             if (state.surface != null)

@@ -618,7 +618,7 @@ namespace App.Hud
                     this.wheels[i].Grip = 1f;
                 }
 
-                if (this.wheels[i].Airborne())
+                if (this.wheels[i].Airborne)
                 {
                     this.SetAirborne(true);
                 }
@@ -1324,7 +1324,7 @@ namespace App.Hud
 
                 if (wheel.IsGrounded())
                 {
-                    axis += wheel.LongitudinalAxis();
+                    axis += wheel.LongitudinalAxis;
                     groundedCount++;
                 }
             }

@@ -84,12 +84,12 @@ namespace App.RaceResults
                         // Only a replay answer flags the duel result screen to refresh. Both
                         // answers go to the duel setup screen.
                         TickGuarded<global::App.Achievements.DuelResultScreen>().needsRefresh = true;
-                        var fN = GetParent() as global::Startup.SceneState;
+                        var fN = ((Core.ControlNode)this).GetParent() as global::Startup.SceneState;
                         fN.EnsureRoot<global::App.Achievements.DuelSetupScreen>();
                     }
                     else
                     {
-                        var fN = GetParent() as global::Startup.SceneState;
+                        var fN = ((Core.ControlNode)this).GetParent() as global::Startup.SceneState;
                         fN.EnsureRoot<global::App.Achievements.DuelSetupScreen>();
                     }
                 }
@@ -171,7 +171,7 @@ namespace App.RaceResults
             ButtonHome.aQm = HandleHomeButtonClick;
 
             // The overlay is inserted before this state so that the resume button draws with it.
-            GetParent().InsertChildBefore(TickGuarded<RaceOverlayState>(), this);
+            ((Core.ControlNode)this).GetParent().InsertChildBefore(TickGuarded<RaceOverlayState>(), this);
 
             AdmobPluginManager = TickGuarded<AdMobPluginManager>();
             showAds = true;
@@ -260,7 +260,7 @@ namespace App.RaceResults
         /// </summary>
         public void ResumeRace()
         {
-            GetParent().RemoveChild(TickGuarded<RaceOverlayState>());
+            ((Core.ControlNode)this).GetParent().RemoveChild(TickGuarded<RaceOverlayState>());
             GoBack();
             resumeRequested = true;
             InvokeAfterPop(OpenResumeScreen, true);
@@ -309,7 +309,7 @@ namespace App.RaceResults
         }
         private void GoToRestart()
         {
-            var s = GetParent() as global::Startup.SceneState;
+            var s = ((Core.ControlNode)this).GetParent() as global::Startup.SceneState;
             if (s != null)
             {
                 DismissHintFor(ButtonRestart);
@@ -319,7 +319,7 @@ namespace App.RaceResults
 
         private void HandleOperationSucceeded()
         {
-            var s = GetParent() as global::Startup.SceneState;
+            var s = ((Core.ControlNode)this).GetParent() as global::Startup.SceneState;
             if (s != null)
             {
                 s.EnsureRoot<RaceStartMenu>();
@@ -328,7 +328,7 @@ namespace App.RaceResults
 
         private void OpenReplay()
         {
-            var s = GetParent() as global::Startup.SceneState;
+            var s = ((Core.ControlNode)this).GetParent() as global::Startup.SceneState;
             if (s != null)
             {
                 var trackDirector = TickGuarded<global::App.Hud.RaceManager>();

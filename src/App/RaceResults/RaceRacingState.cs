@@ -470,7 +470,7 @@ namespace App.RaceResults
                     break;
             }
 
-            var fN = GetParent() as global::Startup.SceneState;
+            var fN = ((Core.ControlNode)this).GetParent() as global::Startup.SceneState;
             if (fN != null)
             {
                 TickGuarded<global::App.Hud.DisqualifiedScreen>().reason = q;
@@ -673,7 +673,7 @@ namespace App.RaceResults
             var remainingTime = StartingTimeLimit - global::Core.Logger.i();
             if (remainingTime < 0)
             {
-                var fN = GetParent() as global::Startup.SceneState;
+                var fN = ((Core.ControlNode)this).GetParent() as global::Startup.SceneState;
                 if (fN != null)
                 {
                     if (Session.IsDuel())

@@ -357,7 +357,7 @@ namespace App.RaceResults
 			{
 				return gameMode.IsPaused();
 			}
-			if (gameMode.GetScoreKind() == global::App.Achievements.BE.AC)
+			if (gameMode.GetScoreKind() == global::App.Achievements.GameModeBase.ModeKind.Score)
 			{
 				return value >= target;
 			}

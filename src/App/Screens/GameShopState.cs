@@ -7,6 +7,7 @@ namespace App.Screens
     using Startup;
     using Ads;
     using H;
+    using StoreProduct = H.IViewHost.StoreProduct;
     using i;
     using Magic.Gui.Unity.Controls;
     using Magic.Gui.Unity.Reader;
@@ -296,7 +297,7 @@ namespace App.Screens
                             // For a product where a() is true, the owned mark stays hidden while
                             // the economy reports super armor. Otherwise it is the reverse of Buy
                             // visibility.
-                            aj.ImageOwned.IsVisible = !productInfo.a() || !this.economy.HasSuperArmor() ? !aj.ButtonBuy.IsVisible : false;
+                            aj.ImageOwned.IsVisible = !productInfo.a() || !this.economy.HasSuperArmor ? !aj.ButtonBuy.IsVisible : false;
                             aj.ImageObsolete.IsVisible = false;
                             aj.Image.RefreshLayout();
                             item.AddItem(aj);
@@ -378,7 +379,7 @@ namespace App.Screens
             GuiLayout layout = ((SceneState) ((ControlNode) this).GetParent()).GetNextSibling();
             if (layout != null)
             {
-                return layout.A();
+                return layout.GetName();
             }
             return ((ControlNode) this).GetParent().GetType().Name;
         }

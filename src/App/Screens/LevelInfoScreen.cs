@@ -54,7 +54,7 @@ namespace App.Screens
 
 			// Can be zero or negative when the player already has enough stars; the number is
 			// inserted as it is.
-			int missingStars = Level.StarsForUnlock - economy.CurrentStars();
+			int missingStars = Level.StarsForUnlock - economy.CurrentStars;
 			string text = StringTable.Translate(TextStars.GetFullId());
 			// Replaces the "%s%" placeholder, for example 10 required and 7 owned gives "3".
 			text = text.Replace("%s%", string.Empty + missingStars);

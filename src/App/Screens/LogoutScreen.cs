@@ -49,7 +49,7 @@ namespace App.Screens
                                 TickGuarded<FacebookLoginBase>().SetShowSocialLogin(true);
 
                                 // reset
-                                TickGuarded<UserConfigStore>().Reset();
+                                TickGuarded<UserConfigStore>().SaveConfig();
 
                                 // connect FB
                                 this.SetState(FacebookLoginBase.LoginState.LoggingIn, this.GetStateMessage());

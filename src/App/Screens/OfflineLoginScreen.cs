@@ -33,7 +33,7 @@ namespace App.Screens
 				giftTag = "coingift";
 			}
 			string modeTag = "signup";
-			if (aM <PromptController>().LoginPrompt.a()) {
+			if (aM <PromptController>().LoginPrompt.ShouldShowPrompt()) {
 				modeTag = "reminder";
 			}
 			return new List<string>() {
@@ -61,7 +61,7 @@ namespace App.Screens
 			}
 			
 			// In reminder mode the back button is hidden.
-			if (aM <PromptController>().LoginPrompt.a()) {
+			if (aM <PromptController>().LoginPrompt.ShouldShowPrompt()) {
 				ButtonBack.IsVisible = false;
 			}
 			

@@ -52,11 +52,11 @@ namespace App.Screens
 
 		public SettingsScreen.SchemeEntry SelectedScheme;
 
-		private global::Networking.GhostToggle musicToggle;
+		private global::Widgets.GhostToggle musicToggle;
 
-		private global::Networking.GhostToggle soundToggle;
+		private global::Widgets.GhostToggle soundToggle;
 
-		private global::Networking.GhostToggle vibrationToggle;
+		private global::Widgets.GhostToggle vibrationToggle;
 
 		private global::App.ControlSchemeSelector schemeSelector;
 
@@ -74,20 +74,20 @@ namespace App.Screens
 
 		private XmlDictionary<string> controls;
 
-		private global::Networking.AchievementSwiper swiper;
+		private global::i.AchievementSwiper swiper;
 
 		public new List<SettingsScreen.SchemeEntry> GetSchemes()
 		{
 			return this.schemes;
 		}
 
-		public override void Teardown()
+		public override void OnDeactivate()
 		{
 			global::Startup.SceneState.aM<global::App.Gameplay.UserConfigStore>().ae();
 			this.ApplySchemeSelection();
 			this.schemes.Clear();
 			this.schemes = null;
-			base.Teardown();
+			base.OnDeactivate();
 		}
 
 		public override void OnActivate()
@@ -96,9 +96,9 @@ namespace App.Screens
 			this.languages = global::Startup.SceneState.aM<global::Ads.AppSettings>().edition.Languages;
 			this.userConfig = (global::Startup.SceneState.aM<global::App.Gameplay.UserConfigStore>().aE() as XmlGameUserConfig);
 			this.ButtonLanguage.aQm = new Action<Button>(this.OnLanguagePressed);
-			this.vibrationToggle = new global::Networking.GhostToggle(this.CanvasVibration, new Action(this.OnVibrationToggled));
-			this.musicToggle = new global::Networking.GhostToggle(this.CanvasMusic, new Action(this.OnMusicToggled));
-			this.soundToggle = new global::Networking.GhostToggle(this.CanvasSound, new Action(this.OnSoundToggled));
+			this.vibrationToggle = new global::Widgets.GhostToggle(this.CanvasVibration, new Action(this.OnVibrationToggled));
+			this.musicToggle = new global::Widgets.GhostToggle(this.CanvasMusic, new Action(this.OnMusicToggled));
+			this.soundToggle = new global::Widgets.GhostToggle(this.CanvasSound, new Action(this.OnSoundToggled));
 			this.RefreshSettings();
 			this.raceManager = global::Startup.SceneState.aM<global::App.Hud.RaceManager>();
 			// Reuses the selector from the race manager's substate when there is one, so changes
@@ -114,12 +114,12 @@ namespace App.Screens
 			this.controls = global::Startup.SceneState.aM<global::App.States.ProfileStore>().GetCurrentProfile().Controls;
 			// Only true when OnlineSaved is set and true. It is captured here and consumed in
 			// ApplySchemeSelection.
-			this.resetOnlineSaved = (this.controls.OnlineSaved.HasValue() && this.controls.OnlineSaved.GetValue());
+			this.resetOnlineSaved = (this.controls.OnlineSaved.HasValue && this.controls.OnlineSaved.GetValue());
 			((Control)(object)this.GetNextSibling()).LayoutCompleted = new Action(this.ScrollToCurrentScheme);
 			// Must run after schemeSelector is assigned, since entries are built from its
 			// Schemes().
 			this.BuildSchemeEntries();
-			this.swiper = new global::Networking.AchievementSwiper(this.CanvasSwipe, global::Networking.ScrollPresets.ik.apv, global::Networking.AchievementSwiper.ii.apN);
+			this.swiper = new global::i.AchievementSwiper(this.CanvasSwipe, global::i.ScrollPresets.ik.apv, global::i.AchievementSwiper.ii.apN);
 			this.swiper.apG = new Action<int, int>(this.OnSwipeChanged);
 			this.swiper.apf = new Action<Control, Vector2>(this.OnSwipeClicked);
 		}
@@ -174,7 +174,7 @@ namespace App.Screens
 			// Wraps around; with 3 languages, index 2 goes back to 0.
 			this.languageIndex = (this.languageIndex + 1) % this.languages.Length;
 			this.userConfig.Language = this.languages[this.languageIndex];
-			global::Startup.SceneState.aM<global::Networking.iC>().ah();
+			global::Startup.SceneState.aM<global::i.iC>().ah();
 			global::Core.ControlNode.RaiseRootEvent(new global::App2.Locale.LocaleTag(), true);
 			// The new language is passed to the active connection, if any.
 			if (global::Startup.SceneState.aM<global::App.Gameplay.StateNetworkTransfer>().GetActiveConnection() != null)
@@ -243,13 +243,13 @@ namespace App.Screens
 				canvas.IsVisible = true;
 				// The id and texture path come from the scheme key; key "X" gives "ContentX" and
 				// "Gui/Textures/SchemeX.png".
-				canvas.SetId("Content" + scheme.hi);
+				canvas.SetId("Content" + scheme.Label);
 				global::Magic.Gui.Unity.Controls.Image image = canvas.GetControlById<global::Magic.Gui.Unity.Controls.Image>("ImageControls");
-				image.A(global::App.Configuration.ResourceLoader.A(this, "Gui/Textures/Scheme" + scheme.hi + ".png") as Texture2D);
+				image.A(global::App.Configuration.ResourceLoader.A(this, "Gui/Textures/Scheme" + scheme.Label + ".png") as Texture2D);
 				SettingsScreen.SchemeEntry item = new SettingsScreen.SchemeEntry
 				{
 					Scheme = (global::App.Achievements.TouchDriveInput)scheme.Clone(),
-					SchemeKey = scheme.hi,
+					SchemeKey = scheme.Label,
 					Canvas = canvas,
 					Image = image
 				};

@@ -54,9 +54,9 @@ namespace App.Screens
 			base.OnDeactivate();
 		}
 
-		public override void Initialize()
+		public override void OnActivate()
 		{
-			base.Initialize();
+			base.OnActivate();
 			this.viewHost = global::Startup.SceneState.aM<global::H.IViewHost>();
 			this.messageState = global::Startup.SceneState.aM<global::App.States.MultiMessageState>();
 			this.messageState.SetMode(global::App.States.MultiMessageState.DialogMode.None);
@@ -69,9 +69,9 @@ namespace App.Screens
 			this.RefreshStatus();
 		}
 
-		public override void HandleEvent(global::Core.ControlNode node)
+		public override void OnChildRemoved(global::Core.ControlNode node)
 		{
-			base.HandleEvent(node);
+			base.OnChildRemoved(node);
 			if (node is global::App.States.MultiMessageState)
 			{
 				global::App.States.MultiMessageState message = node as global::App.States.MultiMessageState;

@@ -36,11 +36,11 @@ namespace App.Screens
 			}
 		}
 
-		public override void Teardown()
+		public override void OnDeactivate()
 		{
 			this.viewHost = null;
 			this.statusPanel = null;
-			base.Teardown();
+			base.OnDeactivate();
 		}
 
 		public override void OnEvent(object eventData, ref bool handled)

@@ -27,9 +27,9 @@ namespace App.Screens
 			base.OnDeactivate();
 		}
 
-		public override void Initialize()
+		public override void OnActivate()
 		{
-			base.Initialize();
+			base.OnActivate();
 			this.KeepActive = true;
 			base.ChangeActiveSubstate((global::Core.GuiLayout)GuiReader.A(this, "StateGameRateApp", null));
 			global::Startup.SceneState.aM<global::Client.MenuBarManager>().ChangeToState(this);
@@ -47,7 +47,7 @@ namespace App.Screens
 		{
 			if (button == this.ButtonYes)
 			{
-				global::Startup.SceneState.aM<global::App.Achievements.PromptController>().RateDialog.A();
+				global::Startup.SceneState.aM<global::App.Achievements.PromptController>().RateDialog.DisableRateDialog();
 				string text = global::App2.StringTable.Translate("RateAppUrl");
 				// The platform placeholder is the enum name of the current build target.
 				text = text.Replace("%bundleId%", global::Startup.SceneState.aM<global::App.Configuration.AppConfig>().Ws.ProductIdentifier);
@@ -57,16 +57,16 @@ namespace App.Screens
 			}
 			else if (button == this.ButtonNo)
 			{
-				global::Startup.SceneState.aM<global::App.Achievements.PromptController>().RateDialog.A();
+				global::Startup.SceneState.aM<global::App.Achievements.PromptController>().RateDialog.DisableRateDialog();
 				this.SendFeedbackMail();
 			}
 			else if (button == this.ButtonLater)
 			{
-				global::Startup.SceneState.aM<global::App.Achievements.PromptController>().RateDialog.a();
+				global::Startup.SceneState.aM<global::App.Achievements.PromptController>().RateDialog.PostponeRating();
 			}
 			else if (button == this.ButtonCancel)
 			{
-				global::Startup.SceneState.aM<global::App.Achievements.PromptController>().RateDialog.A();
+				global::Startup.SceneState.aM<global::App.Achievements.PromptController>().RateDialog.DisableRateDialog();
 			}
 			this.RemoveSelf();
 		}

@@ -2,7 +2,6 @@ using System;
 using UnityEngine;
 
 using Magic.Game.Common.Profile;
-using Magic.Game.Tournaments.TournamentDetail;
 
 using Startup;
 

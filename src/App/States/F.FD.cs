@@ -271,7 +271,7 @@ namespace App.States {
                 // ActivateCurrentState.
                 if (current.IsActive ())
                 {
-                    GetParent ().RemoveChild (current);
+                    ((Core.ControlNode)this).GetParent().RemoveChild (current);
                 }
             }
 
@@ -484,7 +484,7 @@ namespace App.States {
                 SceneState current = _States.Pop ();
                 if (current.IsActive ())
                 {
-                    GetParent ().RemoveChild (current);
+                    ((Core.ControlNode)this).GetParent().RemoveChild (current);
                 }
             }
         }
@@ -505,7 +505,7 @@ namespace App.States {
             // only if still running, stop it
             if (exit.IsActive ())
             {
-                GetParent ().RemoveChild (exit);
+                ((Core.ControlNode)this).GetParent().RemoveChild (exit);
             }
 
             // show content again
@@ -600,7 +600,7 @@ namespace App.States {
             if (GetParent () != null && current != null && !current.IsActive ())
             {
                 // only if new state
-                GetParent ().InsertChildBefore (current, this);
+                ((Core.ControlNode)this).GetParent().InsertChildBefore (current, this);
 
                 // hide hints while a state is shown
                 this.SetHintCanvasesVisible (

@@ -400,7 +400,7 @@ namespace App.States
         {
             MultiMessageState fW = SceneState.aM<MultiMessageState>();
             // InProgress shows a short frame, Error a long frame, and Purchased no frame.
-            fW.SetMode(purchaseStep == PurchaseStep.InProgress ? MultiMessageState.DialogMode.FRAMESHORT : purchaseStep == PurchaseStep.Error ? MultiMessageState.DialogMode.FRAMELONG : MultiMessageState.DialogMode.FRAMENONE);
+            fW.SetMode(purchaseStep == PurchaseStep.InProgress ? MultiMessageState.DialogMode.Spinning : purchaseStep == PurchaseStep.Error ? MultiMessageState.DialogMode.WarningMode : MultiMessageState.DialogMode.OkCentered);
         }
 
         public static string GetResultMessage(IViewHost.IabResult cV)
@@ -449,7 +449,7 @@ namespace App.States
         public override void OnChildRemoved(ControlNode b)
         {
             base.OnChildRemoved(b);
-            NetworkTransferState transfer = b as NetworkTransferState;
+            Ads.NetworkTransferState transfer = b as Ads.NetworkTransferState;
             if (transfer != null)
             {
                 RemoveSelf();
@@ -513,10 +513,10 @@ namespace App.States
                 string gameId = got.edition.Id;
                 // On unregister a null token is sent, so the server is told the device no longer
                 // has a valid token.
-                SceneState.aM<NetworkTransferState>().AddCommand(new HU(this, gameId, config.Language, bRet ? sPushMessageToken : null));
+                SceneState.aM<Ads.NetworkTransferState>().AddCommand(new HU(this, gameId, config.Language, bRet ? sPushMessageToken : null));
                 // The screen removes itself once the NetworkTransferState child is removed, as
                 // handled in OnChildRemoved.
-                ak<NetworkTransferState>();
+                ak<Ads.NetworkTransferState>();
             }
             else
             {
@@ -729,7 +729,7 @@ namespace App.States
                         // non-resuming load removes only this screen.
                         if (IsResuming)
                         {
-                            GetParent().RemoveSelf();
+                            ((Core.ControlNode)this).GetParent().RemoveSelf();
                         }
                         else
                         {

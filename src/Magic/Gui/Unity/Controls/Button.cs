@@ -47,6 +47,11 @@ namespace Magic.Gui.Unity.Controls
 			IsVisible = visible;
 		}
 
+		public new bool IsLayoutSuspended()
+		{
+			return base.IsLayoutSuspended();
+		}
+
 		public void SetEnabled(bool enabled)
 		{
 			SetEnabledSelf(enabled);

@@ -1,0 +1,21 @@
+// The game's own class: JsonNestedObject (missing from the first commit, written from its callers).
+namespace Events
+{
+    /// <summary>
+    /// A JsonObject used as a value.
+    /// </summary>
+    public class JsonNestedObject : IDescribable
+    {
+        public readonly JsonObject Value;
+
+        public JsonNestedObject(JsonObject value)
+        {
+            Value = value;
+        }
+
+        public string Describe()
+        {
+            return Value == null ? "null" : Value.A();
+        }
+    }
+}

@@ -1,0 +1,28 @@
+// The game's own class: JsonNumber (missing from the first commit, written from its callers).
+using System.Globalization;
+
+namespace Events
+{
+    /// <summary>
+    /// A JSON number, written with invariant culture.
+    /// </summary>
+    public class JsonNumber : IDescribable
+    {
+        public readonly double Value;
+
+        public JsonNumber(double value)
+        {
+            Value = value;
+        }
+
+        public string Describe()
+        {
+            // NaN and infinity have no JSON form
+            if (double.IsNaN(Value) || double.IsInfinity(Value))
+            {
+                return "null";
+            }
+            return Value.ToString("R", CultureInfo.InvariantCulture);
+        }
+    }
+}

@@ -1,0 +1,53 @@
+// The game's own class: MenuEntry (missing from the first commit, written from its callers).
+using System;
+using Startup;
+
+namespace K
+{
+    /// <summary>
+    /// One step of the menu walk. It waits until a state of StateType is active and then runs on
+    /// it; a step without a state type runs at once.
+    /// </summary>
+    public abstract class MenuEntry
+    {
+        public readonly Type StateType;
+        public readonly string Label;
+
+        protected MenuEntry(Type stateType, string label)
+        {
+            StateType = stateType;
+            Label = label;
+        }
+
+        /// <summary>
+        /// Called once when the walk reaches this entry, before its state is active.
+        /// </summary>
+        public virtual void Begin()
+        {
+        }
+
+        /// <summary>
+        /// Called each frame while the state is active until it returns true.
+        /// </summary>
+        public abstract bool Run(SceneState state);
+
+        /// <summary>
+        /// The public field of the state named name, or null while it is not bound.
+        /// </summary>
+        protected static T GetControl<T>(SceneState state, string name) where T : class
+        {
+            System.Reflection.FieldInfo field = state.GetType().GetField(name);
+            if (field == null)
+            {
+                Core.Logger.LogError("runcheck: " + state.GetType().Name + " has no control " + name);
+                return null;
+            }
+            return field.GetValue(state) as T;
+        }
+
+        public override string ToString()
+        {
+            return GetType().Name + (StateType != null ? " " + StateType.Name : string.Empty);
+        }
+    }
+}

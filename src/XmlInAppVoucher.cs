@@ -1,0 +1,15 @@
+// The game's config entry for a consumable product that credits items (missing from the first commit, written from its callers).
+using System.Xml.Serialization;
+using ProtoBuf;
+
+/// <summary>
+/// A consumable product whose purchase is redeemed into the listed items (for example coins).
+/// </summary>
+[ProtoContract]
+[XmlType("Voucher")]
+public class XmlInAppVoucher : XmlInAppProduct
+{
+	[ProtoMember(1)]
+	[XmlArray("ConsumableItems"), XmlArrayItem("ConsumableItem")]
+	public XmlInAppConsumableItem[] ConsumableItems = new XmlInAppConsumableItem[0];
+}

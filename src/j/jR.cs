@@ -1,0 +1,12 @@
+// The game's receiver of a store bridge's answers (missing from the first commit, written from its callers).
+namespace j
+{
+	/// <summary>
+	/// What a store bridge answers to: one text per answer, fields split by ';' ("getProducts;...",
+	/// "purchase;...", "error;").
+	/// </summary>
+	public interface jR
+	{
+		void a(string answer);
+	}
+}
