@@ -24,6 +24,8 @@ namespace Player
             Engine.Reset();
             Engine.Platform = platform;
             Engine.AssetsPath = assets;
+            // Like the engine, the game runs in its project folder: config paths start with "Assets/".
+            Directory.SetCurrentDirectory(Path.GetDirectoryName(assets));
             Engine.PersistentDataPath = data;
             Directory.CreateDirectory(data);
             Engine.SceneBuilder = BuildScene;

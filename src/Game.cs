@@ -28,7 +28,7 @@ public class Game : App2.AppContext
 
 	public override string ProfileExchangeServer
 	{
-		get { return "http://203.0.113.8:8000/sc14m/server"; }
+		get { return ClientUpdate.ff.A().ProfileExchangeServer ?? "http://203.0.113.8:8000/sc14m/server"; }
 	}
 
 	public override void OnDeactivate()
@@ -97,6 +97,22 @@ public class Game : App2.AppContext
 
 		// The sync listener is added last, after SyncManager has been created.
 		SceneState.Get<SyncManager>().OnChildRemoved(OnSync);
+	}
+
+	/// <summary>
+	/// Tracks that the player went back to the menu.
+	/// </summary>
+	public void aH()
+	{
+		SceneState.LogStateMessage(TRACKINGEVENT_MENU_ENTERED);
+	}
+
+	/// <summary>
+	/// Tracks that a track is being loaded.
+	/// </summary>
+	public void H()
+	{
+		SceneState.LogStateMessage(TRACKINGEVENT_LOADTRACK);
 	}
 
 	private void OnSync(SyncManager syncManager)

@@ -50,7 +50,7 @@ public class ModeGameMenu : ModeMenu
     {
 		// Set before the base call so the loading screen already sees the immediate-load flag when
 		// the mode switch starts.
-		SceneState.TickGuarded<LoadingScreen>().ImmediateLoad = true;
+		SceneState.TickGuarded<App.States.LoadingScreen>().ImmediateLoad = true;
         base.OnModeSelected();
     }
 

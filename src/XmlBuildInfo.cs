@@ -20,5 +20,20 @@ public class XmlBuildInfo {
 	[XmlAttribute]
 	public string DefaultEdition;
 
+	/// <summary>
+	/// The update servers of the package the build was made for (live and test, and dev).
+	/// </summary>
+	[XmlAttribute]
+	public string BundleUrlLiveAndTest;
+
+	[XmlAttribute]
+	public string BundleUrlDev;
+
+	/// <summary>
+	/// The server that hands out developer profiles.
+	/// </summary>
+	[XmlAttribute]
+	public string ProfileExchangeServer;
+
 	public XmlGameSettingsBase GameSettings;
 }

@@ -107,6 +107,13 @@ namespace Ads {
         }
 
         /// <summary>
+        /// Loads the xml object from the user file.
+        /// </summary>
+        public void aF() {
+            this.LoadConfig();
+        }
+
+        /// <summary>
         /// Don't load instances from the user file.
         /// </summary>
         public void DisableAutoLoad() {

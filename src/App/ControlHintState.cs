@@ -49,7 +49,7 @@ namespace App
 			LabelStar2.A(this.GetStarHint(2));
 			string q = Text.GetFullId()+"."+userConfig.GameMode;
 			q = App2.StringTable.Translate(q);
-			string u = string.Empty + raceManager.GetWorld().ni.G().C();
+			string u = string.Empty + raceManager.GetWorld().ni.G().GetTotalLaps();
 			q = q.Replace("%n%", u);
 			Text.A(q);
 		}
@@ -57,7 +57,7 @@ namespace App
 		private string FormatTargetTime(int q)
 		{
 			string l = string.Empty;
-			if (SceneState.aM<RaceManager>().aoh==Magic.Game.Common.User.GameMode.MINIMODE_TIMEATTACK) {
+			if (SceneState.aM<RaceManager>().RaceGameMode==Magic.Game.Common.User.GameMode.MINIMODE_TIMEATTACK) {
 				// Time-attack targets are in thousandths, shown as metres with two decimals; e.g.
 				// 12345 gives "12.35".
 				l = ((float)q / 1000f).ToString("0.00");

@@ -151,18 +151,18 @@ namespace App
 		/// </summary>
 		public bool SaveSelection()
 		{
-			App.Screens.i l = SceneState.aM<App.Screens.i>();
+			App.Screens.SettingsScreen l = SceneState.aM<App.Screens.SettingsScreen>();
 			XmlDictionary<string> m = SceneState.aM<ProfileStore>().GetCurrentProfile().Controls;
 			bool n = false;
 			string o = string.Empty;
 			if (m.TryGetValue("CurrentScheme", out o)) {
-				n |= !o.Equals(l.ai.ap);
+				n |= !o.Equals(l.SelectedScheme.SchemeKey);
 			} else {
 				n = true;
 			}
-			m["CurrentScheme"] = l.ai.ap;
-			foreach (App.Screens.i.j p in l.d()) {
-				TouchDriveInput r = p.aq;
+			m["CurrentScheme"] = l.SelectedScheme.SchemeKey;
+			foreach (App.Screens.SettingsScreen.SchemeEntry p in l.GetSchemes()) {
+				TouchDriveInput r = p.Scheme;
 				n |= r.IsFinished();
 			}
 			if (n) {

@@ -29,7 +29,7 @@ namespace App
 		public override void OnResume ()
 		{
 			base.OnResume();
-			if (SceneState.aM <PromptController>().RateDialog.B()) {
+			if (SceneState.aM <PromptController>().RateDialog.ShouldShowRateDialog()) {
 				ak <WelcomeScreen>();
 			}
 		}

@@ -31,7 +31,7 @@ namespace App
 				// Without a session world no points are granted and only a warning is logged.
 				if (Session != null && Session.GetWorld() != null)
 				{
-					var record = Session.GetWorld().Recorder.GetRecord();
+					var record = Session.GetWorld().FocusBiker.GetRaceData();
 					// Gift points are 1000 per lap, e.g. 3 laps give 3000.
 					int giftPoints = record.GetLaps() * 1000;
 					SceneState.TickGuarded<HealthEconomy>().AddGiftPoints(giftPoints);
@@ -65,14 +65,14 @@ namespace App
 			}
 			else if (child is RaceResumeScreen)
 			{
-				SceneState.TickGuarded<RaceHudController>().SetHudVisible(true);
+				SceneState.TickGuarded<RaceHudController>().SetControlsVisible(true);
 			}
 		}
 
 		public override void OnDeactivate()
 		{
 			base.OnDeactivate();
-			SceneState.TickGuarded<RaceHudController>().SetHudVisible(false);
+			SceneState.TickGuarded<RaceHudController>().SetControlsVisible(false);
 		}
 
 		public override void OnActivate()
@@ -122,7 +122,7 @@ namespace App
 				this.RemoveChild(SceneState.TickGuarded<ControlHintState>());
 			}
 			// The tooltip text is loaded before the base starts racing.
-			SceneState.TickGuarded<RaceHudController>().ActiveControl().LoadTooltipText(true);
+			SceneState.TickGuarded<RaceHudController>().ActiveControl().SetVisible(true);
 
 			base.BeginRacing();
 		}
@@ -151,13 +151,13 @@ namespace App
 			{
 				switch (this.checkWinner.GetInputAction())
 				{
-					case RaceHudController.HudInputAction.Pause:
+					case RaceHudController.HudInputAction.Tap:
 						this.ReturnToPause();
 						break;
-					case RaceHudController.HudInputAction.SpeedUp:
+					case RaceHudController.HudInputAction.Faster:
 						this.ChangeSpeedIndex(true);
 						break;
-					case RaceHudController.HudInputAction.SpeedDown:
+					case RaceHudController.HudInputAction.Slower:
 						this.ChangeSpeedIndex(false);
 						break;
 				}

@@ -299,7 +299,7 @@ namespace App
 			if (l) {
 				// Ahead/behind at the finish compares the session's final value with the ghost
 				// lap's.
-				hudGhost.SetActive(this.IsAheadOf(session.B().Ga, ghostLap.Ga));
+				hudGhost.SetActive(this.IsAheadOf(session.B().CheckpointTotal, ghostLap.CheckpointTotal));
 			}
 		}
 		
@@ -345,7 +345,7 @@ namespace App
 		
 		public HudInputAction GetInputAction()
 		{
-			if (hudManager.aj()==false) {
+			if (hudManager.AddSingletonChild()==false) {
 				// A tap in the replay area takes precedence over speed buttons in the same frame.
 				if (Input.GetMouseButtonDown(0) && replayTapArea.Contains(App2.GameRoot.MousePosition())) {
 					return HudInputAction.Tap;

@@ -16,7 +16,7 @@ namespace App
 			base.OnActivate();
 
 			// The race display is hidden after the base pause setup.
-			SceneState.TickGuarded<RaceHudController>().SetHudVisible(false);
+			SceneState.TickGuarded<RaceHudController>().SetControlsVisible(false);
 		}
 
 		protected override void OnOpened()

@@ -479,6 +479,15 @@ namespace Client
             } while (flag);
         }
 
+        /// <summary>
+        /// Moves both read cursors back to frame l, e.g. 0 to play a recorded run from its start.
+        /// </summary>
+        public void SetPosition(int l)
+        {
+            SeekPressBack(l);
+            SeekStateBack(l);
+        }
+
         public void SeekPressBack(int l)
         {
             pressFrame = l;

@@ -440,15 +440,23 @@ namespace ClientUpdate
 			switch (Core.Logger.J())
 			{
 			case MagicUpdateServer.DEV:
-				return "http://203.0.113.8:8000/versions/" + config.Wr + "/" + config.w() + "/" + config.X();
+				return ServerUrl(config.Wq.BundleUrlDev, DevServerUrl) + "/" + config.Wr + "/" + config.w() + "/" + config.X();
 			case MagicUpdateServer.LIVE:
-				return "http://updater.example/" + config.Wr + "/" + config.w() + "/live/" + config.X();
+				return ServerUrl(config.Wq.BundleUrlLiveAndTest, LiveServerUrl) + "/" + config.Wr + "/" + config.w() + "/live/" + config.X();
 			case MagicUpdateServer.TEST:
-				return "http://updater.example/" + config.Wr + "/" + config.w() + "/test/" + config.X();
+				return ServerUrl(config.Wq.BundleUrlLiveAndTest, LiveServerUrl) + "/" + config.Wr + "/" + config.w() + "/test/" + config.X();
 			default:
 				Core.Logger.j();
 				return string.Empty;
 			}
+		}
+
+		/// <summary>
+		/// The update server the build names, or the built-in one.
+		/// </summary>
+		private static string ServerUrl(string configured, string builtIn)
+		{
+			return string.IsNullOrEmpty(configured) ? builtIn : configured;
 		}
 
 		public string GetVersionDownloadUrl()

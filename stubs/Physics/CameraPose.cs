@@ -103,6 +103,8 @@ namespace ClientUpdate {
             return ToUQuaternion();
         }
 
+        public Quaternion asQuaternion { get { return ToUQuaternion(); } }
+
         public Quaternion A() {
             return ToUQuaternion();
         }

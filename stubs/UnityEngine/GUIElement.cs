@@ -20,6 +20,12 @@ namespace UnityEngine {
             }
             set { m_Material = value; }
         }
+
+        /// The text colour, kept in the text's material.
+        public Color color {
+            get { return material.color; }
+            set { material.color = value; }
+        }
     }
 
     public class GUITexture : GUIElement {

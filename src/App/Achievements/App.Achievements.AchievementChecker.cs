@@ -120,7 +120,7 @@ namespace App.Achievements {
 			base.Tick();
 			// Progress on 47 is dropped as soon as any crash happens while the tracker is still
 			// moving, so a stable run must have no crash at all.
-			if (this.GetTracker() != null && !this.GetTracker().IsStopped && this.achievementManager != null && this.achievementManager.GetTriggeredProgress(47) > 0 && this.GetTracker().GetRaceMode().GetCrashCount() > 0)
+			if (this.GetTracker() != null && !this.GetTracker().IsStopped && this.achievementManager != null && this.achievementManager.GetTriggeredProgress(47) > 0 && this.GetTracker().GetRaceMode().GetLapCount() > 0)
 			{
 				this.ResetStableAchievement();
 			}
@@ -168,7 +168,7 @@ namespace App.Achievements {
 			{
 				return;
 			}
-			if (SceneState.Get<HealthEconomy>().CurrentStars() >= this.totalStars)
+			if (SceneState.Get<HealthEconomy>().CurrentStars >= this.totalStars)
 			{
 				this.achievementManager.OnAchievementTriggered(66);
 			}
@@ -251,7 +251,7 @@ namespace App.Achievements {
 			// Rounds up the same way. For example, 45 total stars need 23.
 			int num = (this.totalStars % 2 != 0) ? (this.totalStars / 2 + 1) : (this.totalStars / 2);
 			Logger.Log(LogCat.ACHIEVEMENTS, "check if user has at least " + num + " stars");
-			if (SceneState.Get<HealthEconomy>().CurrentStars() >= num)
+			if (SceneState.Get<HealthEconomy>().CurrentStars >= num)
 			{
 				this.achievementManager.OnAchievementTriggered(67);
 			}
@@ -307,7 +307,7 @@ namespace App.Achievements {
 			matcher.level = starsEvent;
 			if (this.GetTracker() != null)
 			{
-				if (this.GetTracker().GetRaceMode().IsCareer())
+				if (this.GetTracker().GetRaceMode().IsPaused())
 				{
 					XmlGameLevel level = this.edition.GetLevel(matcher.level.LevelName);
 					// FindIndex is 0-based, so after the increment num is the 1-based track
@@ -367,7 +367,7 @@ namespace App.Achievements {
 			Logger.Log(LogCat.ACHIEVEMENTS, string.Concat(new object[]
 			{
 				"check for treasure, collected ",
-				SceneState.Get<HealthEconomy>().TotalStars(),
+				SceneState.Get<HealthEconomy>().TotalStars,
 				"/",
 				this.treasureStars
 			}));
@@ -375,7 +375,7 @@ namespace App.Achievements {
 			{
 				// Fires only when one of this race's stars is a treasure star and the total star
 				// count equals the treasure count.
-				if (xmlStar != null && xmlStar.Value == -1 && SceneState.Get<HealthEconomy>().TotalStars() == this.treasureStars)
+				if (xmlStar != null && xmlStar.Value == -1 && SceneState.Get<HealthEconomy>().TotalStars == this.treasureStars)
 				{
 					this.achievementManager.OnAchievementTriggered(69);
 				}

@@ -75,11 +75,11 @@ namespace App.Achievements
 
 		protected void LaunchRace(bool startNext)
 		{
-			SceneState.Get<ModeGameArgs>().DuelType = SceneState.Get<RaceManager>().GetRaceType();
-			SceneState.Get<ModeGameArgs>().IsNextDuel = startNext;
+			SceneState.Get<ModeGameArgs>().Ef = SceneState.Get<RaceManager>().GetNextSibling();
+			SceneState.Get<ModeGameArgs>().EF = startNext;
 			SceneState.Get<ModeGameMenu>().ChangeToState(SceneState.Get<ModeGameArgs>());
 			// Resources are released only when no loading screen is already active.
-			if (!SceneState.Get<LoadingScreen>().IsActive())
+			if (!SceneState.Get<App.States.LoadingScreen>().IsActive())
 			{
 				SceneState.Get<CleanupScreen>().ReleaseResources();
 			}
@@ -88,20 +88,20 @@ namespace App.Achievements
 		private void StartReplay()
 		{
 			// The replay starts only while the screen is attached under a SceneState.
-			if (this.GetParent() is SceneState)
+			if (((Core.ControlNode)this).GetParent() is SceneState)
 			{
 				RaceManager session = SceneState.Get<RaceManager>();
-				session.GetWorld().ResetReplay();
+				session.GetWorld().MarkFinishTick();
 				RaceReplayStartMenu results = SceneState.Get<RaceReplayStartMenu>();
-				results.SelectedTrack = session.GetWorld().CurrentTrack.GetTrackInfo();
+				results.SelectedTrack = session.GetWorld().FocusBiker.GetRaceData();
 				results.RaceSetup = session.ghostManager.LeaderRank;
-				this.SwitchTo<RaceReplayStartMenu>();
+				this.EnsureRoot<RaceReplayStartMenu>();
 			}
 		}
 
 		private void BuildScreen()
 		{
-			bool flag = SceneState.Get<RaceManager>().GetRaceType() == RaceType.DUEL_PUBLIC;
+			bool flag = SceneState.Get<RaceManager>().GetNextSibling() == RaceType.DUEL_PUBLIC;
 			string text = flag ? "public" : "private";
 			int num = 0;
 			if (!flag)
@@ -131,7 +131,7 @@ namespace App.Achievements
 			}
 			this.ButtonHome.OnClick = new System.Action<Button>(this.OnButtonHome);
 			this.ButtonReplay.OnClick = new System.Action<Button>(this.onButtonReplay);
-			this.ButtonReplay.SetEnabled(SceneState.Get<RaceManager>().GetWorld().HasReplay());
+			this.ButtonReplay.SetEnabled(SceneState.Get<RaceManager>().GetWorld().IsRaceActive);
 			if (this.ButtonNextDuel != null)
 			{
 				this.ButtonNextDuel.OnClick = new System.Action<Button>(this.OnButtonNewQuickDuel);
@@ -151,7 +151,7 @@ namespace App.Achievements
 			this.LabelP1.SetText(status.Player1.Name);
 			this.LabelP2.SetText(status.Player2.Name);
 			this.ImageDuel.SetTexture(ResourceLoader.Load(this, "Gui/Textures/BackgroundDuel" + (status.Player1Won ? "P1Wins.png" : "P2Wins.png")) as UnityEngine.Texture2D);
-			if (session.GetRaceType() == RaceType.DUEL_FRIEND)
+			if (session.GetNextSibling() == RaceType.DUEL_FRIEND)
 			{
 				if (status.Player1Won)
 				{

@@ -23,6 +23,21 @@ namespace App.Achievements
 
 		private bool hasPendingEntries;
 
+		/// <summary>
+		/// True while a pending set waits for Commit, so the next race reloads its ghosts.
+		/// </summary>
+		public bool NeedsReload
+		{
+			get
+			{
+				return this.hasPendingEntries;
+			}
+			set
+			{
+				this.hasPendingEntries = value;
+			}
+		}
+
 		public int Count()
 		{
 			return this.skiers.Count;

@@ -135,7 +135,7 @@ namespace App.Achievements
 
 			Logger.A( LogCat.GAMEPLAY, "trying to create bike for " + objectName );
 
-			RaceMode.Initialize(GetBikeState(), GetGameConfig().LevelSetup.a());
+			RaceMode.Initialize(GetBikeState(), GetGameConfig().LevelSetup.GetCurrentTrack());
 
 			float targetCurveFactor = currentBike.Bike.CurveStraightFactor;
 			// This index is only used in the log line below. It is -1 when no economy bike has
@@ -173,6 +173,14 @@ namespace App.Achievements
 		public RaceRecord GetRaceData()
 		{ 
 			return raceData; 
+		}
+
+		/// <summary>
+		/// The race data, the name the race screens use for GetRaceData.
+		/// </summary>
+		public RaceRecord B()
+		{
+			return this.GetRaceData();
 		}
 
 		protected void SetRaceData( RaceRecord m )
@@ -258,6 +266,14 @@ namespace App.Achievements
 		public GameModeBase GetRaceMode()
 		{
 			return RaceMode;
+		}
+
+		/// <summary>
+		/// The game mode, the name the race screens use for GetRaceMode.
+		/// </summary>
+		public GameModeBase G()
+		{
+			return this.GetRaceMode();
 		}
 
 		public void RefreshRaceData( RaceRecord raceData )

@@ -287,13 +287,13 @@ namespace App.Achievements
 		protected virtual bool InitializeScreen()
 		{
 			App.Hud.RaceManager q = Startup.SceneState.TickGuarded<App.Hud.RaceManager>();
-			if (q.GetWorld() == null || !q.GetWorld().nI)
+			if (q.GetWorld() == null || !q.GetWorld().IsReady)
 			{
 				return false;
 			}
 			q.Begin();
 			q.OnLoadedChanged(false);
-			q.ghostManager.B();
+			q.ghostManager.Commit();
 			Startup.SceneState.TickGuarded<App.Hud.RaceHud>().Reset();
 			XmlGameEdition r = Startup.SceneState.TickGuarded<Ads.AppSettings>().edition as XmlGameEdition;
 			string s = r.DressCustomization ? "avatar" : "non-avatar";

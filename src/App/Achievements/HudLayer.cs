@@ -634,7 +634,7 @@ namespace App.Achievements
 
 		public override GameModeBase.ModeKind GetScoreKind()
 		{
-			return GameModeBase.ModeKind.Arcade;
+			return GameModeBase.ModeKind.Score;
 		}
 
 		public override bool Initialize(App.Hud.RunnerBase runner, TrackSetup trackSetup)
@@ -701,7 +701,7 @@ namespace App.Achievements
 			base.Update();
 			int previousGate = this.CurrentGate;
 			GameModeBase.GateResult result = this.CheckGates(this.RaceState.CurrentRotation(), this.RaceState.CurrentPosition());
-			if (result == GameModeBase.GateResult.Passed || result == GameModeBase.GateResult.FinishedFailed)
+			if (result == GameModeBase.GateResult.Passed || result == GameModeBase.GateResult.FinishedIncomplete)
 			{
 				// When the rider skipped one or more gates in a single step, the two most recent
 				// gates are closed and the camera is placed back at the gate passed before the
@@ -719,7 +719,7 @@ namespace App.Achievements
 				this.FinishValue = this.RaceState.GetPhysics().GetTime();
 				this.Completed = true;
 				break;
-			case GameModeBase.GateResult.FinishedFailed:
+			case GameModeBase.GateResult.FinishedIncomplete:
 				this.FinishValue = this.RaceState.GetPhysics().GetTime();
 				this.Completed = true;
 				this.Failed = true;

@@ -324,7 +324,7 @@ public class RaceFinishedState : OnlineProfileSyncer {
         // OnDeactivate puts the camera back under its old parent.
         GameObject gameObject = GameObject.Find("EndCamera");
         if (gameObject != null) {
-            value.race.GetWorld().K();
+            value.race.GetWorld().Freeze();
             value.race.GetWorld().nh.GetComponent<TargetCameraBase>().Pause = true;
             this.cameraTransform = value.race.GetWorld().nh.transform;
             this.cameraParent = this.cameraTransform.parent;
@@ -340,7 +340,7 @@ public class RaceFinishedState : OnlineProfileSyncer {
             return;
         }
         this.playerRecord = value.race.GetWorld().ni.GetRaceData();
-        BikerController opponent = value.race.GetWorld().ne.FirstOrDefault<BikerController>(value.IsOpponentRace);
+        BikerController opponent = value.race.GetWorld().Bikers.FirstOrDefault<BikerController>(value.IsOpponentRace);
         if (opponent != null) {
             this.opponentRecord = opponent.GetRaceData();
         }
@@ -449,7 +449,7 @@ public class RaceFinishedState : OnlineProfileSyncer {
         SceneState.TickGuarded<ModeGameArgs>().Ef = SceneState.TickGuarded<RaceManager>().GetNextSibling();
         SceneState.TickGuarded<ModeGameArgs>().EF = q;
         SceneState.TickGuarded<ModeGameMenu>().ChangeToState(SceneState.TickGuarded<ModeGameArgs>());
-        if (!SceneState.TickGuarded<LoadingScreen>().IsActive()) {
+        if (!SceneState.TickGuarded<App.States.LoadingScreen>().IsActive()) {
             SceneState.TickGuarded<CleanupScreen>().ReleaseResources();
         }
     }
@@ -463,7 +463,7 @@ public class RaceFinishedState : OnlineProfileSyncer {
         if (popupFilter == null) {
             popupFilter = IsPopup;
         }
-        return this.OnChildRemoved(popupFilter) != null || this.CanvasDuelResult.IsVisible;
+        return ((Core.ControlNode)this).OnChildRemoved(popupFilter) != null || this.CanvasDuelResult.IsVisible;
     }
 
     protected virtual void ShowMessage(string q) {
@@ -657,7 +657,7 @@ public class RaceFinishedState : OnlineProfileSyncer {
             RaceManager race = SceneState.TickGuarded<RaceManager>();
             RaceReplayStartMenu replayMenu = SceneState.TickGuarded<RaceReplayStartMenu>();
             replayMenu.SelectedTrack = race.GetWorld().ni.GetRaceData();
-            replayMenu.RaceSetup = race.ghostManager.Gf;
+            replayMenu.RaceSetup = race.ghostManager.LeaderRank;
             this.EnsureRoot<RaceReplayStartMenu>();
             return;
         }
@@ -929,7 +929,7 @@ public class RaceMessageHandler : SceneState {
             SceneState.TickGuarded<ModeGameArgs>().Ef = SceneState.TickGuarded<RaceManager>().GetNextSibling();
             SceneState.TickGuarded<ModeGameArgs>().EF = false;
             SceneState.TickGuarded<ModeGameMenu>().ChangeToState(SceneState.TickGuarded<ModeGameArgs>());
-            if (!SceneState.TickGuarded<LoadingScreen>().IsActive()) {
+            if (!SceneState.TickGuarded<App.States.LoadingScreen>().IsActive()) {
                 SceneState.TickGuarded<CleanupScreen>().ReleaseResources();
             }
             return;
@@ -942,7 +942,7 @@ public class RaceMessageHandler : SceneState {
         this.SendRaceResults();
         this.PreUpdate<StateNetworkTransfer>();
         race.StartCountdown(0, 0f);
-        race.ghostManager.A((List<Ghost.GhostEntryData>)null);
+        race.ghostManager.SetPending((List<Ghost.GhostEntryData>)null);
     }
 
     protected virtual void SendRaceResults() {

@@ -41,7 +41,7 @@ namespace App.Achievements
 			ReplayDuelScreen.ReplayMatchFilter f = new ReplayDuelScreen.ReplayMatchFilter();
 			App.Hud.RaceManager q = Startup.SceneState.TickGuarded<App.Hud.RaceManager>();
 			f.raceState = q;
-			if (q.GetWorld() == null || !q.GetWorld().nI)
+			if (q.GetWorld() == null || !q.GetWorld().IsReady)
 			{
 				return false;
 			}

@@ -20,5 +20,21 @@ namespace App.Gameplay
         public TrackInfo()
         {
         }
+
+        /// <summary>
+        /// The player's nickname (TrackName), the name the race screens use.
+        /// </summary>
+        public string aob
+        {
+            get { return this.TrackName; }
+        }
+
+        /// <summary>
+        /// The player's home location (Version), the name the race screens use.
+        /// </summary>
+        public int aoa
+        {
+            get { return this.Version; }
+        }
     }
 }

@@ -52,7 +52,7 @@ namespace App.Hud {
 		public void Initialize(RaceWorld track) {
 			Track = track;
 			World = track.TickClock;
-			GameObject interactives = track.LevelSetup.a().Interactives;
+			GameObject interactives = track.LevelSetup.GetCurrentTrack().Interactives;
 			if (interactives == null) {
 				return;
 			}

@@ -145,7 +145,7 @@ namespace App.Hud
 
         protected void RefreshRivalFinish()
         {
-            foreach (b.BikerController rider in hudManager.GetWorld().ne)
+            foreach (b.BikerController rider in hudManager.GetWorld().Bikers)
             {
                 rivalsStopped |= rider.IsStopped;
             }
@@ -262,7 +262,7 @@ namespace App.Hud
             {
                 // In the remaining modes both times come from the rank setup. A missing setup for
                 // the local rider gives 0.
-                g.QualifyingEntry.RaceSetupInfo setup = hudManager.ghostManager.GetSkierRank(hudManager.GetWorld().B());
+                g.QualifyingEntry.RaceSetupInfo setup = hudManager.ghostManager.GetSkierRank(hudManager.GetWorld().PlayerIndex);
                 currentTime = setup != null ? setup.ajR : 0;
                 ghostTime = ghostLap != null ? ghostSnapshot.ajR : 0;
             }
@@ -278,7 +278,7 @@ namespace App.Hud
         {
             rival = null;
             rivalSetup = new g.QualifyingEntry.RaceSetupInfo();
-            int localId = hudManager.GetWorld().B();
+            int localId = hudManager.GetWorld().PlayerIndex;
             if (hudManager.ghostManager.Count() <= 1)
             {
                 return;

@@ -82,7 +82,7 @@ namespace App.Hud
 			internal void OpenGameMenu()
 			{
 				owner.ChangeToState((SceneState)SceneState.aM<ModeGameMenu>());
-				LoadingScreen q = SceneState.aM<LoadingScreen>();
+				App.States.LoadingScreen q = SceneState.aM<App.States.LoadingScreen>();
 				q.ImmediateLoad = true;
 				((ControlNode)owner).AddChild(q);
 				q.IsResuming = false;
@@ -199,13 +199,13 @@ namespace App.Hud
 		public void StartRace()
 		{
 			ResetWorld();
-			SceneState.aM<LoadingScreen>().PreviousScreen = SceneState.aM<MainMenuState>();
-			if (!((ControlNode)SceneState.aM<LoadingScreen>()).IsActive())
+			SceneState.aM<App.States.LoadingScreen>().PreviousScreen = SceneState.aM<MainMenuState>();
+			if (!((ControlNode)SceneState.aM<App.States.LoadingScreen>()).IsActive())
 			{
 				// Runs from OnChildRemoved once the loading screen reports it has finished.
 				pendingAction = new Action(ReturnToGameMenu);
-				((ControlNode)this).GetParent().AddChild(SceneState.aM<LoadingScreen>());
-				SceneState.aM<LoadingScreen>().IsResuming = false;
+				((ControlNode)this).GetParent().AddChild(SceneState.aM<App.States.LoadingScreen>());
+				SceneState.aM<App.States.LoadingScreen>().IsResuming = false;
 				ResourceLoader.Z();
 				System.GC.Collect();
 				RemoveSelf();
@@ -238,12 +238,12 @@ namespace App.Hud
 			int ar = ag == ServerType.DEV ? af.DevTid : af.LiveTid;
 			t.TournamentId = ar;
 			SceneState.aM<UserConfigStore>().SaveConfig();
-			SceneState.aM<LoadingScreen>().PreviousScreen = SceneState.aM<TrackSelectionScreen>();
-			if (!((ControlNode)SceneState.aM<LoadingScreen>()).IsActive())
+			SceneState.aM<App.States.LoadingScreen>().PreviousScreen = SceneState.aM<TrackSelectionScreen>();
+			if (!((ControlNode)SceneState.aM<App.States.LoadingScreen>()).IsActive())
 			{
 				pendingAction = new Action(s.OpenGameMenu);
-				((ControlNode)this).GetParent().AddChild(SceneState.aM<LoadingScreen>());
-				SceneState.aM<LoadingScreen>().IsResuming = false;
+				((ControlNode)this).GetParent().AddChild(SceneState.aM<App.States.LoadingScreen>());
+				SceneState.aM<App.States.LoadingScreen>().IsResuming = false;
 				ResourceLoader.Z();
 				GC.Collect();
 				RemoveSelf();
@@ -257,7 +257,7 @@ namespace App.Hud
 		/// </summary>
 		public override void OnChildRemoved(ControlNode q)
 		{
-			LoadingScreen r = q as LoadingScreen;
+			App.States.LoadingScreen r = q as App.States.LoadingScreen;
 			if (r != null && r.IsFinished() && pendingAction != null)
 			{
 				pendingAction();
@@ -406,7 +406,7 @@ namespace App.Hud
 				LoadScene2("Biker", true);
 			}
 			LoadScene2("Hud", true);
-			LoadingScreen af = SceneState.aM<LoadingScreen>();
+			App.States.LoadingScreen af = SceneState.aM<App.States.LoadingScreen>();
 			if (!((ControlNode)af).IsActive())
 			{
 				((ControlNode)this).AddChild(af);
@@ -430,17 +430,17 @@ namespace App.Hud
 			{
 				return;
 			}
-			BikerController[] r = GetWorld().Bikers;
+			BikerController[] r = GetWorld().Bikers.ToArray();
 			foreach (BikerController biker in r)
 			{
 				if (biker.GetRiderCamera() != null)
 				{
-					biker.GetRiderCamera().A();
+					biker.GetRiderCamera().StopAllSounds();
 				}
 			}
 			if (GetWorld().AmbientSound != null)
 			{
-				GetWorld().AmbientSound.Y();
+				GetWorld().AmbientSound.Stop();
 			}
 		}
 
@@ -458,7 +458,7 @@ namespace App.Hud
 			}
 			if (!AddSingletonChild() && GetWorld() != null && GetWorld().IsReady)
 			{
-				if (ResetSubstate() != null && GetWorld().IsRaceActive())
+				if (ResetSubstate() != null && GetWorld().IsRaceActive)
 				{
 					ResetSubstate().Update(ref raceRecord.Telemetry, GetWorld().TickClock.aUW);
 				}
@@ -532,7 +532,7 @@ namespace App.Hud
 		/// </summary>
 		public void HandleFatalError()
 		{
-			LoadingScreen q = SceneState.aM<LoadingScreen>();
+			App.States.LoadingScreen q = SceneState.aM<App.States.LoadingScreen>();
 			if (!((ControlNode)q).IsActive())
 			{
 				fatalErrorPending = false;
@@ -815,13 +815,32 @@ namespace App.Hud
 		}
 
 		/// <summary>
+		/// Switches the audio listener under the named scene object on or off; returns it, or null
+		/// when the object or its listener is missing.
+		/// </summary>
+		private static AudioListener EnableAudioListener(string q, bool r)
+		{
+			GameObject s = GameObject.Find(q);
+			if (s == null)
+			{
+				return null;
+			}
+			AudioListener t = s.GetComponentInChildren<AudioListener>();
+			if (t != null)
+			{
+				t.enabled = r;
+			}
+			return t;
+		}
+
+		/// <summary>
 		/// Returns false if "/World" is missing or not a scene root. This check guards against
 		/// duplicate nodes named World.
 		/// </summary>
 		private bool OnInitWorld()
 		{
-			Logger.A("Menu");
-			AudioListener q = Logger.A("World", true);
+			EnableAudioListener("Menu", false);
+			AudioListener q = EnableAudioListener("World", true);
 			if (q == null)
 			{
 				Logger.a("EnableAudioListener: listener not found in World.", null);
@@ -901,7 +920,7 @@ namespace App.Hud
 		private void ReturnToGameMenu()
 		{
 			ChangeToState((SceneState)SceneState.aM<ModeGameMenu>());
-			LoadingScreen q = SceneState.aM<LoadingScreen>();
+			App.States.LoadingScreen q = SceneState.aM<App.States.LoadingScreen>();
 			q.ImmediateLoad = true;
 			((ControlNode)this).AddChild(q);
 			q.IsResuming = false;

@@ -98,6 +98,39 @@ namespace App.Hud
             this.WorldState = new InteractiveManager();
         }
 
+        /// <summary>
+        /// The focus biker, the name the race screens use.
+        /// </summary>
+        public BikerController ni
+        {
+            get
+            {
+                return this.FocusBiker;
+            }
+        }
+
+        /// <summary>
+        /// The player biker, the name the race screens use.
+        /// </summary>
+        public BikerController ng
+        {
+            get
+            {
+                return this.PlayerBiker;
+            }
+        }
+
+        /// <summary>
+        /// The track camera object, the name the race screens use.
+        /// </summary>
+        public GameObject nh
+        {
+            get
+            {
+                return this.CameraObject;
+            }
+        }
+
         public FeatureMap FeatureMap
         {
             get

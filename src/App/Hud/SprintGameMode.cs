@@ -22,7 +22,7 @@ namespace App.Hud
 
 		public override float GetTrackValue()
 		{
-			return this.ElapsedTime + this.RaceState.Session.f() * this.RaceState.GetPhysics().c();
+			return this.ElapsedTime + this.RaceState.Session.Interpolation * this.RaceState.GetPhysics().c();
 		}
 
 		public override GameModeBase.ModeKind GetScoreKind()

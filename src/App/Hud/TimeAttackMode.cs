@@ -19,12 +19,12 @@ namespace App.Hud {
 		}
 
 		override public float GetTrackValue() {
-			return this.GetTotalDistance() + RaceState.Session.Interpolation() * RaceState.Velocity;
+			return this.GetTotalDistance() + RaceState.Session.Interpolation * RaceState.Velocity;
 		}
 
 		override public global::App.Achievements.GameModeBase.ModeKind GetScoreKind() {
 
-			return global::App.Achievements.GameModeBase.ModeKind.id;
+			return global::App.Achievements.GameModeBase.ModeKind.Time;
 		}
 
 
@@ -56,7 +56,7 @@ namespace App.Hud {
 			}
 
 			// determine total track distance
-			var td = this.TrackPoints[this.TrackPoints.Length - 1].im + this.TrackPoints[this.TrackPoints.Length - 1].iM;
+			var td = this.TrackPoints[this.TrackPoints.Length - 1].DistanceFromStart + this.TrackPoints[this.TrackPoints.Length - 1].SegmentLength;
 
 			global::Core.Logger.A(LogCat.GAMEPLAY, "total track length = " + td + "m");
 
@@ -84,7 +84,7 @@ namespace App.Hud {
 			// resolve current gate status
 			GateResult gb = this.CheckGates(RaceState.CurrentRotation(), RaceState.CurrentPosition());
 
-			if (gb == GateResult.ib || gb == GateResult.IZ) {
+			if (gb == GateResult.Passed || gb == GateResult.FinishedIncomplete) {
 				// Only a jump of more than one gate counts as a skip; advancing by exactly one is
 				// a normal pass.
 				if (CurrentGate > lastGate + 1) {
@@ -94,40 +94,40 @@ namespace App.Hud {
 					this.SetGateOpen(CurrentGate - 1, false);
 					this.PositionCamera(lastGate);
 				}
-			} else if (gb == GateResult.ia && lastGate < this.Gates.Length - 1) {
+			} else if (gb == GateResult.LapIncomplete && lastGate < this.Gates.Length - 1) {
 				// if we skipped a gate, reset that gate and this gate, go back to the last gate
 				global::Core.Logger.A(LogCat.GAMEPLAY, "skipped a gate, reset");
 				this.SetGateOpen(this.Gates.Length - 1, false);
 				this.SetGateOpen(0, false);
 				this.PositionCamera(lastGate);
-				gb = GateResult.Ix;
+				gb = GateResult.None;
 			}
 
 
 			// if we did not just arrive at a checkpoint, set the checkpoints to safe (this will otherwise need to be done at start, lots must be checked..)
-			if (gb != GateResult.IY && gb != GateResult.IW && gb != GateResult.Iy) {
+			if (gb != GateResult.Missed && gb != GateResult.None && gb != GateResult.Started) {
 				this.AddGateDistance(lastGate, CurrentGate);
 			}
 
 
 			switch (gb)  {
-				case GateResult.IY:
+				case GateResult.Missed:
 					if (!RaceState.IsPaused) {
 						Events.Add(new App.Achievements.Placeholder());
 					}
 					break;
 
-				case GateResult.Iy:
+				case GateResult.Started:
 				break;
 
-				case GateResult.iB:
+				case GateResult.Reserved:
 				break;
 
-				case GateResult.Iz:
-				case GateResult.ib:
+				case GateResult.Finished:
+				case GateResult.Passed:
 				break;
 
-				case GateResult.iA:
+				case GateResult.LapCompleted:
 					PassedGates++;
 					// Despite its name, IsPaused returns the time bonus for the gate just passed.
 					var bonus = this.IsPaused();
@@ -143,7 +143,7 @@ namespace App.Hud {
 
 					break;
 
-				case GateResult.ia:
+				case GateResult.LapIncomplete:
 					PassedGates++;
 					CloseAllGates();
 

@@ -156,9 +156,9 @@ namespace App.RaceResults
             var fasterGhostsCount = 0; 
             // Counts telemetry entries with a positive value. Replay needs at least one, a
             // positive curve factor and world state c().
-            for (var i = 0; i < raceManager.GetWorld().ni.GetRaceData().Telemetry.A(); ++i)
+            for (var i = 0; i < raceManager.GetWorld().ni.GetRaceData().Telemetry.PressEventCount(); ++i)
             {
-                if (raceManager.GetWorld().ni.GetRaceData().Telemetry.A(i).aJH > 0)
+                if (raceManager.GetWorld().ni.GetRaceData().Telemetry.GetPressEvent(i).Value > 0)
                 {
                     fasterGhostsCount++;
                 }
@@ -166,7 +166,7 @@ namespace App.RaceResults
 
             var ghostframesAvailable = fasterGhostsCount > 0 && raceManager.GetWorld().ni.GetCurveFactor() > 0;
 
-            ButtonReplay.SetEnabledSelf(ghostframesAvailable && raceManager.GetWorld().c());
+            ButtonReplay.SetEnabledSelf(ghostframesAvailable && raceManager.GetWorld().IsRaceActive);
 
             ButtonHome.aQm = HandleHomeButtonClick;
 
@@ -333,7 +333,7 @@ namespace App.RaceResults
             {
                 var trackDirector = TickGuarded<global::App.Hud.RaceManager>();
                 // The world call must run before its race data is read for the replay menu.
-                trackDirector.GetWorld().j();
+                trackDirector.GetWorld().MarkFinishTick();
                 var replayMenu = TickGuarded<RaceReplayStartMenu>();
                 replayMenu.SelectedTrack = trackDirector.GetWorld().ni.GetRaceData();
                 replayMenu.RaceSetup = trackDirector.ghostManager.LeaderRank;

@@ -283,7 +283,7 @@ namespace App.RaceResults
                               ? 0
                               : Time.deltaTime;
 
-            if (!Session.GetWorld().c())
+            if (!Session.GetWorld().IsRaceActive)
             {
                 if (startCam != null)
                 {
@@ -337,8 +337,8 @@ namespace App.RaceResults
 
             if (Session != null && Session.GetWorld() != null)
             {
-                ScriptSoundGroup game = Session.GetWorld().nk;
-                ScriptSoundGroup menu = Session.GetWorld().nK;
+                ScriptSoundGroup game = Session.GetWorld().TrackMusic;
+                ScriptSoundGroup menu = Session.GetWorld().AmbientSound;
 
                 // Music volume selects the race track. At zero volume the race music stops and the
                 // menu music resumes, unless paused.
@@ -387,7 +387,7 @@ namespace App.RaceResults
             var weather = (int)Session.Weather;
             var gameMode = Session.RaceGameMode;
             var raceType = Session.GetNextSibling();
-            var rankPosition = Session.GetWorld().e().C();
+            var rankPosition = Session.GetWorld().TickClock.C();
             // The overall time in ms is used when positive. Otherwise the rank value is scaled by
             // 1000, so 12.5 gives 12500.
             var raceTime = raceStatus.OverallTime > 0 ? raceStatus.OverallTime : (int)(rankPosition * 1000); //in milliseconds
@@ -594,10 +594,10 @@ namespace App.RaceResults
             var raceDirector = Session.GetWorld().ng;
             // Queued events are handled in arrival order, and each is removed before handling.
             // Unknown types are dropped.
-            while (raceDirector.GetRaceMode().IK.Count > 0)
+            while (raceDirector.GetRaceMode().Events.Count > 0)
             {
-                var param = raceDirector.GetRaceMode().IK[0];
-                raceDirector.GetRaceMode().IK.RemoveAt(0);
+                var param = raceDirector.GetRaceMode().Events[0];
+                raceDirector.GetRaceMode().Events.RemoveAt(0);
                 if (param is global::App.Achievements.ScoreEntry)
                 {
                     TickGuarded<global::App.Hud.RaceHud>().OnCheckpoint(param as global::App.Achievements.ScoreEntry);
@@ -633,7 +633,7 @@ namespace App.RaceResults
                 }
             }
             TickGuarded<global::App.Hud.RaceHud>().SetState(global::App.Hud.RaceHud.HudState.STARTING);
-            Session.GetWorld().i();
+            Session.GetWorld().StartRace();
         }
 
         protected void GetDepth()

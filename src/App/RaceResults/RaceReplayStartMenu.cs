@@ -61,7 +61,7 @@ namespace App.RaceResults
 			// selected run's telemetry is rewound to its start.
 			if (this.ReplayMode == true)
 			{
-				raceManager.ghostManager.SetEntries(null);
+				raceManager.ghostManager.ReplaceEntries(null);
 				
 				raceManager.ghostManager.NeedsReload = true;
 				
@@ -83,11 +83,11 @@ namespace App.RaceResults
 			{
 				this.RaceSetup = new QualifyingEntry.RaceSetupInfo();
 				
-				this.RaceSetup.TrackName = this.SelectedTrack.Track.Name;
+				this.RaceSetup.TrackName = this.SelectedTrack.Track.TrackName;
 				
 				this.RaceSetup.CheckpointTotal = this.SelectedTrack.GetCheckpointTotal();
 				
-				this.RaceSetup.LevelName = this.SelectedTrack.Track.Level;
+				this.RaceSetup.LevelName = this.SelectedTrack.Track.TrackCode;
 			}
 			
 			#endregion

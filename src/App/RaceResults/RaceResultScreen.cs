@@ -195,7 +195,7 @@ namespace App.RaceResults
 			if (child is FacebookConnectHandler)
 			{
 				Magic.Game.Common.Profile.XmlProfile profile = SceneState.TickGuarded<ProfileStore>().GetCurrentProfile();
-				if (gameEdition.IsFacebookEnabled() && profile.Player.SocialNetworkType == SocialNetworkType.FACEBOOK && !string.IsNullOrEmpty(profile.Player.SocialId))
+				if (gameEdition.IsFacebookEnabled() && profile.Player.SocialNetworkType == (int)SocialNetworkType.FACEBOOK && !string.IsNullOrEmpty(profile.Player.SocialId))
 				{
 					// Once connected, the friends button stops asking to connect and shows the
 					// social ranking instead. The empty group added here fills slot 2 so that
@@ -302,7 +302,7 @@ namespace App.RaceResults
 			{
 				(giftPoints > 0) ? "gift" : "nogift"
 			};
-			bool isFacebook = SceneState.TickGuarded<ProfileStore>().GetCurrentProfile().Player.SocialNetworkType == SocialNetworkType.FACEBOOK;
+			bool isFacebook = SceneState.TickGuarded<ProfileStore>().GetCurrentProfile().Player.SocialNetworkType == (int)SocialNetworkType.FACEBOOK;
 			layoutTags.Add((isFacebook ? "fb" : "no-fb"));
 			ChangeActiveSubstate((GuiLayout)Magic.Gui.Unity.Reader.GuiReader.A(this, "StateGameRaceFinished", layoutTags));
 			SetupMenu();
@@ -329,7 +329,7 @@ namespace App.RaceResults
 			GameObject endCamera = GameObject.Find("EndCamera");
 			if (endCamera != null)
 			{
-				raceManager.GetWorld().K();
+				raceManager.GetWorld().Freeze();
 				raceManager.GetWorld().nh.GetComponent<TargetCameraBase>().Pause = true;
 				cameraTransform = raceManager.GetWorld().nh.transform;
 				cameraParent = cameraTransform.parent;
@@ -506,7 +506,7 @@ namespace App.RaceResults
 			{
 				blockingOverlayFilter = IsBlockingOverlay;
 			}
-			return OnChildRemoved(blockingOverlayFilter) != null;
+			return ((Core.ControlNode)this).OnChildRemoved(blockingOverlayFilter) != null;
 		}
 
 		protected virtual void SetStatusText(string message)
@@ -566,7 +566,7 @@ namespace App.RaceResults
 				{
 					// The record is compared with the previous run: higher wins when the mode
 					// value is 0, lower wins otherwise.
-					if ((int)raceManager.GetWorld().ng.G().B() == 0)
+					if ((int)raceManager.GetWorld().ng.G().GetScoreKind() == 0)
 					{
 						isNewRecord = (record.GetCheckpointTotal() > previousRun.GetCheckpointTotal());
 					}
@@ -736,7 +736,7 @@ namespace App.RaceResults
 				RaceManager state = SceneState.TickGuarded<RaceManager>();
 				RaceReplayStartMenu replayMenu = SceneState.TickGuarded<RaceReplayStartMenu>();
 				replayMenu.SelectedTrack = state.GetWorld().ng.B();
-				replayMenu.RaceSetup = state.ghostManager.Gf;
+				replayMenu.RaceSetup = state.ghostManager.LeaderRank;
 				EnsureRoot<RaceReplayStartMenu>();
 			}
 			else
@@ -773,7 +773,7 @@ namespace App.RaceResults
 				QualifyingEntry.RaceSetupInfo ownEntry = new QualifyingEntry.RaceSetupInfo
 				{
 					ajP = record.Track.aob,
-					ajN = record.Track.aoB,
+					ajN = record.Track.TrackCode,
 					ajo = record.Track.aoa,
 					ajR = record.GetCheckpointTotal(),
 					ajQ = (isNewRecord ? 1 : 2),
@@ -789,7 +789,7 @@ namespace App.RaceResults
 				if (previousRun != null)
 				{
 					previousEntry.ajP = previousRun.Track.aob;
-					previousEntry.ajN = previousRun.Track.aoB;
+					previousEntry.ajN = previousRun.Track.TrackCode;
 					previousEntry.ajo = previousRun.Track.aoa;
 					previousEntry.ajR = previousRun.GetCheckpointTotal();
 					previousEntry.ajQ = (!isNewRecord ? 1 : 2);
@@ -815,7 +815,7 @@ namespace App.RaceResults
 				rankingGroups.Add(new RankingGroup(FriendRanking, FindOwnIndex(FriendRanking)));
 				Magic.Game.Common.Profile.XmlProfile profile = SceneState.TickGuarded<ProfileStore>().GetCurrentProfile();
 				ButtonFriends.aQm = OnConnectFriendsButton;
-				if (gameEdition.IsFacebookEnabled() && profile.Player.SocialNetworkType == SocialNetworkType.FACEBOOK && !string.IsNullOrEmpty(profile.Player.SocialId))
+				if (gameEdition.IsFacebookEnabled() && profile.Player.SocialNetworkType == (int)SocialNetworkType.FACEBOOK && !string.IsNullOrEmpty(profile.Player.SocialId))
 				{
 					ButtonFriends.aQm = OnFriendsButton;
 					rankingGroups.Add(new RankingGroup());

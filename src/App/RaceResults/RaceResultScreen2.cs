@@ -104,7 +104,7 @@ namespace App.RaceResults
 		/// </summary>
 		private void AwardNewStars()
 		{
-			this.previousStars = TickGuarded<HealthEconomy>().CurrentStars();
+			this.previousStars = TickGuarded<HealthEconomy>().CurrentStars;
 			int storedStars = TickGuarded<HealthEconomy>().GetLevelTrackStars(this.userConfig.LevelName, this.userConfig.TrackName);
 			int earned = this.CountEarnedStars();
 			// Stars are never taken away: a worse run earning fewer stars than stored changes
@@ -145,7 +145,7 @@ namespace App.RaceResults
 		/// </summary>
 		private void CheckLevelUnlock()
 		{
-			int currentStars = TickGuarded<HealthEconomy>().CurrentStars();
+			int currentStars = TickGuarded<HealthEconomy>().CurrentStars;
 			List<XmlGameLevel> levels = this.gameEdition.GetLevels();
 			XmlGameLevel xmlGameLevel = 
 				(from q in levels.FindAll((XmlGameLevel level) => level.StarsForUnlock > 0 && level.StarsForUnlock > this.previousStars && level.StarsForUnlock <= currentStars)
@@ -191,7 +191,7 @@ namespace App.RaceResults
 			level = xmlGameEdition.GetLevels().Find((XmlGameLevel nextLevel) => nextLevel.Order == nextOrder);
 			if (level != null)
 			{
-				int currentStars = TickGuarded<HealthEconomy>().CurrentStars();
+				int currentStars = TickGuarded<HealthEconomy>().CurrentStars;
 				bool unlocked = currentStars >= level.StarsForUnlock || TickGuarded<HealthEconomy>().HasItem(level.Name) || Core.Logger.A(DebugFlags.aas);
 				if (unlocked && level.Tracks.Count > 0)
 				{
@@ -267,7 +267,7 @@ namespace App.RaceResults
 
 		private void ShareResult()
 		{
-			bool isFacebookUser = TickGuarded<ProfileStore>().GetCurrentProfile().Player.SocialNetworkType == Magic.Game.Common.User.SocialNetworkType.FACEBOOK;
+			bool isFacebookUser = TickGuarded<ProfileStore>().GetCurrentProfile().Player.SocialNetworkType == (int)Magic.Game.Common.Profile.SocialNetworkType.FACEBOOK;
 			if (isFacebookUser)
 			{
 				FacebookPostHandler postHandler = TickGuarded<FacebookPostHandler>();

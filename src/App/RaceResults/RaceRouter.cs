@@ -15,7 +15,7 @@ namespace App.RaceResults
 			RaceManager raceManager = TickGuarded<RaceManager>();
 			raceManager.Begin();
 			raceManager.OnLoadedChanged(false);
-			raceManager.ghostManager.B();
+			raceManager.ghostManager.Commit();
 			this.SelectRaceState();
 		}
 
@@ -28,7 +28,7 @@ namespace App.RaceResults
 			{
 				this.EnsureRoot<RaceRacingState>();
 			}
-			else if (!raceManager.GetChildrenOfType() || raceManager.ghostManager.GF)
+			else if (!raceManager.GetChildrenOfType() || raceManager.ghostManager.NeedsReload)
 			{
 				this.EnsureRoot<RaceEntryState>();
 			}

@@ -462,16 +462,16 @@ namespace App.RaceResults
 				// Music only plays when the music group volume is above zero; otherwise, or with
 				// no music, the ambience plays instead.
 				bool musicEnabled = TickGuarded<SoundGroupManager>().GetVolume(SoundGroupManager.SoundGroup.MUSIC) > 0;
-				if (raceManager.GetWorld().Music != null && musicEnabled == true)
+				if (raceManager.GetWorld().TrackMusic != null && musicEnabled == true)
 				{
-					if (raceManager.GetWorld().Music.IsPlaying == false)
+					if (raceManager.GetWorld().TrackMusic.IsPlaying == false)
 					{
-						raceManager.GetWorld().Music.Play();
+						raceManager.GetWorld().TrackMusic.Play();
 					}
 				}
-				else if (raceManager.GetWorld().Ambience != null && raceManager.GetWorld().Ambience.IsPlaying == false)
+				else if (raceManager.GetWorld().AmbientSound != null && raceManager.GetWorld().AmbientSound.IsPlaying == false)
 				{
-					raceManager.GetWorld().Ambience.Play();
+					raceManager.GetWorld().AmbientSound.Play();
 				}
 			}
 			

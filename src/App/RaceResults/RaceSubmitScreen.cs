@@ -65,14 +65,14 @@ namespace App.RaceResults
 				List<Ghost> ghosts = transfer.AddSingletonChild<Ghost>();
 				foreach (Ghost ghost in ghosts)
 				{
-					raceManager.ghostManager.a(ghost.ajE);
+					raceManager.ghostManager.QueuePending(ghost.ajE);
 					// With several ghosts the last one's initial state wins.
 					raceManager.initialState = ghost.ajF;
 				}
 				MultiGhostEntry multiGhost = transfer.GetChildrenOfType<MultiGhostEntry>();
 				if (multiGhost != null)
 				{
-					raceManager.ghostManager.A(multiGhost.aKF);
+					raceManager.ghostManager.SetPending(multiGhost.aKF);
 					raceManager.initialState = multiGhost.aKf;
 				}
 				RaceResultEntry resultEntry = transfer.GetChildrenOfType<RaceResultEntry>();
@@ -111,7 +111,7 @@ namespace App.RaceResults
 			this.SendRaceData();
 			this.PreUpdate<StateNetworkTransfer>();
 			raceManager.StartCountdown(0, 0f);
-			raceManager.ghostManager.A((List<Ghost.GhostEntryData>)null);
+			raceManager.ghostManager.SetPending((List<Ghost.GhostEntryData>)null);
 		}
 
 		protected virtual void SendRaceData()
@@ -203,7 +203,7 @@ namespace App.RaceResults
 				{
 					if (xmlGameUserConfig.MultiModeManual)
 					{
-						RaceState.GhostType ghostType = isPrivate ? RaceState.GhostType.PRIVATE_TOURNAMENT : RaceState.GhostType.TOURNAMENT;
+						RaceState.GhostType ghostType = isPrivate ? RaceState.GhostType.PRIVATETOURNAMENT : RaceState.GhostType.TOURNAMENT;
 						List<XmlReplayGhost> tournamentGhosts = xmlGameUserConfig.MultiGhosts.FindAll((XmlReplayGhost replayGhost) => replayGhost.GhostType == ghostType);
 						foreach (XmlReplayGhost current in tournamentGhosts)
 						{

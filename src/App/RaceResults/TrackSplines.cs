@@ -214,7 +214,7 @@ namespace App.RaceResults
                 world.step();
                 if (Character != null)
                 {
-                    Character.Physics2.commit();
+                    Character.Physics2.RefreshBody();
                 }
             }
 

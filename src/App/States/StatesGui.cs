@@ -785,7 +785,7 @@ namespace App.States
 
         private void CancelLoading()
         {
-            ControlNode.sharedManager.RunFixedUpdate();
+            ControlNode.GetRoot().RunFixedUpdate();
         }
 
         private void CloseChild(ControlNode node)

@@ -189,7 +189,7 @@ namespace App.States
 			}
 			else if(result == UpdateManager.SetOnlineModeResult.RESTART_REQUIRED)
 			{
-				AppContext.Y();
+				App2.AppContext.Y();
 			}
 		}
 

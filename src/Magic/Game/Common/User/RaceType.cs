@@ -17,7 +17,11 @@ namespace Magic.Game.Common.User {
 		TVMODE = 7,
 		PRIVATETOURNAMENT = 8,
 		DUEL_PUBLIC = 9,
-		DUEL_FRIEND = 10
+		DUEL_FRIEND = 10,
+		/// <summary>
+		/// Track editing, where the user's ghost settings are not applied.
+		/// </summary>
+		TRACK_EDIT = 11
 	}
 
 }

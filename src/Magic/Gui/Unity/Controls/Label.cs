@@ -27,5 +27,10 @@ namespace Magic.Gui.Unity.Controls
 		{
 			return GetTextColor();
 		}
+
+		public void A(Color color)
+		{
+			SetTextColor(color);
+		}
 	}
 }
