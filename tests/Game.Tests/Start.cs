@@ -12,7 +12,10 @@ namespace Game.Tests
     /// </summary>
     public static class Start
     {
-        public static Host Init(RuntimePlatform platform = RuntimePlatform.LinuxPlayer)
+        /// <summary>
+        /// Android by default: a mobile build has no desktop launcher whose arguments a test process can't pass.
+        /// </summary>
+        public static Host Init(RuntimePlatform platform = RuntimePlatform.Android)
         {
             string data = Path.Combine(Path.GetTempPath(), "game-tests-" + Guid.NewGuid().ToString("N"));
             return new Host(platform, Host.FindAssets(), data);
