@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Net.Sockets;
 using Core;
 using Startup;
 using UnityEngine;
@@ -30,6 +31,27 @@ namespace Player
             Directory.CreateDirectory(data);
             Engine.SceneBuilder = BuildScene;
             Application.LoadLevel("Init");
+        }
+
+        /// <summary>
+        /// Starts the server stand-in on 127.0.0.1:port unless one already answers there; null then.
+        /// </summary>
+        public static GameServer.Server StartServer(int port, string data)
+        {
+            try
+            {
+                using (TcpClient client = new TcpClient())
+                {
+                    client.Connect("127.0.0.1", port);
+                    return null;
+                }
+            }
+            catch (SocketException)
+            {
+            }
+            GameServer.Server server = new GameServer.Server();
+            server.Start(port, data, Path.Combine(Path.GetDirectoryName(FindAssets()), "stubs", "GameServer", "files"));
+            return server;
         }
 
         /// <summary>

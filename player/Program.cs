@@ -28,6 +28,7 @@ namespace Player
                     data = Path.GetFullPath(args[i + 1]);
                 }
             }
+            GameServer.Server server = Host.StartServer(8787, Path.Combine(data, "server"));
             Host host = new Host(platform, Host.FindAssets(), data);
             string line;
             while (Engine.Running && (line = Console.ReadLine()) != null)
@@ -67,6 +68,10 @@ namespace Player
                         continue;
                 }
                 Print(host);
+            }
+            if (server != null)
+            {
+                server.Stop();
             }
             return 0;
         }

@@ -1,5 +1,3 @@
-using System.Diagnostics;
-
 namespace App2
 {
     /**
@@ -19,14 +17,11 @@ namespace App2
 
         public class RealClock
         {
-            private readonly Stopwatch watch = new Stopwatch();
+            private double startTime;
 
             public void Start()
             {
-                if (!watch.IsRunning)
-                {
-                    watch.Start();
-                }
+                startTime = UnityEngine.Time.realtimeSinceStartup;
             }
 
             /**
@@ -34,7 +29,7 @@ namespace App2
              */
             public double GetTime()
             {
-                return watch.Elapsed.TotalSeconds;
+                return UnityEngine.Time.realtimeSinceStartup - startTime;
             }
         }
     }

@@ -71,7 +71,6 @@ namespace Core {
         private static XmlLocalSettingsApp gameSettings;
         private static XmlLocalSettingsDialogApp buildSettings;
         private static bool pluginMode;
-        private static readonly DateTime startTime = DateTime.UtcNow;
         private static readonly Dictionary<string, float> loadTimes = new Dictionary<string, float>();
 
         ///////////////////////////////////////////////////////////////////////////
@@ -353,7 +352,7 @@ namespace Core {
         /// <summary>
         /// Seconds since the program started, unaffected by the time scale.
         /// </summary>
-        public static float GetRealTime() { return (float)(DateTime.UtcNow - startTime).TotalSeconds; }
+        public static float GetRealTime() { return UnityEngine.Time.realtimeSinceStartup; }
 
         ///////////////////////////////////////////////////////////////////////////
         // files

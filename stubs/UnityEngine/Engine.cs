@@ -44,6 +44,7 @@ namespace UnityEngine {
         static float s_FixedTimeDebt;
 
         internal static float s_Time;
+        internal static float s_RealTime;
         internal static float s_DeltaTime;
         internal static float s_TimeScale = 1f;
         internal static int s_FrameCount;
@@ -61,8 +62,10 @@ namespace UnityEngine {
 
         /// Runs one frame of the player loop.
         public static void Step() {
+            WWW.WaitForInFlight(2000);
             s_DeltaTime = FixedDeltaTime * s_TimeScale;
             s_Time += s_DeltaTime;
+            s_RealTime += FixedDeltaTime;
             Input.BeginFrame();
 
             foreach (MonoBehaviour b in s_Behaviours.ToArray()) {
@@ -121,6 +124,7 @@ namespace UnityEngine {
             s_PendingLevel = null;
             s_FixedTimeDebt = 0f;
             s_Time = 0f;
+            s_RealTime = 0f;
             s_DeltaTime = 0f;
             s_TimeScale = 1f;
             s_FrameCount = 0;

@@ -1,8 +1,14 @@
-// Stands in for UnityEngine.Time: a fixed step per frame (Engine.FixedDeltaTime), scaled by timeScale.
+// Stands in for UnityEngine.Time: a fixed step per frame (Engine.FixedDeltaTime), scaled by timeScale;
+// real time is the same steps unscaled.
 namespace UnityEngine {
     public static class Time {
         public static float time {
             get { return Engine.s_Time; }
+        }
+
+        /// Frames times the fixed step, whatever the time scale.
+        public static float realtimeSinceStartup {
+            get { return Engine.s_RealTime; }
         }
 
         public static float deltaTime {

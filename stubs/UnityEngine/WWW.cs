@@ -103,6 +103,24 @@ namespace UnityEngine {
         public WWW(string url, byte[] postData, Dictionary<string, string> headers) {
             m_Url = url;
             m_Task = Task.Run(() => Run(url, postData, headers));
+            lock (s_InFlight) {
+                s_InFlight.Add(m_Task);
+            }
+        }
+
+        static readonly List<Task> s_InFlight = new List<Task>();
+
+        /// The frame loop runs faster than real time, so a frame first lets the requests in flight
+        /// finish (up to timeoutMs), as the network would within a frame's time on a device.
+        internal static void WaitForInFlight(int timeoutMs) {
+            Task[] tasks;
+            lock (s_InFlight) {
+                s_InFlight.RemoveAll(t => t.IsCompleted);
+                tasks = s_InFlight.ToArray();
+            }
+            if (tasks.Length > 0) {
+                Task.WaitAll(tasks, timeoutMs);
+            }
         }
 
         async Task Run(string url, byte[] postData, Dictionary<string, string> headers) {
