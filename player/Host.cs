@@ -81,6 +81,21 @@ namespace Player
             if (name.StartsWith("Init"))
             {
                 new GameObject("MainGame").AddComponent<App.MainGame>();
+                // The services the code uses without ever adding them: the scene holds them, and
+                // each registers with the application.
+                new GameObject("GameStartup").AddComponent<App.GameStartup>();
+                new GameObject("MenuBarManager").AddComponent<Client.MenuBarManager>();
+                new GameObject("SoundGroupManager").AddComponent<SoundGroupManager>();
+                new GameObject("AdManager").AddComponent<Ads.AdManager>();
+                new GameObject("KeyboardState").AddComponent<KeyboardState>();
+                new GameObject("TouchToggleState").AddComponent<TouchToggleState>();
+                // The game's mode: the main menu, which the races replace and return to.
+                new GameObject("ModeGameMenu").AddComponent<ModeGameMenu>();
+            }
+            else if (name == "Menu")
+            {
+                // ModeGameMenu destroys this object when it leaves.
+                new GameObject("Menu").AddComponent<Camera>();
             }
         }
 

@@ -41,9 +41,19 @@ namespace App2
             return GetInstance();
         }
 
+        /**
+         * The states the scene holds become the application's children, then the game is initialized.
+         */
         public override void OnActivate()
         {
             base.OnActivate();
+            foreach (SceneState state in registeredStates.ToArray())
+            {
+                if (state && !state.IsActive())
+                {
+                    this.AddChild( state );
+                }
+            }
             this.Initialize();
         }
 
@@ -88,13 +98,17 @@ namespace App2
         }
 
         /**
-         * Registers a state that woke up while the application runs.
+         * Registers a state the scene holds: it runs under the application while the application runs.
          */
         public void a( SceneState state )
         {
             if (!registeredStates.Contains( state ))
             {
                 registeredStates.Add( state );
+            }
+            if (IsActive() && !state.IsActive())
+            {
+                this.AddChild( state );
             }
         }
 

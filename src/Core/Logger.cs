@@ -440,13 +440,7 @@ namespace Core {
         /// A deep copy through the xml serializer.
         /// </summary>
         public static T a<T>(T q) where T : class {
-            XmlSerializer serializer = new XmlSerializer(typeof(T));
-            using (StringWriter writer = new StringWriter()) {
-                serializer.Serialize(writer, q);
-                using (StringReader reader = new StringReader(writer.ToString())) {
-                    return serializer.Deserialize(reader) as T;
-                }
-            }
+            return XmlTools.Clone<T>(q);
         }
 
         /// <summary>
