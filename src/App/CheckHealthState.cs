@@ -31,7 +31,7 @@ namespace App
 		
 		protected override void OnOpened()
 		{
-			if (GetParent() is SceneState) {
+			if (((Core.ControlNode)this).GetParent() is SceneState) {
 				(((Core.ControlNode)this).GetParent() as SceneState).al<RaceStartMenu>();
 			}
 		}

@@ -114,7 +114,7 @@ namespace App
 		
 		public override void OnChildRemoved(ref bool q)
 		{
-			if (GetParent()!=null && GetParent() is SceneState) {
+			if (((Core.ControlNode)this).GetParent()!=null && ((Core.ControlNode)this).GetParent() is SceneState) {
 				(((Core.ControlNode)this).GetParent() as SceneState).OnChildRemoved(ref q);
 			}
 		}

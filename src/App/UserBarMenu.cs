@@ -90,7 +90,7 @@ public class UserBarMenu : Startup.SceneState {
     base.OnEvent(q, ref r);
   }
   public override void OnChildRemoved(ref bool q) {
-    if (this.GetParent() != null && this.GetParent() is Startup.SceneState) {
+    if (((Core.ControlNode)this).GetParent() != null && ((Core.ControlNode)this).GetParent() is Startup.SceneState) {
       (((Core.ControlNode)this).GetParent() as Startup.SceneState).OnChildRemoved(ref q);
     }
   }

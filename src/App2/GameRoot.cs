@@ -350,7 +350,7 @@ namespace App2
             scaledScreenWidth = ScreenManager.RenderWidth();
 
             SceneState fNode = node as SceneState;
-            if (fNode != null && !(fNode.GetParent() is SceneState))
+            if (fNode != null && !(((ControlNode)fNode).GetParent() is SceneState))
             {
                 // Only the horizontal axis is scaled. Nested SceneStates are skipped because their
                 // top-level ancestor draws them.

@@ -597,7 +597,7 @@ namespace App.States {
             SceneState current = _States.Peek ();
             // A state is inserted only if it is not already running. This is what lets GoBack
             // restore a previous state that was removed when it was covered.
-            if (GetParent () != null && current != null && !current.IsActive ())
+            if (((Core.ControlNode)this).GetParent() != null && current != null && !current.IsActive ())
             {
                 // only if new state
                 ((Core.ControlNode)this).GetParent().InsertChildBefore (current, this);
