@@ -8,7 +8,8 @@ namespace Player
     /// <summary>
     /// The start: reads commands from standard input and prints the screen after each.
     /// Commands: frames N, tap X Y, tap TEXT, key NAME, type TEXT, quit.
-    /// Options: --platform NAME (a RuntimePlatform, default LinuxPlayer), --data FOLDER (saved data).
+    /// Options: --platform NAME (a RuntimePlatform, default LinuxPlayer), --data FOLDER (saved data),
+    /// --save-strings (writes Assets/Strings/Serialized.bytes from the workbooks, as the editor does, and ends).
     /// Other arguments are the game's own (the launcher's -magic -edition -game -versionhash -testserver).
     /// </summary>
     public static class Program
@@ -27,6 +28,14 @@ namespace Player
                 {
                     data = Path.GetFullPath(args[i + 1]);
                 }
+            }
+            if (Array.IndexOf(args, "--save-strings") >= 0)
+            {
+                // The editor's step: the XML workbooks under Assets/Strings become Strings/Serialized.bytes.
+                Directory.SetCurrentDirectory(Path.GetDirectoryName(Host.FindAssets()));
+                Engine.IsEditor = true;
+                Console.WriteLine(App2.StringTable.Save());
+                return 0;
             }
             GameServer.Server server = Host.StartServer(8787, Path.Combine(data, "server"));
             Host host = new Host(platform, Host.FindAssets(), data);

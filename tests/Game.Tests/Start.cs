@@ -1,24 +1,83 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using Player;
+using Startup;
 using UnityEngine;
 using Xunit;
 
 namespace Game.Tests
 {
     /// <summary>
-    /// Starts the program as player/ does, in a fresh data folder.
+    /// Starts the program as player/ does, in a fresh data folder, with the server stand-in on 127.0.0.1:8787.
     /// </summary>
     public static class Start
     {
+        private static readonly object serverLock = new object();
+        private static bool serverChecked;
+
+        /// <summary>
+        /// The in-process server stand-in; null when another process already serves the port.
+        /// </summary>
+        public static GameServer.Server Server { get; private set; }
+
+        public static string NewFolder()
+        {
+            return Path.Combine(Path.GetTempPath(), "game-tests-" + Guid.NewGuid().ToString("N"));
+        }
+
         /// <summary>
         /// Android by default: a mobile build has no desktop launcher whose arguments a test process can't pass.
         /// </summary>
-        public static Host Init(RuntimePlatform platform = RuntimePlatform.Android)
+        public static Host Init(RuntimePlatform platform = RuntimePlatform.Android, string data = null)
         {
-            string data = Path.Combine(Path.GetTempPath(), "game-tests-" + Guid.NewGuid().ToString("N"));
-            return new Host(platform, Host.FindAssets(), data);
+            lock (serverLock)
+            {
+                if (!serverChecked)
+                {
+                    serverChecked = true;
+                    Server = Host.StartServer(8787, NewFolder());
+                }
+            }
+            return new Host(platform, Host.FindAssets(), data ?? NewFolder());
+        }
+
+        /// <summary>
+        /// Runs frames until the state of type T is active; false when it isn't within max frames.
+        /// </summary>
+        public static bool Until<T>(this Host host, int max = 600) where T : SceneState
+        {
+            for (int i = 0; i < max; i++)
+            {
+                if (UnityEngine.Object.FindObjectsOfType<T>().Any(s => s.IsActive()))
+                {
+                    return true;
+                }
+                host.Frames(1);
+            }
+            return false;
+        }
+
+        /// <summary>
+        /// The texts drawn in the last frame.
+        /// </summary>
+        public static List<string> Texts(this Host host)
+        {
+            return host.Screen.Select(c => c.Text).ToList();
+        }
+
+        /// <summary>
+        /// Starts and accepts the licence, as a new user would, and stops at the main menu.
+        /// </summary>
+        public static Host Menu(RuntimePlatform platform = RuntimePlatform.Android, string data = null)
+        {
+            Host host = Init(platform, data);
+            Assert.True(host.Until<App.FriendDuels.LicenseMenu>(), "licence screen");
+            host.Frames(5);
+            Assert.True(host.Tap("Accept"), "Accept on the licence screen");
+            host.Frames(10);
+            return host;
         }
     }
 
