@@ -59,7 +59,8 @@ namespace Player
         /// </summary>
         public static string FindAssets()
         {
-            foreach (string start in new[] { Directory.GetCurrentDirectory(), AppContext.BaseDirectory })
+            // The source folder too: builds with another artifacts path run outside the repository.
+            foreach (string start in new[] { Directory.GetCurrentDirectory(), AppContext.BaseDirectory, SourceFolder() })
             {
                 for (DirectoryInfo dir = new DirectoryInfo(start); dir != null; dir = dir.Parent)
                 {
@@ -71,6 +72,11 @@ namespace Player
                 }
             }
             throw new DirectoryNotFoundException("Assets folder not found");
+        }
+
+        private static string SourceFolder([System.Runtime.CompilerServices.CallerFilePath] string path = "")
+        {
+            return Path.GetDirectoryName(path);
         }
 
         /// <summary>
@@ -88,14 +94,30 @@ namespace Player
                 new GameObject("SoundGroupManager").AddComponent<SoundGroupManager>();
                 new GameObject("AdManager").AddComponent<Ads.AdManager>();
                 new GameObject("KeyboardState").AddComponent<KeyboardState>();
-                new GameObject("TouchToggleState").AddComponent<TouchToggleState>();
+                // The touch toggle is the debug menu (TouchToggleState -> DebugMenuScreen ->
+                // EconomyDebugMenu, which HealthEconomy reads); a corner tap opens it where the
+                // TouchToggle flag allows.
+                new GameObject("TouchToggleState").AddComponent<App.EconomyDebugMenu>();
                 // The game's mode: the main menu, which the races replace and return to.
-                new GameObject("ModeGameMenu").AddComponent<ModeGameMenu>();
+                ModeGameMenu menu = new GameObject("ModeGameMenu").AddComponent<ModeGameMenu>();
+                // Play: the race mode replaces the menu; leaving the race (quit, back to the
+                // menu) replaces the race with the menu again.
+                menu.GotoModePlayAction = delegate
+                {
+                    App.Hud.RaceManager race = SceneState.TickGuarded<App.Hud.RaceManager>();
+                    race.OnCleanupComplete = delegate { race.ChangeToState(menu); };
+                    ((SceneState)menu).ChangeToState(race);
+                };
             }
             else if (name == "Menu")
             {
                 // ModeGameMenu destroys this object when it leaves.
                 new GameObject("Menu").AddComponent<Camera>();
+            }
+            else
+            {
+                // The race's scenes: the track, the rider and the HUD.
+                RaceScenes.Build(name);
             }
         }
 
@@ -152,6 +174,15 @@ namespace Player
         {
             Input.QueueTap(x, y);
             Frames(3);
+        }
+
+        /// <summary>
+        /// Moves the pointer (mouse) to a point in GUI coordinates and runs a frame.
+        /// </summary>
+        public void Move(float x, float y)
+        {
+            Input.SetMousePosition(x, y);
+            Frames(1);
         }
 
         public void Key(KeyCode key)

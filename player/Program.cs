@@ -7,7 +7,7 @@ namespace Player
 {
     /// <summary>
     /// The start: reads commands from standard input and prints the screen after each.
-    /// Commands: frames N, tap X Y, tap TEXT, key NAME, type TEXT, quit.
+    /// Commands: frames N, tap X Y, tap TEXT, move X Y, key NAME, type TEXT, quit.
     /// Options: --platform NAME (a RuntimePlatform, default LinuxPlayer), --data FOLDER (saved data),
     /// --save-strings (writes Assets/Strings/Serialized.bytes from the workbooks, as the editor does, and ends).
     /// Other arguments are the game's own (the launcher's -magic -edition -game -versionhash -testserver).
@@ -61,6 +61,10 @@ namespace Player
                             Console.WriteLine("not on screen: " + rest);
                         }
                         break;
+                    case "move":
+                        string[] to = rest.Split(' ');
+                        host.Move(float.Parse(to[0], CultureInfo.InvariantCulture), float.Parse(to[1], CultureInfo.InvariantCulture));
+                        break;
                     case "key":
                         host.Key((KeyCode)Enum.Parse(typeof(KeyCode), rest, true));
                         break;
@@ -73,7 +77,7 @@ namespace Player
                     case "":
                         continue;
                     default:
-                        Console.WriteLine("commands: frames N, tap X Y, tap TEXT, key NAME, type TEXT, quit");
+                        Console.WriteLine("commands: frames N, tap X Y, tap TEXT, move X Y, key NAME, type TEXT, quit");
                         continue;
                 }
                 Print(host);

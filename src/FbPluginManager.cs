@@ -54,6 +54,12 @@ public class FbPluginManager : SceneState {
                 ForceLogin();
                 break;
             }
+        case "logout":
+            {
+                FB.Logout();
+                Callback("logout");
+                break;
+            }
         case "getUserInfo":
             {
                 GetUserInfo();

@@ -112,7 +112,7 @@ public static class XmlTools {
 	}
 
 	private static XmlSerializer GetSerializer(Type type, Type[] extraTypes) {
-		Type[] known = GetDynamicTypes().Where(x => x != type).ToArray();
+		Type[] known = GetKnownTypes(type);
 		if (extraTypes != null && extraTypes.Length > 0) {
 			return new XmlSerializer(type, known.Concat(extraTypes).Distinct().ToArray());
 		}
@@ -131,6 +131,46 @@ public static class XmlTools {
 				.ToArray();
 		}
 		return dynamicTypes;
+	}
+
+	/// <summary>
+	/// The dynamic types that can stand in for a type reachable from the given one (its fields and
+	/// properties, their elements, and the dynamic types taken in), so that classes of the same XML
+	/// name in unrelated sections (a level's Track and a section's Track) never meet.
+	/// </summary>
+	private static Type[] GetKnownTypes(Type type) {
+		HashSet<Type> reachable = new HashSet<Type>();
+		List<Type> known = new List<Type>();
+		Queue<Type> queue = new Queue<Type>();
+		queue.Enqueue(type);
+		while (queue.Count > 0) {
+			Type current = queue.Dequeue();
+			if (current == null || current.IsPrimitive || current == typeof(string) || !reachable.Add(current)) {
+				continue;
+			}
+			if (current.IsArray) {
+				queue.Enqueue(current.GetElementType());
+				continue;
+			}
+			if (current.IsGenericType) {
+				foreach (Type argument in current.GetGenericArguments()) {
+					queue.Enqueue(argument);
+				}
+			}
+			foreach (FieldInfo field in current.GetFields(BindingFlags.Public | BindingFlags.Instance)) {
+				queue.Enqueue(field.FieldType);
+			}
+			foreach (PropertyInfo property in current.GetProperties(BindingFlags.Public | BindingFlags.Instance)) {
+				queue.Enqueue(property.PropertyType);
+			}
+			foreach (Type dynamicType in GetDynamicTypes()) {
+				if (dynamicType != type && dynamicType != current && current.IsAssignableFrom(dynamicType) && !known.Contains(dynamicType)) {
+					known.Add(dynamicType);
+					queue.Enqueue(dynamicType);
+				}
+			}
+		}
+		return known.ToArray();
 	}
 
 	/// <summary>

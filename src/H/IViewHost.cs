@@ -316,11 +316,12 @@ namespace H
 		}
 
 		/// <summary>
-		/// (Re)connects to the store and lists the products of this application.
+		/// (Re)connects to the store and lists the products of this application, unless connected
+		/// or connecting.
 		/// </summary>
 		public void aI()
 		{
-			if (session == SessionState.aMI)
+			if (session == SessionState.aMI || session == SessionState.aMi)
 			{
 				return;
 			}

@@ -61,6 +61,8 @@ namespace Widgets
 
 		private void OnClicked(Button button)
 		{
+			// The switch flips what it shows; the action changes the value it stands for.
+			SetValue(!mf_value);
 			if (mf_action != null)
 			{
 				mf_action();

@@ -42,6 +42,8 @@ namespace UnityEngine {
         static string s_PendingLevel;
         static bool s_PendingAdditive;
         static float s_FixedTimeDebt;
+        static bool s_InStep;
+        static bool s_QuitPending;
 
         internal static float s_Time;
         internal static float s_RealTime;
@@ -62,6 +64,7 @@ namespace UnityEngine {
 
         /// Runs one frame of the player loop.
         public static void Step() {
+            s_InStep = true;
             WWW.WaitForInFlight(2000);
             s_DeltaTime = FixedDeltaTime * s_TimeScale;
             s_Time += s_DeltaTime;
@@ -103,6 +106,11 @@ namespace UnityEngine {
             }
             Input.EndFrame();
             s_FrameCount++;
+            s_InStep = false;
+            if (s_QuitPending) {
+                s_QuitPending = false;
+                Quit();
+            }
         }
 
         /// Destroys every object and clears the engine's state so a new run can start in the same process.
@@ -123,6 +131,8 @@ namespace UnityEngine {
             s_PendingDestroys.Clear();
             s_PendingLevel = null;
             s_FixedTimeDebt = 0f;
+            s_InStep = false;
+            s_QuitPending = false;
             s_Time = 0f;
             s_RealTime = 0f;
             s_DeltaTime = 0f;
@@ -532,7 +542,12 @@ namespace UnityEngine {
             Broadcast("OnLevelWasLoaded", index);
         }
 
+        /// As in Unity, a quit asked for during a frame happens at its end.
         internal static void Quit() {
+            if (s_InStep) {
+                s_QuitPending = true;
+                return;
+            }
             Broadcast("OnApplicationQuit");
             Running = false;
         }

@@ -20,6 +20,20 @@ namespace Plugins.Store {
             public long Timestamp;
         }
 
+        /// <summary>
+        /// Like the native store, which answers through a message to a listener object in a later
+        /// frame, replies run on the frame after the request.
+        /// </summary>
+        private class Listener : UnityEngine.MonoBehaviour {
+            private void Update() {
+                while (pending.Count > 0) {
+                    pending.Dequeue()();
+                }
+            }
+        }
+
+        private static readonly Queue<Action> pending = new Queue<Action>();
+        private static Listener listener;
         private static bool nextPurchasePaid;
         private static int transactionCount;
         private static readonly List<PurchaseReply> paidNonConsumables = new List<PurchaseReply>();
@@ -55,7 +69,7 @@ namespace Plugins.Store {
                     Owned = paidNonConsumables.Exists(p => p.ProductId == id)
                 });
             }
-            reply(products);
+            Later(() => reply(products));
         }
 
         /// <summary>
@@ -75,14 +89,25 @@ namespace Plugins.Store {
                 answer.Cancelled = true;
                 answer.TransactionId = string.Empty;
             }
-            reply(answer);
+            Later(() => reply(answer));
         }
 
         /// <summary>
         /// Answers the non-consumables paid so far.
         /// </summary>
         public static void RestorePurchases(Action<List<PurchaseReply>> reply) {
-            reply(new List<PurchaseReply>(paidNonConsumables));
+            List<PurchaseReply> restored = new List<PurchaseReply>(paidNonConsumables);
+            Later(() => reply(restored));
+        }
+
+        private static void Later(Action reply) {
+            if (listener == null) {
+                pending.Clear();
+                UnityEngine.GameObject go = new UnityEngine.GameObject("AppStoreListener");
+                UnityEngine.Object.DontDestroyOnLoad(go);
+                listener = go.AddComponent<Listener>();
+            }
+            pending.Enqueue(reply);
         }
     }
 }

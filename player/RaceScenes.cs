@@ -1,0 +1,189 @@
+using System.Collections.Generic;
+using Magic.Game.Common.User;
+using UnityEngine;
+
+namespace Player
+{
+    /// <summary>
+    /// The race's scenes as the scene files would hold them: the track (its level setup with one
+    /// track setup per game mode, ground, gates, curve and camera), the rider prefab and the HUD.
+    /// </summary>
+    public static class RaceScenes
+    {
+        /// <summary>
+        /// The one short track: a straight of this length along +z, 40 wide, flat at height 0.
+        /// </summary>
+        public const float Length = 200f;
+
+        public const float HalfWidth = 20f;
+
+        private static readonly GameMode[] modes =
+        {
+            GameMode.DEFAULT, GameMode.POINTRACE, GameMode.POINTLIMIT, GameMode.TIMELIMIT,
+            GameMode.CIRCUITRACE, GameMode.BEACON, GameMode.MINIMODE_TIMEATTACK, GameMode.MINIMODE_ARCADE
+        };
+
+        public static void Build(string name)
+        {
+            if (name == "Track1")
+            {
+                BuildTrack();
+            }
+            else if (name == "Biker")
+            {
+                BuildBiker();
+            }
+            else if (name == "Hud")
+            {
+                BuildHud();
+            }
+        }
+
+        /// <summary>
+        /// Adds a component whose fields are set before it wakes, as a scene's saved values are.
+        /// </summary>
+        private static T Add<T>(GameObject owner, System.Action<T> values) where T : Component
+        {
+            bool active = owner.activeSelf;
+            owner.SetActive(false);
+            T component = owner.AddComponent<T>();
+            values(component);
+            owner.SetActive(active);
+            return component;
+        }
+
+        private static Material NewMaterial()
+        {
+            return new Material((Shader)null);
+        }
+
+        private static GameObject Child(GameObject parent, string name, Vector3 position)
+        {
+            GameObject child = new GameObject(name);
+            child.transform.parent = parent.transform;
+            child.transform.position = position;
+            return child;
+        }
+
+        private static void BuildTrack()
+        {
+            GameObject world = new GameObject("World");
+            world.AddComponent<AudioListener>();
+            LevelSetup setup = world.AddComponent<LevelSetup>();
+            world.AddComponent<FeatureMaterialList>();
+
+            // The ground: one box whose top face is the road.
+            GameObject ground = Child(world, "Ground", new Vector3(0f, -0.5f, Length / 2f));
+            ground.transform.localScale = new Vector3(HalfWidth * 2f, 1f, Length + 40f);
+            ground.AddComponent<BoxCollider>();
+            setup.GroundCollision = new List<GameObject> { ground };
+            setup.WorldObstacles = new List<GameObject>();
+
+            // The feature map lies over the road: a plain bitmap on a quad of the road's size.
+            GameObject featureMap = Child(world, "FeatureMap", Vector3.zero);
+            setup.FeatureMap = featureMap;
+            Mesh quad = new Mesh();
+            quad.vertices = new[] { new Vector3(-HalfWidth, 0f, -20f), new Vector3(HalfWidth, 0f, -20f), new Vector3(-HalfWidth, 0f, Length + 20f), new Vector3(HalfWidth, 0f, Length + 20f) };
+            quad.triangles = new[] { 0, 2, 1, 1, 2, 3 };
+            featureMap.AddComponent<MeshFilter>().sharedMesh = quad;
+            Add<FeatureMap>(featureMap, f => f.Bitmap = new Texture2D(4, 4));
+            Child(world, "Directional light", new Vector3(0f, 50f, 0f)).AddComponent<Light>();
+
+            // The driving curve down the middle of the road.
+            GameObject curve = Child(world, "TrackCurve", Vector3.zero);
+            curve.AddComponent<DSplineInterpolator>();
+            curve.AddComponent<DSplineController>();
+            for (int i = 0; i <= 4; i++)
+            {
+                Child(curve, "Node" + i, new Vector3(0f, 0f, i * Length / 4f));
+            }
+
+            GameObject camera = Child(world, "Camera", new Vector3(0f, 5f, -10f));
+            camera.AddComponent<IsometricCam>();
+            Child(camera, "CameraInternal", new Vector3(0f, 5f, -10f)).AddComponent<Camera>();
+
+            setup.Tracks = new List<GameObject>();
+            setup.AmbientLight = new List<Color>();
+            foreach (GameMode mode in modes)
+            {
+                GameObject track = Child(world, "Track" + mode, Vector3.zero);
+                TrackSetup trackSetup = track.AddComponent<TrackSetup>();
+                trackSetup.GameMode = mode;
+                trackSetup.LightmapsFar = new List<string>();
+                trackSetup.LightmapsNear = new List<string>();
+                trackSetup.StarParts = new List<GameObject>();
+                trackSetup.Obstacles = Child(track, "Obstacles", Vector3.zero);
+                trackSetup.ExtraItems = Child(track, "ExtraItems", Vector3.zero);
+                trackSetup.Interactives = Child(track, "Interactives", Vector3.zero);
+                // Gates are sorted by name: start, middle, finish, each a pair of posts.
+                trackSetup.Gates = Child(track, "Gates", Vector3.zero);
+                float[] gates = { 5f, Length / 2f, Length - 5f };
+                for (int i = 0; i < gates.Length; i++)
+                {
+                    GameObject gate = Child(trackSetup.Gates, "Gate" + i, new Vector3(0f, 0f, gates[i]));
+                    Child(gate, "Post", new Vector3(-HalfWidth / 2f, 0f, gates[i]));
+                    Child(gate, "Post", new Vector3(HalfWidth / 2f, 0f, gates[i]));
+                }
+                setup.Tracks.Add(track);
+            }
+        }
+
+        private static void BuildBiker()
+        {
+            GameObject scene = new GameObject("BikerScene");
+            GameObject model = Child(scene, "BikerModel_Base", Vector3.zero);
+            BikerBaseSetup baseSetup = model.AddComponent<BikerBaseSetup>();
+            baseSetup.CamTarget = Child(model, "CamTarget", new Vector3(0f, 1f, 0f)).transform;
+            baseSetup.FrontSuspensionNode = Child(model, "SuspensionFront", new Vector3(0f, 0.4f, 0.6f)).transform;
+            baseSetup.BackSuspensionNode = Child(model, "SuspensionBack", new Vector3(0f, 0.4f, -0.6f)).transform;
+            baseSetup.FrontWheelAxis = Child(model, "WheelFront", new Vector3(0f, 0.3f, 0.6f)).transform;
+            baseSetup.BackWheelAxis = Child(model, "WheelBack", new Vector3(0f, 0.3f, -0.6f)).transform;
+            // The rider: its animations, and its sounds under the mount point.
+            Animation animation = model.AddComponent<Animation>();
+            foreach (string clip in new[] { "start", "cycling", "leanLeft", "leanRight", "suspensionFront", "suspensionBack" })
+            {
+                animation.AddClip(new AnimationClip { length = 1f }, clip);
+            }
+            GameObject mount = Child(model, "MountPoint", new Vector3(0f, 1f, 0f));
+            baseSetup.MountPoint = mount.transform;
+            GameObject sound = Child(Child(mount, "biker_anim1_2013", mount.transform.position), "sound", mount.transform.position);
+            foreach (string name in new[] { "jump", "crash1", "click", "bounce", "breakslide" })
+            {
+                Child(sound, name, mount.transform.position).AddComponent<ScriptSoundGroup>();
+            }
+            GameObject groundSounds = Child(sound, "ground", mount.transform.position);
+            foreach (string name in new[] { "gravel", "metal", "mud", "sand", "water", "wood", "oil", "deepsand", "crash", "concrete", "grass" })
+            {
+                Child(groundSounds, name, mount.transform.position).AddComponent<ScriptSoundGroup>();
+            }
+            Material bike = NewMaterial();
+            Material biker = NewMaterial();
+            Add<BikerAppearance>(model, a =>
+            {
+                a.OriginalBikeMaterial = bike;
+                a.OriginalBikerMaterial = biker;
+                a.BikeMaterials = new[] { bike, NewMaterial(), NewMaterial(), NewMaterial(), NewMaterial() };
+                a.BikerMaterials = new[] { biker, NewMaterial(), NewMaterial(), NewMaterial(), NewMaterial() };
+            });
+            Child(model, "Shadow", Vector3.zero).AddComponent<ShadowBlobCaster>();
+        }
+
+        private static readonly string[] hudPanels =
+        {
+            "HudSpeed", "HudPlayer", "HudGhost", "HudPlayerTime", "HudGhostTime", "HudTimeAttack", "HudOnlineTime",
+            "HudReplay", "HudReplaySpeed", "HudLaps", "HudStarSplinter", "HudHealth", "GUIFps"
+        };
+
+        private static void BuildHud()
+        {
+            GameObject scene = new GameObject("HudScene");
+            GameObject hud = Child(scene, "Hud", Vector3.zero);
+            Child(hud, "HudCamera", Vector3.zero).AddComponent<Camera>();
+            for (int i = 0; i < hudPanels.Length; i++)
+            {
+                GameObject panel = Child(hud, hudPanels[i], new Vector3(480f, 40f + i * 40f, 1f));
+                Child(panel, "Text", panel.transform.position).AddComponent<TextMesh>();
+            }
+        }
+    }
+}

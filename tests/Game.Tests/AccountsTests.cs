@@ -1,0 +1,226 @@
+using System;
+using System.Linq;
+using Ads;
+using App.FriendDuels;
+using App.Gameplay;
+using App.States;
+using Player;
+using Startup;
+using UnityEngine;
+using Xunit;
+
+namespace Game.Tests
+{
+    /// <summary>
+    /// Jobs 6, 7, 8, 16, 17, 18: country check, shop registration, push token, login, registration,
+    /// home location; all against the server stand-in.
+    /// </summary>
+    [Collection("engine")]
+    public class AccountsTests
+    {
+        // Job 6: the server's country is on the allow list: the start goes on to the shop
+        // registration, and the country is kept under LocalStorage "c".
+        [Fact]
+        public void CountryOnTheAllowListPasses()
+        {
+            Host host = Start.Menu();
+            Assert.True(host.Until<MainMenuState>());
+            Assert.Contains("EconomyInitState", host.TakeEntered());
+            Assert.Equal(Country(), new LocalStorage().C("c"));
+        }
+
+        // A country not on the list stops the start (also when cached); a later start looks it up
+        // again and passes once the server answers an allowed country.
+        [Fact]
+        public void CountryNotOnTheListIsRefusedAndLookedUpAgain()
+        {
+            if (Start.Server == null)
+            {
+                return;
+            }
+            string data = Start.NewFolder();
+            string country = Start.Server.Country;
+            Start.Server.Country = "XX";
+            try
+            {
+                Host host = Start.Init(data: data);
+                host.Frames(300);
+                Assert.Contains("Sorry, the game is not available in your country.", host.Texts());
+                Assert.DoesNotContain("EconomyInitState", host.TakeEntered());
+                Assert.Equal("XX", new LocalStorage().C("c"));
+                Assert.False(host.Tap("Retry"));
+            }
+            finally
+            {
+                Start.Server.Country = country;
+            }
+            Host again = Start.Init(data: data);
+            again.Frames(300);
+            Assert.Contains("EconomyInitState", again.TakeEntered());
+            Assert.Equal(country, new LocalStorage().C("c"));
+        }
+
+        // Without the server the check offers Retry; once the server answers, Retry goes on.
+        [Fact]
+        public void CountryCheckWithoutServerOffersRetry()
+        {
+            if (Start.Server == null)
+            {
+                return;
+            }
+            GameServer.Server server = Start.Server;
+            server.Stop();
+            Host host;
+            try
+            {
+                host = Start.Init();
+                host.Frames(300);
+                Assert.Contains("Retry", host.Texts());
+                Assert.DoesNotContain("EconomyInitState", host.TakeEntered());
+            }
+            finally
+            {
+                server.Start(server.Port, server.DataFolder, server.FilesFolder);
+            }
+            Assert.True(host.Tap("Retry"));
+            host.Frames(200);
+            Assert.Contains("EconomyInitState", host.TakeEntered());
+        }
+
+        // Job 7: a first start registers with the shop server and uploads the initial inventory;
+        // the next start with the same data does not register again.
+        [Fact]
+        public void ShopRegistrationUploadsTheInventoryOnce()
+        {
+            string data = Start.NewFolder();
+            Host host = Start.Menu(data: data);
+            Assert.True(host.Until<MainMenuState>());
+            host.Frames(60);
+            Assert.True(SceneState.TickGuarded<UserConfigStore>().GetConfig().ShopServerRegistered);
+            Assert.False(SceneState.TickGuarded<H.IViewHost>().aF().IsEmpty());
+            if (Start.Server != null)
+            {
+                Assert.NotEmpty(Start.Server.Shop.Data.Accounts["edition:default"].Inventory);
+            }
+            host.TakeEntered();
+            Host again = Start.Init(data: data);
+            again.Frames(300);
+            Assert.Contains("EconomyInitState", again.TakeEntered());
+            Assert.DoesNotContain(again.TakeEntered(), s => s == "NetworkTransferState");
+        }
+
+        // Job 8: after the shop registration the device's push token reaches the server.
+        [Fact]
+        public void PushTokenReachesTheServer()
+        {
+            Host host = Start.Menu();
+            host.Frames(60);
+            Assert.Contains("PushMessageScreen", host.TakeEntered());
+            if (Start.Server != null)
+            {
+                Assert.Contains(Start.Server.Shop.Data.Push, p => p.Token.Length > 0 && p.Edition == "default");
+            }
+        }
+
+        // Jobs 16 and 17: from the user bar a new account registers, logs out, logs in again with its
+        // password; a wrong password is refused.
+        [Fact]
+        public void RegisterLogOutAndLogInAgain()
+        {
+            Host host = ToUserBar();
+            string name = "P" + Guid.NewGuid().ToString("N").Substring(0, 10);
+            Register(host, name, "secret1", name + "@mail.example");
+            Assert.Equal(name, Profile().Player.Nickname);
+            Assert.Contains("Logout", host.Texts());
+            if (Start.Server != null)
+            {
+                Assert.NotNull(Start.Server.Accounts.Find(name));
+            }
+
+            LogOut(host);
+            Assert.True(Profile().IsDefaultProfile);
+
+            Login(host, name, "wrong");
+            Assert.Contains("wrong password", host.Texts());
+            Assert.True(host.Tap("OK"));
+            host.Frames(30);
+            Assert.True(Profile().IsDefaultProfile);
+            Assert.True(host.Tap("Back"));
+            host.Frames(30);
+
+            Login(host, name, "secret1");
+            Assert.False(Profile().IsDefaultProfile);
+            Assert.Equal(name, Profile().Player.Nickname);
+        }
+
+        private static string Country()
+        {
+            return Start.Server == null ? "DE" : Start.Server.Country;
+        }
+
+        private static Magic.Game.Common.Profile.XmlProfile Profile()
+        {
+            return SceneState.TickGuarded<ProfileStore>().GetCurrentProfile();
+        }
+
+        /// <summary>
+        /// From the main menu to the level selection, where the user bar shows Login.
+        /// </summary>
+        private static Host ToUserBar()
+        {
+            Host host = Start.Menu();
+            Assert.True(host.Until<MainMenuState>());
+            host.Frames(30);
+            Assert.True(host.Tap("Play"));
+            host.Frames(60);
+            return host;
+        }
+
+        /// <summary>
+        /// Taps the n-th text field on screen and types text into it.
+        /// </summary>
+        private static void TypeInto(Host host, int n, string text)
+        {
+            GUI.DrawCall field = host.Screen.Where(c => c.Kind == "TextField").ElementAt(n);
+            host.Tap(field.Rect.center.x, field.Rect.center.y);
+            host.Type(text);
+        }
+
+        private static void Register(Host host, string name, string password, string email)
+        {
+            Assert.True(host.Tap("Login"));
+            host.Frames(30);
+            Assert.True(host.Tap("Register"));
+            host.Frames(30);
+            Assert.True(host.Tap("I accept the terms"));
+            Assert.True(host.Tap("Next"));
+            host.Frames(30);
+            TypeInto(host, 0, name);
+            TypeInto(host, 1, password);
+            TypeInto(host, 2, password);
+            TypeInto(host, 3, email);
+            Assert.True(host.Tap("Register"));
+            host.Frames(200);
+        }
+
+        private static void Login(Host host, string name, string password)
+        {
+            Assert.True(host.Tap("Login"));
+            host.Frames(30);
+            Assert.True(host.Tap("Login"));
+            host.Frames(30);
+            TypeInto(host, 0, name);
+            TypeInto(host, 1, password);
+            Assert.True(host.Tap("Login"));
+            host.Frames(200);
+        }
+
+        private static void LogOut(Host host)
+        {
+            Assert.True(host.Tap("Logout"));
+            host.Frames(30);
+            Assert.True(host.Tap("OK"));
+            host.Frames(100);
+        }
+    }
+}

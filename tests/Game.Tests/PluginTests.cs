@@ -1,0 +1,199 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Net.Http;
+using Ads;
+using App.FriendDuels;
+using App.Screens;
+using App.States;
+using Player;
+using Startup;
+using UnityEngine;
+using Xunit;
+
+namespace Game.Tests
+{
+    [Collection("engine")]
+    public class PluginTests
+    {
+        // Job 9: Game.OnActivate starts Facebook, the audio plugin, AdMob, Flurry and HasOffers with
+        // the ids of BuildInfo.xml; the game's state messages become Flurry events.
+        [Fact]
+        public void StartsEverySdkAndSendsStateMessagesToFlurry()
+        {
+            string log = Logged(() =>
+            {
+                Host host = Start.Menu();
+                Assert.True(SceneState.Get<FbPluginManager>().Initialized);
+                Assert.True(SceneState.Get<AdMobPluginManager>().aH());
+                SceneState.Get<App.MainGame>().aH();
+            });
+            Assert.Contains("FB.Init completed.", log);
+            Assert.Contains("audio plugin init 1000", log);
+            Assert.Contains("AdMob init with id admob-placeholder", log);
+            Assert.Contains("Flurry session started for flurry-placeholder", log);
+            Assert.Contains("RewardTracker init, advertiser 1", log);
+            Assert.Contains("Flurry event menu", log);
+        }
+
+        // Job 8: after the shop start-up the push screen registers the device and sends the token to
+        // the game's server; the token is kept so an unchanged token is not sent again.
+        [Fact]
+        public void RegistersThePushTokenWithTheServer()
+        {
+            Host host = Start.Menu();
+            Assert.Contains("PushMessageScreen", host.TakeEntered());
+            string token = SceneState.Get<App.Gameplay.UserConfigStore>().GetConfig().PushMessageToken;
+            Assert.False(string.IsNullOrEmpty(token));
+            Assert.True(SceneState.Get<App.Gameplay.UserConfigStore>().GetConfig().PushMessageTokenValid);
+            if (Start.Server != null)
+            {
+                Assert.Contains(Start.Server.Shop.Data.Push, p => p.Token == token && p.Edition == "default");
+            }
+        }
+
+        // Job 36: connect (login, user info, FacebookConnectRequest to the server), then the invite
+        // the main menu chains to it, a post, and logout with the profile's deletion.
+        [Fact]
+        public void ConnectsInvitesPostsAndLogsOutThroughFbPluginManager()
+        {
+            Host host = Start.Menu();
+            string name = OnlineProfile();
+            FB.LoginUser = Ann();
+            try
+            {
+                SignupScreen menu = SceneState.Get<SignupScreen>();
+                File.WriteAllText("/tmp/plug2-dbg.txt", Logged(() => { menu.ak<FacebookConnectHandler>(); host.Frames(5); }) + string.Join("\n", host.Texts()));
+                Assert.Contains("Connect your profile with Facebook?", host.Texts());
+                Assert.True(host.Tap("OK"));
+                host.Frames(60);
+                var player = SceneState.Get<ProfileStore>().GetCurrentProfile().Player;
+                Assert.Equal("1001", player.SocialId);
+                Assert.Contains(host.Texts(), t => t.Contains("connected with Facebook as Ann"));
+                if (Start.Server != null)
+                {
+                    Assert.Equal("1001", Start.Server.Accounts.Find(name).FbId);
+                }
+                Assert.True(host.Tap("OK"));
+                host.Frames(10);
+                // The menu goes on to the invite, which the stand-in sends to Ann's friend.
+                Assert.True(SceneState.Get<FacebookInviteHandler>().IsConnected());
+
+                FacebookPostHandler post = menu.ak<FacebookPostHandler>();
+                post.MessageTemplate = "%name% races";
+                host.Frames(10);
+                Assert.True(post.IsConnected());
+
+                menu.ak<FacebookLogoutHandler>();
+                host.Frames(5);
+                Assert.True(host.Tap("OK"));
+                host.Frames(10);
+                Assert.False(FB.IsLoggedIn);
+                Assert.True(SceneState.Get<ProfileStore>().GetCurrentProfile().IsDefaultProfile);
+            }
+            finally
+            {
+                FB.LoginUser = null;
+                FB.Logout();
+            }
+        }
+
+        // A login nobody completes (no Facebook user) ends the connect without a social id and
+        // without a request to the server.
+        [Fact]
+        public void ConnectWithoutFacebookUserLeavesTheProfileUnconnected()
+        {
+            Host host = Start.Menu();
+            OnlineProfile();
+            SceneState.Get<SignupScreen>().ak<FacebookConnectHandler>();
+            host.Frames(5);
+            Assert.True(host.Tap("OK"));
+            host.Frames(30);
+            Assert.True(string.IsNullOrEmpty(SceneState.Get<ProfileStore>().GetCurrentProfile().Player.SocialId));
+            Assert.False(SceneState.Get<FacebookConnectHandler>().IsActive());
+        }
+
+        // FbPluginManager's own rules: calls before init report an error first, requests without
+        // arguments fail, logout answers "logout".
+        [Fact]
+        public void FbPluginManagerReportsErrorsAndLogout()
+        {
+            Host host = Start.Menu();
+            FbPluginManager fb = SceneState.Get<FbPluginManager>();
+            fb.Call("post");
+            Assert.Equal(new[] { "general", "facebook-error" }, fb.ReturnParams);
+            fb.Call("inviteFriends", "{\"message\":\"m\",\"title\":\"t\"}");
+            // No user: the login inside the invite is cancelled and reported as an error.
+            Assert.Equal(new[] { "general", "error" }, fb.ReturnParams);
+            fb.Call("logout");
+            Assert.Equal(new[] { "logout" }, fb.ReturnParams);
+        }
+
+        // The licence check goes through the licence stand-in, which refuses: the feedback screen
+        // shows the refusal with Retry, a retry runs the check again and its refusal closes it.
+        [Fact]
+        public void LicenceFeedbackShowsTheRefusal()
+        {
+            Host host = Start.Menu();
+            List<LicensePluginManager.jU> results = new List<LicensePluginManager.jU>();
+            LicenseFeedbackScreen screen = SceneState.Get<LicenseFeedbackScreen>();
+            screen.RetryEnabled = true;
+            SceneState.Get<SignupScreen>().ak<LicenseFeedbackScreen>();
+            host.Frames(5);
+            Assert.Contains(host.Texts(), t => t.Contains("could not be verified"));
+            Assert.True(host.Tap("Retry"));
+            host.Frames(5);
+            Assert.False(screen.IsActive());
+        }
+
+        // Job 12 (Facebook and mail parts): the share screen's mail button opens a mailto link.
+        [Fact]
+        public void ShareByMailOpensAMailtoLink()
+        {
+            Host host = Start.Menu();
+            Assert.True(host.Tap("Share"));
+            host.Frames(5);
+            Assert.True(host.Tap("E-mail"));
+            Assert.Contains(Engine.OpenedUrls, u => u.StartsWith("mailto:?subject="));
+        }
+
+        private static string Logged(Action run)
+        {
+            TextWriter old = Engine.Log;
+            StringWriter log = new StringWriter();
+            Engine.Log = log;
+            try
+            {
+                run();
+            }
+            finally
+            {
+                Engine.Log = old;
+            }
+            return log.ToString();
+        }
+
+        /// <summary>
+        /// An account on the server and the game's profile for it, as after a login.
+        /// </summary>
+        private static string OnlineProfile()
+        {
+            string name = "rider" + Guid.NewGuid().ToString("N").Substring(0, 8);
+            using (HttpClient client = new HttpClient())
+            {
+                var form = new FormUrlEncodedContent(new Dictionary<string, string> { { "cmd", "register" }, { "nickname", name }, { "password", "secret" } });
+                Assert.StartsWith("error=0", client.PostAsync("http://127.0.0.1:8787/", form).Result.Content.ReadAsStringAsync().Result);
+            }
+            SceneState.Get<ProfileStore>().LoginOrCreate(name, "secret");
+            return name;
+        }
+
+        private static FB.TestUser Ann()
+        {
+            FB.TestUser ann = new FB.TestUser { Id = "1001", Name = "Ann", Email = "ann@mail.example" };
+            ann.Friends.Add(new FB.TestUser { Id = "1002", Name = "Bob", Installed = true });
+            return ann;
+        }
+    }
+}

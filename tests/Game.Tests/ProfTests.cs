@@ -1,0 +1,352 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using App;
+using App.Achievements;
+using App.FriendDuels;
+using App.Gameplay;
+using App.Screens;
+using App.States;
+using Magic.Game.Common.User;
+using Player;
+using Startup;
+using UnityEngine;
+using Xunit;
+
+namespace Game.Tests
+{
+    /// <summary>
+    /// Sharing, rating, the full version, news and licence feedback, profiles, settings, the debug
+    /// menus and the run check (jobs 12, 13, 14, 15, 38, 42, 44).
+    /// </summary>
+    [Collection("engine")]
+    public class ProfTests
+    {
+        private static XmlGameUserConfig UserConfig()
+        {
+            return (XmlGameUserConfig)SceneState.TickGuarded<UserConfigStore>().GetConfig();
+        }
+
+        private static MainMenuState MainMenu()
+        {
+            return UnityEngine.Object.FindObjectsOfType<MainMenuState>().First(s => s.IsActive());
+        }
+
+        private static bool IsMusicOn()
+        {
+            SoundGroupPair pair = UserConfig().SoundVolumes.Find(p => p.Id == SoundGroupManager.SoundGroup.MUSIC.ToString());
+            return pair == null || pair.Value == 1f;
+        }
+
+        [Fact]
+        public void ShareOpensMailAndSmsThenBackAndInvite()
+        {
+            Host host = Start.Menu();
+            Assert.True(host.Tap("Share"));
+            Assert.True(host.Until<ShareState>(30));
+            host.Frames(5);
+            Engine.OpenedUrls.Clear();
+            Assert.True(host.Tap("E-mail"));
+            Assert.True(host.Tap("SMS"));
+            // Spaces are sent as %20: a mail or SMS app reads '+' literally.
+            Assert.StartsWith("mailto:?subject=Try%20this", Engine.OpenedUrls[0]);
+            Assert.Contains("&body=I%20am", Engine.OpenedUrls[0]);
+            Assert.StartsWith("sms:?body=Race%20me", Engine.OpenedUrls[1]);
+            Assert.True(host.Tap("Back"));
+            host.Frames(10);
+            Assert.False(SceneState.TickGuarded<ShareState>().IsActive());
+            Console.Error.WriteLine("PROFDBG0 " + string.Join(",", UnityEngine.Object.FindObjectsOfType<MainMenuState>().Select(m => m.GetType().Name + m.IsActive() + m.CanvasContent?.IsVisible)) + " " + string.Join("|", host.Texts()));
+            Assert.True(MainMenu().CanvasContent.IsVisible);
+            Console.Error.WriteLine("PROFDBG " + string.Join("|", host.Screen.Select(c => c.Text + c.Rect)));
+            Assert.True(host.Tap("Share"));
+            host.Frames(5);
+            host.TakeEntered();
+            Assert.True(host.Tap("Invite friends"));
+            host.Frames(10);
+            Assert.Contains("FacebookInviteHandler", host.TakeEntered());
+        }
+
+        [Fact]
+        public void RateDialogOpensOnResumeOnceAppStartsReachTheThreshold()
+        {
+            string data = Start.NewFolder();
+            Start.Menu(data: data);
+            UserConfig().RateDialog.AppStarts = 5;
+            SceneState.TickGuarded<UserConfigStore>().SaveConfig();
+
+            // Start 6: one short of the threshold of 7.
+            Host host = Start.Init(data: data);
+            Assert.True(host.Until<MainMenuState>());
+            host.Frames(30);
+            Engine.Broadcast("OnApplicationPause", true);
+            Engine.Broadcast("OnApplicationPause", false);
+            host.Frames(10);
+            Assert.False(SceneState.TickGuarded<WelcomeScreen>().IsActive());
+
+            // Start 7 reaches it: the dialog comes with the next resume.
+            host = Start.Init(data: data);
+            Assert.True(host.Until<MainMenuState>());
+            host.Frames(30);
+            Assert.Equal(7, UserConfig().RateDialog.AppStarts);
+            Engine.Broadcast("OnApplicationPause", true);
+            Engine.Broadcast("OnApplicationPause", false);
+            Assert.True(host.Until<WelcomeScreen>(30));
+            host.Frames(5);
+            Assert.True(host.Tap("Later"));
+            host.Frames(5);
+            Assert.False(SceneState.TickGuarded<WelcomeScreen>().IsActive());
+            Assert.Equal(1, UserConfig().RateDialog.Later);
+            Assert.Equal(0, UserConfig().RateDialog.AppStarts);
+            Assert.False(SceneState.TickGuarded<PromptController>().RateDialog.ShouldShowRateDialog());
+        }
+
+        [Fact]
+        public void RateAndLoginPromptRules()
+        {
+            Host host = Start.Menu();
+            XmlGameUserConfig.PromptRate rate = UserConfig().RateDialog;
+            // Before any postponement, elapsed days and earned stars count as well as app starts.
+            rate.TimestampTicks = DateTime.UtcNow.AddDays(-11).Ticks;
+            Assert.True(new PromptController.RateDialogTracker().ShouldShowRateDialog());
+            rate.TimestampTicks = DateTime.UtcNow.Ticks;
+            rate.Stars = 5;
+            Assert.True(new PromptController.RateDialogTracker().ShouldShowRateDialog());
+            // After one, only app starts do (threshold 14 at Later 1).
+            rate.Later = 1;
+            rate.AppStarts = 0;
+            rate.TimestampTicks = DateTime.UtcNow.AddDays(-100).Ticks;
+            Assert.False(new PromptController.RateDialogTracker().ShouldShowRateDialog());
+            rate.AppStarts = 13;
+            Assert.True(new PromptController.RateDialogTracker().ShouldShowRateDialog());
+            Assert.Equal(35, PromptController.ComputeSequenceTerm(7, 4));
+
+            // No disables the dialog and writes the feedback mail.
+            Engine.OpenedUrls.Clear();
+            MainMenu().PreUpdate<WelcomeScreen>();
+            host.Frames(5);
+            Assert.True(host.Tap("No, send feedback"));
+            Assert.False(rate.Enabled);
+            Assert.StartsWith("mailto:feedback@127.0.0.1?subject=Feedback%20on%20the%20game&body=Product", Engine.OpenedUrls.Last());
+            Assert.False(new PromptController.RateDialogTracker().ShouldShowRateDialog());
+
+            // The login prompt counts starts for the guest only.
+            UserConfig().LoginPrompt.AppStarts = 2;
+            Assert.True(new PromptController.LoginPromptTracker().ShouldShowPrompt());
+            SceneState.TickGuarded<ProfileStore>().LoginOrCreate("alice", "pw");
+            Assert.False(new PromptController.LoginPromptTracker().ShouldShowPrompt());
+        }
+
+        [Fact]
+        public void FullVersionOpensTheStoreOrCancels()
+        {
+            Host host = Start.Menu();
+            Engine.OpenedUrls.Clear();
+            MainMenu().PreUpdate<FullVersionMenu>();
+            host.Frames(5);
+            Console.Error.WriteLine("PROFDBG " + string.Join("|", host.Screen.Select(c => c.Text + c.Rect)));
+            Assert.True(host.Tap("Store"));
+            Assert.Equal("http://127.0.0.1:8787/store/" + Enum.GetName(typeof(MagicBuildTarget), Core.Logger.C()) + "/"
+                + SceneState.TickGuarded<App.Configuration.AppConfig>().Ws.ProductIdentifier, Engine.OpenedUrls.Single());
+            Assert.True(host.Tap("Cancel"));
+            Assert.False(SceneState.TickGuarded<FullVersionMenu>().IsActive());
+        }
+
+        [Fact]
+        public void NewsKeepsTenCompleteItemsRejectsOtherFeedsAndTimesOut()
+        {
+            Host host = Start.Menu();
+            string dir = Start.NewFolder();
+            Directory.CreateDirectory(dir);
+            string items = string.Concat(Enumerable.Range(0, 12).Select(i => i == 3
+                ? "<item><title>no link</title></item>"
+                : "<item><title>News " + i + "</title><link>http://127.0.0.1:8787/news/" + i + "</link></item>"));
+            File.WriteAllText(Path.Combine(dir, "feed.xml"), "<rss version=\"2.0\" xmlns:atom=\"http://www.w3.org/2005/Atom\"><channel>" + items + "</channel></rss>");
+            File.WriteAllText(Path.Combine(dir, "atom.xml"), "<?xml version=\"1.0\"?><feed><entry /></feed>");
+
+            LoadingNewsState news = MainMenu().PreUpdate<LoadingNewsState>();
+            bool finished = false;
+            news.Finished = () => finished = true;
+            news.Load("file://" + Path.Combine(dir, "feed.xml"));
+            host.Frames(10);
+            // Ten entries are looked at; the one without a link uses a slot and is dropped.
+            Assert.True(finished);
+            Assert.Equal(9, news.GetItems().Count);
+            Assert.Equal("News 9", news.GetItems().Last().Title);
+            Assert.False(news.IsActive());
+
+            news = MainMenu().PreUpdate<LoadingNewsState>();
+            news.Load("file://" + Path.Combine(dir, "atom.xml"));
+            host.Frames(10);
+            Assert.Empty(news.GetItems());
+
+            float timeout = LoadingNewsState.TimeoutSeconds;
+            try
+            {
+                LoadingNewsState.TimeoutSeconds = -1f;
+                finished = false;
+                news = MainMenu().PreUpdate<LoadingNewsState>();
+                news.Finished = () => finished = true;
+                news.Load("http://127.0.0.1:8787/news-that-takes-long");
+                host.Frames(2);
+                Assert.False(news.IsActive());
+                Assert.False(finished);
+            }
+            finally
+            {
+                LoadingNewsState.TimeoutSeconds = timeout;
+            }
+        }
+
+        [Fact]
+        public void LicenseFeedbackOffersRetryOnceAndClosesOnTheLicenceAnswer()
+        {
+            Host host = Start.Menu();
+            LicenseFeedbackScreen feedback = SceneState.TickGuarded<LicenseFeedbackScreen>();
+            feedback.RetryEnabled = true;
+            MainMenu().AddChild(feedback);
+            host.Frames(5);
+            Assert.True(feedback.CanvasCancelRetry.IsVisible);
+            Assert.Contains("The licence of this copy could not be verified.", host.Texts());
+            Assert.True(host.Tap("Retry"));
+            Assert.Contains("Checking the licence ...", host.Texts());
+            Assert.True(feedback.CanvasCancel.IsVisible);
+            Assert.False(feedback.CanvasCancelRetry.IsVisible);
+            Core.ControlNode.RaiseRootEvent(new LicensePluginManager.jU(), true);
+            host.Frames(5);
+            Assert.False(feedback.IsActive());
+        }
+
+        [Fact]
+        public void SecondProfileIsMadeChosenAndDeletedFromTheUserBar()
+        {
+            string data = Start.NewFolder();
+            Host host = Start.Menu(data: data);
+            Assert.True(host.Tap("Play"));
+            Assert.True(host.Until<UserBarMenu>(60));
+            host.Frames(5);
+            Assert.Contains("Guest", host.Texts());
+            Assert.Contains("Login", host.Texts());
+
+            // What LoginMenu does after the server accepted each login.
+            ProfileStore profiles = SceneState.TickGuarded<ProfileStore>();
+            profiles.LoginOrCreate("alice", "pw1");
+            profiles.LoginOrCreate("bob", "pw2");
+            OfflineProfileStore offline = SceneState.TickGuarded<OfflineProfileStore>();
+            Assert.Equal(new[] { "alice", "bob" }, offline.GetConfig().ProfilList.Select(p => p.Nickname));
+            Assert.Equal(new[] { "alice", "bob" }, profiles.GetConfig().ProfilList.Select(p => p.Player.Nickname));
+            Assert.Equal("alice", profiles.SelectNextProfile().Player.Nickname);
+            Assert.Equal("bob", profiles.SelectPreviousProfile().Player.Nickname);
+            profiles.LoginOrCreate("alice", "pw1");
+            host.Frames(5);
+            Assert.Contains("alice", host.Texts());
+            Assert.Equal("alice", offline.GetCurrentOfflineProfile().Nickname);
+
+            // Logout deletes the current profile after a confirmation, then logs in the next one.
+            Assert.True(host.Tap("Logout"));
+            Assert.True(host.Until<ConfirmScreen>(30));
+            host.Frames(3);
+            Assert.Contains("Do you really want to log out and remove the profile alice from this device?", host.Texts());
+            Assert.True(host.Tap("OK"));
+            host.Frames(120);
+            if (host.Texts().Contains("OK"))
+            {
+                host.Tap("OK");
+            }
+            host.Frames(10);
+            Assert.False(SceneState.TickGuarded<ProfileDeleteMenu>().IsActive());
+            Assert.Equal(new[] { "bob" }, profiles.GetConfig().ProfilList.Select(p => p.Player.Nickname));
+
+            // Kept on the device for the next start.
+            Start.Init(data: data).Until<MainMenuState>();
+            Assert.Equal("bob", SceneState.TickGuarded<ProfileStore>().GetCurrentProfile().Player.Nickname);
+        }
+
+        [Fact]
+        public void SettingsAreKeptForTheNextStart()
+        {
+            string data = Start.NewFolder();
+            Host host = Start.Menu(data: data);
+            Assert.True(host.Tap("Play"));
+            host.Frames(10);
+            Assert.True(host.Tap("Settings"));
+            Assert.True(host.Until<OptionsMenu>(30));
+            host.Frames(5);
+            Assert.True(host.Tap("Vibration: off"));
+            Assert.True(host.Tap("Music: on"));
+            Assert.Contains("Vibration: on", host.Texts());
+            Assert.Contains("Music: off", host.Texts());
+            Assert.True(host.Tap("Language"));
+            Assert.Contains("English", host.Texts());
+            // The clear-config button needs the DebugOptions flag.
+            Assert.DoesNotContain("Clear Config", host.Texts());
+            Assert.True(UserConfig().Vibration);
+            Assert.False(IsMusicOn());
+            host.Key(KeyCode.Escape);
+            host.Frames(10);
+            Assert.False(SceneState.TickGuarded<OptionsMenu>().IsActive());
+
+            host = Start.Menu(data: data);
+            Assert.True(UserConfig().Vibration);
+            Assert.False(IsMusicOn());
+        }
+
+        [Fact]
+        public void DebugMenuOpensByCornerTapOnlyWithTheTouchToggleFlag()
+        {
+            Host host = Start.Menu();
+            EconomyDebugMenu menu = SceneState.TickGuarded<EconomyDebugMenu>();
+            Assert.True(menu.IsActive());
+            host.Tap(20, 20);
+            Assert.False(menu.CanvasContent.IsVisible);
+
+            Core.Logger.g().SetRuntimeFlags(new[] { App2.DebugFlags.TouchToggle });
+            try
+            {
+                host.Tap(20, 20);
+                Assert.True(menu.CanvasContent.IsVisible);
+                Assert.True(host.Tap("Functions"));
+                UserConfig().MainMenuVisits = 4;
+                Assert.True(host.Tap("Clear Config"));
+                Assert.Equal(-1, UserConfig().MainMenuVisits);
+                Assert.False(UserConfig().AcceptedLicense);
+                // Corner taps go back: functions, then the menu closes.
+                host.Tap(20, 20);
+                Assert.Contains("Functions", host.Texts());
+                host.Tap(20, 20);
+                Assert.False(menu.CanvasContent.IsVisible);
+            }
+            finally
+            {
+                Core.Logger.g().SetRuntimeFlags(new App2.DebugFlags[0], true);
+            }
+        }
+
+        [Fact]
+        public void RunCheckStartsTheMenuWalk()
+        {
+            string data = Start.NewFolder();
+            ProcessStartInfo info = new ProcessStartInfo("dotnet")
+            {
+                RedirectStandardInput = true,
+                RedirectStandardOutput = true,
+                WorkingDirectory = Path.GetDirectoryName(Host.FindAssets()),
+            };
+            info.ArgumentList.Add(Path.Combine(AppContext.BaseDirectory, "Player.dll"));
+            foreach (string arg in new[] { "--platform", "Android", "--data", data, "-runcheck" })
+            {
+                info.ArgumentList.Add(arg);
+            }
+            using (Process player = Process.Start(info))
+            {
+                player.StandardInput.Write("frames 600\nquit\n");
+                player.StandardInput.Close();
+                string output = player.StandardOutput.ReadToEnd();
+                player.WaitForExit();
+                Assert.Contains("runcheck: menu walk of", output);
+                Assert.Contains("runcheck: tap LicenseMenu.ButtonOk", output);
+            }
+        }
+    }
+}

@@ -1,0 +1,282 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.IO.Compression;
+using System.Linq;
+using System.Net.Http;
+using System.Text;
+using App.Configuration;
+using App.FriendDuels;
+using App.States;
+using App2;
+using ClientUpdate;
+using Player;
+using Startup;
+using UnityEngine;
+using Xunit;
+
+namespace Game.Tests
+{
+    /// <summary>
+    /// Client update, live assets, the launcher handshake and the developer profile.
+    /// </summary>
+    [Collection("engine")]
+    public class UpdateTests
+    {
+        private const string Target = "versions/game/Android/default/";
+
+        // Job 2: the history fetched at boot is cached, and the check before going online lets the user on.
+        [Fact]
+        public void VersionCheckLetsTheUserOn()
+        {
+            string data = Start.NewFolder();
+            Host host = Start.Menu(data: data);
+            Assert.True(File.Exists(Path.Combine(data, "UpdateManager", "CachedVersionHistory.xml")));
+            Assert.True(File.Exists(Path.Combine(data, "UpdateManager", "cachedversion.xml")));
+            VersionCheckState check = SceneState.TickGuarded<MainMenuState>().PushState<VersionCheckState>();
+            host.Frames(5);
+            Assert.False(check.IsActive());
+            Assert.True(check.IsUpdateSkipped);
+        }
+
+        // A version that needs a new client: the dialog sends the user to the store.
+        [Fact]
+        public void NewClientRequiredOpensTheStore()
+        {
+            Serve(folder => File.WriteAllBytes(Path.Combine(folder, Target, "_default.txt.bin"), Gzip(Encoding.UTF8.GetBytes(
+                "<VersionHistory><Version Id=\"1\" /><Version Id=\"2\" Mandatory=\"true\" MainBundle=\"true\"><Servers>" +
+                "<Server Type=\"LIVE\">http://127.0.0.1:8787/,http://127.0.0.1:8787/</Server></Servers></Version></VersionHistory>"))), () =>
+            {
+                Host host = Start.Menu();
+                VersionCheckState check = SceneState.TickGuarded<MainMenuState>().PushState<VersionCheckState>();
+                host.Frames(5);
+                Assert.Contains(host.Texts(), t => t.Contains("Google Play"));
+                Assert.True(host.Tap("Retry"));
+                Assert.Contains("http://127.0.0.1:8787/store?platform=Android&id=com.example.game", Engine.OpenedUrls);
+                Assert.False(check.IsActive());
+                Assert.False(check.IsUpdateSkipped);
+            });
+        }
+
+        // No history from the server: boot goes on with the shipped one, the check offers Retry, which passes once it is back.
+        [Fact]
+        public void MissingHistoryRetriesUntilItIsBack()
+        {
+            string hidden = null;
+            Serve(folder =>
+            {
+                hidden = Path.Combine(folder, Target, "_default.txt.bin");
+                File.Move(hidden, hidden + ".away");
+            }, () =>
+            {
+                Host host = Start.Menu();
+                Assert.True(host.Until<MainMenuState>());
+                VersionCheckState check = SceneState.TickGuarded<MainMenuState>().PushState<VersionCheckState>();
+                host.Frames(30);
+                Assert.Contains(host.Texts(), t => t.Contains("Could not check for a new version"));
+                File.Move(hidden + ".away", hidden);
+                Assert.True(host.Tap("Retry"));
+                host.Frames(30);
+                Assert.False(check.IsActive());
+                Assert.True(check.IsUpdateSkipped);
+            });
+        }
+
+        // A wrong cached history: ErrorState; Cancel enters safe mode and restarts.
+        [Fact]
+        public void WrongHistoryShowsErrorAndCancelEntersSafeMode()
+        {
+            string data = Start.NewFolder();
+            Directory.CreateDirectory(Path.Combine(data, "UpdateManager"));
+            File.WriteAllText(Path.Combine(data, "UpdateManager", "CachedVersionHistory.xml"), "not a history");
+            Host host = Start.Init(data: data);
+            Assert.True(host.Until<ErrorState>());
+            host.Frames(2);
+            Assert.Contains("Download failed", host.Texts());
+            host.TakeEntered();
+            Assert.True(host.Tap("Cancel"));
+            host.Frames(10);
+            Assert.Contains("GestureState", host.TakeEntered());
+            Assert.Contains("SafeMode=\"true\"", File.ReadAllText(Path.Combine(data, "UpdateManager", "cachedversion.xml")));
+        }
+
+        // A bundle that fails: ErrorState "Download failed"; Retry loads it once it is back.
+        [Fact]
+        public void FailedBundleRetriesOnceItIsBack()
+        {
+            Start.Init();
+            string project = Directory.GetCurrentDirectory();
+            string root = Start.NewFolder();
+            string assets = Path.Combine(root, "Assets");
+            Copy(Host.FindAssets(), assets);
+            Directory.Move(Path.Combine(assets, "Fonts"), Path.Combine(root, "Fonts"));
+            try
+            {
+                Host host = new Host(RuntimePlatform.Android, assets, Path.Combine(root, "data"));
+                Assert.True(host.Until<ErrorState>());
+                host.Frames(2);
+                Assert.Contains("Download failed", host.Texts());
+                Directory.Move(Path.Combine(root, "Fonts"), Path.Combine(assets, "Fonts"));
+                Assert.True(host.Tap("Retry"));
+                Assert.True(host.Until<LoadWaitState>(60));
+            }
+            finally
+            {
+                Directory.SetCurrentDirectory(project);
+            }
+        }
+
+        // Job 3: the live-asset archive is fetched at start, cached under "par" and overrides the AppConfig content.
+        [Fact]
+        public void LiveAssetsOverrideAppConfig()
+        {
+            string packages = File.ReadAllText(Path.Combine(Host.FindAssets(), "AppConfig", "Packages.xml")).Replace("com.example.game", "com.example.live");
+            Serve(folder => File.WriteAllBytes(Path.Combine(folder, Target, "liveassets.par.bin"), Archive("AppConfig/Packages.xml", Encoding.UTF8.GetBytes(packages))), () =>
+            {
+                Host host = Start.Menu();
+                Assert.True(SceneState.TickGuarded<LiveAssets>().IsLoaded);
+                Assert.Equal("com.example.live", AppConfigLoader.GetSection<XmlAppSectionPackages>().Packages[0].ProductIdentifier);
+                Assert.NotNull(new LocalStorage().b<ProfileData>("par").A("AppConfig/Packages.xml"));
+            });
+            // The next start fetches the shipped archive again.
+            Start.Menu();
+        }
+
+        // Job 4: the program runs with the updater's arguments and quits without them.
+        [Fact]
+        public void StandaloneNeedsTheUpdatersArguments()
+        {
+            string magic = Core.Logger.A(new byte[] { 0x00, 0x00 });
+            string with = RunPlayer("-magic " + magic + " -edition default -game game -versionhash dev -testserver 0", "frames 400\nquit\n", out bool _);
+            Assert.Contains("Accept", with);
+            Assert.DoesNotContain("Please start the Application with the Updater", with);
+            string without = RunPlayer(string.Empty, "frames 100\n", out bool quitByItself);
+            Assert.True(quitByItself);
+            Assert.Contains("Please start the Application with the Updater", without);
+            Assert.DoesNotContain("Accept", without);
+        }
+
+        // Job 43: a circle on the start screen opens the dev-profile download; the profile becomes a live-asset override.
+        [Fact]
+        public void CircleDownloadsTheDeveloperProfile()
+        {
+            string name = "dev" + Guid.NewGuid().ToString("N");
+            string entry = "tests/" + name + ".xml";
+            byte[] profile = Archive(entry, Encoding.UTF8.GetBytes("<dev />"));
+            using (HttpClient client = new HttpClient())
+            {
+                Start.Init();
+                client.PostAsync(ClientUpdate.ff.A().ProfileExchangeServer, new FormUrlEncodedContent(new[]
+                {
+                    new System.Collections.Generic.KeyValuePair<string, string>("cmd", "PutProfile"),
+                    new System.Collections.Generic.KeyValuePair<string, string>("name", name),
+                    new System.Collections.Generic.KeyValuePair<string, string>("data", Convert.ToBase64String(profile)),
+                })).Result.EnsureSuccessStatusCode();
+            }
+            string data = Start.NewFolder();
+            Host host = Start.Init(data: data);
+            host.Frames(3);
+            for (int i = 0; i < 80; i++)
+            {
+                host.Move(512 + 150 * (float)Math.Cos(i * Math.PI / 12), 384 + 150 * (float)Math.Sin(i * Math.PI / 12));
+            }
+            Assert.True(host.Until<DevProfileState>(5));
+            Assert.True(host.Tap("Send"));
+            host.Frames(5);
+            Assert.Contains(host.Texts(), t => t.StartsWith("Download failed"));
+            host.Type(name);
+            Assert.True(host.Tap("Send"));
+            Assert.True(host.Until<InitState>(30));
+            Assert.Equal(profile, File.ReadAllBytes(Path.Combine(data, DevProfileState.DevProfileFileName)));
+            Assert.Equal("<dev />", Encoding.UTF8.GetString(LiveAssets.OnBundleLoadFailed(entry)));
+        }
+
+        /// <summary>
+        /// Runs body while the server stand-in serves a copy of its files that change altered.
+        /// </summary>
+        private static void Serve(Action<string> change, Action body)
+        {
+            Start.Init();
+            Assert.True(Start.Server != null, "needs the in-process server stand-in");
+            string shipped = Start.Server.FilesFolder;
+            string folder = Start.NewFolder();
+            Copy(shipped, folder);
+            change(folder);
+            Start.Server.FilesFolder = folder;
+            try
+            {
+                body();
+            }
+            finally
+            {
+                Start.Server.FilesFolder = shipped;
+            }
+        }
+
+        private static void Copy(string from, string to)
+        {
+            foreach (string file in Directory.GetFiles(from, "*", SearchOption.AllDirectories))
+            {
+                string target = Path.Combine(to, Path.GetRelativePath(from, file));
+                Directory.CreateDirectory(Path.GetDirectoryName(target));
+                File.Copy(file, target);
+            }
+        }
+
+        private static byte[] Gzip(byte[] data)
+        {
+            using (MemoryStream output = new MemoryStream())
+            {
+                using (GZipStream gzip = new GZipStream(output, CompressionMode.Compress))
+                {
+                    gzip.Write(data, 0, data.Length);
+                }
+                return output.ToArray();
+            }
+        }
+
+        /// <summary>
+        /// A live-asset archive (as the server hands it out) with one file.
+        /// </summary>
+        private static byte[] Archive(string name, byte[] data)
+        {
+            ProfileData archive = new ProfileData();
+            archive.Entries.Add(new ProfileData.Entry { Name = name, Data = data });
+            using (MemoryStream stream = new MemoryStream())
+            {
+                ProtoBuf.Serializer.Serialize(stream, archive);
+                return Gzip(stream.ToArray());
+            }
+        }
+
+        /// <summary>
+        /// Runs the built program as a standalone player; quitByItself is true when it ended before its input did.
+        /// </summary>
+        private static string RunPlayer(string arguments, string input, out bool quitByItself)
+        {
+            ProcessStartInfo info = new ProcessStartInfo("dotnet", "\"" + Path.Combine(System.AppContext.BaseDirectory, "Player.dll") + "\" --platform LinuxPlayer --data \"" + Start.NewFolder() + "\" " + arguments)
+            {
+                WorkingDirectory = Path.GetDirectoryName(Host.FindAssets()),
+                RedirectStandardInput = true,
+                RedirectStandardOutput = true,
+                UseShellExecute = false,
+            };
+            using (Process process = Process.Start(info))
+            {
+                System.Threading.Tasks.Task<string> output = process.StandardOutput.ReadToEndAsync();
+                process.StandardInput.Write(input);
+                process.StandardInput.Flush();
+                quitByItself = process.WaitForExit(60000);
+                if (!quitByItself)
+                {
+                    process.StandardInput.Close();
+                    if (!process.WaitForExit(10000))
+                    {
+                        process.Kill();
+                    }
+                }
+                return output.Result;
+            }
+        }
+    }
+}
