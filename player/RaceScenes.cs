@@ -52,6 +52,23 @@ namespace Player
             return component;
         }
 
+        private static void Sound(GameObject parent, string name)
+        {
+            GameObject sound = Child(parent, name, parent.transform.position);
+            sound.AddComponent<AudioSource>();
+            sound.AddComponent<ScriptSoundGroup>();
+        }
+
+        private static void Quad(GameObject owner, float size)
+        {
+            owner.transform.localScale = new Vector3(size, size, 1f);
+            Mesh mesh = new Mesh();
+            mesh.vertices = new[] { new Vector3(-0.5f, -0.5f, 0f), new Vector3(0.5f, -0.5f, 0f), new Vector3(-0.5f, 0.5f, 0f), new Vector3(0.5f, 0.5f, 0f) };
+            mesh.triangles = new[] { 0, 2, 1, 1, 2, 3 };
+            owner.AddComponent<MeshFilter>().sharedMesh = mesh;
+            owner.AddComponent<MeshRenderer>();
+        }
+
         private static Material NewMaterial()
         {
             return new Material((Shader)null);
@@ -70,12 +87,16 @@ namespace Player
             GameObject world = new GameObject("World");
             world.AddComponent<AudioListener>();
             LevelSetup setup = world.AddComponent<LevelSetup>();
-            world.AddComponent<FeatureMaterialList>();
+            // The ground's materials: the first makes contacts crash, the second is the road.
+            FeatureMaterialList materials = world.AddComponent<FeatureMaterialList>();
+            PhysicMaterial road = new PhysicMaterial("concrete");
+            materials.Materials.Add(new FeatureMaterial("crash", false, false, 0f, 0f, null, 0, 0, new PhysicMaterial("crash")));
+            materials.Materials.Add(new FeatureMaterial("concrete", false, false, 0f, 0f, null, 0, 0, road));
 
             // The ground: one box whose top face is the road.
             GameObject ground = Child(world, "Ground", new Vector3(0f, -0.5f, Length / 2f));
             ground.transform.localScale = new Vector3(HalfWidth * 2f, 1f, Length + 40f);
-            ground.AddComponent<BoxCollider>();
+            ground.AddComponent<BoxCollider>().sharedMaterial = road;
             setup.GroundCollision = new List<GameObject> { ground };
             setup.WorldObstacles = new List<GameObject>();
 
@@ -149,12 +170,12 @@ namespace Player
             GameObject sound = Child(Child(mount, "biker_anim1_2013", mount.transform.position), "sound", mount.transform.position);
             foreach (string name in new[] { "jump", "crash1", "click", "bounce", "breakslide" })
             {
-                Child(sound, name, mount.transform.position).AddComponent<ScriptSoundGroup>();
+                Sound(sound, name);
             }
             GameObject groundSounds = Child(sound, "ground", mount.transform.position);
-            foreach (string name in new[] { "gravel", "metal", "mud", "sand", "water", "wood", "oil", "deepsand", "crash", "concrete", "grass" })
+            foreach (string name in new[] { "gravel", "metal", "mud", "sand", "water", "wood", "oil", "deepsand", "crash", "concrete", "grass", "snow" })
             {
-                Child(groundSounds, name, mount.transform.position).AddComponent<ScriptSoundGroup>();
+                Sound(groundSounds, name);
             }
             Material bike = NewMaterial();
             Material biker = NewMaterial();
@@ -183,6 +204,27 @@ namespace Player
             {
                 GameObject panel = Child(hud, hudPanels[i], new Vector3(480f, 40f + i * 40f, 1f));
                 Child(panel, "Text", panel.transform.position).AddComponent<TextMesh>();
+            }
+            // The ghost panel's lamps: neutral, behind and ahead.
+            Transform ghost = hud.transform.Find("HudGhost");
+            foreach (string lamp in new[] { "HudGhostBg", "HudGhostRed", "HudGhostGreen" })
+            {
+                Child(ghost.gameObject, lamp, ghost.position);
+            }
+            // The touch driving buttons of each control scheme (ControlSchemeSelector), in HUD
+            // units around the screen's centre: a background and a button quad each.
+            GameObject input = Child(hud, "Input", Vector3.zero);
+            string[] buttons = { "Left", "Right", "Brake", "Throttle" };
+            foreach (string scheme in new[] { "ControlsA", "ControlsAM", "ControlsB", "ControlsBM" })
+            {
+                GameObject controls = Child(input, scheme, Vector3.zero);
+                for (int i = 0; i < buttons.Length; i++)
+                {
+                    Vector3 position = new Vector3(-400f + i * 160f + (i > 1 ? 320f : 0f), -260f, 1f);
+                    GameObject button = Child(controls, buttons[i], position);
+                    Quad(Child(button, "Bg", position), 120f);
+                    Quad(Child(button, "Button", position), 100f);
+                }
             }
         }
     }

@@ -441,6 +441,14 @@ namespace Core {
         public virtual void OnChildRemoved(ControlNode child) {
         }
 
+        /// <summary>
+        /// An answered server command (i.GhostData) handed to its owner. Declared beside
+        /// OnChildRemoved(ControlNode) so that a subclass's base.OnChildRemoved(child) with a node
+        /// still resolves to the node overload.
+        /// </summary>
+        public virtual void OnChildRemoved(object q) {
+        }
+
         public virtual void OnDeactivate() {
         }
 

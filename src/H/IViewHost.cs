@@ -178,7 +178,7 @@ namespace H
 		}
 
 		/// <summary>An item was bought with coins; ItemId names it.</summary>
-		public class InventoryEmptyEvent : InventoryChangedEvent
+		public class InventoryEmptyEvent
 		{
 			public string ItemId;
 		}

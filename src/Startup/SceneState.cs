@@ -637,9 +637,6 @@ namespace Startup {
       RaiseRootEvent(q, true);
     }
 
-    public virtual void OnChildRemoved(object q) {
-    }
-
     protected virtual void OnPostActionFailed(string q) {
       this.OnFixedUpdate();
     }

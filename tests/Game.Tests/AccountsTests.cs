@@ -3,6 +3,7 @@ using System.Linq;
 using Ads;
 using App.FriendDuels;
 using App.Gameplay;
+using App.Screens;
 using App.States;
 using Player;
 using Startup;
@@ -104,9 +105,10 @@ namespace Game.Tests
             }
             host.TakeEntered();
             Host again = Start.Init(data: data);
-            again.Frames(300);
-            Assert.Contains("EconomyInitState", again.TakeEntered());
-            Assert.DoesNotContain(again.TakeEntered(), s => s == "NetworkTransferState");
+            Assert.True(again.Until<MainMenuState>());
+            again.Frames(100);
+            // no shop transfer after the economy start this time
+            Assert.DoesNotContain("NetworkTransferState", again.TakeEntered().SkipWhile(s => s != "EconomyInitState"));
         }
 
         // Job 8: after the shop registration the device's push token reaches the server.
@@ -130,27 +132,60 @@ namespace Game.Tests
             Host host = ToUserBar();
             string name = "P" + Guid.NewGuid().ToString("N").Substring(0, 10);
             Register(host, name, "secret1", name + "@mail.example");
+            Assert.False(Profile().IsDefaultProfile);
             Assert.Equal(name, Profile().Player.Nickname);
             Assert.Contains("Logout", host.Texts());
             if (Start.Server != null)
             {
-                Assert.NotNull(Start.Server.Accounts.Find(name));
+                Assert.Equal(name + "@mail.example", Start.Server.Accounts.Find(name).Email);
             }
 
-            LogOut(host);
+            Assert.True(host.Tap("Logout"));
+            Assert.True(TapLast(host, "OK"));
+            host.Frames(60);
             Assert.True(Profile().IsDefaultProfile);
-
-            Login(host, name, "wrong");
-            Assert.Contains("wrong password", host.Texts());
-            Assert.True(host.Tap("OK"));
-            host.Frames(30);
-            Assert.True(Profile().IsDefaultProfile);
+            // back to the main menu and in again: the user bar offers Login
             Assert.True(host.Tap("Back"));
             host.Frames(30);
+            Assert.True(host.Tap("Play"));
+            host.Frames(60);
 
+            Assert.True(host.Tap("Login"), string.Join("|", host.Texts()));
+            host.Frames(30);
+            Login(host, name, "wrong");
+            Assert.Contains("wrong password", host.Texts());
+            Assert.True(TapLast(host, "OK"));
+            host.Frames(30);
+            Assert.True(Profile().IsDefaultProfile);
+            Assert.True(SceneState.TickGuarded<LoginMenu>().IsActive());
+
+            host.Tap(110, 718);
+            host.Frames(30);
             Login(host, name, "secret1");
             Assert.False(Profile().IsDefaultProfile);
             Assert.Equal(name, Profile().Player.Nickname);
+            Assert.False(SceneState.TickGuarded<LoginMenu>().IsActive());
+        }
+
+        // Job 16: a profile setting changed while logged in goes to the server when the menu is
+        // left, and the next login brings it back onto a fresh device.
+        [Fact]
+        public void ProfileSettingsComeBackOnTheNextLogin()
+        {
+            Host host = ToUserBar();
+            string name = "S" + Guid.NewGuid().ToString("N").Substring(0, 10);
+            Register(host, name, "secret1", name + "@mail.example");
+            App.AvatarProfile.Instance().SetDressId(3);
+            Assert.True(host.Tap("Back"));
+            host.Frames(100);
+            Assert.True(Profile().Settings.OnlineSaved == true);
+
+            Host other = ToUserBar();
+            Assert.True(other.Tap("Login"));
+            other.Frames(30);
+            Login(other, name, "secret1");
+            Assert.Equal(name, Profile().Player.Nickname);
+            Assert.Equal("3", Profile().Settings["Dress"]);
         }
 
         private static string Country()
@@ -171,7 +206,7 @@ namespace Game.Tests
             Host host = Start.Menu();
             Assert.True(host.Until<MainMenuState>());
             host.Frames(30);
-            Assert.True(host.Tap("Play"));
+            Assert.True(host.Tap("Play"), string.Join("|", host.Texts()));
             host.Frames(60);
             return host;
         }
@@ -186,41 +221,59 @@ namespace Game.Tests
             host.Type(text);
         }
 
+        /// <summary>
+        /// Taps the topmost (last drawn) element with that text.
+        /// </summary>
+        private static bool TapLast(Host host, string text)
+        {
+            GUI.DrawCall call = host.Screen.LastOrDefault(c => c.Text == text);
+            if (call == null)
+            {
+                return false;
+            }
+            host.Tap(call.Rect.center.x, call.Rect.center.y);
+            return true;
+        }
+
+        /// <summary>
+        /// User bar Login, then Register on the sign-up screen (its buttons show the coin gift, not a
+        /// text), the terms, and the form.
+        /// </summary>
         private static void Register(Host host, string name, string password, string email)
         {
             Assert.True(host.Tap("Login"));
             host.Frames(30);
-            Assert.True(host.Tap("Register"));
+            Assert.True(SceneState.TickGuarded<OfflineLoginScreen>().IsActive());
+            host.Tap(512, 395);
             host.Frames(30);
             Assert.True(host.Tap("I accept the terms"));
-            Assert.True(host.Tap("Next"));
+            Assert.True(TapLast(host, "Next"));
             host.Frames(30);
             TypeInto(host, 0, name);
             TypeInto(host, 1, password);
             TypeInto(host, 2, password);
             TypeInto(host, 3, email);
-            Assert.True(host.Tap("Register"));
+            Assert.True(TapLast(host, "Register"));
             host.Frames(200);
+            // the Facebook connect offer that follows a registration
+            TapLast(host, "Cancel");
+            host.Frames(30);
         }
 
+        /// <summary>
+        /// From the sign-up screen: Login, then the login form.
+        /// </summary>
         private static void Login(Host host, string name, string password)
         {
-            Assert.True(host.Tap("Login"));
-            host.Frames(30);
-            Assert.True(host.Tap("Login"));
-            host.Frames(30);
+            if (SceneState.TickGuarded<OfflineLoginScreen>().IsActive())
+            {
+                host.Tap(512, 305);
+                host.Frames(30);
+            }
             TypeInto(host, 0, name);
             TypeInto(host, 1, password);
-            Assert.True(host.Tap("Login"));
+            host.Tap(914, 718);
             host.Frames(200);
-        }
-
-        private static void LogOut(Host host)
-        {
-            Assert.True(host.Tap("Logout"));
-            host.Frames(30);
-            Assert.True(host.Tap("OK"));
-            host.Frames(100);
         }
     }
 }

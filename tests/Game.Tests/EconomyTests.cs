@@ -23,6 +23,7 @@ namespace Game.Tests
         private static Host Ready(RuntimePlatform platform = RuntimePlatform.Android, string data = null)
         {
             AppStore.Reset();
+            Start.EnsureServer();
             Host host = platform == RuntimePlatform.IPhonePlayer ? Start.Init(platform, data) : Start.Menu(platform, data);
             HealthEconomy economy = SceneState.Get<HealthEconomy>();
             for (int i = 0; i < 900 && !(economy.IsRunning() && SceneState.Get<MainMenuState>().IsActive()); i++)
@@ -133,11 +134,12 @@ namespace Game.Tests
             Assert.Contains("80", host.Texts());
             Assert.True(host.Tap("Buy"), "Buy");
             host.Frames(10);
-            Assert.True(host.Tap("OK"), "OK on the confirmation");
+            Assert.True(host.Tap("OK"), "OK on the confirmation " + string.Join("|", host.Texts()));
             host.Frames(10);
             Assert.Contains("Purchased!", host.Texts());
             Assert.Equal(20, SceneState.Get<HealthEconomy>().GetCoins());
 
+            Start.EnsureServer();
             Host again = Start.Init(RuntimePlatform.Android, data);
             Assert.True(again.Until<MainMenuState>(900), "main menu after the restart");
             again.Frames(40);

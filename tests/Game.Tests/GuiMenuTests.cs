@@ -36,9 +36,10 @@ namespace Game.Tests
             Assert.True(host.Tap("Terms"));
             Assert.Equal(new[] { "http://127.0.0.1:8787/web", "http://127.0.0.1:8787/facebook", "http://127.0.0.1:8787/terms" }, Engine.OpenedUrls);
 
-            // the guest's variant (SignupScreen) adds sign-up and login
-            Assert.Contains("Register now", host.Texts());
-            Assert.True(host.Tap("Log in now"));
+            // the guest's variant (SignupScreen) adds sign-up and login, here with the coin gift on them
+            GUI.DrawCall[] prices = host.Screen.Where(c => c.Kind == "Label" && c.Text == "+ 50").ToArray();
+            Assert.Equal(2, prices.Length);
+            host.Tap(prices[1].Rect.center.x, prices[1].Rect.center.y);
             Assert.True(host.Until<LoginMenu>(5));
         }
 
@@ -49,7 +50,7 @@ namespace Game.Tests
             string data = Start.NewFolder();
             Host host = Start.Init(RuntimePlatform.Android, data);
             Assert.True(host.Until<LicenseMenu>());
-            host.Frames(5);
+            host.Ready();
             Assert.Contains("Accept", host.Texts());
             Assert.Contains("Play", host.Texts());
 
@@ -67,7 +68,7 @@ namespace Game.Tests
 
             host = Start.Init(RuntimePlatform.Android, data);
             Assert.True(host.Until<MainMenuState>());
-            host.Frames(60);
+            host.Ready().Frames(30);
             Assert.DoesNotContain("LicenseMenu", host.TakeEntered());
             Assert.Contains("Play", host.Texts());
         }

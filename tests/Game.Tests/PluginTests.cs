@@ -64,7 +64,8 @@ namespace Game.Tests
             try
             {
                 SignupScreen menu = SceneState.Get<SignupScreen>();
-                File.WriteAllText("/tmp/plug2-dbg.txt", Logged(() => { menu.ak<FacebookConnectHandler>(); host.Frames(5); }) + string.Join("\n", host.Texts()));
+                menu.ak<FacebookConnectHandler>();
+                host.Frames(5);
                 Assert.Contains("Connect your profile with Facebook?", host.Texts());
                 Assert.True(host.Tap("OK"));
                 host.Frames(60);
@@ -80,8 +81,9 @@ namespace Game.Tests
                 // The menu goes on to the invite, which the stand-in sends to Ann's friend.
                 Assert.True(SceneState.Get<FacebookInviteHandler>().IsConnected());
 
-                FacebookPostHandler post = menu.ak<FacebookPostHandler>();
+                FacebookPostHandler post = SceneState.Get<FacebookPostHandler>();
                 post.MessageTemplate = "%name% races";
+                menu.ak<FacebookPostHandler>();
                 host.Frames(10);
                 Assert.True(post.IsConnected());
 
@@ -99,8 +101,8 @@ namespace Game.Tests
             }
         }
 
-        // A login nobody completes (no Facebook user) ends the connect without a social id and
-        // without a request to the server.
+        // A login nobody completes (no Facebook user) ends the connect with the error message and
+        // without a social id.
         [Fact]
         public void ConnectWithoutFacebookUserLeavesTheProfileUnconnected()
         {
@@ -109,7 +111,9 @@ namespace Game.Tests
             SceneState.Get<SignupScreen>().ak<FacebookConnectHandler>();
             host.Frames(5);
             Assert.True(host.Tap("OK"));
-            host.Frames(30);
+            host.Frames(10);
+            Assert.Contains("Facebook could not be reached. Please try again later.", host.Texts());
+            Assert.True(host.Tap("OK"));
             Assert.True(string.IsNullOrEmpty(SceneState.Get<ProfileStore>().GetCurrentProfile().Player.SocialId));
             Assert.False(SceneState.Get<FacebookConnectHandler>().IsActive());
         }
@@ -156,6 +160,65 @@ namespace Game.Tests
             host.Frames(5);
             Assert.True(host.Tap("E-mail"));
             Assert.Contains(Engine.OpenedUrls, u => u.StartsWith("mailto:?subject="));
+        }
+
+        // Job 41: the loading screen asks for the AdMob banner while it shows and hides it when it
+        // closes (the race start, duel start, results, disqualified and pause screens do the same).
+        [Fact]
+        public void LoadingScreenShowsAndHidesTheBanner()
+        {
+            Host host = Start.Menu();
+            AdMobPluginManager adMob = SceneState.Get<AdMobPluginManager>();
+            Assert.False(adMob.ai());
+            // The track a level selection would have picked.
+            var config = (XmlGameUserConfig)SceneState.Get<App.Gameplay.UserConfigStore>().GetConfig();
+            XmlGameLevel level = ((XmlGameEdition)SceneState.Get<AppSettings>().edition).GetLevels()[0];
+            config.LevelName = level.Name;
+            config.TrackName = level.Tracks[0].Name;
+            App.States.LoadingScreen loading = SceneState.Get<App.States.LoadingScreen>();
+            loading.ImmediateLoad = true;
+            SceneState.Get<SignupScreen>().ak<App.States.LoadingScreen>();
+            Assert.True(loading.IsActive());
+            Assert.True(adMob.ai());
+            // Nothing is loading, so the screen closes at once, and the banner goes with it.
+            host.Frames(2);
+            Assert.False(loading.IsActive());
+            Assert.False(adMob.ai());
+        }
+
+        // Job 40: after a scene change AdManager fills the scene's ad slots from
+        // Ads/Tracks/<scene>.ad.xml, counts how long each banner is seen, and sends the impressions
+        // to the game's server.
+        [Fact]
+        public void BillboardImpressionsReachTheServer()
+        {
+            Host host = Start.Menu();
+            GameObject camera = new GameObject("Camera");
+            camera.AddComponent<Camera>();
+            GameObject billboard = new GameObject("Billboard01");
+            billboard.transform.parent = new GameObject("Track").transform;
+            billboard.transform.position = new Vector3(0f, 0f, 10f);
+            AdSlot slot = billboard.AddComponent<AdSlot>();
+            slot.SceneName = "TestTrack";
+            slot.enabled = false;
+            File.WriteAllText("/tmp/plug2-dbg.txt", Logged(() => { Core.ControlNode.RaiseRootEvent(new App.Configuration.SceneChangedEvent(), true);
+            host.Frames(30); }));
+            Assert.Equal(1, slot.Id);
+            Assert.Equal(7, slot.AdGroup.BannerId);
+            AdManager ads = SceneState.Get<AdManager>();
+            Assert.Contains(slot, ads.ActiveSlots);
+            Assert.True(slot.SecondsSeen.Sum() > 0f);
+
+            // The scene ends: the slot's impressions are kept and sent.
+            UnityEngine.Object.Destroy(billboard);
+            host.Frames(2);
+            ads.SendDigaData();
+            host.Frames(30);
+            if (Start.Server != null)
+            {
+                Assert.Contains(Start.Server.Shop.Data.AdStats, r => r.Line.StartsWith("ad;1;7;7;"));
+            }
+            Assert.Null(ads.GetPreviousSibling());
         }
 
         private static string Logged(Action run)

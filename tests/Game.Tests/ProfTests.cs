@@ -44,26 +44,24 @@ namespace Game.Tests
         public void ShareOpensMailAndSmsThenBackAndInvite()
         {
             Host host = Start.Menu();
-            Assert.True(host.Tap("Share"));
+            Assert.True(host.Tap("Share"), string.Join("|", host.Texts()));
             Assert.True(host.Until<ShareState>(30));
             host.Frames(5);
             Engine.OpenedUrls.Clear();
-            Assert.True(host.Tap("E-mail"));
-            Assert.True(host.Tap("SMS"));
+            Assert.True(host.Tap("E-mail"), string.Join("|", host.Texts()));
+            Assert.True(host.Tap("SMS"), string.Join("|", host.Texts()));
             // Spaces are sent as %20: a mail or SMS app reads '+' literally.
             Assert.StartsWith("mailto:?subject=Try%20this", Engine.OpenedUrls[0]);
             Assert.Contains("&body=I%20am", Engine.OpenedUrls[0]);
             Assert.StartsWith("sms:?body=Race%20me", Engine.OpenedUrls[1]);
-            Assert.True(host.Tap("Back"));
+            Assert.True(host.Tap("Back"), string.Join("|", host.Texts()));
             host.Frames(10);
             Assert.False(SceneState.TickGuarded<ShareState>().IsActive());
-            Console.Error.WriteLine("PROFDBG0 " + string.Join(",", UnityEngine.Object.FindObjectsOfType<MainMenuState>().Select(m => m.GetType().Name + m.IsActive() + m.CanvasContent?.IsVisible)) + " " + string.Join("|", host.Texts()));
             Assert.True(MainMenu().CanvasContent.IsVisible);
-            Console.Error.WriteLine("PROFDBG " + string.Join("|", host.Screen.Select(c => c.Text + c.Rect)));
-            Assert.True(host.Tap("Share"));
+            Assert.True(host.Tap("Share"), string.Join("|", host.Texts()));
             host.Frames(5);
             host.TakeEntered();
-            Assert.True(host.Tap("Invite friends"));
+            Assert.True(host.Tap("Invite friends"), string.Join("|", host.Texts()));
             host.Frames(10);
             Assert.Contains("FacebookInviteHandler", host.TakeEntered());
         }
@@ -94,7 +92,7 @@ namespace Game.Tests
             Engine.Broadcast("OnApplicationPause", false);
             Assert.True(host.Until<WelcomeScreen>(30));
             host.Frames(5);
-            Assert.True(host.Tap("Later"));
+            Assert.True(host.Tap("Later"), string.Join("|", host.Texts()));
             host.Frames(5);
             Assert.False(SceneState.TickGuarded<WelcomeScreen>().IsActive());
             Assert.Equal(1, UserConfig().RateDialog.Later);
@@ -126,7 +124,7 @@ namespace Game.Tests
             Engine.OpenedUrls.Clear();
             MainMenu().PreUpdate<WelcomeScreen>();
             host.Frames(5);
-            Assert.True(host.Tap("No, send feedback"));
+            Assert.True(host.Tap("No, send feedback"), string.Join("|", host.Texts()));
             Assert.False(rate.Enabled);
             Assert.StartsWith("mailto:feedback@127.0.0.1?subject=Feedback%20on%20the%20game&body=Product", Engine.OpenedUrls.Last());
             Assert.False(new PromptController.RateDialogTracker().ShouldShowRateDialog());
@@ -143,13 +141,14 @@ namespace Game.Tests
         {
             Host host = Start.Menu();
             Engine.OpenedUrls.Clear();
+            // Nothing in the game opens it; it goes over the menu as the menu's own screens do.
+            MainMenu().CanvasContent.IsVisible = false;
             MainMenu().PreUpdate<FullVersionMenu>();
             host.Frames(5);
-            Console.Error.WriteLine("PROFDBG " + string.Join("|", host.Screen.Select(c => c.Text + c.Rect)));
-            Assert.True(host.Tap("Store"));
+            Assert.True(host.Tap("Store"), string.Join("|", host.Texts()));
             Assert.Equal("http://127.0.0.1:8787/store/" + Enum.GetName(typeof(MagicBuildTarget), Core.Logger.C()) + "/"
                 + SceneState.TickGuarded<App.Configuration.AppConfig>().Ws.ProductIdentifier, Engine.OpenedUrls.Single());
-            Assert.True(host.Tap("Cancel"));
+            Assert.True(host.Tap("Cancel"), string.Join("|", host.Texts()));
             Assert.False(SceneState.TickGuarded<FullVersionMenu>().IsActive());
         }
 
@@ -205,11 +204,12 @@ namespace Game.Tests
             Host host = Start.Menu();
             LicenseFeedbackScreen feedback = SceneState.TickGuarded<LicenseFeedbackScreen>();
             feedback.RetryEnabled = true;
+            MainMenu().CanvasContent.IsVisible = false;
             MainMenu().AddChild(feedback);
             host.Frames(5);
             Assert.True(feedback.CanvasCancelRetry.IsVisible);
             Assert.Contains("The licence of this copy could not be verified.", host.Texts());
-            Assert.True(host.Tap("Retry"));
+            Assert.True(host.Tap("Retry"), string.Join("|", host.Texts()));
             Assert.Contains("Checking the licence ...", host.Texts());
             Assert.True(feedback.CanvasCancel.IsVisible);
             Assert.False(feedback.CanvasCancelRetry.IsVisible);
@@ -223,7 +223,7 @@ namespace Game.Tests
         {
             string data = Start.NewFolder();
             Host host = Start.Menu(data: data);
-            Assert.True(host.Tap("Play"));
+            Assert.True(host.Tap("Play"), string.Join("|", host.Texts()));
             Assert.True(host.Until<UserBarMenu>(60));
             host.Frames(5);
             Assert.Contains("Guest", host.Texts());
@@ -244,11 +244,11 @@ namespace Game.Tests
             Assert.Equal("alice", offline.GetCurrentOfflineProfile().Nickname);
 
             // Logout deletes the current profile after a confirmation, then logs in the next one.
-            Assert.True(host.Tap("Logout"));
+            Assert.True(host.Tap("Logout"), string.Join("|", host.Texts()));
             Assert.True(host.Until<ConfirmScreen>(30));
             host.Frames(3);
             Assert.Contains("Do you really want to log out and remove the profile alice from this device?", host.Texts());
-            Assert.True(host.Tap("OK"));
+            Assert.True(host.Tap("OK"), string.Join("|", host.Texts()));
             host.Frames(120);
             if (host.Texts().Contains("OK"))
             {
@@ -268,16 +268,16 @@ namespace Game.Tests
         {
             string data = Start.NewFolder();
             Host host = Start.Menu(data: data);
-            Assert.True(host.Tap("Play"));
+            Assert.True(host.Tap("Play"), string.Join("|", host.Texts()));
             host.Frames(10);
-            Assert.True(host.Tap("Settings"));
+            Assert.True(host.Tap("Settings"), string.Join("|", host.Texts()));
             Assert.True(host.Until<OptionsMenu>(30));
             host.Frames(5);
-            Assert.True(host.Tap("Vibration: off"));
-            Assert.True(host.Tap("Music: on"));
+            Assert.True(host.Tap("Vibration: off"), string.Join("|", host.Texts()));
+            Assert.True(host.Tap("Music: on"), string.Join("|", host.Texts()));
             Assert.Contains("Vibration: on", host.Texts());
             Assert.Contains("Music: off", host.Texts());
-            Assert.True(host.Tap("Language"));
+            Assert.True(host.Tap("Language"), string.Join("|", host.Texts()));
             Assert.Contains("English", host.Texts());
             // The clear-config button needs the DebugOptions flag.
             Assert.DoesNotContain("Clear Config", host.Texts());
@@ -287,7 +287,7 @@ namespace Game.Tests
             host.Frames(10);
             Assert.False(SceneState.TickGuarded<OptionsMenu>().IsActive());
 
-            host = Start.Menu(data: data);
+            Assert.True(Start.Init(data: data).Until<MainMenuState>());
             Assert.True(UserConfig().Vibration);
             Assert.False(IsMusicOn());
         }
@@ -306,9 +306,9 @@ namespace Game.Tests
             {
                 host.Tap(20, 20);
                 Assert.True(menu.CanvasContent.IsVisible);
-                Assert.True(host.Tap("Functions"));
+                Assert.True(host.Tap("Functions"), string.Join("|", host.Texts()));
                 UserConfig().MainMenuVisits = 4;
-                Assert.True(host.Tap("Clear Config"));
+                Assert.True(host.Tap("Clear Config"), string.Join("|", host.Texts()));
                 Assert.Equal(-1, UserConfig().MainMenuVisits);
                 Assert.False(UserConfig().AcceptedLicense);
                 // Corner taps go back: functions, then the menu closes.

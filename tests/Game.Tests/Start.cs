@@ -44,6 +44,20 @@ namespace Game.Tests
         }
 
         /// <summary>
+        /// Starts the server stand-in here when the other process that served the port has ended.
+        /// </summary>
+        public static void EnsureServer()
+        {
+            lock (serverLock)
+            {
+                if (serverChecked && Server == null)
+                {
+                    Server = Host.StartServer(8787, NewFolder());
+                }
+            }
+        }
+
+        /// <summary>
         /// Runs frames until the state of type T is active; false when it isn't within max frames.
         /// </summary>
         public static bool Until<T>(this Host host, int max = 600) where T : SceneState
@@ -68,13 +82,27 @@ namespace Game.Tests
         }
 
         /// <summary>
+        /// Runs frames until the main menu is drawn: it is built once the economy runs, which waits for the server's answers.
+        /// </summary>
+        public static Host Ready(this Host host)
+        {
+            for (int i = 0; i < 2000 && !host.Texts().Contains("Play"); i++)
+            {
+                host.Frames(1);
+                System.Threading.Thread.Sleep(2);
+            }
+            return host;
+        }
+
+        /// <summary>
         /// Starts and accepts the licence, as a new user would, and stops at the main menu.
         /// </summary>
         public static Host Menu(RuntimePlatform platform = RuntimePlatform.Android, string data = null)
         {
             Host host = Init(platform, data);
             Assert.True(host.Until<App.FriendDuels.LicenseMenu>(), "licence screen");
-            host.Frames(5);
+            // Till the main menu is drawn the economy's dialog covers the licence.
+            host.Ready().Frames(5);
             Assert.True(host.Tap("Accept"), "Accept on the licence screen");
             host.Frames(10);
             return host;

@@ -2,7 +2,6 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.IO.Compression;
-using System.Linq;
 using System.Net.Http;
 using System.Text;
 using App.Configuration;
@@ -138,8 +137,8 @@ namespace Game.Tests
                 Assert.Equal("com.example.live", AppConfigLoader.GetSection<XmlAppSectionPackages>().Packages[0].ProductIdentifier);
                 Assert.NotNull(new LocalStorage().b<ProfileData>("par").A("AppConfig/Packages.xml"));
             });
-            // The next start fetches the shipped archive again.
-            Start.Menu();
+            // A start that fetches the shipped archive again, for the tests after this one.
+            Start.Init().Frames(120);
         }
 
         // Job 4: the program runs with the updater's arguments and quits without them.
@@ -158,7 +157,7 @@ namespace Game.Tests
 
         // Job 43: a circle on the start screen opens the dev-profile download; the profile becomes a live-asset override.
         [Fact]
-        public void CircleDownloadsTheDeveloperProfile()
+        public async System.Threading.Tasks.Task CircleDownloadsTheDeveloperProfile()
         {
             string name = "dev" + Guid.NewGuid().ToString("N");
             string entry = "tests/" + name + ".xml";
@@ -166,12 +165,12 @@ namespace Game.Tests
             using (HttpClient client = new HttpClient())
             {
                 Start.Init();
-                client.PostAsync(ClientUpdate.ff.A().ProfileExchangeServer, new FormUrlEncodedContent(new[]
+                (await client.PostAsync(ClientUpdate.ff.A().ProfileExchangeServer, new FormUrlEncodedContent(new[]
                 {
                     new System.Collections.Generic.KeyValuePair<string, string>("cmd", "PutProfile"),
                     new System.Collections.Generic.KeyValuePair<string, string>("name", name),
                     new System.Collections.Generic.KeyValuePair<string, string>("data", Convert.ToBase64String(profile)),
-                })).Result.EnsureSuccessStatusCode();
+                }))).EnsureSuccessStatusCode();
             }
             string data = Start.NewFolder();
             Host host = Start.Init(data: data);

@@ -46,7 +46,6 @@ namespace App.Gameplay
             }
 
             PushState<StateNetworkTransfer>();
-{ string chain = ""; for (Core.ControlNode n = this; n != null; n = n.GetParent()) chain += n.GetType().Name + "<"; System.Console.WriteLine("NET2DEBUG chain " + chain + " active=" + IsActive()); }
         }
 
         #endregion

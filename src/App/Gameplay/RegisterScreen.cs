@@ -53,7 +53,7 @@ namespace App.Gameplay
         public override void OnChildRemoved(ControlNode child)
         {
             base.OnChildRemoved(child);
-System.Console.WriteLine("NET2DEBUG RegisterScreen.OnChildRemoved " + child + " " + ((child as StateNetworkTransfer) != null ? ((StateNetworkTransfer)child).GetIsCompleted() + " " + ((StateNetworkTransfer)child).PreUpdate() + " " + ((StateNetworkTransfer)child).GetCommandQueue().a() : ""));
+
             // An update prompt that was skipped goes on to log in with the entered nickname and
             // password; otherwise this screen closes with it.
             if (child is VersionCheckState)

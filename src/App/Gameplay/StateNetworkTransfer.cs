@@ -392,7 +392,7 @@ namespace App.Gameplay {
 				SetActiveConnection(null);
 			}
 		}
-		private void FinishTransfer() { System.Console.WriteLine("NET2DEBUG FinishTransfer " + System.Environment.StackTrace);
+		private void FinishTransfer() {
 			// Parked commands are put back so callers can still read their results after the
 			// transfer ends.
 			if( cl_restore_List != null ) {
