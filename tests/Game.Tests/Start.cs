@@ -107,6 +107,44 @@ namespace Game.Tests
             host.Frames(10);
             return host;
         }
+
+        /// <summary>
+        /// The game modes in the order of Level 1's tracks (Assets/AppConfig/Levels.xml): the track
+        /// of mode m is labelled "1-(index+1)" on the track selection.
+        /// </summary>
+        public static readonly Magic.Game.Common.User.GameMode[] Modes =
+        {
+            Magic.Game.Common.User.GameMode.DEFAULT, Magic.Game.Common.User.GameMode.POINTRACE,
+            Magic.Game.Common.User.GameMode.POINTLIMIT, Magic.Game.Common.User.GameMode.TIMELIMIT,
+            Magic.Game.Common.User.GameMode.CIRCUITRACE, Magic.Game.Common.User.GameMode.BEACON,
+            Magic.Game.Common.User.GameMode.MINIMODE_TIMEATTACK, Magic.Game.Common.User.GameMode.MINIMODE_ARCADE
+        };
+
+        /// <summary>
+        /// Boots to the main menu, picks Level 1 and the mode's track, waits for the race start
+        /// menu, taps Start and stops in the racing state before the first input (tap the screen,
+        /// e.g. host.Tap(512, 400), to start the race).
+        /// </summary>
+        public static Host Race(Magic.Game.Common.User.GameMode mode = Magic.Game.Common.User.GameMode.DEFAULT)
+        {
+            Host host = Start.Menu();
+            Assert.True(host.Tap("Play"), "Play");
+            Assert.True(host.Until<App.FriendDuels.LevelSelectionMenu>(), "level selection");
+            host.Frames(5);
+            Assert.True(host.Tap("Level 1"), "Level 1");
+            Assert.True(host.Until<App.FriendDuels.TrackSelectionScreen>(), "track selection");
+            host.Frames(5);
+            Assert.True(host.Tap("1-" + (Array.IndexOf(Modes, mode) + 1)), "track of " + mode);
+            Assert.True(host.Until<App.RaceResults.RaceStartMenu>(900), "race start menu");
+            for (int i = 0; i < 300 && !host.Texts().Contains("Start"); i++)
+            {
+                host.Frames(1);
+            }
+            Assert.True(host.Tap("Start"), "Start");
+            Assert.True(host.Until<App.RaceResults.RaceRacingState>(), "racing");
+            host.Frames(5);
+            return host;
+        }
     }
 
     // The engine stand-in is one process-wide loop: tests that run it take turns.
