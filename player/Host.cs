@@ -23,6 +23,7 @@ namespace Player
         public Host(RuntimePlatform platform, string assets, string data)
         {
             Engine.Reset();
+            ReloadStatics(typeof(App.MainGame).Assembly);
             Engine.Platform = platform;
             Engine.AssetsPath = assets;
             // Like the engine, the game runs in its project folder: config paths start with "Assets/".
@@ -31,6 +32,68 @@ namespace Player
             Directory.CreateDirectory(data);
             Engine.SceneBuilder = BuildScene;
             Application.LoadLevel("Init");
+        }
+
+        private static Dictionary<System.Reflection.FieldInfo, object> initialStatics;
+
+        /// <summary>
+        /// What the engine's domain reload does at each start: the scripts' static fields begin anew.
+        /// Their values after the static initializers are kept at the first start and put back at each
+        /// later one, collections as fresh copies. Generic types and ProtobufSerializer (whose model
+        /// lives in protobuf-net) are left as they are.
+        /// </summary>
+        private static void ReloadStatics(System.Reflection.Assembly assembly)
+        {
+            if (initialStatics == null)
+            {
+                initialStatics = new Dictionary<System.Reflection.FieldInfo, object>();
+                const System.Reflection.BindingFlags flags = System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.DeclaredOnly;
+                foreach (System.Type type in assembly.GetTypes())
+                {
+                    if (type.ContainsGenericParameters || type == typeof(App.Configuration.ProtobufSerializer))
+                    {
+                        continue;
+                    }
+                    System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(type.TypeHandle);
+                    foreach (System.Reflection.FieldInfo field in type.GetFields(flags))
+                    {
+                        if (!field.IsLiteral && !field.IsInitOnly)
+                        {
+                            initialStatics[field] = Copy(field.GetValue(null));
+                        }
+                    }
+                }
+                return;
+            }
+            foreach (KeyValuePair<System.Reflection.FieldInfo, object> pair in initialStatics)
+            {
+                pair.Key.SetValue(null, Copy(pair.Value));
+            }
+        }
+
+        private static object Copy(object value)
+        {
+            System.Collections.IDictionary map = value as System.Collections.IDictionary;
+            if (map != null)
+            {
+                System.Collections.IDictionary copy = (System.Collections.IDictionary)Activator.CreateInstance(value.GetType());
+                foreach (System.Collections.DictionaryEntry entry in map)
+                {
+                    copy.Add(entry.Key, entry.Value);
+                }
+                return copy;
+            }
+            System.Reflection.MethodInfo add = value is System.Collections.IEnumerable && !(value is string) && !(value is Array) ? value.GetType().GetMethod("Add") : null;
+            if (add != null && add.GetParameters().Length == 1 && value.GetType().GetConstructor(System.Type.EmptyTypes) != null)
+            {
+                object copy = Activator.CreateInstance(value.GetType());
+                foreach (object item in (System.Collections.IEnumerable)value)
+                {
+                    add.Invoke(copy, new[] { item });
+                }
+                return copy;
+            }
+            return value;
         }
 
         /// <summary>

@@ -18,7 +18,7 @@ public class XmlAdSlot
 	[ProtoMember(3),XmlAttribute]
 	public int Id = -1;
 	/// <summary>
-	/// The object's hierarchy path and scene, "Root|Track|Banner01|sceneName".
+	/// The object's parents, the scene and the object, as AdManager.LoadSceneAds keys it: "Root|Track|sceneName|Banner01".
 	/// </summary>
 	[ProtoMember(4),XmlAttribute]
 	public string ObjectName;

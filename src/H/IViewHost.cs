@@ -486,8 +486,9 @@ namespace H
 			{
 				listed.Owned = true;
 			}
+			// The paid purchase is answered by the inventory change alone: the purchase screen shows
+			// it until the player closes the message.
 			ControlNode.RaiseRootEvent(new InventoryChangedEvent { aMS = purchase }, true);
-			RaiseResult(IabResult.OK);
 		}
 
 		protected List<XmlInAppProduct> GetConfigProducts()

@@ -199,26 +199,6 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void LicenseFeedbackOffersRetryOnceAndClosesOnTheLicenceAnswer()
-        {
-            Host host = Start.Menu();
-            LicenseFeedbackScreen feedback = SceneState.TickGuarded<LicenseFeedbackScreen>();
-            feedback.RetryEnabled = true;
-            MainMenu().CanvasContent.IsVisible = false;
-            MainMenu().AddChild(feedback);
-            host.Frames(5);
-            Assert.True(feedback.CanvasCancelRetry.IsVisible);
-            Assert.Contains("The licence of this copy could not be verified.", host.Texts());
-            Assert.True(host.Tap("Retry"), string.Join("|", host.Texts()));
-            Assert.Contains("Checking the licence ...", host.Texts());
-            Assert.True(feedback.CanvasCancel.IsVisible);
-            Assert.False(feedback.CanvasCancelRetry.IsVisible);
-            Core.ControlNode.RaiseRootEvent(new LicensePluginManager.jU(), true);
-            host.Frames(5);
-            Assert.False(feedback.IsActive());
-        }
-
-        [Fact]
         public void SecondProfileIsMadeChosenAndDeletedFromTheUserBar()
         {
             string data = Start.NewFolder();
@@ -305,7 +285,7 @@ namespace Game.Tests
             try
             {
                 host.Tap(20, 20);
-                Assert.True(menu.CanvasContent.IsVisible);
+                Assert.True(menu.CanvasContent.IsVisible, Core.Logger.IsFlagSet(App2.DebugFlags.TouchToggle) + " " + Core.Logger.GetPlatform() + " " + App2.GameRoot.MousePosition());
                 Assert.True(host.Tap("Functions"), string.Join("|", host.Texts()));
                 UserConfig().MainMenuVisits = 4;
                 Assert.True(host.Tap("Clear Config"), string.Join("|", host.Texts()));

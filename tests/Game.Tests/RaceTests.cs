@@ -30,7 +30,7 @@ namespace Game.Tests
             Assert.Contains("Level 2", host.Texts());
 
             Assert.True(host.Tap("Level 2"));
-            Assert.True(host.Until<LevelInfoScreen>(30), "locked level popup");
+            Assert.True(host.Until<LevelInfoScreen>(30), "locked level popup, stars " + SceneState.TickGuarded<HealthEconomy>().CurrentStars + " owned " + SceneState.TickGuarded<HealthEconomy>().HasItem("Level2"));
             host.Frames(2);
             Assert.Contains("Collect 6 more stars to unlock this level.", host.Texts());
             Assert.True(host.Tap("Close"));
