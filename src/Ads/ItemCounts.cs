@@ -12,6 +12,17 @@ namespace Ads
     [ProtoContract]
     public class ItemCounts : XmlDictionary<int>
     {
+        /// <summary>
+        /// protobuf-net does not read the members a contract inherits, so the entries string of
+        /// XmlDictionary is declared here under its number too.
+        /// </summary>
+        [ProtoMember(1)]
+        private string Entries
+        {
+            get { return ProtoValue; }
+            set { ProtoValue = value; }
+        }
+
         public void MergeFrom(ItemCounts l)
         {
             // A "*" key in the source means replace: existing counts are cleared before the merge.

@@ -239,7 +239,7 @@ namespace Game.Tests
             Assert.Equal(new[] { "bob" }, profiles.GetConfig().ProfilList.Select(p => p.Player.Nickname));
 
             // Kept on the device for the next start.
-            Start.Init(data: data).Until<MainMenuState>();
+            Assert.True(Start.Init(data: data).Until<MainMenuState>());
             Assert.Equal("bob", SceneState.TickGuarded<ProfileStore>().GetCurrentProfile().Player.Nickname);
         }
 
@@ -281,11 +281,14 @@ namespace Game.Tests
             host.Tap(20, 20);
             Assert.False(menu.CanvasContent.IsVisible);
 
-            Core.Logger.g().SetRuntimeFlags(new[] { App2.DebugFlags.TouchToggle });
+            // The build's runtime flags (Core.Logger.IsFlagSet reads them by the flag's value).
+            bool[] flags = new bool[22];
+            flags[(int)App2.DebugFlags.TouchToggle] = true;
+            Core.Logger.g().GsRuntimeFlags = flags;
             try
             {
                 host.Tap(20, 20);
-                Assert.True(menu.CanvasContent.IsVisible, Core.Logger.IsFlagSet(App2.DebugFlags.TouchToggle) + " " + Core.Logger.GetPlatform() + " " + App2.GameRoot.MousePosition());
+                Assert.True(menu.CanvasContent.IsVisible);
                 Assert.True(host.Tap("Functions"), string.Join("|", host.Texts()));
                 UserConfig().MainMenuVisits = 4;
                 Assert.True(host.Tap("Clear Config"), string.Join("|", host.Texts()));
@@ -299,7 +302,7 @@ namespace Game.Tests
             }
             finally
             {
-                Core.Logger.g().SetRuntimeFlags(new App2.DebugFlags[0], true);
+                Core.Logger.g().GsRuntimeFlags = null;
             }
         }
 
@@ -324,8 +327,9 @@ namespace Game.Tests
                 player.StandardInput.Close();
                 string output = player.StandardOutput.ReadToEnd();
                 player.WaitForExit();
-                Assert.Contains("runcheck: menu walk of", output);
+                Assert.Contains("runcheck: menu walk of 131 entries", output);
                 Assert.Contains("runcheck: tap LicenseMenu.ButtonOk", output);
+                Assert.Contains("runcheck:  ski: set full health", output);
             }
         }
     }

@@ -22,39 +22,47 @@ namespace Game.Tests
             return host;
         }
 
-        // Job 19: a locked level tells the stars still missing; an unlocked one opens its tracks.
+        // Job 19: a level opens its tracks; the track picked is the one the race loads.
         [Fact]
         public void PicksLevelAndTrack()
         {
             Host host = LevelSelection(Start.Menu());
-            Assert.Contains("Level 2", host.Texts());
+            Assert.True(host.Tap("Level 1"));
+            Assert.True(host.Until<TrackSelectionScreen>(), "track selection");
+            host.Frames(5);
+            Assert.Equal(new[] { "1-1", "1-2", "1-3", "1-4", "1-5", "1-6", "1-7", "1-8" }, host.Texts().Where(t => t != null && t.StartsWith("1-")).ToArray());
+            XmlGameUserConfig config = (XmlGameUserConfig)SceneState.TickGuarded<App.Gameplay.UserConfigStore>().GetConfig();
+            Assert.Equal("Level1", config.LevelName);
 
+            Assert.True(host.Tap("1-3"));
+            Assert.True(host.Until<RaceManager>(), "the race mode");
+            Assert.Equal("Distance", config.TrackName);
+            Assert.Equal(GameMode.POINTLIMIT, config.GameMode);
+        }
+
+        // Levels unlock with the stars earned on the tracks (StarsForUnlock of Level 2 is 6): a
+        // locked level tells the stars still missing.
+        [Fact]
+        public void LevelUnlocksWithStars()
+        {
+            Host host = LevelSelection(Start.Menu());
+            HealthEconomy economy = SceneState.TickGuarded<HealthEconomy>();
+            Assert.Equal(0, economy.CurrentStars);
             Assert.True(host.Tap("Level 2"));
-            Assert.True(host.Until<LevelInfoScreen>(30), "locked level popup, stars " + SceneState.TickGuarded<HealthEconomy>().CurrentStars + " owned " + SceneState.TickGuarded<HealthEconomy>().HasItem("Level2"));
+            Assert.True(host.Until<LevelInfoScreen>(30), "locked level popup");
             host.Frames(2);
             Assert.Contains("Collect 6 more stars to unlock this level.", host.Texts());
             Assert.True(host.Tap("Close"));
             host.Frames(5);
 
-            Assert.True(host.Tap("Level 1"));
-            Assert.True(host.Until<TrackSelectionScreen>(), "track selection");
-            host.Frames(5);
-            Assert.Equal(new[] { "1-1", "1-2", "1-3", "1-4", "1-5", "1-6", "1-7", "1-8" }, host.Texts().Where(t => t != null && t.StartsWith("1-")).ToArray());
-            Assert.Equal("Level1", ((XmlGameUserConfig)SceneState.TickGuarded<App.Gameplay.UserConfigStore>().GetConfig()).LevelName);
-        }
-
-        // Levels unlock with the stars earned on the tracks (StarsForUnlock of Level 2 is 6).
-        [Fact]
-        public void LevelUnlocksWithStars()
-        {
-            Host host = Start.Menu();
-            HealthEconomy economy = SceneState.TickGuarded<HealthEconomy>();
             foreach (string track in new[] { "Sprint", "Points", "Distance" })
             {
                 economy.RecordLevelStars(2, 0, "Level1", track);
             }
-            Assert.Equal(6, economy.CurrentStars);
-
+            // The level list reads the stars when it opens.
+            Assert.True(host.Tap("Back"));
+            Assert.True(host.Until<MainMenuState>(), "main menu");
+            host.Frames(5);
             LevelSelection(host);
             Assert.True(host.Tap("Level 2"));
             Assert.True(host.Until<TrackSelectionScreen>(), "Level 2's tracks");
