@@ -139,7 +139,7 @@ namespace Game.Tests
             Assert.Contains("80", host.Texts());
             Assert.True(host.Tap("Buy"), "Buy");
             host.Frames(10);
-            Assert.True(host.Tap("OK"), "OK on the confirmation " + string.Join("|", host.Texts()));
+            Assert.True(host.Tap("OK"), "OK on the confirmation");
             host.Frames(10);
             Assert.Contains("Purchased!", host.Texts());
             Assert.Equal(20, SceneState.Get<HealthEconomy>().GetCoins());
