@@ -156,6 +156,9 @@ namespace Player
                 new GameObject("MenuBarManager").AddComponent<Client.MenuBarManager>();
                 new GameObject("SoundGroupManager").AddComponent<SoundGroupManager>();
                 new GameObject("AdManager").AddComponent<Ads.AdManager>();
+                // The billboard texture override by country or location; it leaves at once when
+                // the edition configures none.
+                new GameObject("AdOverrideState").AddComponent<App.States.AdOverrideState>();
                 new GameObject("KeyboardState").AddComponent<KeyboardState>();
                 // The touch toggle is the debug menu (TouchToggleState -> DebugMenuScreen ->
                 // EconomyDebugMenu, which HealthEconomy reads); a corner tap opens it where the

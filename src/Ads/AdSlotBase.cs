@@ -35,6 +35,22 @@ namespace Ads
         }
 
         /// <summary>
+        /// An enabled slot is one of the root's hook nodes, so AdManager registers it; disabled,
+        /// it is unregistered.
+        /// </summary>
+        public override void OnEnable()
+        {
+            base.OnEnable();
+            App2.GameRoot.RaiseStateRemoved(this);
+        }
+
+        public override void OnDisable()
+        {
+            App2.GameRoot.RaiseStateChanged(this);
+            base.OnDisable();
+        }
+
+        /// <summary>
         /// Sets the share bucket (0 to 4) the banner is in.
         /// </summary>
         public void b(int bucket)

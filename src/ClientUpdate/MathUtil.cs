@@ -54,9 +54,17 @@ namespace ClientUpdate
 			return (float)Math.Sin(angle);
 		}
 
+		/// <summary>
+		/// Asin of the value clamped to -1..1, so a unit vector's rounding can't leave the domain;
+		/// NaN (a zero vector scaled by 1/0, as a resting rider's motion direction is) gives 0.
+		/// </summary>
 		public static float Asin(float value)
 		{
-			return (float)Math.Asin(value);
+			if (float.IsNaN(value))
+			{
+				return 0f;
+			}
+			return (float)Math.Asin(Clamp(value, -1f, 1f));
 		}
 
 		public static float Sqrt(float value)

@@ -50,11 +50,13 @@ namespace i
 		}
 
 		/// <summary>
-		/// Takes the canvas's child canvases as pages, in their order on screen
+		/// Takes the shown canvases of the canvas's content canvas as pages, in their order on
+		/// screen: the callers add their pages to CanvasSwipeContent inside CanvasSwipe
 		/// </summary>
 		public new void A()
 		{
-			mf_pages = Canvas.GetChildren().OfType<Canvas>().OrderBy(p => Along(new Vector2(p.GetBounds().x, p.GetBounds().y))).ToList();
+			Canvas content = Canvas.GetChildren().OfType<Canvas>().FirstOrDefault();
+			mf_pages = content == null ? new List<Canvas>() : content.GetChildren().OfType<Canvas>().Where(p => p.IsVisible).OrderBy(p => Along(new Vector2(p.GetBounds().x, p.GetBounds().y))).ToList();
 			mf_page = Mathf.Clamp(mf_page, 0, Mathf.Max(0, mf_pages.Count - 1));
 		}
 

@@ -122,14 +122,16 @@ namespace Physics {
         }
 
         /// <summary>
-        /// The first enabled body the segment from..to meets (probes excluded). The last argument
-        /// is kept for the callers; the nearest hit is always returned.
+        /// The first body the segment from..to meets (probes excluded). A disabled body only
+        /// leaves the contact tests and the step, rays still meet it (the rider's ground probes
+        /// cast against the ground layer it keeps switched off between its body tests). The last
+        /// argument is kept for the callers; the nearest hit is always returned.
         /// </summary>
         public bool Raycast(out RayHit hit, Vector3D from, Vector3D to, bool nearest) {
             hit = default(RayHit);
             bool found = false;
             foreach (PhysicsBody body in bodies) {
-                if (!body.Enabled || body.IsProbe || body.Shape == null) {
+                if (body.IsProbe || body.Shape == null) {
                     continue;
                 }
                 CameraPose rotation = body.Frame.Rotation;

@@ -42,6 +42,11 @@ namespace UnityEngine {
         static readonly HashSet<KeyCode> s_KeysUp = new HashSet<KeyCode>();
 
         static bool s_TapPressed;
+        // A finger held down (id 1) at a point, and keys held, from Hold/HoldKey till Release/ReleaseKey.
+        static Vector2? s_Hold;
+        static int s_HoldFrames;
+        static bool s_HoldEnded;
+        static readonly HashSet<KeyCode> s_KeysHolding = new HashSet<KeyCode>();
         static Touch[] s_Touches = new Touch[0];
         static string s_InputString = "";
         static Vector3 s_Acceleration;
@@ -67,6 +72,28 @@ namespace UnityEngine {
         /// Queues typed text, delivered in one frame to Input.inputString and the focused text field.
         public static void QueueText(string text) {
             s_Texts.Enqueue(text ?? "");
+        }
+
+        /// Puts a finger (id 1) down at a point (GUI coordinates) and keeps it there till Release.
+        public static void Hold(float x, float y) {
+            s_Hold = new Vector2(x, y);
+            s_HoldFrames = 0;
+        }
+
+        /// Lifts the finger of Hold in the next frame.
+        public static void Release() {
+            if (s_Hold.HasValue) {
+                s_HoldEnded = true;
+            }
+        }
+
+        /// Keeps a key held from the next frame till ReleaseKey.
+        public static void HoldKey(KeyCode key) {
+            s_KeysHolding.Add(key);
+        }
+
+        public static void ReleaseKey(KeyCode key) {
+            s_KeysHolding.Remove(key);
         }
 
         /// Sets the device tilt read by Input.acceleration.
@@ -97,12 +124,32 @@ namespace UnityEngine {
                     touches.Add(MakeTouch(TouchPhase.Began));
                 }
             }
+            if (s_Hold.HasValue && touchPlatform) {
+                Touch held = new Touch();
+                held.fingerId = 1;
+                held.position = new Vector2(s_Hold.Value.x, Screen.height - s_Hold.Value.y);
+                held.tapCount = 1;
+                held.phase = s_HoldEnded ? TouchPhase.Ended : (s_HoldFrames++ == 0 ? TouchPhase.Began : TouchPhase.Stationary);
+                touches.Add(held);
+            }
+            if (s_HoldEnded) {
+                s_Hold = null;
+                s_HoldEnded = false;
+            }
             s_Touches = touches.ToArray();
 
             foreach (KeyCode key in s_KeysHeld) {
-                s_KeysUp.Add(key);
+                if (!s_KeysHolding.Contains(key)) {
+                    s_KeysUp.Add(key);
+                }
+            }
+            foreach (KeyCode key in s_KeysHolding) {
+                if (!s_KeysHeld.Contains(key)) {
+                    s_KeysDown.Add(key);
+                }
             }
             s_KeysHeld.Clear();
+            s_KeysHeld.UnionWith(s_KeysHolding);
             if (s_Keys.Count > 0) {
                 KeyCode key = s_Keys.Dequeue();
                 s_KeysHeld.Add(key);
@@ -140,6 +187,9 @@ namespace UnityEngine {
             s_KeysDown.Clear();
             s_KeysUp.Clear();
             s_TapPressed = false;
+            s_Hold = null;
+            s_HoldEnded = false;
+            s_KeysHolding.Clear();
             s_Touches = new Touch[0];
             s_InputString = "";
             s_Acceleration = Vector3.zero;

@@ -201,8 +201,8 @@ namespace Game.Tests
             AdSlot slot = billboard.AddComponent<AdSlot>();
             slot.SceneName = "TestTrack";
             slot.enabled = false;
-            File.WriteAllText("/tmp/plug2-dbg.txt", Logged(() => { Core.ControlNode.RaiseRootEvent(new App.Configuration.SceneChangedEvent(), true);
-            host.Frames(30); }));
+            Core.ControlNode.RaiseRootEvent(new App.Configuration.SceneChangedEvent(), true);
+            host.Frames(30);
             Assert.Equal(1, slot.Id);
             Assert.Equal(7, slot.AdGroup.BannerId);
             AdManager ads = SceneState.Get<AdManager>();
