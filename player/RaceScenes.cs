@@ -145,6 +145,21 @@ namespace Player
                     Child(gate, "Post", new Vector3(-HalfWidth / 2f, 0f, gates[i]));
                     Child(gate, "Post", new Vector3(HalfWidth / 2f, 0f, gates[i]));
                 }
+                // The modes' own pieces: beacons to reach in name order, a score item on the
+                // road, the time attack's starting time.
+                if (mode == GameMode.BEACON)
+                {
+                    Child(trackSetup.ExtraItems, "Beacon0", new Vector3(0f, 0.5f, 60f));
+                    Child(trackSetup.ExtraItems, "Beacon1", new Vector3(0f, 0.5f, 120f));
+                }
+                else if (mode == GameMode.MINIMODE_ARCADE)
+                {
+                    Child(trackSetup.ExtraItems, "Item0", new Vector3(0f, 0.5f, 60f));
+                }
+                else if (mode == GameMode.MINIMODE_TIMEATTACK)
+                {
+                    Add<TimeAttackConfig>(track, c => c.BonusTime = 3f);
+                }
                 setup.Tracks.Add(track);
             }
         }

@@ -1,4 +1,5 @@
 // The game's own GUI widget: drag-scrolling of a canvas's children (missing from the first commit, written from its callers).
+using System.Linq;
 using Magic.Gui.Unity.Controls;
 using UnityEngine;
 
@@ -105,14 +106,15 @@ namespace i
 		}
 
 		/// <summary>
-		/// How far the children reach beyond the canvas (0 when they fit)
+		/// How far the children, and the pages in a content child, reach beyond the canvas (0 when
+		/// they fit)
 		/// </summary>
 		protected float Overflow()
 		{
 			Rect bounds = Canvas.GetBounds();
 			float end = 0f;
 
-			foreach (Control child in Canvas.GetChildren())
+			foreach (Control child in Canvas.GetChildren().Concat(Canvas.GetChildren().SelectMany(c => c.GetChildren())))
 			{
 				Rect r = child.GetBounds();
 				float childEnd = Horizontal ? r.x + r.width - bounds.x : r.y + r.height - bounds.y;

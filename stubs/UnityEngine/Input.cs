@@ -74,10 +74,13 @@ namespace UnityEngine {
             s_Texts.Enqueue(text ?? "");
         }
 
-        /// Puts a finger (id 1) down at a point (GUI coordinates) and keeps it there till Release.
+        /// Puts a finger (id 1) down at a point (GUI coordinates) and keeps it there till Release;
+        /// a further Hold while it is down moves it there (a swipe).
         public static void Hold(float x, float y) {
+            if (!s_Hold.HasValue || s_HoldEnded) {
+                s_HoldFrames = 0;
+            }
             s_Hold = new Vector2(x, y);
-            s_HoldFrames = 0;
         }
 
         /// Lifts the finger of Hold in the next frame.
@@ -131,6 +134,12 @@ namespace UnityEngine {
                 held.tapCount = 1;
                 held.phase = s_HoldEnded ? TouchPhase.Ended : (s_HoldFrames++ == 0 ? TouchPhase.Began : TouchPhase.Stationary);
                 touches.Add(held);
+                // Unity mirrors the touch to the mouse (Input.simulateMouseWithTouches), as for a tap.
+                s_MouseX = s_Hold.Value.x;
+                s_MouseY = s_Hold.Value.y;
+                s_ButtonDown[0] |= held.phase == TouchPhase.Began;
+                s_ButtonUp[0] |= held.phase == TouchPhase.Ended;
+                s_ButtonHeld[0] = held.phase != TouchPhase.Ended;
             }
             if (s_HoldEnded) {
                 s_Hold = null;

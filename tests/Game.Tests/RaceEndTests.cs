@@ -1,44 +1,121 @@
-using System;
-using System.Linq;
 using App;
 using App.Achievements;
 using App.Hud;
-using App.RaceResults;
 using Magic.Game.Common.User;
 using Player;
 using Startup;
+using UnityEngine;
 using Xunit;
-using Xunit.Abstractions;
 
 namespace Game.Tests
 {
     [Collection("engine")]
     public class RaceEndTests
     {
-        private readonly ITestOutputHelper output;
-
-        public RaceEndTests(ITestOutputHelper output)
+        /// <summary>
+        /// Starts the mode's race, holds the throttle button of the touch controls and runs frames
+        /// till the mode reports its end (or max frames); returns the mode.
+        /// </summary>
+        private static GameModeBase Drive(GameMode mode, int max, out Host host)
         {
-            this.output = output;
+            host = Start.Race(mode);
+            RaceManager race = SceneState.TickGuarded<RaceManager>();
+            host.Tap(512f, 400f);
+            Rect throttle = (race.ResetSubstate() as ControlSchemeSelector).MarkDirty().GetThrottleButton().Bounds;
+            Input.Hold(throttle.center.x, Screen.height - throttle.center.y);
+            GameModeBase rules = race.GetWorld().PlayerBiker.GetRaceMode();
+            for (int i = 0; i < max && !rules.IsCompleted(); i++)
+            {
+                host.Frames(1);
+            }
+            Input.Release();
+            return rules;
         }
 
+        // Issue 9 / job 21: the held throttle drives the rider down the road and each mode ends
+        // by its own rule: Sprint at the finish gate with its time.
         [Fact]
-        public void Diag()
+        public void SprintEndsAtTheFinishWithItsTime()
+        {
+            Host host;
+            GameModeBase rules = Drive(GameMode.DEFAULT, 700, out host);
+            Assert.True(rules.IsCompleted());
+            Assert.False(rules.IsFailed());
+            // 190 m from the start gate to the finish at about 13 m/s.
+            Assert.InRange(rules.GetDisplayValue(), 12f, 20f);
+            Assert.True(host.Until<App.RaceResults.RaceFlowScreen>(60), "race flow after the finish");
+        }
+
+        // Points: the middle gate scores 100, the finish ends the run.
+        [Fact]
+        public void PointsScoreTheGatesAndEndAtTheFinish()
+        {
+            Host host;
+            GameModeBase rules = Drive(GameMode.POINTRACE, 700, out host);
+            Assert.True(rules.IsCompleted());
+            Assert.False(rules.IsFailed());
+            Assert.Equal(100f, rules.GetTrackValue());
+        }
+
+        // Beacon: the run ends when the last beacon is reached (at 120 m), its value the time.
+        [Fact]
+        public void BeaconEndsAtTheLastBeacon()
+        {
+            Host host;
+            GameModeBase rules = Drive(GameMode.BEACON, 500, out host);
+            Assert.True(rules.IsCompleted());
+            Assert.InRange(rules.GetDisplayValue(), 6f, 12f);
+        }
+
+        // Arcade: the item on the road scores 100, the finish gate ends the run.
+        [Fact]
+        public void ArcadeCollectsItemsAndEndsAtTheFinish()
+        {
+            Host host;
+            GameModeBase rules = Drive(GameMode.MINIMODE_ARCADE, 700, out host);
+            Assert.True(rules.IsCompleted());
+            Assert.Equal(100f, rules.GetDisplayValue());
+        }
+
+        // Time attack: the clock starts at the track's bonus time (3 s) and the run ends when it
+        // runs out, its value the distance covered.
+        [Fact]
+        public void TimeAttackEndsWhenTheTimeRunsOut()
+        {
+            Host host;
+            GameModeBase rules = Drive(GameMode.MINIMODE_TIMEATTACK, 300, out host);
+            Assert.True(rules.IsCompleted());
+            Assert.False(rules.IsFailed());
+            Assert.InRange(rules.GetDisplayValue(), 10f, 40f);
+        }
+
+        // Timed: a 60 s countdown, whatever the rider does.
+        [Fact]
+        public void TimedEndsAfterItsMinute()
+        {
+            Host host;
+            GameModeBase rules = Drive(GameMode.TIMELIMIT, 1900, out host);
+            Assert.True(rules.IsCompleted());
+            Assert.InRange(SceneState.TickGuarded<RaceManager>().GetWorld().TickClock.C(), 59f, 61f);
+        }
+
+        // Job 23 (part): Esc pauses the running race (pause menu over the race, race clock
+        // stopped), and Resume opens the resume countdown.
+        [Fact]
+        public void EscPausesTheRaceAndResumeCountsDown()
         {
             Host host = Start.Race();
-            RaceManager race = SceneState.TickGuarded<RaceManager>();
-            BikerController biker = race.GetWorld().PlayerBiker;
-            output.WriteLine("pos " + biker.GetBikePosition() + " v " + biker.GetBikeState().Velocity + " mode " + biker.GetRaceMode().GetType().Name);
             host.Tap(512f, 400f);
-            TouchDriveInput controls = (race.ResetSubstate() as ControlSchemeSelector).MarkDirty();
-            UnityEngine.Rect b = controls.GetThrottleButton().Bounds;
-            output.WriteLine("throttle " + b + " screen " + UnityEngine.Screen.width + "x" + UnityEngine.Screen.height);
-            UnityEngine.Input.Hold(b.center.x, UnityEngine.Screen.height - b.center.y);
-            for (int i = 0; i < 20; i++)
-            {
-                host.Frames(10);
-                output.WriteLine(i + " pos " + biker.GetBikePosition() + " v " + biker.GetBikeState().Velocity + " state " + biker.GetBikeState().GetState() + " active " + race.GetWorld().IsRaceActive + " done " + biker.GetRaceMode().IsCompleted() + " " + string.Join(",", host.TakeEntered()));
-            }
+            host.Frames(80);
+            GameModeBase rules = SceneState.TickGuarded<RaceManager>().GetWorld().PlayerBiker.GetRaceMode();
+            host.Key(KeyCode.Escape);
+            Assert.True(host.Until<App.RaceSummaryState>(10), "pause menu");
+            Assert.Contains("Restart", host.Texts());
+            float paused = rules.GetElapsedTime();
+            host.Frames(30);
+            Assert.Equal(paused, rules.GetElapsedTime());
+            Assert.True(host.Tap("Resume"));
+            Assert.True(host.Until<App.RaceResults.RaceResumeScreen>(10), "resume countdown");
         }
     }
 }

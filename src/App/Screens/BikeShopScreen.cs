@@ -336,13 +336,14 @@ namespace App.Screens
 
             if (this.CanvasContent != null && this.CanvasContent.IsVisible)
             {
-                // Swipers only update while this screen has no parent.
-                if (!this.GetParent() && bikeSwiper != null)
+                // Swipers only update while no child state (a purchase dialog) is open over
+                // this screen.
+                if (this.Children.Count == 0 && bikeSwiper != null)
                 {
                     bikeSwiper.Update();
                 }
 
-                if (!this.GetParent() && armorSwiper != null)
+                if (this.Children.Count == 0 && armorSwiper != null)
                 {
                     armorSwiper.Update();
                 }

@@ -49,8 +49,18 @@ public static class FB {
     /// <summary>
     /// Answers the Graph paths from the logged-in user: "me", "me/friends" (with an optional
     /// "?fields=" list), and posts to "me/photos" or "&lt;id&gt;/feed" for the user or a friend.
+    /// A URL is an object id too: its public Open Graph object is read from the page's meta tags.
     /// </summary>
     public static void API(string query, HttpMethod method, FacebookDelegate callback, WWWForm formData = null) {
+        if (method == HttpMethod.GET && (query.StartsWith("http://") || query.StartsWith("https://"))) {
+            Dictionary<string, object> page = OpenGraphObject(query);
+            if (page == null) {
+                Fail(callback, "(#803) Some of the aliases you requested do not exist: " + query);
+            } else {
+                Reply(callback, page);
+            }
+            return;
+        }
         if (user == null) {
             Fail(callback, "An active access token must be used to query information about the current user.");
             return;
@@ -135,6 +145,44 @@ public static class FB {
 
     public static void PublishInstall(FacebookDelegate callback) {
         Fail(callback, "no Facebook service reachable to publish the install of app " + appId);
+    }
+
+    /// <summary>
+    /// The object a page describes (og:title, og:description, og:url, product:price:amount and
+    /// product:price:currency meta tags), as the Graph API gives it; null when the page can't be read.
+    /// </summary>
+    private static Dictionary<string, object> OpenGraphObject(string url) {
+        string html;
+        try {
+            using (System.Net.Http.HttpClient client = new System.Net.Http.HttpClient()) {
+                client.Timeout = TimeSpan.FromSeconds(5);
+                html = client.GetStringAsync(url).GetAwaiter().GetResult();
+            }
+        } catch (Exception) {
+            return null;
+        }
+        Dictionary<string, string> tags = new Dictionary<string, string>();
+        foreach (System.Text.RegularExpressions.Match match in System.Text.RegularExpressions.Regex.Matches(html, "<meta\\s+property=\"([^\"]+)\"\\s+content=\"([^\"]*)\"")) {
+            tags[match.Groups[1].Value] = System.Net.WebUtility.HtmlDecode(match.Groups[2].Value);
+        }
+        if (!tags.ContainsKey("og:title")) {
+            return null;
+        }
+        Dictionary<string, object> answer = new Dictionary<string, object>();
+        answer["id"] = url;
+        answer["url"] = tags.ContainsKey("og:url") ? tags["og:url"] : url;
+        answer["type"] = tags.ContainsKey("og:type") ? tags["og:type"] : "website";
+        answer["title"] = tags["og:title"];
+        answer["description"] = tags.ContainsKey("og:description") ? tags["og:description"] : string.Empty;
+        if (tags.ContainsKey("product:price:amount")) {
+            Dictionary<string, object> price = new Dictionary<string, object>();
+            price["amount"] = double.Parse(tags["product:price:amount"], System.Globalization.CultureInfo.InvariantCulture);
+            price["currency"] = tags.ContainsKey("product:price:currency") ? tags["product:price:currency"] : "USD";
+            Dictionary<string, object> data = new Dictionary<string, object>();
+            data["price"] = new List<object> { price };
+            answer["data"] = data;
+        }
+        return answer;
     }
 
     private static void Reply(FacebookDelegate callback, Dictionary<string, object> answer) {

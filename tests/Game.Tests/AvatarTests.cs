@@ -1,0 +1,188 @@
+using App;
+using App.FriendDuels;
+using App.RaceResults;
+using App.Screens;
+using App.States;
+using H;
+using Player;
+using Startup;
+using UnityEngine;
+using Xunit;
+
+namespace Game.Tests
+{
+    /// <summary>
+    /// Issue 37 and the bike shop of issue 33: the rider menu (AvatarOptionsMenu, which the state
+    /// system makes as its most derived class, the bike shop), its purchases and the avatar profile.
+    /// </summary>
+    [Collection("engine")]
+    public class AvatarTests
+    {
+        /// <summary>
+        /// A new player at the main menu once the economy runs (100 coins, the bike "bd").
+        /// </summary>
+        private static Host Ready(string data)
+        {
+            Start.EnsureServer();
+            if (Start.Server != null)
+            {
+                // Guests share the edition's shop account: a new player starts from a new one.
+                Start.Server.Shop.Data.Accounts.Clear();
+            }
+            Host host = Start.Menu(RuntimePlatform.Android, data);
+            HealthEconomy economy = SceneState.Get<HealthEconomy>();
+            for (int i = 0; i < 900 && !(economy.IsRunning() && SceneState.Get<MainMenuState>().IsActive()); i++)
+            {
+                host.Frames(1);
+            }
+            Assert.True(economy.IsRunning(), "economy running");
+            host.Frames(40);
+            return host;
+        }
+
+        private static int Count(string item)
+        {
+            return SceneState.Get<IViewHost>().GetInventory().Items().GetCount(item);
+        }
+
+        /// <summary>
+        /// Play, Level 1, then the Rider button of the level selection.
+        /// </summary>
+        private static void OpenRider(Host host)
+        {
+            Assert.True(host.Tap("Play"), "Play");
+            Assert.True(host.Until<LevelSelectionMenu>(), "level selection");
+            host.Frames(5);
+            Assert.True(host.Tap("Rider"), "Rider");
+            Assert.True(host.Until<BikeShopScreen>(), "rider menu");
+            host.Frames(5);
+        }
+
+        /// <summary>
+        /// Swipes the bike entries one page on (a finger dragged to the left over the bike swiper).
+        /// </summary>
+        private static void SwipeBikes(Host host)
+        {
+            Input.Hold(300, 210);
+            host.Frames(1);
+            for (float x = 280; x >= 60; x -= 20)
+            {
+                Input.Hold(x, 210);
+                host.Frames(1);
+            }
+            Input.Release();
+            host.Frames(5);
+        }
+
+        [Fact]
+        public void RiderMenuBuysAndEquipsABikeKeptAfterRestart()
+        {
+            string data = Start.NewFolder();
+            Host host = Ready(data);
+            OpenRider(host);
+            Assert.IsType<BikeShopScreen>(SceneState.Get<AvatarOptionsMenu>());
+            Assert.Contains("Standard bike", host.Texts());
+            Assert.DoesNotContain("Buy bike", host.Texts());
+
+            SwipeBikes(host);
+            var dbg = SceneState.Get<BikeShopScreen>();
+            Assert.True(host.Texts().Contains("Buy bike"), "DBG children=" + dbg.Children.Count + " " + string.Join(",", dbg.Children) + " content=" + dbg.CanvasContent.IsVisible + " texts=" + string.Join("|", host.Screen.ConvertAll(c => c.Text + c.Rect)));
+            Assert.Contains("60", host.Texts());
+            Assert.True(host.Tap("Buy bike"), "Buy bike");
+            host.Frames(5);
+            Assert.True(host.Tap("OK"), "OK on the confirmation");
+            host.Frames(5);
+            Assert.Equal(1, Count("b1"));
+            Assert.Equal(40, Count("c"));
+            Assert.Equal("b1", AvatarProfile.Instance().GetBikeSetting());
+            host.Tap("OK");
+            host.Frames(5);
+            Assert.True(host.Tap("Back"), "Back");
+            host.Frames(10);
+            Assert.False(SceneState.Get<AvatarOptionsMenu>().IsActive());
+
+            Host again = Start.Init(RuntimePlatform.Android, data);
+            Assert.True(again.Until<MainMenuState>(900), "main menu after the restart");
+            again.Frames(10);
+            Assert.Equal("b1", AvatarProfile.Instance().GetBikeSetting());
+        }
+
+        [Fact]
+        public void RaceStartMenuShowsTheRiderMenu()
+        {
+            Host host = Ready(Start.NewFolder());
+            Assert.True(host.Tap("Play"), "Play");
+            Assert.True(host.Until<LevelSelectionMenu>(), "level selection");
+            host.Frames(5);
+            Assert.True(host.Tap("Level 1"), "Level 1");
+            Assert.True(host.Until<TrackSelectionScreen>(), "track selection");
+            host.Frames(5);
+            Assert.True(host.Tap("1-1"), "track 1-1");
+            Assert.True(host.Until<RaceStartMenu>(900), "race start menu");
+            for (int i = 0; i < 300 && !host.Texts().Contains("Start"); i++)
+            {
+                host.Frames(1);
+            }
+            host.Frames(5);
+            Assert.True(SceneState.Get<AvatarOptionsMenu>().IsActive(), "rider menu under the race start menu");
+            Assert.Contains("Buy armour", host.Texts());
+            Assert.Contains("Start", host.Texts());
+        }
+
+        /// <summary>
+        /// The shop rules: a price above the coins is refused, an owned item isn't sold again.
+        /// </summary>
+        [Fact]
+        public void BikeShopRefusesWhatCoinsDoNotCoverAndWhatIsOwned()
+        {
+            Host host = Ready(Start.NewFolder());
+            OpenRider(host);
+            SwipeBikes(host);
+            Assert.True(host.Tap("Buy bike"), "Buy bike");
+            host.Frames(5);
+            Assert.True(host.Tap("OK"), "OK on the confirmation");
+            host.Frames(5);
+            host.Tap("OK");
+            host.Frames(5);
+            Assert.Equal(40, Count("c"));
+
+            // 80 coins for the armour, 40 left
+            Assert.True(host.Tap("Buy armour"), "Buy armour");
+            host.Frames(5);
+            Assert.Contains("Not enough coins.", host.Texts());
+            Assert.Equal(0, Count("ar1"));
+            Assert.Equal(40, Count("c"));
+        }
+
+        /// <summary>
+        /// The avatar profile: the default bike and armour aren't written, the edition's default
+        /// dress isn't either, a missing colour is drawn once and kept, a broken dress value reads 0.
+        /// </summary>
+        [Fact]
+        public void AvatarProfileFillsMissingValues()
+        {
+            Host host = Start.Menu(RuntimePlatform.Android, Start.NewFolder());
+            host.Frames(5);
+            var settings = SceneState.Get<ProfileStore>().GetCurrentProfile().Settings;
+            settings.Dictionary.Remove("Bike");
+            settings.Dictionary.Remove("Armor");
+            settings.Dictionary.Remove("Dress");
+            settings.Dictionary.Remove("DressColor1");
+            AvatarProfile profile = AvatarProfile.Instance();
+
+            Assert.Equal("bd", profile.GetBikeSetting());
+            Assert.Equal("default", profile.GetArmorSetting());
+            Assert.Equal(0, profile.GetDressId());
+            Assert.False(settings.Dictionary.ContainsKey("Bike"));
+            Assert.False(settings.Dictionary.ContainsKey("Dress"));
+
+            Color color = profile.GetColorSetting("DressColor1");
+            Assert.True(settings.Dictionary.ContainsKey("DressColor1"));
+            Assert.Equal(color, profile.GetColorSetting("DressColor1"));
+
+            settings["Dress"] = "x";
+            Assert.Equal(0, profile.GetDressId());
+            Assert.Equal("x", settings["Dress"]);
+        }
+    }
+}
