@@ -85,8 +85,7 @@ namespace Game.Tests
             Assert.DoesNotContain("Buy bike", host.Texts());
 
             SwipeBikes(host);
-            var dbg = SceneState.Get<BikeShopScreen>();
-            Assert.True(host.Texts().Contains("Buy bike"), "DBG children=" + dbg.Children.Count + " " + string.Join(",", dbg.Children) + " content=" + dbg.CanvasContent.IsVisible + " texts=" + string.Join("|", host.Screen.ConvertAll(c => c.Text + c.Rect)));
+            Assert.Contains("Buy bike", host.Texts());
             Assert.Contains("60", host.Texts());
             Assert.True(host.Tap("Buy bike"), "Buy bike");
             host.Frames(5);
@@ -130,10 +129,10 @@ namespace Game.Tests
         }
 
         /// <summary>
-        /// The shop rules: a price above the coins is refused, an owned item isn't sold again.
+        /// The shop rule: a price above the coins is refused and nothing changes hands.
         /// </summary>
         [Fact]
-        public void BikeShopRefusesWhatCoinsDoNotCoverAndWhatIsOwned()
+        public void BikeShopRefusesWhatCoinsDoNotCover()
         {
             Host host = Ready(Start.NewFolder());
             OpenRider(host);

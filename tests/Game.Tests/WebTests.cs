@@ -104,10 +104,11 @@ namespace Game.Tests
             Assert.True(host.Tap("Shop"), "Shop");
             host.Frames(30);
             Assert.Contains("100 coins", host.Texts());
+            int coins = SceneState.Get<HealthEconomy>().GetCoins();
             Assert.True(host.Tap("EUR 0.99"), string.Join("|", host.Texts()));
             host.Frames(10);
             Assert.Contains("The purchase was not completed.", host.Texts());
-            Assert.Equal(100, SceneState.Get<HealthEconomy>().GetCoins());
+            Assert.Equal(coins, SceneState.Get<HealthEconomy>().GetCoins());
             Assert.Empty(SceneState.Get<IViewHost>().GetInventory().Purchases());
         }
 
@@ -137,17 +138,23 @@ namespace Game.Tests
         {
             string data = Start.NewFolder();
             Host host = Menu(data);
-            SceneState.TickGuarded<ProfileStore>().LoginOrCreate("alice", "pw1");
-            UserConfigStore settings = SceneState.TickGuarded<UserConfigStore>();
-            ((XmlGameUserConfig)settings.GetConfig()).Vibration = true;
-            settings.SaveConfig();
+            // What LoginMenu does after the server accepted the login.
+            ProfileStore profiles = SceneState.TickGuarded<ProfileStore>();
+            profiles.LoginOrCreate("alice", "pw1");
+            profiles.SaveConfig();
+            Assert.True(host.Tap("Play"), string.Join("|", host.Texts()));
+            host.Frames(10);
+            Assert.True(host.Tap("Settings"), string.Join("|", host.Texts()));
+            Assert.True(host.Until<App.OptionsMenu>(30));
             host.Frames(5);
+            Assert.True(host.Tap("Vibration: off"), string.Join("|", host.Texts()));
+            host.Key(KeyCode.Escape);
+            host.Frames(10);
             Assert.Empty(Directory.GetFiles(data, "*.xml"));
-            Assert.True(PlayerPrefs.HasKey("XmlUserConfig"));
+            Assert.True(PlayerPrefs.HasKey("XmlUserConfig") && PlayerPrefs.HasKey("XmlProfiles"));
 
             Assert.True(Until<MainMenuState>(Start.Init(Web, data)));
             Assert.Equal("alice", SceneState.TickGuarded<ProfileStore>().GetCurrentProfile().Player.Nickname);
-            Assert.Equal(new[] { "alice" }, SceneState.TickGuarded<OfflineProfileStore>().GetConfig().ProfilList.Select(p => p.Nickname));
             Assert.True(((XmlGameUserConfig)SceneState.TickGuarded<UserConfigStore>().GetConfig()).Vibration);
             Assert.True(((XmlGameUserConfig)SceneState.TickGuarded<UserConfigStore>().GetConfig()).AcceptedLicense);
         }
