@@ -345,7 +345,8 @@ namespace Core {
         /// Game time in seconds.
         /// </summary>
         public static float A() { return UnityEngine.Time.time; }
-        public static float i() { return UnityEngine.Time.time; }
+        // ElapsedTimer reads this as its REALTIME base: it runs on while the race's timeScale is 0.
+        public static float i() { return UnityEngine.Time.realtimeSinceStartup; }
         public static float GetTime() { return UnityEngine.Time.time; }
         public static float Now() { return UnityEngine.Time.time; }
 

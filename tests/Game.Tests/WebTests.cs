@@ -3,7 +3,6 @@ using System.Linq;
 using App;
 using App.FriendDuels;
 using App.Gameplay;
-using App.Screens;
 using App.States;
 using Ads;
 using ClientUpdate;
