@@ -227,8 +227,10 @@ namespace Player
                 Child(ghost.gameObject, lamp, ghost.position);
             }
             // The touch driving buttons of each control scheme (ControlSchemeSelector), in HUD
-            // units around the screen's centre: a background and a button quad each.
-            GameObject input = Child(hud, "Input", Vector3.zero);
+            // units around the screen's centre: a background and a button quad each. Input and
+            // Replay sit beside Hud: hiding the HUD objects (RaceHud.HideAllHudObjects) leaves
+            // them to be found (DrivingControlsView, ReplayControlPanel).
+            GameObject input = Child(scene, "Input", Vector3.zero);
             string[] buttons = { "Left", "Right", "Brake", "Throttle" };
             foreach (string scheme in new[] { "ControlsA", "ControlsAM", "ControlsB", "ControlsBM" })
             {
@@ -240,6 +242,15 @@ namespace Player
                     Quad(Child(button, "Bg", position), 120f);
                     Quad(Child(button, "Button", position), 100f);
                 }
+            }
+            // The replay speed buttons (ReplayControlPanel), bottom left and right.
+            GameObject replay = Child(scene, "Replay", Vector3.zero);
+            foreach (string name in new[] { "Slower", "Faster" })
+            {
+                Vector3 position = new Vector3(name == "Slower" ? -400f : 400f, -260f, 1f);
+                GameObject button = Child(replay, name, position);
+                Quad(Child(button, "Bg", position), 120f);
+                Quad(Child(button, "Button", position), 100f);
             }
         }
     }

@@ -470,9 +470,16 @@ namespace Core {
             return q == null ? new List<T>() : q.GetComponents<T>().ToList();
         }
 
+        /// <summary>
+        /// The object and all below it, as Unity's SetActiveRecursively: DrivingControlsView turns
+        /// the whole "Input" tree on to find its buttons' meshes, then off, then one scheme on.
+        /// </summary>
         public static void SetActive(GameObject q, bool r) {
             if (q != null) {
                 q.SetActive(r);
+                for (int i = 0; i < q.transform.childCount; i++) {
+                    SetActive(q.transform.GetChild(i).gameObject, r);
+                }
             }
         }
         public static void A(GameObject q, bool r) { SetActive(q, r); }

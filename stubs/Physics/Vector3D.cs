@@ -1,13 +1,18 @@
 // Stands in for the physics engine's vector type (namespace ClientUpdate as its callers name it).
+using ProtoBuf;
 using UnityEngine;
 
 namespace ClientUpdate {
     /// <summary>
     /// A 3D vector of the physics engine. X, Y, Z are also reachable as agl, agM, agm and x, y, z.
     /// </summary>
+    [ProtoContract]
     public struct Vector3D {
+        [ProtoMember(1)]
         public float X;
+        [ProtoMember(2)]
         public float Y;
+        [ProtoMember(3)]
         public float Z;
 
         public Vector3D(float x, float y, float z) {

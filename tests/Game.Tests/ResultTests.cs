@@ -20,12 +20,11 @@ namespace Game.Tests
     public class ResultTests
     {
         /// <summary>
-        /// Starts the mode's race (or, with host given, the race already loaded), holds the
-        /// throttle till the mode ends and returns in the results screen.
+        /// Taps the screen to start the loaded race, holds the throttle till the mode ends and
+        /// runs on to the results screen.
         /// </summary>
-        private static Host Finish(GameMode mode = GameMode.DEFAULT, Host host = null)
+        private static Rect Finish(Host host)
         {
-            host = host ?? Start.Race(mode);
             RaceManager race = SceneState.TickGuarded<RaceManager>();
             host.Tap(512f, 400f);
             Rect throttle = (race.ResetSubstate() as ControlSchemeSelector).MarkDirty().GetThrottleButton().Bounds;
@@ -37,28 +36,63 @@ namespace Game.Tests
             }
             Input.Release();
             Assert.True(rules.IsCompleted(), "race finished");
-            return host;
+            Assert.True(host.Until<RaceResultScreen>(120), "results");
+            host.Frames(80);
+            return throttle;
         }
 
+        // Job 25: the finished Sprint shows its time and both stars (finish, under 60 s), the
+        // stars are kept in the profile and the rewards tab lists them.
         [Fact]
-        public void Probe()
+        public void FinishedRaceShowsResultStarsAndRewards()
         {
-            var w = new System.IO.StreamWriter("/tmp/after2/probe.log") { AutoFlush = true };
-            var old = Console.Out;
-            Console.SetOut(w);
+            Host host = Start.Race();
+            Finish(host);
+            List<string> texts = host.Texts();
+            Assert.Contains("Level 1 1-1", texts);
+            Assert.Contains(texts, t => t.StartsWith("0:1"));
+            Assert.Equal(2, SceneState.TickGuarded<HealthEconomy>().GetLevelTrackStars("Level1", "Sprint"));
+            Assert.True(host.Tap("Rewards"));
+            host.Frames(2);
+            Assert.Contains("2/2 Stars", host.Texts());
+        }
+
+        // Job 27: Replay on the results plays the recorded input back: the replay reaches the
+        // finish with the run's own time and returns to the results.
+        [Fact]
+        public void ReplayPlaysTheRunBackAtTheOfferedSpeeds()
+        {
+            Host host = Start.Race();
+            Finish(host);
+            int time = SceneState.TickGuarded<RaceManager>().GetWorld().ng.B().GetCheckpointTotal();
+            Assert.True(host.Tap("Replay"));
+            Assert.True(host.Until<RaceRacingState>(30), "replay racing");
             try
             {
-                Host host = Finish();
-                host.Until<RaceResultScreen>(200);
-                host.Frames(100);
-                w.WriteLine("TEXTS: " + string.Join(" | ", host.Texts()));
-                w.WriteLine("ENTERED: " + string.Join(" | ", host.TakeEntered()));
+                host.Frames(60);
+                Assert.True(SceneState.TickGuarded<RaceManager>().aK(), "replay session");
+                Assert.True(host.Until<RaceResultScreen>(800), "results after the replay");
+                Assert.Equal(time, SceneState.TickGuarded<RaceManager>().GetWorld().ng.B().GetCheckpointTotal());
             }
             finally
             {
-                Console.SetOut(old);
-                w.Close();
+                Time.timeScale = 1f;
             }
+        }
+
+        // Job 28 (part): the best run is kept in the profile as the training ghost of its
+        // track, weather and mode, with its time.
+        [Fact]
+        public void BestRunIsKeptAsTrainingGhost()
+        {
+            Host host = Start.Race();
+            Finish(host);
+            RaceManager race = SceneState.TickGuarded<RaceManager>();
+            XmlGameOfflineProfile profile = (XmlGameOfflineProfile)SceneState.TickGuarded<App.States.OfflineProfileStore>().GetCurrentOfflineProfile();
+            XmlGameOfflineProfile.GhostDataPair ghost = profile.GetTrainingGhost("Sprint", race.Weather, GameMode.DEFAULT);
+            Assert.NotNull(ghost);
+            Assert.Equal(race.GetWorld().ng.B().GetCheckpointTotal(), ghost.Time);
+            Assert.False(string.IsNullOrEmpty(ghost.Data));
         }
     }
 }

@@ -109,6 +109,84 @@ namespace Game.Tests
         }
 
         /// <summary>
+        /// Boots to the main menu and, through the user bar on the level selection, registers the
+        /// account (register) or logs in with it, as AccountsTests does; stops on the level selection.
+        /// </summary>
+        public static Host Account(string name, string password, bool register)
+        {
+            Host host = Menu();
+            host.Ready().Frames(30);
+            Assert.True(host.Tap("Play"), "Play");
+            host.Frames(60);
+            Assert.True(host.Tap("Login"), "Login");
+            host.Frames(30);
+            if (register)
+            {
+                host.Tap(512, 395);
+                host.Frames(30);
+                Assert.True(host.Tap("I accept the terms"));
+                TapLast(host, "Next");
+                host.Frames(30);
+                string[] fields = { name, password, password, name + "@mail.example" };
+                for (int i = 0; i < fields.Length; i++)
+                {
+                    GUI.DrawCall field = host.Screen.Where(c => c.Kind == "TextField").ElementAt(i);
+                    host.Tap(field.Rect.center.x, field.Rect.center.y);
+                    host.Type(fields[i]);
+                }
+                Assert.True(TapLast(host, "Register"), "Register");
+                WaitFor(host, () => SceneState.TickGuarded<App.States.ProfileStore>().GetCurrentProfile().Player.Nickname == name);
+                // the Facebook connect offer that follows a registration
+                TapLast(host, "Cancel");
+                host.Frames(30);
+            }
+            else
+            {
+                host.Tap(512, 305);
+                host.Frames(30);
+                string[] fields = { name, password };
+                for (int i = 0; i < fields.Length; i++)
+                {
+                    GUI.DrawCall field = host.Screen.Where(c => c.Kind == "TextField").ElementAt(i);
+                    host.Tap(field.Rect.center.x, field.Rect.center.y);
+                    host.Type(fields[i]);
+                }
+                host.Tap(914, 718);
+                WaitFor(host, () => SceneState.TickGuarded<App.States.ProfileStore>().GetCurrentProfile().Player.Nickname == name);
+            }
+            Assert.Equal(name, SceneState.TickGuarded<App.States.ProfileStore>().GetCurrentProfile().Player.Nickname);
+            return host;
+        }
+
+        /// <summary>
+        /// Runs frames, giving the server time to answer, until done() holds (at most ~3000 frames),
+        /// then 30 more.
+        /// </summary>
+        public static void WaitFor(this Host host, Func<bool> done)
+        {
+            for (int i = 0; i < 3000 && !done(); i++)
+            {
+                host.Frames(1);
+                System.Threading.Thread.Sleep(2);
+            }
+            host.Frames(30);
+        }
+
+        /// <summary>
+        /// Taps the topmost (last drawn) element with that text; false when none is drawn.
+        /// </summary>
+        public static bool TapLast(this Host host, string text)
+        {
+            GUI.DrawCall call = host.Screen.LastOrDefault(c => c.Text == text);
+            if (call == null)
+            {
+                return false;
+            }
+            host.Tap(call.Rect.center.x, call.Rect.center.y);
+            return true;
+        }
+
+        /// <summary>
         /// The game modes in the order of Level 1's tracks (Assets/AppConfig/Levels.xml): the track
         /// of mode m is labelled "1-(index+1)" on the track selection.
         /// </summary>

@@ -4,24 +4,26 @@ using Startup;
 namespace App.FriendDuels
 {
     /// <summary>
-    /// The menu mode a duel race returns to: like the main menu mode, but it opens the duel screen of
-    /// the race type Ef in place of the main menu. With EF set that screen starts the next duel at once.
+    /// The menu screen a duel race returns to (LoadingScreen.PreviousScreen, as MainMenuState or
+    /// TrackSelectionScreen are for the other races): it gives its place to the duel screen of the
+    /// race type Ef. With EF set that screen starts the next duel at once.
     /// </summary>
-    public class ModeGameArgs : ModeGameMenu
+    public class ModeGameArgs : SceneState
     {
         public RaceType Ef = RaceType.UNDEFINED;
 
         public bool EF;
 
-        protected override SceneState any
+        protected override void OnLateEnable()
         {
-            get
+            base.OnLateEnable();
+            if (Ef == RaceType.DUEL_PUBLIC)
             {
-                if (Ef == RaceType.DUEL_PUBLIC)
-                {
-                    return TickGuarded<PublicDuelState>();
-                }
-                return TickGuarded<FriendDuelMenu>();
+                EnsureRoot<PublicDuelState>();
+            }
+            else
+            {
+                EnsureRoot<FriendDuelMenu>();
             }
         }
     }
