@@ -22,10 +22,11 @@ public class ModeGameMenu : ModeMenu
     public String MessageOfTheDay = string.Empty;
 
     /// <summary>
-    /// The state opened in place of the main menu; none in the main menu mode itself.
+    /// The screen the menu opens in place of the main menu: the one ChangeToState recorded, or the
+    /// one that was open when play started.
     /// </summary>
-    protected virtual SceneState any {
-        get { return null; }
+    private SceneState any {
+        get { return mSubState as SceneState; }
     }
     public ModeGameMenu()
     {

@@ -28,6 +28,8 @@ namespace App
 			base.OnTouchReleased(l);
 			slowerButton.ReleaseFinger(l);
 			fasterButton.ReleaseFinger(l);
+			// A lifted finger ends the tap's one-frame request, as the next poll does for keys.
+			slowerRequested = fasterRequested = false;
 		}
 
 		protected override void UpdateMouse()

@@ -169,12 +169,16 @@ namespace GameServer {
         }
 
         /// <summary>
-        /// H.DuelStatus as a tuple, inviter as player 1; with full, H.Hq.HR's names and wins follow.
+        /// H.DuelStatus as a tuple, inviter as player 1 (the invitee when inviteeSide: the caller's
+        /// own side comes first, the opponent second); with full, H.Hq.HR's names and wins follow.
         /// </summary>
-        private string DuelTuple(Duel duel, bool full) {
+        private string DuelTuple(Duel duel, bool full, bool inviteeSide = false) {
             int inviterWins = Wins(duel.Inviter, duel.Invitee);
             int inviteeWins = Wins(duel.Invitee, duel.Inviter);
-            List<object> fields = new List<object> {
+            List<object> fields = inviteeSide ? new List<object> {
+                duel.Id, duel.Track, duel.GameMode, duel.Weather, duel.InviterGhostId, duel.InviterGhost,
+                duel.Invitee, duel.InviteeTime, duel.Inviter, duel.InviterTime, inviteeWins, inviterWins, duel.State == 2 ? 1 : 0
+            } : new List<object> {
                 duel.Id, duel.Track, duel.GameMode, duel.Weather, duel.InviterGhostId, duel.InviterGhost,
                 duel.Inviter, duel.InviterTime, duel.Invitee, duel.InviteeTime, inviterWins, inviteeWins, duel.State == 2 ? 1 : 0
             };
@@ -291,7 +295,7 @@ namespace GameServer {
                 bool mine = Same(duel.Inviter, call.Account.Name);
                 bool sentToMe = Same(duel.Invitee, call.Account.Name);
                 if ((mine && duel.State != 3) || (sentToMe && (duel.State == 0 || duel.State == 2))) {
-                    text.Append(DuelTuple(duel, true));
+                    text.Append(DuelTuple(duel, true, sentToMe));
                 }
             }
             reply.Add("duels", text.ToString());

@@ -1,23 +1,179 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using App.FriendDuels;
 using App.Gameplay;
+using App.States;
+using Client;
 using Magic.Game.Common.User;
 using Player;
 using Startup;
+using UnityEngine;
 using Xunit;
-using Xunit.Abstractions;
 
 namespace Game.Tests
 {
+    /// <summary>
+    /// Jobs 30, 31, 26, 22: friend duels, public duels, leaderboards and the ranked race submit,
+    /// against the server stand-in with accounts made through the UI.
+    /// </summary>
     [Collection("engine")]
     public class DuelTests
     {
-        private readonly ITestOutputHelper output;
-
-        public DuelTests(ITestOutputHelper output)
+        // Job 30: B challenges A by name (player search, then the challenge); A logs in, sees the
+        // challenge on B's line and accepts it, which starts loading the duel race.
+        [Fact]
+        public void FriendDuelChallengeIsSeenAndAccepted()
         {
-            this.output = output;
+            string a = NewName("A");
+            string b = NewName("B");
+            Start.Account(a, "secret1", true);
+
+            Host host = Start.Account(b, "secret1", true);
+            OpenDuels(host, RaceType.DUEL_FRIEND);
+            Assert.True(SceneState.TickGuarded<FriendDuelMenu>().IsActive());
+            TypeName(host, a.ToLowerInvariant());
+            Assert.True(host.Tap("Challenge"));
+            Settle(host);
+            Assert.Contains("StateSearchPlayers", host.TakeEntered());
+            if (Start.Server != null)
+            {
+                Assert.Contains(Start.Server.Duels.Data.Duels, d => d.Inviter == b && d.Invitee == a && d.State == 0);
+            }
+
+            host = Start.Account(a, "secret1", false);
+            OpenDuels(host, RaceType.DUEL_FRIEND);
+            Assert.True(host.Texts().Contains(b), string.Join("|", host.Texts()) + " / " + string.Join(",", host.TakeEntered()));
+            // B's line: the badge counts one open challenge sent to A, its button accepts it
+            Assert.Contains("1", host.Texts());
+            Assert.True(host.Tap("Duel"));
+            Settle(host);
+            Assert.Contains("LoadingScreen", host.TakeEntered());
+            H.DuelStatus duel = (H.DuelStatus)SceneState.TickGuarded<App.Hud.RaceManager>().raceSession;
+            Assert.Equal(b, duel.alq.ajP);
+            Assert.Equal(10, ((XmlGameUserConfig)SceneState.TickGuarded<UserConfigStore>().GetConfig()).RaceType);
+            if (Start.Server != null)
+            {
+                Assert.Contains(Start.Server.Duels.Data.Duels, d => d.Inviter == b && d.Invitee == a && d.State == 1 && d.Id == duel.aLY);
+            }
+        }
+
+        // The challenge is refused before any request for the own nick (any case); a search that
+        // finds nobody says so and challenges no one.
+        [Fact]
+        public void ChallengeOfSelfOrUnknownPlayerIsRefused()
+        {
+            string a = NewName("S");
+            Host host = Start.Account(a, "secret1", true);
+            OpenDuels(host, RaceType.DUEL_FRIEND);
+            host.TakeEntered();
+
+            TypeName(host, a.ToUpperInvariant());
+            Assert.True(host.Tap("Challenge"));
+            Settle(host);
+            Assert.Contains("You cannot challenge yourself.", host.Texts());
+            Assert.DoesNotContain("StateSearchPlayers", host.TakeEntered());
+            Assert.True(host.TapLast("OK"));
+            host.Frames(10);
+
+            TypeName(host, "zz" + Guid.NewGuid().ToString("N").Substring(0, 8));
+            Assert.True(host.Tap("Challenge"));
+            Settle(host);
+            Assert.Contains("No player found.", host.Texts());
+            if (Start.Server != null)
+            {
+                Assert.DoesNotContain(Start.Server.Duels.Data.Duels, d => d.Inviter == a);
+            }
+        }
+
+        // Job 31: the public duel screen asks the server for the duel ranking and shows it; the
+        // player is ranked among the players with public-duel wins.
+        [Fact]
+        public void PublicDuelScreenShowsTheServerRanking()
+        {
+            string a = NewName("P");
+            Host host = Start.Account(a, "secret1", true);
+            OpenDuels(host, RaceType.DUEL_PUBLIC);
+            Assert.True(SceneState.TickGuarded<PublicDuelState>().IsActive());
+            List<QualifyingEntry.RaceSetupInfo> ranking = SceneState.TickGuarded<PublicDuelState>().OnAllLoaded();
+            Assert.NotNull(ranking);
+            QualifyingEntry.RaceSetupInfo own = ranking.Single(r => r.ajP == a);
+            Assert.True(own.ajQ > 0);
+            Assert.Contains(a, host.Texts());
+            Assert.Contains(own.ajQ.ToString(), host.Texts());
+        }
+
+        // Jobs 22 and 26: a logged-in player's track is a tournament race; the results two
+        // accounts submit with the submit commands (RaceSubmitScreen.SendRaceData) come back in
+        // the global leaderboard the Ranking tab reads, the faster first.
+        [Fact]
+        public void RankedResultsShowInTheLeaderboard()
+        {
+            string a = NewName("R");
+            string b = NewName("T");
+            int tournament = 900000 + new System.Random().Next(99999);
+            Host host = Start.Account(a, "secret1", true);
+            QualifyingEntry first = Submit(host, tournament, 52000);
+            Assert.False(first.E());
+            Assert.Equal(new[] { a }, first.ajk.Select(r => r.ajP));
+
+            host = Start.Account(b, "secret1", true);
+            QualifyingEntry second = Submit(host, tournament, 48000);
+            Assert.Equal(new[] { b, a }, second.ajk.Select(r => r.ajP));
+            Assert.Equal(new[] { 1, 2 }, second.ajk.Select(r => r.ajQ));
+            Assert.Equal(48000, second.ajk[0].ajR);
+            // not friends: the friends list holds only the own entry
+            Assert.Equal(new[] { b }, second.ajK.Select(r => r.ajP));
+        }
+
+        private static string NewName(string prefix)
+        {
+            return prefix + Guid.NewGuid().ToString("N").Substring(0, 9);
+        }
+
+        /// <summary>
+        /// Picks Level 1 (the race settings a duel race loads with keep the level) and, from the
+        /// track selection, goes to the menu screen a duel race returns to (ModeGameArgs), which
+        /// opens the duel screen of that race type.
+        /// </summary>
+        private static void OpenDuels(Host host, RaceType type)
+        {
+            Assert.True(host.Tap("Level 1"));
+            Assert.True(host.Until<TrackSelectionScreen>());
+            host.Frames(5);
+            SceneState.TickGuarded<ModeGameArgs>().Ef = type;
+            SceneState.TickGuarded<TrackSelectionScreen>().ChangeToState(SceneState.TickGuarded<ModeGameArgs>());
+            Settle(host);
+        }
+
+        /// <summary>
+        /// Sends a tournament result as RaceSubmitScreen does (entry, then the board) for the
+        /// tournament of the track and returns the board command with its lists.
+        /// </summary>
+        private static QualifyingEntry Submit(Host host, int tournament, int time)
+        {
+            TournamentEntry.TournamentEntryData data = new TournamentEntry.TournamentEntryData();
+            data.akV = 1;
+            data.akv = "race" + time;
+            data.aLA = time;
+            data.akW = 0;
+            QualifyingEntry qualifying = new QualifyingEntry((SceneState)null, tournament, 10, QualifyingEntry.EntryLocationFlag.DISABLED);
+            StateNetworkTransfer transfer = SceneState.TickGuarded<StateNetworkTransfer>();
+            transfer.AddCommand(new H.RaceStartedEvent(null));
+            transfer.AddCommand(new TournamentEntry((SceneState)null, data));
+            transfer.AddCommand(qualifying);
+            transfer.AddCommand(new RaceResultEntry((SceneState)null, tournament, false));
+            SceneState.TickGuarded<LevelSelectionMenu>().PreUpdate<StateNetworkTransfer>();
+            Settle(host);
+            Assert.NotNull(qualifying.ajk);
+            return qualifying;
+        }
+
+        private static void TypeName(Host host, string name)
+        {
+            GUI.DrawCall field = host.Screen.First(c => c.Kind == "TextField");
+            host.Tap(field.Rect.center.x, field.Rect.center.y);
+            host.Type(name);
         }
 
         /// <summary>
@@ -26,39 +182,7 @@ namespace Game.Tests
         private static void Settle(Host host)
         {
             host.Frames(5);
-            for (int i = 0; i < 3000 && SceneState.TickGuarded<StateNetworkTransfer>().IsActive(); i++)
-            {
-                host.Frames(1);
-                System.Threading.Thread.Sleep(2);
-            }
-            host.Frames(10);
-        }
-
-        [Fact]
-        public void Explore()
-        {
-            string a = "A" + Guid.NewGuid().ToString("N").Substring(0, 8);
-            string b = "B" + Guid.NewGuid().ToString("N").Substring(0, 8);
-            Start.Account(a, "secret1", true);
-            Host host = Start.Account(b, "secret1", true);
-            output.WriteLine(string.Join("|", host.Texts()));
-            host.TakeEntered();
-            SceneState.TickGuarded<ModeGameArgs>().Ef = RaceType.DUEL_FRIEND;
-            SceneState.TickGuarded<LevelSelectionMenu>().ChangeToState(SceneState.TickGuarded<ModeGameArgs>());
-            Settle(host);
-            output.WriteLine(string.Join(",", host.TakeEntered()));
-            output.WriteLine(string.Join("|", host.Texts()));
-            UnityEngine.GUI.DrawCall field = host.Screen.First(c => c.Kind == "TextField");
-            host.Tap(field.Rect.center.x, field.Rect.center.y);
-            host.Type(a);
-            var sw = new System.IO.StringWriter(); var old = UnityEngine.Engine.Log; UnityEngine.Engine.Log = sw;
-            Assert.True(host.Tap("Challenge"));
-            Settle(host);
-            UnityEngine.Engine.Log = old;
-            System.IO.File.WriteAllText("/tmp/duels/log.txt", sw.ToString());
-            output.WriteLine(string.Join(",", host.TakeEntered()));
-            output.WriteLine(string.Join("|", host.Texts()));
-            if (Start.Server != null) output.WriteLine(string.Join(";", Start.Server.Duels.Data.Duels.Select(d => d.Inviter + ">" + d.Invitee + ":" + d.State)));
+            host.WaitFor(() => !SceneState.TickGuarded<StateNetworkTransfer>().IsActive());
         }
     }
 }

@@ -64,9 +64,10 @@ namespace Game.Tests
             Assert.InRange(race.GetWorld().PlayerBiker.GetRaceMode().GetElapsedTime(), 0.1f, 1.5f);
         }
 
-        // Job 23: Quit leaves the race for the main menu, Back for the race start menu.
+        // Job 23: Quit leaves the race for the menu screen play started from (the track
+        // selection), Back for the race start menu.
         [Theory]
-        [InlineData("Quit", "Play")]
+        [InlineData("Quit", "1-1")]
         [InlineData("Back", "Start")]
         public void QuitAndBackLeaveTheRace(string button, string shown)
         {

@@ -41,6 +41,19 @@ namespace Game.Tests
             return throttle;
         }
 
+        /// <summary>
+        /// Waits for the reloaded race's start menu and starts the race.
+        /// </summary>
+        private static void StartAgain(Host host)
+        {
+            for (int i = 0; i < 400 && !host.Texts().Contains("Start"); i++)
+            {
+                host.Frames(1);
+            }
+            Assert.True(host.Tap("Start"), "start menu of the reloaded race");
+            Assert.True(host.Until<RaceRacingState>(30), "racing again");
+        }
+
         // Job 25: the finished Sprint shows its time and both stars (finish, under 60 s), the
         // stars are kept in the profile and the rewards tab lists them.
         [Fact]
@@ -92,7 +105,64 @@ namespace Game.Tests
             XmlGameOfflineProfile.GhostDataPair ghost = profile.GetTrainingGhost("Sprint", race.Weather, GameMode.DEFAULT);
             Assert.NotNull(ghost);
             Assert.Equal(race.GetWorld().ng.B().GetCheckpointTotal(), ghost.Time);
-            Assert.False(string.IsNullOrEmpty(ghost.Data));
+            RaceRecord record;
+            Assert.True(RaceRecord.TryLoad(ghost.Data, out record), "saved run reads back");
+            Assert.Equal(ghost.Time, record.GetCheckpointTotal());
+        }
+
+        // Job 25: Next on the results loads the level's next track (1-2) and its race starts.
+        [Fact]
+        public void NextStartsTheNextTrack()
+        {
+            Host host = Start.Race();
+            Finish(host);
+            Assert.True(host.Tap("Next"));
+            StartAgain(host);
+            Assert.Equal("Points", SceneState.TickGuarded<RaceManager>().TrackId);
+        }
+
+        // Job 28: with the ghost shown, the track reloaded for a new run (as Next does) brings
+        // the best run back as a ghost biker that races beside the rider.
+        [Fact]
+        public void BestRunRacesAsGhostBesideTheRider()
+        {
+            Host host = Start.Race();
+            Finish(host);
+            ((XmlGameUserConfig)SceneState.TickGuarded<App.Gameplay.UserConfigStore>().GetConfig()).ShowGhost = true;
+            RaceManager race = SceneState.TickGuarded<RaceManager>();
+            XmlGameLevel level = ((XmlGameEdition)SceneState.TickGuarded<Ads.AppSettings>().edition).GetLevel("Level1");
+            race.StartTrackAndLoad(level, level.Tracks[0]);
+            StartAgain(host);
+            Assert.Equal(2, race.GetWorld().Bikers.Count);
+            host.Tap(512f, 400f);
+            host.Frames(200);
+            Assert.True(race.GetWorld().Bikers[1].GetSpeed() > 1f, "ghost rides");
+        }
+
+        // Job 27: taps on the replay panel's Faster and Slower buttons change the replay speed.
+        [Fact]
+        public void ReplaySpeedFollowsTheFasterAndSlowerTaps()
+        {
+            Host host = Start.Race();
+            Finish(host);
+            Assert.True(host.Tap("Replay"));
+            Assert.True(host.Until<RaceRacingState>(30), "replay racing");
+            try
+            {
+                host.Frames(10);
+                float speed = Time.timeScale;
+                // The replay panel's Faster button (bottom right), then Slower (bottom left).
+                host.Tap(938f, 706f);
+                host.Frames(2);
+                Assert.Equal(2f * speed, Time.timeScale);
+                host.Tap(82f, 706f);
+                host.Frames(2);
+                Assert.Equal(speed, Time.timeScale);
+            }
+            finally
+            {
+                Time.timeScale = 1f;
+            }
         }
     }
 }

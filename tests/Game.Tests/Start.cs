@@ -40,6 +40,11 @@ namespace Game.Tests
                     Server = Host.StartServer(8787, NewFolder());
                 }
             }
+            if (data == null && Server != null)
+            {
+                // A new device: the server knows guests by edition only, so their shop account starts anew.
+                Server.Shop.Data.Accounts.Clear();
+            }
             return new Host(platform, Host.FindAssets(), data ?? NewFolder());
         }
 
@@ -119,14 +124,14 @@ namespace Game.Tests
             Assert.True(host.Tap("Play"), "Play");
             host.Frames(60);
             Assert.True(host.Tap("Login"), "Login");
-            host.Frames(30);
+            host.WaitFor(() => host.Until<App.Screens.OfflineLoginScreen>(1));
             if (register)
             {
                 host.Tap(512, 395);
-                host.Frames(30);
+                host.WaitFor(() => host.Texts().Contains("I accept the terms"));
                 Assert.True(host.Tap("I accept the terms"));
                 TapLast(host, "Next");
-                host.Frames(30);
+                host.WaitFor(() => host.Screen.Count(c => c.Kind == "TextField") >= 4);
                 string[] fields = { name, password, password, name + "@mail.example" };
                 for (int i = 0; i < fields.Length; i++)
                 {
@@ -143,7 +148,7 @@ namespace Game.Tests
             else
             {
                 host.Tap(512, 305);
-                host.Frames(30);
+                host.WaitFor(() => host.Screen.Count(c => c.Kind == "TextField") >= 2);
                 string[] fields = { name, password };
                 for (int i = 0; i < fields.Length; i++)
                 {

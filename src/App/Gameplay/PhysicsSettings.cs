@@ -5,7 +5,7 @@ namespace App.Gameplay
     /// <summary>
     /// Protobuf field 2 is part of the uploaded race format.
     /// </summary>
-    [ProtoContract]
+    [ProtoContract, ProtoInclude(10, typeof(App.Achievements.RiderAppearance))]
     public class PhysicsSettings
     {
         [ProtoMember(2)]

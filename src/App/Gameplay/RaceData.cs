@@ -10,7 +10,7 @@ namespace App.Gameplay
     /// Race result serialized with protobuf and Base64 for upload. Field numbers, including Version
     /// at 8, fix the format.
     /// </summary>
-    [ProtoContract]
+    [ProtoContract, ProtoInclude(10, typeof(App.Achievements.RaceRecord))]
     public class RaceData
     {
         [ProtoMember(1)]

@@ -246,7 +246,8 @@ namespace App.Hud
 				SceneState.aM<App.States.LoadingScreen>().IsResuming = false;
 				ResourceLoader.Z();
 				GC.Collect();
-				RemoveSelf();
+				// The race restarts in its place and reads the next track from the saved config.
+				ChangeToState(this);
 				SceneState.aM<Game>().H();
 			}
 		}
