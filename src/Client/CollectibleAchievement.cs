@@ -1,14 +1,23 @@
+using ProtoBuf;
+
 namespace Client {
     /// <summary>
     /// A collectible achievement: type id (aJW), collected amount (aJw), level (aJy), index within
     /// the type (ajA) and the amounts needed for this (aJZ) and the next level (aJz).
     /// </summary>
+    [ProtoContract(SkipConstructor = true)]
     public class CollectibleAchievement : IAchievementData {
+        [ProtoMember(1)]
         private int id;
+        [ProtoMember(2)]
         private int count;
+        [ProtoMember(3)]
         public int aJy;
+        [ProtoMember(4)]
         public int ajA;
+        [ProtoMember(5)]
         public int aJZ;
+        [ProtoMember(6)]
         public int aJz;
 
         public CollectibleAchievement(int l, int m, int n, int o, int p, int q) {
