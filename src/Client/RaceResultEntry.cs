@@ -5,11 +5,12 @@ using Startup;
 
 namespace Client {
     /// <summary>
-    /// Fetches the record to race against: the recorded race (akH) and its driver (akh).
+    /// Enters the race at the server: the credit of the entry (akH) and the seconds left to race
+    /// on it (akh), which the callers start the race countdown with.
     /// </summary>
     public class RaceResultEntry : GhostData {
-        public RaceRecord akH;
-        public QualifyingEntry.RaceSetupInfo akh;
+        public int akH;
+        public float akh;
 
         public RaceResultEntry(SceneState l, int m, bool n) : base(l, "raceresult") {
             AddParameter("startposition", m);
@@ -26,13 +27,8 @@ namespace Client {
             if (HasError()) {
                 return false;
             }
-            string s;
-            if (GetResult("record", out s) && !string.IsNullOrEmpty(s)) {
-                RaceRecord.TryLoad(s, out akH);
-            }
-            if (GetResult("rank", out s)) {
-                akh = QualifyingEntry.RaceSetupInfo.Parse(s);
-            }
+            GetResult("credit", out akH);
+            GetResult("time", out akh);
             return true;
         }
     }

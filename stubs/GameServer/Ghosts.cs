@@ -47,7 +47,10 @@ namespace GameServer {
                 return;
             }
             if (board.Entries.Count == 0) {
-                reply.Fail(ErrorCode.INVALIDPARAMETER, "no ghost on this track yet");
+                // No one has raced here yet: a ghost without a record, which the client skips.
+                string setup = OwnSetup(board, call.Account);
+                reply.Add("ghost", "(0,," + setup.Substring(1));
+                reply.Add("rank", setup);
                 return;
             }
             List<RaceEntry> entries = board.Entries;

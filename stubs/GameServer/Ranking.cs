@@ -243,6 +243,10 @@ namespace GameServer {
             if (board == null) {
                 return;
             }
+            // The entry: its credit and the seconds left to race on it (more than the 660 the
+            // client races at most on one entry).
+            reply.Add("credit", 1);
+            reply.Add("time", 900);
             RaceEntry own = Find(board, call.Account.Name);
             if (own != null) {
                 reply.Add("record", own.Data);

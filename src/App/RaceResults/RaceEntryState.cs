@@ -79,7 +79,7 @@ namespace App.RaceResults
                     global::Client.RaceResultEntry levelUnlock = ioGameHud.GetChildrenOfType<global::Client.RaceResultEntry>();
                     if (levelUnlock != null)
                     {
-                        ghostMessageQueuePanel.SetBikerSetup(levelUnlock.akH, levelUnlock.akh);
+                        ghostMessageQueuePanel.StartCountdown(levelUnlock.akH, levelUnlock.akh);
                         GetLoadingPhase();
                         // This return skips the start-menu fallback below.
                         return;

@@ -78,7 +78,7 @@ namespace App.RaceResults
 				RaceResultEntry resultEntry = transfer.GetChildrenOfType<RaceResultEntry>();
 				if (resultEntry != null)
 				{
-					raceManager.SetBikerSetup(resultEntry.akH, resultEntry.akh);
+					raceManager.StartCountdown(resultEntry.akH, resultEntry.akh);
 				}
 				TournamentEntry tournamentEntry = transfer.GetChildrenOfType<TournamentEntry>();
 				if (tournamentEntry != null)

@@ -1,0 +1,116 @@
+using System;
+using System.Linq;
+using App;
+using App.Achievements;
+using App.Hud;
+using App.RaceResults;
+using Player;
+using Startup;
+using UnityEngine;
+using Xunit;
+
+namespace Game.Tests
+{
+    /// <summary>
+    /// Jobs 22 (a logged-in player's ranked race: entry, submit, leaderboard) and 28 (a ghost
+    /// chosen by rank from the server).
+    /// </summary>
+    [Collection("engine")]
+    public class RankedTests
+    {
+        /// <summary>
+        /// Registers a new account, starts the tournament race of track 1-1 through the race entry
+        /// at the server, holds the throttle to the finish and waits for the results after the submit.
+        /// </summary>
+        private Host RankedRace(string name)
+        {
+            Host host = Start.Account(name, "secret1", true);
+            Assert.True(host.Tap("Level 1"), "Level 1");
+            Assert.True(host.Until<App.FriendDuels.TrackSelectionScreen>(), "track selection");
+            host.Frames(5);
+            Assert.True(host.Tap("1-1"), "1-1");
+            Assert.True(host.Until<RaceStartMenu>(900), "race start menu");
+            for (int i = 0; i < 300 && !host.Texts().Contains("Start"); i++)
+            {
+                host.Frames(1);
+            }
+            Assert.Equal(Magic.Game.Common.User.RaceType.TOURNAMENT, SceneState.TickGuarded<RaceManager>().GetNextSibling());
+            host.TakeEntered();
+            Assert.True(host.Tap("Start"), "Start");
+            host.WaitFor(() => host.Until<RaceRacingState>(1));
+            Assert.Contains("RaceEntryState", host.TakeEntered());
+            RaceManager race = SceneState.TickGuarded<RaceManager>();
+            host.Tap(512f, 400f);
+            Rect throttle = (race.ResetSubstate() as ControlSchemeSelector).MarkDirty().GetThrottleButton().Bounds;
+            Input.Hold(throttle.center.x, Screen.height - throttle.center.y);
+            GameModeBase rules = race.GetWorld().PlayerBiker.GetRaceMode();
+            for (int i = 0; i < 700 && !rules.IsCompleted(); i++)
+            {
+                host.Frames(1);
+            }
+            Input.Release();
+            Assert.True(rules.IsCompleted(), "race finished");
+            host.WaitFor(() => host.Until<RaceResultScreen>(1));
+            Assert.Contains("BillingCheckState", host.TakeEntered());
+            host.Frames(80);
+            return host;
+        }
+
+        // Job 22: the logged-in player's tournament race is entered at the server, raced, submitted,
+        // and its time stands first on the Ranking tab.
+        [Fact]
+        public void RankedRaceIsSubmittedAndShownOnTheRanking()
+        {
+            string name = "rk" + Guid.NewGuid().ToString("N").Substring(0, 6);
+            Host host = RankedRace(name);
+            string time = SceneState.TickGuarded<RaceManager>().SetStartState(SceneState.TickGuarded<RaceManager>().GetWorld().ng.B().GetCheckpointTotal());
+            Assert.True(host.Tap("Ranking"), "Ranking tab");
+            host.Frames(5);
+            var texts = host.Texts();
+            int at = texts.IndexOf(name);
+            Assert.True(at > 0, "own row");
+            Assert.Equal("1", texts[at - 1]);
+            Assert.Equal(time, texts[at + 2]);
+        }
+
+        // Job 28: on the start menu's Ghosts choice, the ghost of rank 1 is fetched from the
+        // server and its run is raced back to the finish with the board's best time.
+        [Fact]
+        public void GhostByRankIsFetchedAndRaced()
+        {
+            Host host = RankedRace("gh" + Guid.NewGuid().ToString("N").Substring(0, 6));
+            Assert.True(host.Tap("Back"), "Back");
+            for (int i = 0; i < 400 && !host.Texts().Contains("Ghosts"); i++)
+            {
+                host.Frames(1);
+            }
+            Assert.True(host.Tap("Ghosts"), "Ghosts");
+            Assert.True(host.Until<GhostReplayState>(5), "ghost choice");
+            while (!host.Texts().Contains("By rank"))
+            {
+                Assert.True(host.Tap("Ghost"));
+                host.Frames(2);
+            }
+            GUI.DrawCall field = host.Screen.First(c => c.Kind == "TextField");
+            host.Tap(field.Rect.center.x, field.Rect.center.y);
+            host.Type("1");
+            host.Frames(2);
+            Assert.True(host.Tap("Replay"), "Replay");
+            host.WaitFor(() => host.Until<RaceRacingState>(1));
+            RaceManager race = SceneState.TickGuarded<RaceManager>();
+            try
+            {
+                Assert.True(race.aK(), "the ghost's run plays");
+                Assert.True(host.Until<RaceResultScreen>(1200), "finish of the ghost's run");
+                if (Start.Server != null)
+                {
+                    Assert.Equal(Start.Server.Ranking.Data.Boards["t:" + race.StartPosition].Entries[0].Time, race.GetWorld().ng.B().GetCheckpointTotal());
+                }
+            }
+            finally
+            {
+                Time.timeScale = 1f;
+            }
+        }
+    }
+}
