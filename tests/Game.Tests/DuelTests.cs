@@ -58,6 +58,39 @@ namespace Game.Tests
             }
         }
 
+        // Job 30: the challenger B races the duel first from the duel start screen; A accepts it,
+        // races the same duel against B's ghost, faster (B's throttle waits 40 frames), and the
+        // duel result shows A as the winner.
+        [Fact]
+        public void AcceptedFriendDuelIsRacedAndWon()
+        {
+            string a = NewName("W");
+            string b = NewName("L");
+            Start.Account(a, "secret1", true);
+            Host host = Start.Account(b, "secret1", true);
+            OpenDuels(host, RaceType.DUEL_FRIEND);
+            TypeName(host, a);
+            Assert.True(host.Tap("Challenge"));
+            Settle(host);
+            RaceDuel(host, 40);
+            Assert.False(SceneState.TickGuarded<App.Hud.RaceManager>().raceSession.ala);
+
+            host = Start.Account(a, "secret1", false);
+            OpenDuels(host, RaceType.DUEL_FRIEND);
+            Assert.True(host.Tap("Duel"));
+            Settle(host);
+            RaceDuel(host, 0);
+            H.DuelStatus duel = SceneState.TickGuarded<App.Hud.RaceManager>().raceSession;
+            Assert.True(duel.ala);
+            host.WaitFor(() => host.Texts().Contains(a));
+            // the result: A (player 1, winner) with one win against B, B with none
+            Assert.Equal(new[] { a, "1", b, "0" }, host.Texts().Where(t => t == a || t == b || t == "1" || t == "0").Take(4));
+            if (Start.Server != null)
+            {
+                Assert.Contains(Start.Server.Duels.Data.Duels, d => d.Id == duel.aLY && d.State == 2 && d.InviteeTime < d.InviterTime);
+            }
+        }
+
         // The challenge is refused before any request for the own nick (any case); a search that
         // finds nobody says so and challenges no one.
         [Fact]
@@ -167,6 +200,32 @@ namespace Game.Tests
             Settle(host);
             Assert.NotNull(qualifying.ajk);
             return qualifying;
+        }
+
+        /// <summary>
+        /// From the loading duel race: the duel start screen, Start duel, the throttle held (after
+        /// the given frames) to the finish, then the submitted duel's finish screen.
+        /// </summary>
+        private static void RaceDuel(Host host, int delay)
+        {
+            Assert.True(host.Until<App.Achievements.DuelStartScreen>(900), "duel start screen");
+            host.WaitFor(() => host.Texts().Contains("Start duel"));
+            Assert.True(host.Tap("Start duel"));
+            host.WaitFor(() => host.Until<App.RaceResults.RaceRacingState>(1));
+            App.Hud.RaceManager race = SceneState.TickGuarded<App.Hud.RaceManager>();
+            host.Tap(512f, 400f);
+            host.Frames(delay);
+            Rect throttle = (race.ResetSubstate() as App.ControlSchemeSelector).MarkDirty().GetThrottleButton().Bounds;
+            Input.Hold(throttle.center.x, Screen.height - throttle.center.y);
+            App.Achievements.GameModeBase rules = race.GetWorld().PlayerBiker.GetRaceMode();
+            for (int i = 0; i < 700 && !rules.IsCompleted(); i++)
+            {
+                host.Frames(1);
+            }
+            Input.Release();
+            Assert.True(rules.IsCompleted(), "race finished");
+            host.WaitFor(() => host.Until<App.Achievements.RaceFinishedState>(1));
+            host.Frames(20);
         }
 
         private static void TypeName(Host host, string name)

@@ -421,6 +421,14 @@ namespace App.Hud
 			// The final world flag is true on every platform except iPhone and Android.
 			bool ag = (Logger.C() != MagicBuildTarget.iPhone && Logger.C() != MagicBuildTarget.Android);
 			SetWorld(new RaceWorld(LevelName, TrackId, RaceGameMode, TrackIdx, ag));
+			// A duel keeps the opponent's ghost and starts on the duel screen, whose countdown
+			// runs for the race time limit.
+			if (IsDuel())
+			{
+				StartCountdown(GetStartState(), PreUpdate());
+				ak<App.Achievements.DuelStartScreen>();
+				return;
+			}
 			ak<RaceStartMenu>();
 		}
 
