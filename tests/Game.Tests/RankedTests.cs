@@ -49,7 +49,7 @@ namespace Game.Tests
                 host.Frames(1);
             }
             Input.Release();
-            Assert.True(rules.IsCompleted(), "race finished");
+            Assert.True(rules.IsCompleted(), "race finished: active=" + race.GetWorld().IsRaceActive + " failed=" + rules.IsFailed() + " elapsed=" + rules.GetElapsedTime() + " entered=" + string.Join(",", host.TakeEntered()));
             host.WaitFor(() => host.Until<RaceResultScreen>(1));
             Assert.Contains("BillingCheckState", host.TakeEntered());
             host.Frames(80);
