@@ -23,21 +23,7 @@ namespace Game.Tests
         /// </summary>
         private static Host Ready(string data)
         {
-            Start.EnsureServer();
-            if (Start.Server != null)
-            {
-                // Guests share the edition's shop account: a new player starts from a new one.
-                Start.Server.Shop.Data.Accounts.Clear();
-            }
-            Host host = Start.Menu(RuntimePlatform.Android, data);
-            HealthEconomy economy = SceneState.Get<HealthEconomy>();
-            for (int i = 0; i < 900 && !(economy.IsRunning() && SceneState.Get<MainMenuState>().IsActive()); i++)
-            {
-                host.Frames(1);
-            }
-            Assert.True(economy.IsRunning(), "economy running");
-            host.Frames(40);
-            return host;
+            return EconomyTests.Ready(RuntimePlatform.Android, data);
         }
 
         private static int Count(string item)

@@ -20,15 +20,10 @@ namespace Game.Tests
         /// <summary>
         /// A new player at the main menu, once the economy runs (100 coins, full health).
         /// </summary>
-        private static Host Ready(RuntimePlatform platform = RuntimePlatform.Android, string data = null)
+        internal static Host Ready(RuntimePlatform platform = RuntimePlatform.Android, string data = null)
         {
             AppStore.Reset();
             Start.EnsureServer();
-            if (Start.Server != null && data == null)
-            {
-                // Guests share the edition's shop account: a new player starts from a new one.
-                Start.Server.Shop.Data.Accounts.Clear();
-            }
             Host host = platform == RuntimePlatform.IPhonePlayer ? Start.Init(platform, data) : Start.Menu(platform, data);
             HealthEconomy economy = SceneState.Get<HealthEconomy>();
             for (int i = 0; i < 900 && !(economy.IsRunning() && SceneState.Get<MainMenuState>().IsActive()); i++)

@@ -40,12 +40,13 @@ namespace Game.Tests
                     Server = Host.StartServer(8787, NewFolder());
                 }
             }
-            if (data == null && Server != null)
+            string folder = data ?? NewFolder();
+            if (Server != null && !Directory.Exists(folder))
             {
                 // A new device: the server knows guests by edition only, so their shop account starts anew.
                 Server.Shop.Data.Accounts.Clear();
             }
-            return new Host(platform, Host.FindAssets(), data ?? NewFolder());
+            return new Host(platform, Host.FindAssets(), folder);
         }
 
         /// <summary>

@@ -62,11 +62,6 @@ namespace Game.Tests
         {
             AppStore.Reset();
             Start.EnsureServer();
-            if (Start.Server != null && data == null)
-            {
-                // Guests share the edition's shop account: a new player starts from a new one.
-                Start.Server.Shop.Data.Accounts.Clear();
-            }
             Host host = Menu(data);
             HealthEconomy economy = SceneState.Get<HealthEconomy>();
             for (int i = 0; i < 900 && !economy.IsRunning(); i++)
