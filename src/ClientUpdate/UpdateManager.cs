@@ -413,7 +413,7 @@ namespace ClientUpdate
 			this.cachedInfo.BuildId = SceneState.aM<AppConfig>().Wq.BuildId;
 			if (!new DirectoryInfo(this.GetCacheFolder()).Exists)
 			{
-				Logger.a(this.GetCacheFolder());
+				Logger.CreateDirectory(this.GetCacheFolder());
 			}
 			string text = this.GetCacheFolder() + "/cachedversion.xml";
             Core.Logger.B(LogCat.STREAMING, "UpdateManager.SetCachedVersion() - saving new cached version info, id: " + this.cachedInfo.Id + " to: " + text, null);

@@ -120,6 +120,7 @@ namespace Core {
         public static void LogWarning(LogCat q, string r, UnityEngine.Object s = null) { Write("warning", q, r, null); }
         public static void Warn(string q, UnityEngine.Object r) { Write("warning", null, q, null); }
         public static void a(string q, UnityEngine.Object r) { Write("warning", null, q, null); }
+        public static void a(string q) { Write("warning", null, q, null); }
         public static void a(LogCat q, string r, UnityEngine.Object s = null) { Write("warning", q, r, null); }
 
         public static void LogError(string q, UnityEngine.Object r = null) { Write("error", null, q, null); }
@@ -387,7 +388,7 @@ namespace Core {
             }
         }
 
-        public static void a(string q) { Directory.CreateDirectory(q); }
+        public static void CreateDirectory(string q) { Directory.CreateDirectory(q); }
 
         public static void CopyFile(string q, string r, bool s) { File.Copy(q, r, s); }
 
