@@ -21,6 +21,11 @@ namespace K
             ButtonName = buttonName;
         }
 
+        public override string ControlName
+        {
+            get { return ButtonName; }
+        }
+
         public override bool Run(SceneState state)
         {
             Button button = GetControl<Button>(state, ButtonName);

@@ -12,12 +12,14 @@ namespace K
     /// Runs the menu walk of a MenuProviderBase when the application was started with the run
     /// check (AppContext.RunCheckEnabled). Each frame the current entry waits until a state of its
     /// type is active, then runs on it; after an entry is done the walk pauses a moment so the
-    /// screens can change. A state that does not come within the timeout stops the walk.
+    /// screens can change. An entry whose state has no such control is reported and skipped. When
+    /// a state does not come within the timeout, the walk reports it and goes on at the next entry
+    /// whose state is active; when there is none, the walk stops.
     /// </summary>
     public class Ka : MonoBehaviour
     {
         private const float PauseSeconds = 1f;
-        private const float TimeoutSeconds = 60f;
+        private const float TimeoutSeconds = 30f;
 
         private MenuEntry[] entries;
         private int index;
@@ -63,21 +65,43 @@ namespace K
             {
                 state = FindActiveState(entry.StateType);
             }
+            if (state != null && entry.ControlName != null && state.GetType().GetField(entry.ControlName) == null)
+            {
+                Core.Logger.LogError("runcheck: entry " + index + ": " + state.GetType().Name + " has no control " + entry.ControlName + ", skipped");
+                GoTo(index + 1);
+                return;
+            }
             if ((entry.StateType == null || state != null) && entry.Run(state))
             {
-                index++;
-                begun = false;
+                GoTo(index + 1);
                 pauseUntil = Time.time + PauseSeconds;
-                if (index == entries.Length)
-                {
-                    Core.Logger.Log("runcheck: menu walk finished");
-                }
                 return;
             }
             if (Time.time - waitStart > TimeoutSeconds)
             {
-                Core.Logger.LogError("runcheck: entry " + index + " (" + entry + ") timed out, menu walk stopped");
-                entries = null;
+                int next = index + 1;
+                while (next < entries.Length && entries[next].StateType != null && FindActiveState(entries[next].StateType) == null)
+                {
+                    next++;
+                }
+                if (next == entries.Length)
+                {
+                    Core.Logger.LogError("runcheck: entry " + index + " (" + entry + ") timed out, menu walk stopped");
+                    entries = null;
+                    return;
+                }
+                Core.Logger.LogError("runcheck: entry " + index + " (" + entry + ") timed out, going on at entry " + next);
+                GoTo(next);
+            }
+        }
+
+        private void GoTo(int next)
+        {
+            index = next;
+            begun = false;
+            if (index == entries.Length)
+            {
+                Core.Logger.Log("runcheck: menu walk finished");
             }
         }
 

@@ -32,6 +32,14 @@ namespace K
         public abstract bool Run(SceneState state);
 
         /// <summary>
+        /// The name of the control the entry uses on its state, or null when it uses none.
+        /// </summary>
+        public virtual string ControlName
+        {
+            get { return null; }
+        }
+
+        /// <summary>
         /// The public field of the state named name, or null while it is not bound.
         /// </summary>
         protected static T GetControl<T>(SceneState state, string name) where T : class

@@ -19,6 +19,11 @@ namespace K
             this.text = text;
         }
 
+        public override string ControlName
+        {
+            get { return InputName; }
+        }
+
         public override bool Run(SceneState state)
         {
             TextInput input = GetControl<TextInput>(state, InputName);

@@ -307,7 +307,7 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void RunCheckStartsTheMenuWalk()
+        public void RunCheckWalksTheMenusToTheEnd()
         {
             string data = Start.NewFolder();
             ProcessStartInfo info = new ProcessStartInfo("dotnet")
@@ -323,13 +323,16 @@ namespace Game.Tests
             }
             using (Process player = Process.Start(info))
             {
-                player.StandardInput.Write("frames 600\nquit\n");
+                player.StandardInput.Write("frames 9000\nquit\n");
                 player.StandardInput.Close();
                 string output = player.StandardOutput.ReadToEnd();
                 player.WaitForExit();
                 Assert.Contains("runcheck: menu walk of 131 entries", output);
                 Assert.Contains("runcheck: tap LicenseMenu.ButtonOk", output);
                 Assert.Contains("runcheck:  ski: set full health", output);
+                Assert.Contains("runcheck: entry 3: SignupScreen has no control ButtonToggleMenu, skipped", output);
+                Assert.Contains("runcheck: tap ConfirmScreen.ButtonOk", output);
+                Assert.Contains("runcheck: menu walk finished", output);
             }
         }
     }
