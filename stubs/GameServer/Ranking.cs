@@ -109,6 +109,12 @@ namespace GameServer {
                 reply.Fail(ErrorCode.INVALIDPARAMETER, "no track or tournament given");
                 return null;
             }
+            // A private tournament's board is open only while the tournament created for it is kept.
+            if (key.StartsWith("pt:", System.StringComparison.Ordinal) && !Data.PrivateTournaments.ContainsKey(raceId)) {
+                Data.Pending.Remove(call.Session);
+                reply.Fail(ErrorCode.INVALIDPARAMETER, "no private tournament " + raceId);
+                return null;
+            }
             Board board;
             if (!Data.Boards.TryGetValue(key, out board)) {
                 board = new Board { RaceId = raceId };
