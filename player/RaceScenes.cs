@@ -17,6 +17,18 @@ namespace Player
 
         public const float HalfWidth = 20f;
 
+        /// <summary>
+        /// The circuit's loop on the same road, ridden with left turns only: up the right half, round
+        /// the far end, down the left half and round the near end. Its points in riding order from
+        /// the start gate; the even ones are gates across the loop (the last one before the start
+        /// is the finish), the odd ones track points at the turns.
+        /// </summary>
+        public static readonly Vector3[] CircuitPoints =
+        {
+            new Vector3(10f, 0f, 30f), new Vector3(10f, 0f, 70f), new Vector3(0f, 0f, 80f), new Vector3(-10f, 0f, 70f),
+            new Vector3(-10f, 0f, 45f), new Vector3(-10f, 0f, 20f), new Vector3(0f, 0f, 10f), new Vector3(10f, 0f, 20f)
+        };
+
         private static readonly GameMode[] modes =
         {
             GameMode.DEFAULT, GameMode.POINTRACE, GameMode.POINTLIMIT, GameMode.TIMELIMIT,
@@ -138,16 +150,21 @@ namespace Player
                 trackSetup.Interactives = Child(track, "Interactives", Vector3.zero);
                 // Gates are sorted by name: start, middle, finish, each a pair of posts.
                 trackSetup.Gates = Child(track, "Gates", Vector3.zero);
-                float[] gates = { 5f, Length / 2f, Length - 5f };
+                float[] gates = mode == GameMode.CIRCUITRACE ? new float[0] : new[] { 5f, Length / 2f, Length - 5f };
                 for (int i = 0; i < gates.Length; i++)
                 {
                     GameObject gate = Child(trackSetup.Gates, "Gate" + i, new Vector3(0f, 0f, gates[i]));
                     Child(gate, "Post", new Vector3(-HalfWidth / 2f, 0f, gates[i]));
                     Child(gate, "Post", new Vector3(HalfWidth / 2f, 0f, gates[i]));
                 }
-                // The modes' own pieces: beacons to reach in name order, a score item on the
-                // road, the time attack's starting time.
-                if (mode == GameMode.BEACON)
+                // The modes' own pieces: the circuit's loop and its laps, beacons to reach in name
+                // order, a score item on the road, the time attack's starting time.
+                if (mode == GameMode.CIRCUITRACE)
+                {
+                    BuildCircuit(trackSetup.Gates);
+                    Add<CircuitConfig>(track, c => c.Laps = 2);
+                }
+                else if (mode == GameMode.BEACON)
                 {
                     Child(trackSetup.ExtraItems, "Beacon0", new Vector3(0f, 0.5f, 60f));
                     Child(trackSetup.ExtraItems, "Beacon1", new Vector3(0f, 0.5f, 120f));
@@ -161,6 +178,29 @@ namespace Player
                     Add<TimeAttackConfig>(track, c => c.BonusTime = 3f);
                 }
                 setup.Tracks.Add(track);
+            }
+        }
+
+        /// <summary>
+        /// The circuit's points under the gate root, named in riding order: a gate is a pair of
+        /// posts 16 apart across the loop, a track point holds one node.
+        /// </summary>
+        private static void BuildCircuit(GameObject root)
+        {
+            int count = CircuitPoints.Length;
+            for (int i = 0; i < count; i++)
+            {
+                Vector3 point = CircuitPoints[i];
+                GameObject child = Child(root, "Point" + i, point);
+                if (i % 2 == 1)
+                {
+                    Child(child, "Node", point);
+                    continue;
+                }
+                Vector3 along = CircuitPoints[(i + 1) % count] - CircuitPoints[(i + count - 1) % count];
+                Vector3 across = new Vector3(along.z, 0f, -along.x).normalized * 8f;
+                Child(child, "Post", point - across);
+                Child(child, "Post", point + across);
             }
         }
 

@@ -99,6 +99,66 @@ namespace Game.Tests
             Assert.InRange(SceneState.TickGuarded<RaceManager>().GetWorld().TickClock.C(), 59f, 61f);
         }
 
+        // Circuit: the rider laps the loop, steering as a player does, a finger held on Left or
+        // Right while the next point of the road lies to that side (tapping the throttle with the
+        // other hand meanwhile), else on the throttle. The start gate closes each lap and the run
+        // ends after the track's 2 laps with its time.
+        [Fact]
+        public void CircuitEndsAfterItsLaps()
+        {
+            Host host = Start.Race(GameMode.CIRCUITRACE);
+            RaceManager race = SceneState.TickGuarded<RaceManager>();
+            host.Tap(512f, 400f);
+            DrivingControls controls = (DrivingControls)(race.ResetSubstate() as ControlSchemeSelector).MarkDirty();
+            Rect throttle = controls.GetThrottleButton().Bounds;
+            Rect left = controls.UpdateMouse().Bounds;
+            Rect right = controls.UpdateTouches().Bounds;
+            RunnerBase bike = race.GetWorld().PlayerBiker.GetBikeState();
+            GameModeBase rules = race.GetWorld().PlayerBiker.GetRaceMode();
+            Rect finger = throttle;
+            bool down = false;
+            int next = 1;
+            Vector3 last = Vector3.zero;
+            for (int i = 0; i < 1500 && !rules.IsCompleted(); i++)
+            {
+                Vector3 now = new Vector3(bike.CurrentPosition().X, 0f, bike.CurrentPosition().Z);
+                Vector3 to = RaceScenes.CircuitPoints[next] - now;
+                if (to.magnitude < 6f)
+                {
+                    next = (next + 1) % RaceScenes.CircuitPoints.Length;
+                }
+                Vector3 heading = now - last;
+                float side = (heading.x * to.z - heading.z * to.x) / (heading.magnitude * to.magnitude + 0.001f);
+                Rect want = side > 0.1f ? left : side < -0.1f ? right : throttle;
+                // Moving the finger to another button lifts it for a frame.
+                if (down && want != finger)
+                {
+                    Input.Release();
+                    down = false;
+                }
+                else if (!down)
+                {
+                    finger = want;
+                    Input.Hold(finger.center.x, Screen.height - finger.center.y);
+                    down = true;
+                }
+                if (finger != throttle && i % 2 == 0)
+                {
+                    Input.QueueTap(throttle.center.x, Screen.height - throttle.center.y);
+                }
+                last = now;
+                host.Frames(1);
+            }
+            Input.Release();
+            Assert.True(rules.IsCompleted(), "circuit completed, lap " + rules.GetCurrentLap());
+            Assert.False(rules.IsFailed());
+            Assert.Equal(2, rules.GetTotalLaps());
+            Assert.Equal(rules.GetTotalLaps(), rules.GetCurrentLap());
+            // Two laps of about 157 m, at 13 m/s on the straights and slower in the turns.
+            Assert.InRange(rules.GetDisplayValue(), 24f, 45f);
+            Assert.True(host.Until<App.RaceResults.RaceFlowScreen>(60), "race flow after the finish");
+        }
+
         // Job 23 (part): Esc pauses the running race (pause menu over the race, race clock
         // stopped), and Resume opens the resume countdown.
         [Fact]
