@@ -50,6 +50,7 @@ namespace App
 				new SeparatorEntry(),
  				new ButtonEntry(typeof(LicenseMenu), "ButtonOk", string.Empty),
  				new ActionButtonEntry(typeof(HealthEconomy), delegate() { SceneState.TickGuarded<HealthEconomy>().FullyHeal(); }, " ski: set full health"),
+ 				new ButtonEntry(typeof(LocationSelectState), "ButtonOk"),
  				new ButtonEntry(typeof(MainMenuState), "ButtonToggleMenu", "Open Bar Menu"),
  				new ButtonEntry(typeof(MainMenuState), "ButtonSettings", "Options"),
  				new ButtonEntry(typeof(OptionsMenu), "ButtonLanguage"),

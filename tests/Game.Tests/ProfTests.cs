@@ -272,6 +272,38 @@ namespace Game.Tests
             Assert.False(IsMusicOn());
         }
 
+        // Job 18: after the licence a new user is asked for the home location: one flag per
+        // edition location; the flag held is the profile's location; asked once only.
+        [Fact]
+        public void HomeLocationIsAskedOnceAndTheHeldFlagKept()
+        {
+            string data = Start.NewFolder();
+            Host host = Start.Init(data: data);
+            Assert.True(host.Until<LicenseMenu>());
+            host.Ready().Frames(5);
+            Assert.True(host.Tap("Accept"));
+            Assert.True(host.Until<LocationSelectState>(10));
+            host.Frames(2);
+            Rect flag = host.Screen.First(c => c.Text == "FlagCH").Rect;
+            Input.Hold(flag.center.x, flag.center.y);
+            host.Frames(2);
+            Input.Release();
+            host.Frames(2);
+            Assert.Equal(2, SceneState.TickGuarded<ProfileStore>().GetCurrentProfile().Player.Location);
+            Assert.True(host.Tap("OK"));
+            host.Frames(5);
+            Assert.False(SceneState.TickGuarded<LocationSelectState>().IsActive());
+            Assert.True(UserConfig().LocationChosen);
+            Application.Quit();
+            host.Frames(1);
+
+            host = Start.Init(data: data);
+            Assert.True(host.Until<MainMenuState>());
+            host.Frames(30);
+            Assert.False(SceneState.TickGuarded<LocationSelectState>().IsActive());
+            Assert.Equal(2, SceneState.TickGuarded<ProfileStore>().GetCurrentProfile().Player.Location);
+        }
+
         [Fact]
         public void DebugMenuOpensByCornerTapOnlyWithTheTouchToggleFlag()
         {
@@ -327,10 +359,10 @@ namespace Game.Tests
                 player.StandardInput.Close();
                 string output = player.StandardOutput.ReadToEnd();
                 player.WaitForExit();
-                Assert.Contains("runcheck: menu walk of 131 entries", output);
+                Assert.Contains("runcheck: menu walk of 132 entries", output);
                 Assert.Contains("runcheck: tap LicenseMenu.ButtonOk", output);
                 Assert.Contains("runcheck:  ski: set full health", output);
-                Assert.Contains("runcheck: entry 3: SignupScreen has no control ButtonToggleMenu, skipped", output);
+                Assert.Contains("runcheck: entry 4: SignupScreen has no control ButtonToggleMenu, skipped", output);
                 Assert.Contains("runcheck: tap ConfirmScreen.ButtonOk", output);
                 Assert.Contains("runcheck: menu walk finished", output);
             }

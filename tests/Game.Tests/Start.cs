@@ -111,6 +111,12 @@ namespace Game.Tests
             host.Ready().Frames(5);
             Assert.True(host.Tap("Accept"), "Accept on the licence screen");
             host.Frames(10);
+            // A new user is asked for the home location next: the one given is kept.
+            if (host.Until<App.FriendDuels.LocationSelectState>(5))
+            {
+                Assert.True(host.Tap("OK"), "OK on the location screen");
+                host.Frames(10);
+            }
             return host;
         }
 

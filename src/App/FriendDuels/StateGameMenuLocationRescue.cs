@@ -326,6 +326,11 @@ namespace App.FriendDuels
 				this.PreUpdate<LicenseMenu>();
 				return true;
 			}
+			// Once the licence is settled, the home location is asked for until one is chosen.
+			if ( !xmlGameUserConfig.LocationChosen )
+			{
+				this.PreUpdate<LocationSelectState>();
+			}
 			return false;
 		}
 
