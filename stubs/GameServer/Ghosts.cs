@@ -3,6 +3,7 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Text;
+using System.Text.RegularExpressions;
 
 namespace GameServer {
     public class Ghosts {
@@ -41,6 +42,10 @@ namespace GameServer {
             return own != null ? server.Ranking.Setup(board, own) : server.Ranking.SetupOf(account.Name, 0, 0, 0, -1f, 0);
         }
 
+        private static int Number(string digits) {
+            return digits.Length == 0 ? 0 : int.Parse(digits, CultureInfo.InvariantCulture);
+        }
+
         private void Ghost(Call call, Reply reply) {
             Board board = server.Ranking.Open(call, reply, false);
             if (board == null) {
@@ -68,7 +73,11 @@ namespace GameServer {
                     break;
                 case Mode.TIME:
                     int time;
-                    int.TryParse(name, NumberStyles.Integer, CultureInfo.InvariantCulture, out time);
+                    if (!int.TryParse(name, NumberStyles.Integer, CultureInfo.InvariantCulture, out time)) {
+                        // As the ghost screen takes it: "m:ss.t" (minutes, seconds, tenths).
+                        Match m = Regex.Match(name, "^(\\d{0,2}):(\\d{0,2}).?(\\d?)$");
+                        time = m.Success ? (Number(m.Groups[1].Value) * 60 + Number(m.Groups[2].Value)) * 1000 + Number(m.Groups[3].Value) * 100 : 0;
+                    }
                     // The slowest entry that is still at least as fast as the time asked for.
                     ghost = entries.FindLast(e => e.Time > 0 && e.Time <= time) ?? entries[0];
                     break;

@@ -20,23 +20,32 @@ namespace Game.Tests
     public class ResultTests
     {
         /// <summary>
-        /// Taps the screen to start the loaded race, holds the throttle till the mode ends and
-        /// runs on to the results screen.
+        /// Taps the screen to start the loaded race, holds the throttle till the mode ends (letting
+        /// go of it for coast frames after the first 100) and runs on to the results screen.
         /// </summary>
-        private static Rect Finish(Host host)
+        private static Rect Finish(Host host, int coast = 0)
         {
             RaceManager race = SceneState.TickGuarded<RaceManager>();
             host.Tap(512f, 400f);
             Rect throttle = (race.ResetSubstate() as ControlSchemeSelector).MarkDirty().GetThrottleButton().Bounds;
             Input.Hold(throttle.center.x, Screen.height - throttle.center.y);
             GameModeBase rules = race.GetWorld().PlayerBiker.GetRaceMode();
-            for (int i = 0; i < 700 && !rules.IsCompleted(); i++)
+            for (int i = 0; i < 700 + coast && !rules.IsCompleted(); i++)
             {
+                if (i == 100 && coast > 0)
+                {
+                    Input.Release();
+                }
+                if (i == 100 + coast && coast > 0)
+                {
+                    Input.Hold(throttle.center.x, Screen.height - throttle.center.y);
+                }
                 host.Frames(1);
             }
             Input.Release();
             Assert.True(rules.IsCompleted(), "race finished");
-            Assert.True(host.Until<RaceResultScreen>(120), "results");
+            host.WaitFor(() => host.Until<RaceResultScreen>(1));
+            Assert.True(host.Until<RaceResultScreen>(1), "results");
             host.Frames(80);
             return throttle;
         }
@@ -137,6 +146,112 @@ namespace Game.Tests
             host.Tap(512f, 400f);
             host.Frames(200);
             Assert.True(race.GetWorld().Bikers[1].GetSpeed() > 1f, "ghost rides");
+        }
+
+        /// <summary>
+        /// On the race start menu, opens the Ghosts choice and waits
+        /// for the ghost state T.
+        /// </summary>
+        private static void OpenGhosts<T>(Host host) where T : SceneState
+        {
+            for (int i = 0; i < 400 && !host.Texts().Contains("Ghosts"); i++)
+            {
+                host.Frames(1);
+            }
+            Assert.True(host.Tap("Ghosts"), "Ghosts");
+            Assert.True(host.Until<T>(5), "ghost choice");
+            host.Frames(2);
+        }
+
+        /// <summary>
+        /// Registers a new account and opens the race start menu of track 1-1 (a tournament race);
+        /// with race, starts the race.
+        /// </summary>
+        private static Host RankedStart(string name, bool race)
+        {
+            Host host = Start.Account(name, "secret1", true);
+            Assert.True(host.Tap("Level 1"), "Level 1");
+            Assert.True(host.Until<App.FriendDuels.TrackSelectionScreen>(), "track selection");
+            host.Frames(5);
+            Assert.True(host.Tap("1-1"), "1-1");
+            Assert.True(host.Until<RaceStartMenu>(900), "race start menu");
+            for (int i = 0; i < 300 && !host.Texts().Contains("Start"); i++)
+            {
+                host.Frames(1);
+            }
+            if (race)
+            {
+                Assert.True(host.Tap("Start"), "Start");
+                host.WaitFor(() => host.Until<RaceRacingState>(1));
+            }
+            return host;
+        }
+
+        /// <summary>
+        /// On the race start menu: Ghosts, the ghost type of that label, the typed text, then
+        /// Replay; returns the time of the fetched ghost's run, played back to the finish.
+        /// </summary>
+        private static int FetchGhost(Host host, string label, string text)
+        {
+            OpenGhosts<GhostReplayState>(host);
+            while (!host.Texts().Contains(label))
+            {
+                Assert.True(host.Tap("Ghost"));
+                host.Frames(2);
+            }
+            GUI.DrawCall field = host.Screen.First(c => c.Kind == "TextField");
+            host.Tap(field.Rect.center.x, field.Rect.center.y);
+            host.Type(new string('\b', 8) + text);
+            Assert.True(host.Tap("Replay"), "Replay");
+            host.WaitFor(() => host.Until<RaceRacingState>(1));
+            RaceManager race = SceneState.TickGuarded<RaceManager>();
+            try
+            {
+                Assert.True(race.aK(), "the ghost's run plays");
+                Assert.True(host.Until<RaceResultScreen>(1500), "finish of the ghost's run");
+                return race.GetWorld().ng.B().GetCheckpointTotal();
+            }
+            finally
+            {
+                Time.timeScale = 1f;
+            }
+        }
+
+        // Job 28: another player's run (slower than the player's own) is submitted; typed "By name"
+        // on the ghost choice, it is fetched from the server and raced back to the finish with its
+        // time. "By time" with that time (rounded up to tenths) fetches the same run.
+        [Fact]
+        public void GhostByNameIsFetchedAndRaced()
+        {
+            string other = "gn" + Guid.NewGuid().ToString("N").Substring(0, 6);
+            Finish(RankedStart(other, true), 60);
+            int time = SceneState.TickGuarded<RaceManager>().GetWorld().ng.B().GetCheckpointTotal();
+            Host host = RankedStart("gm" + Guid.NewGuid().ToString("N").Substring(0, 6), true);
+            Finish(host);
+            Assert.True(SceneState.TickGuarded<RaceManager>().GetWorld().ng.B().GetCheckpointTotal() < time, "own run is faster");
+            Assert.True(host.Tap("Back"), "Back");
+            Assert.Equal(time, FetchGhost(host, "By name", other));
+            int tenths = (time + 99) / 100;
+            host = RankedStart("gt" + Guid.NewGuid().ToString("N").Substring(0, 6), false);
+            Assert.Equal(time, FetchGhost(host, "By time", tenths / 600 + ":" + (tenths / 10 % 60).ToString("00") + "." + tenths % 10));
+        }
+
+        // Job 28: Delete on the training ghost screen removes the best run kept as ghost, and
+        // its replay can no longer be started.
+        [Fact]
+        public void TrainingGhostIsDeleted()
+        {
+            Host host = Start.Race();
+            Finish(host);
+            RaceManager race = SceneState.TickGuarded<RaceManager>();
+            XmlGameOfflineProfile profile = (XmlGameOfflineProfile)SceneState.TickGuarded<App.States.OfflineProfileStore>().GetCurrentOfflineProfile();
+            Assert.NotNull(profile.GetTrainingGhost("Sprint", race.Weather, GameMode.DEFAULT));
+            Assert.True(host.Tap("Back"), "Back");
+            OpenGhosts<GhostTrainingState>(host);
+            Assert.True(host.Tap("Delete ghost"), "Delete ghost");
+            host.Frames(2);
+            Assert.Null(profile.GetTrainingGhost("Sprint", race.Weather, GameMode.DEFAULT));
+            Assert.False(SceneState.TickGuarded<GhostTrainingState>().ButtonReplayOwnGhost.IsEnabled());
         }
 
         // Job 27: taps on the replay panel's Faster and Slower buttons change the replay speed.
