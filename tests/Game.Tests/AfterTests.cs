@@ -5,6 +5,7 @@ using App;
 using App.Achievements;
 using App.FriendDuels;
 using App.Gameplay;
+using App.Hud;
 using App.RaceResults;
 using App.States;
 using Client;
@@ -21,22 +22,35 @@ namespace Game.Tests
     [Collection("engine")]
     public class AfterTests
     {
-        // Job 39: an achievement earned (half of all stars) shows unlocked on the achievements screen
-        // the level selection opens, with its name and text.
+        // Job 39: no achievement is earned by one race from a new profile (a track gives at most
+        // 2 of the 18 stars), so the player has 7 stars of other tracks when the Sprint is raced to
+        // the finish: its 2 stars reach half of all, the results award it (half stars) and it
+        // shows earned on the achievements screen the track selection opens, with its name and text.
+        // (A guest's are not sent: the code sends them only with a logged-in player's race credit.)
         [Fact]
         public void EarnedAchievementShowsOnTheAchievementsScreen()
         {
-            Host host = Start.Menu();
+            Host host = Start.Race();
             HealthEconomy economy = SceneState.TickGuarded<HealthEconomy>();
-            foreach (string track in new[] { "Sprint", "Points", "Distance" })
+            foreach (string track in new[] { "Points", "Distance", "Timed", "Circuit" })
             {
-                economy.RecordLevelStars(3, 0, "Level1", track);
+                economy.RecordLevelStars(track == "Circuit" ? 1 : 2, 0, "Level1", track);
             }
-            Core.ControlNode.RaiseRootEvent(new RaceResultScreen2.StarsEarnedEvent { LevelName = "Level1", TrackName = "Distance", NewStars = 3, Stars = new List<XmlStar>() }, true);
-            Assert.True(SceneState.TickGuarded<AchievementManager>().GetChildAt((int)AchievementChecker.AchievementId.HalfStars));
-
-            Assert.True(host.Tap("Play"));
-            Assert.True(host.Until<LevelSelectionMenu>());
+            AchievementManager manager = SceneState.TickGuarded<AchievementManager>();
+            Assert.False(manager.GetChildAt((int)AchievementChecker.AchievementId.HalfStars));
+            RaceManager race = SceneState.TickGuarded<RaceManager>();
+            host.Tap(512f, 400f);
+            UnityEngine.Rect throttle = (race.ResetSubstate() as ControlSchemeSelector).MarkDirty().GetThrottleButton().Bounds;
+            UnityEngine.Input.Hold(throttle.center.x, UnityEngine.Screen.height - throttle.center.y);
+            bool finished = host.Until<RaceResultScreen>(900);
+            UnityEngine.Input.Release();
+            Assert.True(finished, "results");
+            host.Frames(80);
+            Assert.True(manager.GetChildAt((int)AchievementChecker.AchievementId.HalfStars), "earned at the results");
+            Assert.True(host.Tap("Back"), "Back to the start menu");
+            host.Frames(60);
+            Assert.True(host.Tap("Back"), "Back to the track selection");
+            Assert.True(host.Until<TrackSelectionScreen>());
             host.Frames(5);
             Assert.True(host.Tap("Achievements"));
             host.Frames(30);
