@@ -18,6 +18,11 @@ namespace Player
         public const float HalfWidth = 20f;
 
         /// <summary>
+        /// The ground beyond each edge of the road, marked crash on the feature map.
+        /// </summary>
+        public const float Verge = 20f;
+
+        /// <summary>
         /// The circuit's loop on the same road, ridden with left turns only: up the right half, round
         /// the far end, down the left half and round the near end. Its points in riding order from
         /// the start gate; the even ones are gates across the loop (the last one before the start
@@ -105,21 +110,33 @@ namespace Player
             materials.Materials.Add(new FeatureMaterial("crash", false, false, 0f, 0f, null, 0, 0, new PhysicMaterial("crash")));
             materials.Materials.Add(new FeatureMaterial("concrete", false, false, 0f, 0f, null, 0, 0, road));
 
-            // The ground: one box whose top face is the road.
+            // The ground: one box whose top face is the road and the verges beside it.
             GameObject ground = Child(world, "Ground", new Vector3(0f, -0.5f, Length / 2f));
-            ground.transform.localScale = new Vector3(HalfWidth * 2f, 1f, Length + 40f);
+            ground.transform.localScale = new Vector3((HalfWidth + Verge) * 2f, 1f, Length + 40f);
             ground.AddComponent<BoxCollider>().sharedMaterial = road;
             setup.GroundCollision = new List<GameObject> { ground };
             setup.WorldObstacles = new List<GameObject>();
 
-            // The feature map lies over the road: a plain bitmap on a quad of the road's size.
+            // The feature map lies over the ground: its alpha is the material index under a wheel,
+            // the road's material (1) on the road, 255 (always crash) on the verges. One texel
+            // across each verge and two across the road, laid out as the world runs (no flips).
             GameObject featureMap = Child(world, "FeatureMap", Vector3.zero);
             setup.FeatureMap = featureMap;
+            float edge = HalfWidth + Verge;
             Mesh quad = new Mesh();
-            quad.vertices = new[] { new Vector3(-HalfWidth, 0f, -20f), new Vector3(HalfWidth, 0f, -20f), new Vector3(-HalfWidth, 0f, Length + 20f), new Vector3(HalfWidth, 0f, Length + 20f) };
+            quad.vertices = new[] { new Vector3(-edge, 0f, -20f), new Vector3(edge, 0f, -20f), new Vector3(-edge, 0f, Length + 20f), new Vector3(edge, 0f, Length + 20f) };
             quad.triangles = new[] { 0, 2, 1, 1, 2, 3 };
             featureMap.AddComponent<MeshFilter>().sharedMesh = quad;
-            Add<FeatureMap>(featureMap, f => f.Bitmap = new Texture2D(4, 4));
+            Texture2D bitmap = new Texture2D(4, 1);
+            Color32 verge = new Color32(0, 0, 0, FeatureMaterialList.ALWAYS_CRASH_MATERIAL_IDX);
+            Color32 surface = new Color32(0, 0, 0, FeatureMaterialList.DEFAULT_MATERIAL);
+            bitmap.SetPixels(new Color[] { verge, surface, surface, verge });
+            Add<FeatureMap>(featureMap, f =>
+            {
+                f.Bitmap = bitmap;
+                f.FlipHorizontal = false;
+                f.FlipVertical = false;
+            });
             Child(world, "Directional light", new Vector3(0f, 50f, 0f)).AddComponent<Light>();
 
             // The driving curve down the middle of the road.

@@ -159,6 +159,57 @@ namespace Game.Tests
             Assert.True(host.Until<App.RaceResults.RaceFlowScreen>(60), "race flow after the finish");
         }
 
+        // Job 24: leaving the road is a crash, as on a real track: the ground goes on beyond the
+        // road's edges, where the feature map marks it crash. The rider turns right (a finger held
+        // on Right, tapping the throttle) and rides straight off the road's edge; the crash is
+        // counted and costs health, and 0.5 s later the rider is back on the road at the gate,
+        // the race still running.
+        [Fact]
+        public void LeavingTheRoadCrashesAndPutsTheRiderBackAtTheGate()
+        {
+            Host host = Start.Race(GameMode.DEFAULT);
+            RaceManager race = SceneState.TickGuarded<RaceManager>();
+            host.Tap(512f, 400f);
+            DrivingControls controls = (DrivingControls)(race.ResetSubstate() as ControlSchemeSelector).MarkDirty();
+            Rect throttle = controls.GetThrottleButton().Bounds;
+            Rect right = controls.UpdateTouches().Bounds;
+            RunnerBase bike = race.GetWorld().PlayerBiker.GetBikeState();
+            GameModeBase rules = race.GetWorld().PlayerBiker.GetRaceMode();
+            HealthEconomy health = SceneState.TickGuarded<HealthEconomy>();
+            int before = health.CurrentHealth();
+            Input.Hold(right.center.x, Screen.height - right.center.y);
+            bool turning = true;
+            for (int i = 0; i < 300 && rules.GetLapCount() == 0; i++)
+            {
+                // Facing across the road, the finger moves to the throttle (lifted for a frame).
+                if (turning && bike.CurrentPosition().X > 1f)
+                {
+                    Input.Release();
+                    turning = false;
+                }
+                else if (turning && i % 2 == 0)
+                {
+                    Input.QueueTap(throttle.center.x, Screen.height - throttle.center.y);
+                }
+                else if (!turning)
+                {
+                    Input.Hold(throttle.center.x, Screen.height - throttle.center.y);
+                }
+                host.Frames(1);
+            }
+            Input.Release();
+            Assert.Equal(1, rules.GetLapCount());
+            Assert.InRange(bike.CurrentPosition().X, RaceScenes.HalfWidth - 2f, RaceScenes.HalfWidth);
+            Assert.True(health.CurrentHealth() < before, "health " + before + " -> " + health.CurrentHealth());
+            host.Frames(20);
+            // Back at the start gate (the current one), 5 m up the middle of the road.
+            Assert.False(bike.IsCrashed);
+            Assert.InRange(bike.CurrentPosition().X, -0.5f, 0.5f);
+            Assert.InRange(bike.CurrentPosition().Z, 4.5f, 6f);
+            Assert.False(rules.IsCompleted());
+            Assert.True(host.Until<App.RaceResults.RaceRacingState>(1), "race still running");
+        }
+
         // Job 23 (part): Esc pauses the running race (pause menu over the race, race clock
         // stopped), and Resume opens the resume countdown.
         [Fact]
