@@ -284,9 +284,9 @@ namespace Player
                 Child(ghost.gameObject, lamp, ghost.position);
             }
             // The touch driving buttons of each control scheme (ControlSchemeSelector), in HUD
-            // units around the screen's centre: a background and a button quad each. Input and
-            // Replay sit beside Hud: hiding the HUD objects (RaceHud.HideAllHudObjects) leaves
-            // them to be found (DrivingControlsView, ReplayControlPanel).
+            // units around the screen's centre: a background and a button quad each. Input sits
+            // beside Hud: hiding the HUD objects (RaceHud.HideAllHudObjects) leaves it to be found
+            // (DrivingControlsView, ReplayControlPanel).
             GameObject input = Child(scene, "Input", Vector3.zero);
             string[] buttons = { "Left", "Right", "Brake", "Throttle" };
             foreach (string scheme in new[] { "ControlsA", "ControlsAM", "ControlsB", "ControlsBM" })
@@ -300,8 +300,9 @@ namespace Player
                     Quad(Child(button, "Button", position), 100f);
                 }
             }
-            // The replay speed buttons (ReplayControlPanel), bottom left and right.
-            GameObject replay = Child(scene, "Replay", Vector3.zero);
+            // The replay speed buttons (ReplayControlPanel), bottom left and right, under Input:
+            // the panel activates Input's whole tree before it reads their backgrounds.
+            GameObject replay = Child(input, "Replay", Vector3.zero);
             foreach (string name in new[] { "Slower", "Faster" })
             {
                 Vector3 position = new Vector3(name == "Slower" ? -400f : 400f, -260f, 1f);

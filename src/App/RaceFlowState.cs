@@ -32,8 +32,9 @@ namespace App
 				if (Session != null && Session.GetWorld() != null)
 				{
 					var record = Session.GetWorld().FocusBiker.GetRaceData();
-					// Gift points are 1000 per lap, e.g. 3 laps give 3000.
-					int giftPoints = record.GetLaps() * 1000;
+					// Gift points are 1000 per lap, e.g. 3 laps give 3000; a replay, which the base
+					// submits nothing for, gives none.
+					int giftPoints = Session.CreateScriptProxy() ? 0 : record.GetLaps() * 1000;
 					SceneState.TickGuarded<HealthEconomy>().AddGiftPoints(giftPoints);
 				}
 				else

@@ -32,7 +32,7 @@ namespace Game.Tests
             }
             Assert.True(economy.IsRunning(), "economy running");
             host.Frames(40);
-            return host;
+            return host.Located();
         }
 
         private static int Count(string item)

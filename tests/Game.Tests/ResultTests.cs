@@ -80,21 +80,30 @@ namespace Game.Tests
         }
 
         // Job 27: Replay on the results plays the recorded input back: the replay reaches the
-        // finish with the run's own time and returns to the results.
+        // finish with the run's own time and returns to the results; it can be watched again,
+        // and watching brings no gift points.
         [Fact]
         public void ReplayPlaysTheRunBackAtTheOfferedSpeeds()
         {
             Host host = Start.Race();
             Finish(host);
             int time = SceneState.TickGuarded<RaceManager>().GetWorld().ng.B().GetCheckpointTotal();
-            Assert.True(host.Tap("Replay"));
-            Assert.True(host.Until<RaceRacingState>(30), "replay racing");
+            Ads.ItemCounts items = SceneState.Get<H.IViewHost>().GetInventory().Items();
+            int gift = items.GetCount(HealthEconomy.GiftPendingKey);
             try
             {
-                host.Frames(60);
-                Assert.True(SceneState.TickGuarded<RaceManager>().aK(), "replay session");
-                Assert.True(host.Until<RaceResultScreen>(800), "results after the replay");
-                Assert.Equal(time, SceneState.TickGuarded<RaceManager>().GetWorld().ng.B().GetCheckpointTotal());
+                for (int replay = 0; replay < 2; replay++)
+                {
+                    // The gift notice of the finish leaves after its 5 s.
+                    host.Frames(160);
+                    Assert.True(host.Tap("Replay"));
+                    Assert.True(host.Until<RaceRacingState>(30), "replay racing");
+                    host.Frames(60);
+                    Assert.True(SceneState.TickGuarded<RaceManager>().aK(), "replay session");
+                    Assert.True(host.Until<RaceResultScreen>(800), "results after the replay");
+                    Assert.Equal(time, SceneState.TickGuarded<RaceManager>().GetWorld().ng.B().GetCheckpointTotal());
+                    Assert.Equal(gift, items.GetCount(HealthEconomy.GiftPendingKey));
+                }
             }
             finally
             {

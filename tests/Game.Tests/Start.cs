@@ -111,7 +111,14 @@ namespace Game.Tests
             host.Ready().Frames(5);
             Assert.True(host.Tap("Accept"), "Accept on the licence screen");
             host.Frames(10);
-            // A new user is asked for the home location next: the one given is kept.
+            return host.Located();
+        }
+
+        /// <summary>
+        /// A new user is asked for the home location at the main menu: keeps the one given.
+        /// </summary>
+        public static Host Located(this Host host)
+        {
             if (host.Until<App.FriendDuels.LocationSelectState>(5))
             {
                 Assert.True(host.Tap("OK"), "OK on the location screen");

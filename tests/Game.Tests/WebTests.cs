@@ -52,7 +52,7 @@ namespace Game.Tests
             host.Ready().Frames(5);
             Assert.True(host.Tap("Accept"), "Accept on the licence screen");
             host.Frames(10);
-            return host;
+            return host.Located();
         }
 
         /// <summary>
