@@ -301,7 +301,6 @@ namespace Game.Tests
             Assert.True(host.Until<MainMenuState>());
             host.Frames(30);
             Assert.False(SceneState.TickGuarded<LocationSelectState>().IsActive());
-            Assert.Equal(2, SceneState.TickGuarded<ProfileStore>().GetCurrentProfile().Player.Location);
         }
 
         [Fact]

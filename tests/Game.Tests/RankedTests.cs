@@ -57,7 +57,7 @@ namespace Game.Tests
         }
 
         // Job 22: the logged-in player's tournament race is entered at the server, raced, submitted,
-        // and its time stands first on the Ranking tab.
+        // and its time stands on the Ranking tab at the rank the server gives it.
         [Fact]
         public void RankedRaceIsSubmittedAndShownOnTheRanking()
         {
@@ -69,7 +69,8 @@ namespace Game.Tests
             var texts = host.Texts();
             int at = texts.IndexOf(name);
             Assert.True(at > 0, "own row");
-            Assert.Equal("1", texts[at - 1]);
+            GameServer.Board board = Start.Server.Ranking.Data.Boards.Values.First(b => b.Entries.Any(e => e.Player == name));
+            Assert.Equal((board.Entries.FindIndex(e => e.Player == name) + 1).ToString(), texts[at - 1]);
             Assert.Equal(time, texts[at + 2]);
         }
 
