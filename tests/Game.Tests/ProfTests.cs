@@ -272,6 +272,55 @@ namespace Game.Tests
             Assert.False(IsMusicOn());
         }
 
+        // Job 38: the control scheme is swiped to on the settings screen, kept in the profile's
+        // controls when the screen is left, and the next race (after a restart) drives with it.
+        [Fact]
+        public void ControlSchemeChosenInSettingsDrivesTheNextRace()
+        {
+            string data = Start.NewFolder();
+            Host host = Start.Menu(data: data);
+            Assert.True(host.Tap("Play"), string.Join("|", host.Texts()));
+            host.Frames(10);
+            Assert.True(host.Tap("Settings"), string.Join("|", host.Texts()));
+            Assert.True(host.Until<OptionsMenu>(30));
+            host.Frames(5);
+            Assert.Contains("SchemeControlsA", host.Texts());
+            // A finger dragged over the scheme pages to the left: one page on.
+            for (float x = 900; x >= 300; x -= 40)
+            {
+                Input.Hold(x, 520);
+                host.Frames(1);
+            }
+            Input.Release();
+            host.Frames(5);
+            Assert.True(host.Tap("Back"), string.Join("|", host.Texts()));
+            host.Frames(10);
+            Assert.False(SceneState.TickGuarded<OptionsMenu>().IsActive());
+
+            host = Start.Init(data: data);
+            Assert.True(host.Until<MainMenuState>());
+            host.Ready().Frames(5);
+            Assert.True(host.Tap("Play"), "Play");
+            Assert.True(host.Until<LevelSelectionMenu>(), "level selection");
+            host.Frames(5);
+            Assert.True(host.Tap("Level 1"), "Level 1");
+            Assert.True(host.Until<TrackSelectionScreen>(), "track selection");
+            host.Frames(5);
+            Assert.True(host.Tap("1-1"), "track");
+            Assert.True(host.Until<App.RaceResults.RaceStartMenu>(900), "race start menu");
+            for (int i = 0; i < 300 && !host.Texts().Contains("Start"); i++)
+            {
+                host.Frames(1);
+            }
+            Assert.True(host.Tap("Start"), "Start");
+            Assert.True(host.Until<App.RaceResults.RaceRacingState>(), "racing");
+            host.Frames(5);
+            TouchDriveInput scheme = (SceneState.TickGuarded<App.Hud.RaceManager>().ResetSubstate() as ControlSchemeSelector).MarkDirty();
+            Assert.Equal("ControlsAM", scheme.Label);
+            // The race HUD laid the chosen scheme's buttons out.
+            Assert.True(scheme.GetThrottleButton().Bounds.width > 1f);
+        }
+
         // Job 18: after the licence a new user is asked for the home location: one flag per
         // edition location; the flag held is the profile's location; asked once only.
         [Fact]
