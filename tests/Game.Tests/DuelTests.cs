@@ -159,9 +159,82 @@ namespace Game.Tests
             Assert.Equal(new[] { b }, second.ajK.Select(r => r.ajP));
         }
 
+        // Job 26: two accounts whose Facebook users are friends each race track 1-1; on the
+        // Ranking tab, Friends connects the profile to Facebook and then shows the Facebook-friends
+        // board (FacebookRankingHandler: the friends' ids to the server's friendranking). The
+        // second, slower, sees the first's result above its own.
+        [Fact]
+        public void FacebookFriendsSeeEachOtherOnTheRanking()
+        {
+            string tag = Guid.NewGuid().ToString("N").Substring(0, 8);
+            FB.TestUser first = new FB.TestUser { Id = "1" + tag, Name = "Fay", Installed = true };
+            FB.TestUser second = new FB.TestUser { Id = "2" + tag, Name = "Gus", Installed = true };
+            first.Friends.Add(second);
+            second.Friends.Add(first);
+            string a = NewName("F");
+            string b = NewName("G");
+            try
+            {
+                Assert.Equal(new[] { a }, FacebookFriendsBoard(a, first, 0));
+                Assert.Equal(new[] { a, b }, FacebookFriendsBoard(b, second, 40));
+            }
+            finally
+            {
+                FB.LoginUser = null;
+                FB.Logout();
+            }
+        }
+
         private static string NewName(string prefix)
         {
             return prefix + Guid.NewGuid().ToString("N").Substring(0, 9);
+        }
+
+        /// <summary>
+        /// Registers the account, races track 1-1 (the throttle held after the given frames) to the
+        /// results, connects to Facebook as the user through the Ranking tab's Friends button and
+        /// returns the names on the Facebook-friends board, top down.
+        /// </summary>
+        private static List<string> FacebookFriendsBoard(string name, FB.TestUser user, int delay)
+        {
+            Host host = Start.Account(name, "secret1", true);
+            Assert.True(host.Tap("Level 1"));
+            Assert.True(host.Until<TrackSelectionScreen>());
+            host.Frames(5);
+            Assert.True(host.Tap("1-1"));
+            Assert.True(host.Until<App.RaceResults.RaceStartMenu>(900));
+            host.WaitFor(() => host.Texts().Contains("Start"));
+            Assert.True(host.Tap("Start"));
+            host.WaitFor(() => host.Until<App.RaceResults.RaceRacingState>(1));
+            App.Hud.RaceManager race = SceneState.TickGuarded<App.Hud.RaceManager>();
+            host.Tap(512f, 400f);
+            host.Frames(delay);
+            Rect throttle = (race.ResetSubstate() as App.ControlSchemeSelector).MarkDirty().GetThrottleButton().Bounds;
+            Input.Hold(throttle.center.x, Screen.height - throttle.center.y);
+            App.Achievements.GameModeBase rules = race.GetWorld().PlayerBiker.GetRaceMode();
+            for (int i = 0; i < 700 && !rules.IsCompleted(); i++)
+            {
+                host.Frames(1);
+            }
+            Input.Release();
+            host.WaitFor(() => host.Until<App.RaceResults.RaceResultScreen>(1));
+            host.Frames(80);
+            Assert.True(host.Tap("Ranking"));
+            host.Frames(5);
+            // a new device: no Facebook session yet
+            FB.Logout();
+            FB.LoginUser = user;
+            Assert.True(host.Tap("Friends"));
+            host.Frames(5);
+            Assert.True(host.TapLast("OK"), "connect to Facebook");
+            host.WaitFor(() => host.Texts().Any(t => t.Contains("connected with Facebook as " + user.Name)));
+            Assert.True(host.TapLast("OK"), "connected");
+            host.WaitFor(() => SceneState.TickGuarded<Ads.FacebookRankingHandler>().IsConnected());
+            Assert.True(SceneState.TickGuarded<Ads.FacebookRankingHandler>().IsConnected(), "Facebook-friends board");
+            // the board the tab draws is the one the handler brought from the server
+            List<string> names = SceneState.TickGuarded<Ads.FacebookRankingHandler>().RankedFriends.Select(r => r.ajP).ToList();
+            Assert.All(names, n => Assert.Contains(n, host.Texts()));
+            return names;
         }
 
         /// <summary>

@@ -1,4 +1,4 @@
-// Stands in for the Facebook SDK's FB class (init, login, Graph API, app requests, install and app events, canvas pay). No Facebook service is reachable: a login is cancelled unless a test sets FB.LoginUser.
+// Stands in for the Facebook SDK's FB class (init, login, Graph API, app requests, install and app events, canvas pay). No Facebook service is reachable: a login is cancelled unless a test sets FB.LoginUser. Graph answers come on the next frame.
 using System;
 using System.Collections.Generic;
 using System.Text.Json;
@@ -52,6 +52,7 @@ public static class FB {
     /// A URL is an object id too: its public Open Graph object is read from the page's meta tags.
     /// </summary>
     public static void API(string query, HttpMethod method, FacebookDelegate callback, WWWForm formData = null) {
+        callback = Later(callback);
         if (method == HttpMethod.GET && (query.StartsWith("http://") || query.StartsWith("https://"))) {
             Dictionary<string, object> page = OpenGraphObject(query);
             if (page == null) {
@@ -183,6 +184,29 @@ public static class FB {
             answer["data"] = data;
         }
         return answer;
+    }
+
+    /// <summary>
+    /// A Graph request goes over HTTP, so its answer reaches the callback on a later frame (the
+    /// bridge component's next Update), never inside the call.
+    /// </summary>
+    private static FacebookDelegate Later(FacebookDelegate callback) {
+        if (callback == null) {
+            return null;
+        }
+        return result => FBComponentFactory.GetComponent<Bridge>().Pending.Add(() => callback(result));
+    }
+
+    private class Bridge : MonoBehaviour {
+        public readonly List<Action> Pending = new List<Action>();
+
+        private void Update() {
+            List<Action> due = new List<Action>(Pending);
+            Pending.Clear();
+            foreach (Action answer in due) {
+                answer();
+            }
+        }
     }
 
     private static void Reply(FacebookDelegate callback, Dictionary<string, object> answer) {
