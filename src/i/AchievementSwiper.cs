@@ -34,6 +34,8 @@ namespace i
 		/// </summary>
 		public bool apg = true;
 
+		private const float MinSwipeDistance = 40f;
+
 		private readonly ii mf_mode;
 		private List<Canvas> mf_pages = new List<Canvas>();
 		private int mf_page;
@@ -121,6 +123,12 @@ namespace i
 				}
 			}
 
+			// A swipe that stays short of half a page still moves on one page in its direction.
+			if (nearest == mf_page && DragDistance >= MinSwipeDistance && Offset() != PageOffset(mf_page))
+			{
+				nearest = Offset() < PageOffset(mf_page) ? mf_page + 1 : mf_page - 1;
+			}
+
 			ShowPage(nearest);
 		}
 
@@ -154,11 +162,17 @@ namespace i
 
 		private static Control FindControlAt(Control parent, Vector2 point)
 		{
+			// Pages are placed by position, not inside their swiped content canvas, so every
+			// shown child is searched, the innermost control under the point first.
 			foreach (Control child in parent.GetChildren())
 			{
-				if (child.IsVisible && child.ContainsPoint(point))
+				if (child.IsVisible)
 				{
-					return FindControlAt(child, point) ?? child;
+					Control inner = FindControlAt(child, point);
+					if (inner != null || child.ContainsPoint(point))
+					{
+						return inner ?? child;
+					}
 				}
 			}
 

@@ -35,6 +35,7 @@ namespace Game.Tests
         [Fact]
         public void CountryNotOnTheListIsRefusedAndLookedUpAgain()
         {
+            Start.EnsureServer();
             if (Start.Server == null)
             {
                 return;
@@ -65,6 +66,7 @@ namespace Game.Tests
         [Fact]
         public void CountryCheckWithoutServerOffersRetry()
         {
+            Start.EnsureServer();
             if (Start.Server == null)
             {
                 return;

@@ -285,8 +285,8 @@ namespace Game.Tests
             Assert.True(host.Until<OptionsMenu>(30));
             host.Frames(5);
             Assert.Contains("SchemeControlsA", host.Texts());
-            // A finger dragged over the scheme pages to the left: one page on.
-            for (float x = 900; x >= 300; x -= 40)
+            // A short swipe over the scheme pages to the left: one page on.
+            for (float x = 900; x >= 700; x -= 40)
             {
                 Input.Hold(x, 520);
                 host.Frames(1);

@@ -50,14 +50,15 @@ namespace Game.Tests
         }
 
         /// <summary>
-        /// Starts the server stand-in here when the other process that served the port has ended.
+        /// Starts the server stand-in here unless it runs here already or another process serves the port.
         /// </summary>
         public static void EnsureServer()
         {
             lock (serverLock)
             {
-                if (serverChecked && Server == null)
+                if (Server == null)
                 {
+                    serverChecked = true;
                     Server = Host.StartServer(8787, NewFolder());
                 }
             }
