@@ -206,17 +206,7 @@ namespace Game.Tests
             host.WaitFor(() => host.Texts().Contains("Start"));
             Assert.True(host.Tap("Start"));
             host.WaitFor(() => host.Until<App.RaceResults.RaceRacingState>(1));
-            App.Hud.RaceManager race = SceneState.TickGuarded<App.Hud.RaceManager>();
-            host.Tap(512f, 400f);
-            host.Frames(delay);
-            Rect throttle = (race.ResetSubstate() as App.ControlSchemeSelector).MarkDirty().GetThrottleButton().Bounds;
-            Input.Hold(throttle.center.x, Screen.height - throttle.center.y);
-            App.Achievements.GameModeBase rules = race.GetWorld().PlayerBiker.GetRaceMode();
-            for (int i = 0; i < 700 && !rules.IsCompleted(); i++)
-            {
-                host.Frames(1);
-            }
-            Input.Release();
+            host.Drive(700, delay);
             host.WaitFor(() => host.Until<App.RaceResults.RaceResultScreen>(1));
             host.Frames(80);
             Assert.True(host.Tap("Ranking"));
@@ -285,17 +275,7 @@ namespace Game.Tests
             host.WaitFor(() => host.Texts().Contains("Start duel"));
             Assert.True(host.Tap("Start duel"));
             host.WaitFor(() => host.Until<App.RaceResults.RaceRacingState>(1));
-            App.Hud.RaceManager race = SceneState.TickGuarded<App.Hud.RaceManager>();
-            host.Tap(512f, 400f);
-            host.Frames(delay);
-            Rect throttle = (race.ResetSubstate() as App.ControlSchemeSelector).MarkDirty().GetThrottleButton().Bounds;
-            Input.Hold(throttle.center.x, Screen.height - throttle.center.y);
-            App.Achievements.GameModeBase rules = race.GetWorld().PlayerBiker.GetRaceMode();
-            for (int i = 0; i < 700 && !rules.IsCompleted(); i++)
-            {
-                host.Frames(1);
-            }
-            Input.Release();
+            App.Achievements.GameModeBase rules = host.Drive(700, delay);
             Assert.True(rules.IsCompleted(), "race finished");
             host.WaitFor(() => host.Until<App.Achievements.RaceFinishedState>(1));
             host.Frames(20);

@@ -19,17 +19,7 @@ namespace Game.Tests
         private static GameModeBase Drive(GameMode mode, int max, out Host host)
         {
             host = Start.Race(mode);
-            RaceManager race = SceneState.TickGuarded<RaceManager>();
-            host.Tap(512f, 400f);
-            Rect throttle = (race.ResetSubstate() as ControlSchemeSelector).MarkDirty().GetThrottleButton().Bounds;
-            Input.Hold(throttle.center.x, Screen.height - throttle.center.y);
-            GameModeBase rules = race.GetWorld().PlayerBiker.GetRaceMode();
-            for (int i = 0; i < max && !rules.IsCompleted(); i++)
-            {
-                host.Frames(1);
-            }
-            Input.Release();
-            return rules;
+            return host.Drive(max);
         }
 
         // Issue 9 / job 21: the held throttle drives the rider down the road and each mode ends

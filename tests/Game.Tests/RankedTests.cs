@@ -40,15 +40,7 @@ namespace Game.Tests
             host.WaitFor(() => host.Until<RaceRacingState>(1));
             Assert.Contains("RaceEntryState", host.TakeEntered());
             RaceManager race = SceneState.TickGuarded<RaceManager>();
-            host.Tap(512f, 400f);
-            Rect throttle = (race.ResetSubstate() as ControlSchemeSelector).MarkDirty().GetThrottleButton().Bounds;
-            Input.Hold(throttle.center.x, Screen.height - throttle.center.y);
-            GameModeBase rules = race.GetWorld().PlayerBiker.GetRaceMode();
-            for (int i = 0; i < 700 && !rules.IsCompleted(); i++)
-            {
-                host.Frames(1);
-            }
-            Input.Release();
+            GameModeBase rules = host.Drive();
             Assert.True(rules.IsCompleted(), "race finished: active=" + race.GetWorld().IsRaceActive + " failed=" + rules.IsFailed() + " elapsed=" + rules.GetElapsedTime() + " entered=" + string.Join(",", host.TakeEntered()));
             host.WaitFor(() => host.Until<RaceResultScreen>(1));
             Assert.Contains("BillingCheckState", host.TakeEntered());

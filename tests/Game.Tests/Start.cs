@@ -193,6 +193,27 @@ namespace Game.Tests
         }
 
         /// <summary>
+        /// In the racing state before the first input: taps the screen to start, after the given
+        /// frames holds the throttle button of the touch controls and runs frames till the mode
+        /// reports its end (or max frames); returns the mode.
+        /// </summary>
+        public static App.Achievements.GameModeBase Drive(this Host host, int max = 700, int delay = 0)
+        {
+            App.Hud.RaceManager race = SceneState.TickGuarded<App.Hud.RaceManager>();
+            host.Tap(512f, 400f);
+            host.Frames(delay);
+            Rect throttle = (race.ResetSubstate() as App.ControlSchemeSelector).MarkDirty().GetThrottleButton().Bounds;
+            Input.Hold(throttle.center.x, Screen.height - throttle.center.y);
+            App.Achievements.GameModeBase rules = race.GetWorld().PlayerBiker.GetRaceMode();
+            for (int i = 0; i < max && !rules.IsCompleted(); i++)
+            {
+                host.Frames(1);
+            }
+            Input.Release();
+            return rules;
+        }
+
+        /// <summary>
         /// Taps the topmost (last drawn) element with that text; false when none is drawn.
         /// </summary>
         public static bool TapLast(this Host host, string text)
