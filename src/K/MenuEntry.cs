@@ -40,17 +40,12 @@ namespace K
         }
 
         /// <summary>
-        /// The public field of the state named name, or null while it is not bound.
+        /// The public field of the state named name, or null while it is not bound. The walk skips
+        /// an entry whose state has no such field before it runs.
         /// </summary>
         protected static T GetControl<T>(SceneState state, string name) where T : class
         {
-            System.Reflection.FieldInfo field = state.GetType().GetField(name);
-            if (field == null)
-            {
-                Core.Logger.LogError("runcheck: " + state.GetType().Name + " has no control " + name);
-                return null;
-            }
-            return field.GetValue(state) as T;
+            return state.GetType().GetField(name).GetValue(state) as T;
         }
 
         public override string ToString()
