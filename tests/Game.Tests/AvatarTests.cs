@@ -99,15 +99,7 @@ namespace Game.Tests
             Assert.True(host.Tap("Play"), "Play");
             Assert.True(host.Until<LevelSelectionMenu>(), "level selection");
             host.Frames(5);
-            Assert.True(host.Tap("Level 1"), "Level 1");
-            Assert.True(host.Until<TrackSelectionScreen>(), "track selection");
-            host.Frames(5);
-            Assert.True(host.Tap("1-1"), "track 1-1");
-            Assert.True(host.Until<RaceStartMenu>(900), "race start menu");
-            for (int i = 0; i < 300 && !host.Texts().Contains("Start"); i++)
-            {
-                host.Frames(1);
-            }
+            host.StartMenu("1-1");
             host.Frames(5);
             Assert.True(SceneState.Get<AvatarOptionsMenu>().IsActive(), "rider menu under the race start menu");
             Assert.Contains("Buy armour", host.Texts());

@@ -198,12 +198,7 @@ namespace Game.Tests
         private static List<string> FacebookFriendsBoard(string name, FB.TestUser user, int delay)
         {
             Host host = Start.Account(name, "secret1", true);
-            Assert.True(host.Tap("Level 1"));
-            Assert.True(host.Until<TrackSelectionScreen>());
-            host.Frames(5);
-            Assert.True(host.Tap("1-1"));
-            Assert.True(host.Until<App.RaceResults.RaceStartMenu>(900));
-            host.WaitFor(() => host.Texts().Contains("Start"));
+            host.StartMenu("1-1");
             Assert.True(host.Tap("Start"));
             host.WaitFor(() => host.Until<App.RaceResults.RaceRacingState>(1));
             host.Drive(700, delay);

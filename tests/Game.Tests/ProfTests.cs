@@ -300,21 +300,7 @@ namespace Game.Tests
             host = Start.Init(data: data);
             Assert.True(host.Until<MainMenuState>());
             host.Ready().Frames(5);
-            Assert.True(host.Tap("Play"), "Play");
-            Assert.True(host.Until<LevelSelectionMenu>(), "level selection");
-            host.Frames(5);
-            Assert.True(host.Tap("Level 1"), "Level 1");
-            Assert.True(host.Until<TrackSelectionScreen>(), "track selection");
-            host.Frames(5);
-            Assert.True(host.Tap("1-1"), "track");
-            Assert.True(host.Until<App.RaceResults.RaceStartMenu>(900), "race start menu");
-            for (int i = 0; i < 300 && !host.Texts().Contains("Start"); i++)
-            {
-                host.Frames(1);
-            }
-            Assert.True(host.Tap("Start"), "Start");
-            Assert.True(host.Until<App.RaceResults.RaceRacingState>(), "racing");
-            host.Frames(5);
+            host.ToRace();
             TouchDriveInput scheme = (SceneState.TickGuarded<App.Hud.RaceManager>().ResetSubstate() as ControlSchemeSelector).MarkDirty();
             Assert.Equal("ControlsAM", scheme.Label);
             // The race HUD laid the chosen scheme's buttons out.

@@ -25,15 +25,7 @@ namespace Game.Tests
         private Host RankedRace(string name)
         {
             Host host = Start.Account(name, "secret1", true);
-            Assert.True(host.Tap("Level 1"), "Level 1");
-            Assert.True(host.Until<App.FriendDuels.TrackSelectionScreen>(), "track selection");
-            host.Frames(5);
-            Assert.True(host.Tap("1-1"), "1-1");
-            Assert.True(host.Until<RaceStartMenu>(900), "race start menu");
-            for (int i = 0; i < 300 && !host.Texts().Contains("Start"); i++)
-            {
-                host.Frames(1);
-            }
+            host.StartMenu("1-1");
             Assert.Equal(Magic.Game.Common.User.RaceType.TOURNAMENT, SceneState.TickGuarded<RaceManager>().GetNextSibling());
             host.TakeEntered();
             Assert.True(host.Tap("Start"), "Start");

@@ -240,29 +240,45 @@ namespace Game.Tests
         };
 
         /// <summary>
-        /// Boots to the main menu, picks Level 1 and the mode's track, waits for the race start
-        /// menu, taps Start and stops in the racing state before the first input (tap the screen,
-        /// e.g. host.Tap(512, 400), to start the race).
+        /// From the level selection: picks Level 1 and the track and waits for the race start menu
+        /// till its Start button shows.
         /// </summary>
-        public static Host Race(Magic.Game.Common.User.GameMode mode = Magic.Game.Common.User.GameMode.DEFAULT)
+        public static Host StartMenu(this Host host, string track)
         {
-            Host host = Start.Menu();
-            Assert.True(host.Tap("Play"), "Play");
-            Assert.True(host.Until<App.FriendDuels.LevelSelectionMenu>(), "level selection");
-            host.Frames(5);
             Assert.True(host.Tap("Level 1"), "Level 1");
             Assert.True(host.Until<App.FriendDuels.TrackSelectionScreen>(), "track selection");
             host.Frames(5);
-            Assert.True(host.Tap("1-" + (Array.IndexOf(Modes, mode) + 1)), "track of " + mode);
+            Assert.True(host.Tap(track), "track " + track);
             Assert.True(host.Until<App.RaceResults.RaceStartMenu>(900), "race start menu");
             for (int i = 0; i < 300 && !host.Texts().Contains("Start"); i++)
             {
                 host.Frames(1);
             }
+            return host;
+        }
+
+        /// <summary>
+        /// From the main menu: Play, the track's race start menu, Start; stops in the racing state
+        /// before the first input (tap the screen, e.g. host.Tap(512, 400), to start the race).
+        /// </summary>
+        public static Host ToRace(this Host host, string track = "1-1")
+        {
+            Assert.True(host.Tap("Play"), "Play");
+            Assert.True(host.Until<App.FriendDuels.LevelSelectionMenu>(), "level selection");
+            host.Frames(5);
+            host.StartMenu(track);
             Assert.True(host.Tap("Start"), "Start");
             Assert.True(host.Until<App.RaceResults.RaceRacingState>(), "racing");
             host.Frames(5);
             return host;
+        }
+
+        /// <summary>
+        /// Boots to the main menu and goes into the race of the mode's track of Level 1.
+        /// </summary>
+        public static Host Race(Magic.Game.Common.User.GameMode mode = Magic.Game.Common.User.GameMode.DEFAULT)
+        {
+            return Start.Menu().ToRace("1-" + (Array.IndexOf(Modes, mode) + 1));
         }
     }
 
