@@ -248,11 +248,7 @@ namespace Game.Tests
         {
             string data = Start.NewFolder();
             Host host = Start.Menu(data: data);
-            Assert.True(host.Tap("Play"), string.Join("|", host.Texts()));
-            host.Frames(10);
-            Assert.True(host.Tap("Settings"), string.Join("|", host.Texts()));
-            Assert.True(host.Until<OptionsMenu>(30));
-            host.Frames(5);
+            host.Settings();
             Assert.True(host.Tap("Vibration: off"), string.Join("|", host.Texts()));
             Assert.True(host.Tap("Music: on"), string.Join("|", host.Texts()));
             Assert.Contains("Vibration: on", host.Texts());
@@ -279,11 +275,7 @@ namespace Game.Tests
         {
             string data = Start.NewFolder();
             Host host = Start.Menu(data: data);
-            Assert.True(host.Tap("Play"), string.Join("|", host.Texts()));
-            host.Frames(10);
-            Assert.True(host.Tap("Settings"), string.Join("|", host.Texts()));
-            Assert.True(host.Until<OptionsMenu>(30));
-            host.Frames(5);
+            host.Settings();
             Assert.Contains("SchemeControlsA", host.Texts());
             // A short swipe over the scheme pages to the left: one page on.
             for (float x = 900; x >= 700; x -= 40)

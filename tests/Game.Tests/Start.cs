@@ -258,6 +258,19 @@ namespace Game.Tests
         }
 
         /// <summary>
+        /// From the main menu: Play, then Settings; waits for the settings screen (OptionsMenu).
+        /// </summary>
+        public static Host Settings(this Host host)
+        {
+            Assert.True(host.Tap("Play"), string.Join("|", host.Texts()));
+            host.Frames(10);
+            Assert.True(host.Tap("Settings"), string.Join("|", host.Texts()));
+            Assert.True(host.Until<App.OptionsMenu>(30));
+            host.Frames(5);
+            return host;
+        }
+
+        /// <summary>
         /// From the main menu: Play, the track's race start menu, Start; stops in the racing state
         /// before the first input (tap the screen, e.g. host.Tap(512, 400), to start the race).
         /// </summary>

@@ -136,11 +136,7 @@ namespace Game.Tests
             ProfileStore profiles = SceneState.TickGuarded<ProfileStore>();
             profiles.LoginOrCreate("alice", "pw1");
             profiles.SaveConfig();
-            Assert.True(host.Tap("Play"), string.Join("|", host.Texts()));
-            host.Frames(10);
-            Assert.True(host.Tap("Settings"), string.Join("|", host.Texts()));
-            Assert.True(host.Until<App.OptionsMenu>(30));
-            host.Frames(5);
+            host.Settings();
             Assert.True(host.Tap("Vibration: off"), string.Join("|", host.Texts()));
             host.Key(KeyCode.Escape);
             host.Frames(10);
