@@ -123,6 +123,8 @@ namespace UnityEngine {
             foreach (ScriptableObject so in s_Assets.ToArray()) {
                 DestroyNow(so);
             }
+            // The last run's requests reach the server before the next run starts.
+            WWW.WaitForInFlight(2000);
             s_GameObjects.Clear();
             s_Behaviours.Clear();
             s_Assets.Clear();
