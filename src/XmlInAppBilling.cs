@@ -1,4 +1,3 @@
-// The game's in-app billing config section (missing from the first commit, written from its callers).
 using System.Collections.Generic;
 using System.Linq;
 using System.Xml.Serialization;

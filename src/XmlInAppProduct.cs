@@ -1,4 +1,3 @@
-// The game's config entry for a product of the app store (missing from the first commit, written from its callers).
 using System.Xml.Serialization;
 using ProtoBuf;
 

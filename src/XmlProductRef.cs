@@ -1,4 +1,3 @@
-// The game's reference from an in-app product or app to an in-app product (missing from the first commit, written from its callers).
 using System.Xml.Serialization;
 using ProtoBuf;
 

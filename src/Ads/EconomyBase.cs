@@ -1,4 +1,3 @@
-// The game's base of the in-game economy (missing from the first commit, written from its callers).
 namespace Ads
 {
 	/// <summary>

@@ -1,4 +1,3 @@
-// The game's economy as the shop-server states see it (missing from the first commit, written from its callers).
 using Startup;
 
 namespace Ads

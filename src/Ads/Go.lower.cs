@@ -1,4 +1,3 @@
-// The game's state that applies an inventory grant from the shop server (missing from the first commit, written from its callers).
 using H;
 using Startup;
 

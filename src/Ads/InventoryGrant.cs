@@ -1,4 +1,3 @@
-// The game's state that grants an inventory on the shop server and locally (missing from the first commit, written from its callers).
 namespace Ads
 {
 	/// <summary>

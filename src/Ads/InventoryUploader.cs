@@ -1,4 +1,3 @@
-// The game's state that replaces the inventory on the shop server (missing from the first commit, written from its callers).
 namespace Ads
 {
 	/// <summary>

@@ -1,4 +1,3 @@
-// The game's own class: AudioService, the delayed-call service of the screens (missing from the first commit, written from its callers).
 using System;
 using System.Collections.Generic;
 using UnityEngine;

@@ -1,4 +1,3 @@
-// The game's own class: HsvColor (missing from the first commit, written from its callers).
 using UnityEngine;
 
 namespace App

@@ -1,4 +1,3 @@
-// The game's own class: KeyBindings, the keys and pointer that count as "a key is pressed" (missing from the first commit, written from its callers).
 using System.Linq;
 using UnityEngine;
 

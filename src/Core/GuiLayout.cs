@@ -1,10 +1,12 @@
-// The game's own base of a state's GUI layout (missing from the first commit, written from its callers): what the states call on it forwards to Control.
 using System;
 using Magic.Gui.Unity.Controls;
 using Startup;
 
 namespace Core
 {
+	/// <summary>
+	/// The base of a state's GUI layout: what the states call on it forwards to Control.
+	/// </summary>
 	public abstract class GuiLayout
 	{
 		private Control Self

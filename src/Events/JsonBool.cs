@@ -1,4 +1,3 @@
-// The game's own class: JsonBool (missing from the first commit, written from its callers).
 namespace Events
 {
     /// <summary>

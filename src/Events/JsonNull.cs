@@ -1,4 +1,3 @@
-// The game's own class: JsonNull (missing from the first commit, written from its callers).
 namespace Events
 {
     /// <summary>

@@ -1,4 +1,3 @@
-// The game's own class: JsonString (missing from the first commit, written from its callers).
 using System.Text;
 
 namespace Events

@@ -1,4 +1,3 @@
-// The game's own class: JsonText, character and number helpers of the JSON parser (missing from the first commit, written from its callers).
 using System.Globalization;
 
 namespace Events

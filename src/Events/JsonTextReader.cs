@@ -1,4 +1,3 @@
-// The game's own class: JsonTextReader (missing from the first commit, written from its callers).
 namespace Events
 {
     /// <summary>

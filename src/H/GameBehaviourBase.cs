@@ -1,4 +1,3 @@
-// The game's in-app purchase manager for the web player, which sells through a store bridge (missing from the first commit, written from its callers).
 using System;
 using System.Collections.Generic;
 using System.Text;

@@ -1,4 +1,3 @@
-// The game's in-app purchase manager: the inventory, the store session and the purchase events (missing from the first commit, written from its callers).
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -1,4 +1,3 @@
-// The game's in-app purchase manager for iPhone (missing from the first commit, written from its callers).
 using System.Collections.Generic;
 using Plugins.Store;
 

@@ -1,4 +1,3 @@
-// The game's in-app purchase manager for platforms other than iPhone and the web player (missing from the first commit, written from its callers).
 using System.Collections.Generic;
 using System.Linq;
 using Plugins.Store;

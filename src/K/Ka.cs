@@ -1,4 +1,3 @@
-// The game's own class: Ka, the scripted menu walk of the run check (missing from the first commit, written from its callers).
 using System;
 using System.Collections.Generic;
 using App2;

@@ -1,4 +1,3 @@
-// The game's own class: LoadingTimeEntry (missing from the first commit, written from its callers).
 using System;
 using Startup;
 

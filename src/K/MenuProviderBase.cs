@@ -1,4 +1,3 @@
-// The game's own class: MenuProviderBase (missing from the first commit, written from its callers).
 using j;
 
 namespace K

@@ -1,4 +1,3 @@
-// The game's own class: SeparatorEntry (missing from the first commit, written from its callers).
 using Startup;
 
 namespace K

@@ -1,4 +1,3 @@
-// The game's own class: TextInputEntry (missing from the first commit, written from its callers).
 using System;
 using Magic.Gui.Unity.Controls;
 using Startup;

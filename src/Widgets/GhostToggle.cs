@@ -1,4 +1,3 @@
-// The game's own GUI widget: an on/off switch made of a canvas (missing from the first commit, written from its callers).
 using System;
 using Magic.Gui.Unity.Controls;
 
@@ -25,11 +24,6 @@ namespace Widgets
 			}
 
 			SetValue(false);
-		}
-
-		public bool GetValue()
-		{
-			return mf_value;
 		}
 
 		public void SetValue(bool value)

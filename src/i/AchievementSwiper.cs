@@ -1,4 +1,3 @@
-// The game's own GUI widget: page swiping over the child canvases of a canvas (missing from the first commit, written from its callers).
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -23,7 +22,6 @@ namespace i
 		public static class SwipeMode
 		{
 			public const ii Paged = ii.apN;
-			public const ii Free = ii.apn;
 		}
 
 		public Action<int, int> apG;

@@ -1,4 +1,3 @@
-// The game's own start state that loads asset bundles (missing from the first commit, written from its callers).
 using Startup;
 
 namespace i

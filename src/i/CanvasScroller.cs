@@ -1,4 +1,3 @@
-// The game's own GUI widget: drag-scrolling of a canvas's children (missing from the first commit, written from its callers).
 using System.Linq;
 using Magic.Gui.Unity.Controls;
 using UnityEngine;

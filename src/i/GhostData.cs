@@ -98,10 +98,6 @@ namespace i {
             AddParameter(l, m.ToString(CultureInfo.InvariantCulture));
         }
 
-        protected void AddParameter(string l, float m) {
-            AddParameter(l, m.ToString(CultureInfo.InvariantCulture));
-        }
-
         protected void AddParameter(string l, bool m) {
             AddParameter(l, m ? "1" : "0");
         }
@@ -148,12 +144,6 @@ namespace i {
             }
             m = null;
             return false;
-        }
-
-        public bool GetResult(int l, out int m) {
-            string s;
-            m = 0;
-            return GetResult(l, out s) && int.TryParse(s, NumberStyles.Integer, CultureInfo.InvariantCulture, out m);
         }
 
         public bool GetResult(string l, out int m) {

@@ -1,4 +1,3 @@
-// The game's own GUI widget: a button that slides a sub menu canvas open and shut (missing from the first commit, written from its callers).
 using System;
 using Magic.Gui.Unity.Controls;
 using Startup;
@@ -37,11 +36,6 @@ namespace i
 			mf_button.aQm = OnButtonClicked;
 			mf_canvas.IsVisible = false;
 			mf_shownY = mf_canvas.GetBounds().y;
-		}
-
-		public bool IsOpen()
-		{
-			return mf_open;
 		}
 
 		/// <summary>

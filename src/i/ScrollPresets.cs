@@ -1,4 +1,3 @@
-// The game's own scroll settings of the GUI widgets (missing from the first commit, written from its callers).
 namespace i
 {
 	public static class ScrollPresets
@@ -15,12 +14,10 @@ namespace i
 		public static class Direction
 		{
 			public const ik Vertical = ik.apW;
-			public const ik Horizontal = ik.apv;
 		}
 
 		public static class Preset
 		{
-			public const ik Vertical = ik.apW;
 			public const ik Horizontal = ik.apv;
 		}
 

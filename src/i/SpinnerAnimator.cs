@@ -1,4 +1,3 @@
-// The game's own GUI widget: a turning busy indicator (missing from the first commit, written from its callers).
 using Magic.Gui.Unity.Controls;
 using UnityEngine;
 

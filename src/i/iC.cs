@@ -1,4 +1,3 @@
-// The game's own device settings state: quality level and string language (missing from the first commit, written from its callers).
 using App.Configuration;
 using App.Gameplay;
 using App2;

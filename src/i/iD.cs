@@ -1,4 +1,3 @@
-// The game's own class: iD, base of the edition chooser (missing from the first commit, written from its callers).
 using Startup;
 
 namespace i

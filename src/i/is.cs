@@ -1,4 +1,3 @@
-// The game's own debug console state shown from the debug menu (missing from the first commit, written from its callers).
 using Startup;
 
 namespace i

@@ -1,4 +1,3 @@
-// The game's own class: MenuContext, the account data the menu walk types in (missing from the first commit, written from its callers).
 using System;
 
 namespace j

@@ -1,4 +1,3 @@
-// The game's receiver of a store bridge's answers (missing from the first commit, written from its callers).
 namespace j
 {
 	/// <summary>

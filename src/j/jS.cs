@@ -1,4 +1,3 @@
-// The game's base of the store bridges a web-player inventory talks to (missing from the first commit, written from its callers).
 using Startup;
 
 namespace j

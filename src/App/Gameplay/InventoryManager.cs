@@ -1,4 +1,3 @@
-// The game's inventory state the avatar screens hold (missing from the first commit, written from its callers).
 using Startup;
 
 namespace App.Gameplay

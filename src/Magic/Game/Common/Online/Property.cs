@@ -1,4 +1,3 @@
-// The game's own enum: Property (missing from the first commit, written from its callers).
 namespace Magic.Game.Common.Online
 {
     /// <summary>

@@ -1,4 +1,3 @@
-// The game's own GUI control: Canvas (missing from the first commit, written from its callers).
 using System;
 using System.Xml;
 using Magic.Gui.Unity.Reader;
@@ -61,11 +60,6 @@ namespace Magic.Gui.Unity.Controls
 			}
 
 			mf_position = target;
-		}
-
-		public void A(Texture2D texture)
-		{
-			Texture = texture;
 		}
 
 		protected override void ComputeBounds(float dx, float dy)

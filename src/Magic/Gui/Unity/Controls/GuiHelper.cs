@@ -1,4 +1,3 @@
-// The game's own GUI helper (missing from the first commit, written from its callers).
 using App.Configuration;
 using Startup;
 using UnityEngine;

@@ -1,4 +1,3 @@
-// The game's own GUI control: Image (missing from the first commit, written from its callers).
 using System.Xml;
 using Magic.Gui.Unity.Reader;
 using Startup;

@@ -1,4 +1,3 @@
-// The game's own GUI control: ImageSequence (missing from the first commit, written from its callers).
 using System.Xml;
 using Startup;
 

@@ -1,4 +1,3 @@
-// The game's own GUI control: Label (missing from the first commit, written from its callers).
 using System.Xml;
 using Startup;
 using UnityEngine;

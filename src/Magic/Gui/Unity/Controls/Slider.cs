@@ -1,4 +1,3 @@
-// The game's own GUI control: Slider (missing from the first commit, written from its callers).
 using System;
 using System.Globalization;
 using System.Xml;

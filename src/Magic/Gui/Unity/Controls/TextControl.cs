@@ -1,4 +1,3 @@
-// The game's own GUI control: TextControl, the base of the controls that show a text (missing from the first commit, written from its callers).
 using System.Xml;
 using App2;
 using Magic.Gui.Unity.Reader;

@@ -1,4 +1,3 @@
-// The game's own GUI control: TextInput (missing from the first commit, written from its callers).
 using System;
 using System.Linq;
 using System.Xml;
