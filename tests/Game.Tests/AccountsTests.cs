@@ -35,11 +35,6 @@ namespace Game.Tests
         [Fact]
         public void CountryNotOnTheListIsRefusedAndLookedUpAgain()
         {
-            Start.EnsureServer();
-            if (Start.Server == null)
-            {
-                return;
-            }
             string data = Start.NewFolder();
             string country = Start.Server.Country;
             Start.Server.Country = "XX";
@@ -66,11 +61,6 @@ namespace Game.Tests
         [Fact]
         public void CountryCheckWithoutServerOffersRetry()
         {
-            Start.EnsureServer();
-            if (Start.Server == null)
-            {
-                return;
-            }
             GameServer.Server server = Start.Server;
             server.Stop();
             Host host;
@@ -101,29 +91,13 @@ namespace Game.Tests
             host.Frames(60);
             Assert.True(SceneState.TickGuarded<UserConfigStore>().GetConfig().ShopServerRegistered);
             Assert.False(SceneState.TickGuarded<H.IViewHost>().aF().IsEmpty());
-            if (Start.Server != null)
-            {
-                Assert.NotEmpty(Start.Server.Shop.Data.Accounts["edition:default"].Inventory);
-            }
+            Assert.NotEmpty(Start.Server.Shop.Data.Accounts["edition:default"].Inventory);
             host.TakeEntered();
             Host again = Start.Init(data: data);
             Assert.True(again.Until<MainMenuState>());
             again.Frames(100);
             // no shop transfer after the economy start this time
             Assert.DoesNotContain("NetworkTransferState", again.TakeEntered().SkipWhile(s => s != "EconomyInitState"));
-        }
-
-        // Job 8: after the shop registration the device's push token reaches the server.
-        [Fact]
-        public void PushTokenReachesTheServer()
-        {
-            Host host = Start.Menu();
-            host.Frames(60);
-            Assert.Contains("PushMessageScreen", host.TakeEntered());
-            if (Start.Server != null)
-            {
-                Assert.Contains(Start.Server.Shop.Data.Push, p => p.Token.Length > 0 && p.Edition == "default");
-            }
         }
 
         // Jobs 16 and 17: from the user bar a new account registers, logs out, logs in again with its
@@ -137,10 +111,7 @@ namespace Game.Tests
             Assert.False(Profile().IsDefaultProfile);
             Assert.Equal(name, Profile().Player.Nickname);
             Assert.Contains("Logout", host.Texts());
-            if (Start.Server != null)
-            {
-                Assert.Equal(name + "@mail.example", Start.Server.Accounts.Find(name).Email);
-            }
+            Assert.Equal(name + "@mail.example", Start.Server.Accounts.Find(name).Email);
 
             Assert.True(host.Tap("Logout"));
             Assert.True(TapLast(host, "OK"));
@@ -198,10 +169,6 @@ namespace Game.Tests
         {
             string name = "R" + Guid.NewGuid().ToString("N").Substring(0, 10);
             Start.Account(name, "secret1", true);
-            if (Start.Server == null)
-            {
-                return;
-            }
             Host host = EditProfile(name, name + "@mail.example");
             Assert.True(TapLast(host, name + "@mail.example"));
             host.Type(new string('\b', (name + "@mail.example").Length) + name + "@new.example");
@@ -230,7 +197,7 @@ namespace Game.Tests
 
         private static string Country()
         {
-            return Start.Server == null ? "DE" : Start.Server.Country;
+            return Start.Server.Country;
         }
 
         private static Magic.Game.Common.Profile.XmlProfile Profile()

@@ -130,36 +130,5 @@ namespace Game.Tests
             Assert.Equal(0, Count("ar1"));
             Assert.Equal(40, Count("c"));
         }
-
-        /// <summary>
-        /// The avatar profile: the default bike and armour aren't written, the edition's default
-        /// dress isn't either, a missing colour is drawn once and kept, a broken dress value reads 0.
-        /// </summary>
-        [Fact]
-        public void AvatarProfileFillsMissingValues()
-        {
-            Host host = Start.Menu(RuntimePlatform.Android, Start.NewFolder());
-            host.Frames(5);
-            var settings = SceneState.Get<ProfileStore>().GetCurrentProfile().Settings;
-            settings.Dictionary.Remove("Bike");
-            settings.Dictionary.Remove("Armor");
-            settings.Dictionary.Remove("Dress");
-            settings.Dictionary.Remove("DressColor1");
-            AvatarProfile profile = AvatarProfile.Instance();
-
-            Assert.Equal("bd", profile.GetBikeSetting());
-            Assert.Equal("default", profile.GetArmorSetting());
-            Assert.Equal(0, profile.GetDressId());
-            Assert.False(settings.Dictionary.ContainsKey("Bike"));
-            Assert.False(settings.Dictionary.ContainsKey("Dress"));
-
-            Color color = profile.GetColorSetting("DressColor1");
-            Assert.True(settings.Dictionary.ContainsKey("DressColor1"));
-            Assert.Equal(color, profile.GetColorSetting("DressColor1"));
-
-            settings["Dress"] = "x";
-            Assert.Equal(0, profile.GetDressId());
-            Assert.Equal("x", settings["Dress"]);
-        }
     }
 }

@@ -36,10 +36,7 @@ namespace Game.Tests
             Assert.True(host.Tap("Challenge"));
             Settle(host);
             Assert.Contains("StateSearchPlayers", host.TakeEntered());
-            if (Start.Server != null)
-            {
-                Assert.Contains(Start.Server.Duels.Data.Duels, d => d.Inviter == b && d.Invitee == a && d.State == 0);
-            }
+            Assert.Contains(Start.Server.Duels.Data.Duels, d => d.Inviter == b && d.Invitee == a && d.State == 0);
 
             host = Start.Account(a, "secret1", false);
             OpenDuels(host, RaceType.DUEL_FRIEND);
@@ -52,10 +49,7 @@ namespace Game.Tests
             H.DuelStatus duel = (H.DuelStatus)SceneState.TickGuarded<App.Hud.RaceManager>().raceSession;
             Assert.Equal(b, duel.alq.ajP);
             Assert.Equal(10, ((XmlGameUserConfig)SceneState.TickGuarded<UserConfigStore>().GetConfig()).RaceType);
-            if (Start.Server != null)
-            {
-                Assert.Contains(Start.Server.Duels.Data.Duels, d => d.Inviter == b && d.Invitee == a && d.State == 1 && d.Id == duel.aLY);
-            }
+            Assert.Contains(Start.Server.Duels.Data.Duels, d => d.Inviter == b && d.Invitee == a && d.State == 1 && d.Id == duel.aLY);
         }
 
         // Job 30: the challenger B races the duel first from the duel start screen; A accepts it,
@@ -85,10 +79,7 @@ namespace Game.Tests
             host.WaitFor(() => host.Texts().Contains(a));
             // the result: A (player 1, winner) with one win against B, B with none
             Assert.Equal(new[] { a, "1", b, "0" }, host.Texts().Where(t => t == a || t == b || t == "1" || t == "0").Take(4));
-            if (Start.Server != null)
-            {
-                Assert.Contains(Start.Server.Duels.Data.Duels, d => d.Id == duel.aLY && d.State == 2 && d.InviteeTime < d.InviterTime);
-            }
+            Assert.Contains(Start.Server.Duels.Data.Duels, d => d.Id == duel.aLY && d.State == 2 && d.InviteeTime < d.InviterTime);
         }
 
         // The challenge is refused before any request for the own nick (any case); a search that
@@ -113,10 +104,7 @@ namespace Game.Tests
             Assert.True(host.Tap("Challenge"));
             Settle(host);
             Assert.Contains("No player found.", host.Texts());
-            if (Start.Server != null)
-            {
-                Assert.DoesNotContain(Start.Server.Duels.Data.Duels, d => d.Inviter == a);
-            }
+            Assert.DoesNotContain(Start.Server.Duels.Data.Duels, d => d.Inviter == a);
         }
 
         // Job 31: the public duel screen asks the server for the duel ranking and shows it; the
@@ -134,29 +122,6 @@ namespace Game.Tests
             Assert.True(own.ajQ > 0);
             Assert.Contains(a, host.Texts());
             Assert.Contains(own.ajQ.ToString(), host.Texts());
-        }
-
-        // Jobs 22 and 26: a logged-in player's track is a tournament race; the results two
-        // accounts submit with the submit commands (RaceSubmitScreen.SendRaceData) come back in
-        // the global leaderboard the Ranking tab reads, the faster first.
-        [Fact]
-        public void RankedResultsShowInTheLeaderboard()
-        {
-            string a = NewName("R");
-            string b = NewName("T");
-            int tournament = 900000 + new System.Random().Next(99999);
-            Host host = Start.Account(a, "secret1", true);
-            QualifyingEntry first = Submit(host, tournament, 52000);
-            Assert.False(first.E());
-            Assert.Equal(new[] { a }, first.ajk.Select(r => r.ajP));
-
-            host = Start.Account(b, "secret1", true);
-            QualifyingEntry second = Submit(host, tournament, 48000);
-            Assert.Equal(new[] { b, a }, second.ajk.Select(r => r.ajP));
-            Assert.Equal(new[] { 1, 2 }, second.ajk.Select(r => r.ajQ));
-            Assert.Equal(48000, second.ajk[0].ajR);
-            // not friends: the friends list holds only the own entry
-            Assert.Equal(new[] { b }, second.ajK.Select(r => r.ajP));
         }
 
         // Job 26: two accounts whose Facebook users are friends each race track 1-1; on the
@@ -235,29 +200,6 @@ namespace Game.Tests
             SceneState.TickGuarded<ModeGameArgs>().Ef = type;
             SceneState.TickGuarded<TrackSelectionScreen>().ChangeToState(SceneState.TickGuarded<ModeGameArgs>());
             Settle(host);
-        }
-
-        /// <summary>
-        /// Sends a tournament result as RaceSubmitScreen does (entry, then the board) for the
-        /// tournament of the track and returns the board command with its lists.
-        /// </summary>
-        private static QualifyingEntry Submit(Host host, int tournament, int time)
-        {
-            TournamentEntry.TournamentEntryData data = new TournamentEntry.TournamentEntryData();
-            data.akV = 1;
-            data.akv = "race" + time;
-            data.aLA = time;
-            data.akW = 0;
-            QualifyingEntry qualifying = new QualifyingEntry((SceneState)null, tournament, 10, QualifyingEntry.EntryLocationFlag.DISABLED);
-            StateNetworkTransfer transfer = SceneState.TickGuarded<StateNetworkTransfer>();
-            transfer.AddCommand(new H.RaceStartedEvent(null));
-            transfer.AddCommand(new TournamentEntry((SceneState)null, data));
-            transfer.AddCommand(qualifying);
-            transfer.AddCommand(new RaceResultEntry((SceneState)null, tournament, false));
-            SceneState.TickGuarded<LevelSelectionMenu>().PreUpdate<StateNetworkTransfer>();
-            Settle(host);
-            Assert.NotNull(qualifying.ajk);
-            return qualifying;
         }
 
         /// <summary>

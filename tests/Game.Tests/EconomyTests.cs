@@ -23,7 +23,6 @@ namespace Game.Tests
         internal static Host Ready(RuntimePlatform platform = RuntimePlatform.Android, string data = null)
         {
             AppStore.Reset();
-            Start.EnsureServer();
             Host host = platform == RuntimePlatform.IPhonePlayer ? Start.Init(platform, data) : Start.Menu(platform, data);
             HealthEconomy economy = SceneState.Get<HealthEconomy>();
             for (int i = 0; i < 900 && !(economy.IsRunning() && SceneState.Get<MainMenuState>().IsActive()); i++)
@@ -139,7 +138,6 @@ namespace Game.Tests
             Assert.Contains("Purchased!", host.Texts());
             Assert.Equal(20, SceneState.Get<HealthEconomy>().GetCoins());
 
-            Start.EnsureServer();
             Host again = Start.Init(RuntimePlatform.Android, data);
             Assert.True(again.Until<MainMenuState>(900), "main menu after the restart");
             again.Frames(40);

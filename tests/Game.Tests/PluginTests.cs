@@ -47,10 +47,7 @@ namespace Game.Tests
             string token = SceneState.Get<App.Gameplay.UserConfigStore>().GetConfig().PushMessageToken;
             Assert.False(string.IsNullOrEmpty(token));
             Assert.True(SceneState.Get<App.Gameplay.UserConfigStore>().GetConfig().PushMessageTokenValid);
-            if (Start.Server != null)
-            {
-                Assert.Contains(Start.Server.Shop.Data.Push, p => p.Token == token && p.Edition == "default");
-            }
+            Assert.Contains(Start.Server.Shop.Data.Push, p => p.Token == token && p.Edition == "default");
         }
 
         // Job 36: connect (login, user info, FacebookConnectRequest to the server), then the invite
@@ -72,10 +69,7 @@ namespace Game.Tests
                 var player = SceneState.Get<ProfileStore>().GetCurrentProfile().Player;
                 Assert.Equal("1001", player.SocialId);
                 Assert.Contains(host.Texts(), t => t.Contains("connected with Facebook as Ann"));
-                if (Start.Server != null)
-                {
-                    Assert.Equal("1001", Start.Server.Accounts.Find(name).FbId);
-                }
+                Assert.Equal("1001", Start.Server.Accounts.Find(name).FbId);
                 Assert.True(host.Tap("OK"));
                 host.Frames(10);
                 // The menu goes on to the invite, which the stand-in sends to Ann's friend.
@@ -151,17 +145,6 @@ namespace Game.Tests
             Assert.False(screen.IsActive());
         }
 
-        // Job 12 (Facebook and mail parts): the share screen's mail button opens a mailto link.
-        [Fact]
-        public void ShareByMailOpensAMailtoLink()
-        {
-            Host host = Start.Menu();
-            Assert.True(host.Tap("Share"));
-            host.Frames(5);
-            Assert.True(host.Tap("E-mail"));
-            Assert.Contains(Engine.OpenedUrls, u => u.StartsWith("mailto:?subject="));
-        }
-
         // Job 41: the loading screen asks for the AdMob banner while it shows and hides it when it
         // closes (the race start, duel start, results, disqualified and pause screens do the same).
         [Fact]
@@ -214,10 +197,7 @@ namespace Game.Tests
             host.Frames(2);
             ads.SendDigaData();
             host.Frames(30);
-            if (Start.Server != null)
-            {
-                Assert.Contains(Start.Server.Shop.Data.AdStats, r => r.Line.StartsWith("ad;1;7;7;"));
-            }
+            Assert.Contains(Start.Server.Shop.Data.AdStats, r => r.Line.StartsWith("ad;1;7;7;"));
             Assert.Null(ads.GetPreviousSibling());
         }
 

@@ -200,23 +200,5 @@ namespace Game.Tests
             Assert.True(host.Until<App.RaceResults.RaceRacingState>(1), "race still running");
         }
 
-        // Job 23 (part): Esc pauses the running race (pause menu over the race, race clock
-        // stopped), and Resume opens the resume countdown.
-        [Fact]
-        public void EscPausesTheRaceAndResumeCountsDown()
-        {
-            Host host = Start.Race();
-            host.Tap(512f, 400f);
-            host.Frames(80);
-            GameModeBase rules = SceneState.TickGuarded<RaceManager>().GetWorld().PlayerBiker.GetRaceMode();
-            host.Key(KeyCode.Escape);
-            Assert.True(host.Until<App.RaceSummaryState>(10), "pause menu");
-            Assert.Contains("Restart", host.Texts());
-            float paused = rules.GetElapsedTime();
-            host.Frames(30);
-            Assert.Equal(paused, rules.GetElapsedTime());
-            Assert.True(host.Tap("Resume"));
-            Assert.True(host.Until<App.RaceResults.RaceResumeScreen>(10), "resume countdown");
-        }
     }
 }

@@ -87,10 +87,7 @@ namespace Game.Tests
             {
                 Assert.True(race.aK(), "the ghost's run plays");
                 Assert.True(host.Until<RaceResultScreen>(1200), "finish of the ghost's run");
-                if (Start.Server != null)
-                {
-                    Assert.Equal(Start.Server.Ranking.Data.Boards["t:" + race.StartPosition].Entries[0].Time, race.GetWorld().ng.B().GetCheckpointTotal());
-                }
+                Assert.Equal(Start.Server.Ranking.Data.Boards["t:" + race.StartPosition].Entries[0].Time, race.GetWorld().ng.B().GetCheckpointTotal());
             }
             finally
             {

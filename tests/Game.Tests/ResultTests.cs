@@ -83,7 +83,7 @@ namespace Game.Tests
         // finish with the run's own time and returns to the results; it can be watched again,
         // and watching brings no gift points.
         [Fact]
-        public void ReplayPlaysTheRunBackAtTheOfferedSpeeds()
+        public void ReplayPlaysTheRunBackWithItsTimeAndNoGiftPoints()
         {
             Host host = Start.Race();
             Finish(host);

@@ -15,12 +15,27 @@ namespace Game.Tests
     public static class Start
     {
         private static readonly object serverLock = new object();
-        private static bool serverChecked;
+        private static GameServer.Server server;
 
         /// <summary>
-        /// The in-process server stand-in; null when another process already serves the port.
+        /// The tests' own server stand-in, started at first use; a test fails when another process
+        /// serves its port.
         /// </summary>
-        public static GameServer.Server Server { get; private set; }
+        public static GameServer.Server Server
+        {
+            get
+            {
+                lock (serverLock)
+                {
+                    if (server == null)
+                    {
+                        server = Host.StartServer(8787, NewFolder());
+                        Assert.True(server != null, "127.0.0.1:8787 is served by another process, not by the tests' own server stand-in");
+                    }
+                    return server;
+                }
+            }
+        }
 
         public static string NewFolder()
         {
@@ -32,39 +47,17 @@ namespace Game.Tests
         /// </summary>
         public static Host Init(RuntimePlatform platform = RuntimePlatform.Android, string data = null)
         {
-            lock (serverLock)
-            {
-                if (!serverChecked)
-                {
-                    serverChecked = true;
-                    Server = Host.StartServer(8787, NewFolder());
-                }
-            }
+            GameServer.Server own = Server;
             string folder = data ?? NewFolder();
             bool newDevice = !Directory.Exists(folder);
             // The new host first lets the last one's requests reach the server.
             Host host = new Host(platform, Host.FindAssets(), folder);
-            if (Server != null && newDevice)
+            if (newDevice)
             {
                 // A new device: the server knows guests by edition only, so their shop account starts anew.
-                Server.Shop.Data.Accounts.Clear();
+                own.Shop.Data.Accounts.Clear();
             }
             return host;
-        }
-
-        /// <summary>
-        /// Starts the server stand-in here unless it runs here already or another process serves the port.
-        /// </summary>
-        public static void EnsureServer()
-        {
-            lock (serverLock)
-            {
-                if (Server == null)
-                {
-                    serverChecked = true;
-                    Server = Host.StartServer(8787, NewFolder());
-                }
-            }
         }
 
         /// <summary>

@@ -196,7 +196,6 @@ namespace Game.Tests
         private static void Serve(Action<string> change, Action body)
         {
             Start.Init();
-            Assert.True(Start.Server != null, "needs the in-process server stand-in");
             string shipped = Start.Server.FilesFolder;
             string folder = Start.NewFolder();
             Copy(shipped, folder);

@@ -61,7 +61,6 @@ namespace Game.Tests
         private static Host Ready(string data = null)
         {
             AppStore.Reset();
-            Start.EnsureServer();
             Host host = Menu(data);
             HealthEconomy economy = SceneState.Get<HealthEconomy>();
             for (int i = 0; i < 900 && !economy.IsRunning(); i++)
