@@ -139,6 +139,17 @@ namespace Player
             });
             Child(world, "Directional light", new Vector3(0f, 50f, 0f)).AddComponent<Light>();
 
+            // A billboard over the middle of the road, facing the rider: its slot waits disabled
+            // till AdManager fills it from Ads/Tracks/Track1.ad.xml.
+            GameObject billboard = Child(world, "Billboard01", new Vector3(0f, 6f, Length / 2f));
+            Quad(billboard, 6f);
+            billboard.renderer.sharedMaterial = NewMaterial();
+            Add<Ads.AdSlot>(billboard, s =>
+            {
+                s.SceneName = "Track1";
+                s.enabled = false;
+            });
+
             // The driving curve down the middle of the road.
             GameObject curve = Child(world, "TrackCurve", Vector3.zero);
             curve.AddComponent<DSplineInterpolator>();

@@ -186,39 +186,28 @@ namespace Game.Tests
             Assert.False(adMob.ai());
         }
 
-        // Job 40: after a scene change AdManager fills the scene's ad slots from
-        // Ads/Tracks/<scene>.ad.xml, counts how long each banner is seen, and sends the impressions
-        // to the game's server.
+        // Job 40: the shipped track's billboard is filled from Ads/Tracks/Track1.ad.xml when its
+        // scene loads and shows its banner while the race runs; the time it was seen is kept when
+        // the scene ends (Next on the results), and the next results send it to the server.
         [Fact]
         public void BillboardImpressionsReachTheServer()
         {
-            Host host = Start.Menu();
-            GameObject camera = new GameObject("Camera");
-            camera.AddComponent<Camera>();
-            GameObject billboard = new GameObject("Billboard01");
-            billboard.transform.parent = new GameObject("Track").transform;
-            billboard.transform.position = new Vector3(0f, 0f, 10f);
-            AdSlot slot = billboard.AddComponent<AdSlot>();
-            slot.SceneName = "TestTrack";
-            slot.enabled = false;
-            Core.ControlNode.RaiseRootEvent(new App.Configuration.SceneChangedEvent(), true);
-            host.Frames(30);
+            Host host = Start.Race();
+            AdSlot slot = GameObject.Find("Billboard01").GetComponent<AdSlot>();
             Assert.Equal(1, slot.Id);
             Assert.Equal(7, slot.AdGroup.BannerId);
-            AdManager ads = SceneState.Get<AdManager>();
-            Assert.Contains(slot, ads.ActiveSlots);
-            Assert.True(slot.SecondsSeen.Sum() > 0f);
-
-            // The scene ends: the slot's impressions are kept and sent.
-            UnityEngine.Object.Destroy(billboard);
-            host.Frames(2);
-            ads.SendDigaData();
-            host.Frames(30);
-            if (Start.Server != null)
-            {
-                Assert.Contains(Start.Server.Shop.Data.AdStats, r => r.Line.StartsWith("ad;1;7;7;"));
-            }
-            Assert.Null(ads.GetPreviousSibling());
+            Assert.NotNull(slot.renderer.sharedMaterial.mainTexture);
+            Assert.Contains(slot, SceneState.Get<AdManager>().ActiveSlots);
+            Assert.True(host.Drive().IsCompleted(), "race finished");
+            Assert.True(slot.SecondsSeen.Sum() > 0f, "banner seen");
+            host.WaitFor(() => host.Texts().Contains("Next"));
+            Assert.True(host.Tap("Next"), "Next");
+            host.WaitFor(() => host.Texts().Contains("Start"));
+            Assert.True(host.Tap("Start"), "Start");
+            Assert.True(host.Until<App.RaceResults.RaceRacingState>(), "racing");
+            Assert.True(host.Drive().IsCompleted(), "next race finished");
+            host.WaitFor(() => Start.Server.Shop.Data.AdStats.Any(r => r.Line.StartsWith("ad;1;7;7;")));
+            Assert.Contains(Start.Server.Shop.Data.AdStats, r => r.Line.StartsWith("ad;1;7;7;"));
         }
 
         private static string Logged(Action run)
