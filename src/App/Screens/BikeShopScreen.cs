@@ -173,7 +173,10 @@ namespace App.Screens
             ButtonHeal.OnClick = this.OnHealClicked;
 
             // Entries must exist before the swipers are created, because page-change callbacks
-            // index into these lists.
+            // index into these lists. Entries of an earlier visit are no longer shown, so nothing
+            // stays selected on them till the swipers choose a page.
+            selectedBike = null;
+            selectedArmor = null;
             BuildBikeEntries();
             BuildArmorEntries();
 
