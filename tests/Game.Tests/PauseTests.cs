@@ -96,7 +96,7 @@ namespace Game.Tests
             Assert.Equal(0f, Time.timeScale);
         }
 
-        // Job 24: a race with a starting time limit (every race type but training, e.g. the
+        // Job 24: a race with a starting time limit (every race type but training, here the
         // tournament race of a logged-in player) disqualifies for timeout when it runs out; the
         // screen gives the reason and offers Retry and Back.
         [Theory]
@@ -104,14 +104,12 @@ namespace Game.Tests
         [InlineData("Back")]
         public void TimeoutDisqualifies(string button)
         {
-            Host host = Start.Race();
-            RaceManager race = SceneState.TickGuarded<RaceManager>();
-            // What TrackSelectionScreen sets for a tournament (set here: a tournament needs an
-            // account and the server's running round).
-            typeof(RaceState).GetMethod("SetRaceType", BindingFlags.Instance | BindingFlags.NonPublic)
-                .Invoke(race, new object[] { RaceType.TOURNAMENT });
+            Host host = Start.Account("to" + System.Guid.NewGuid().ToString("N").Substring(0, 8), "secret1", true);
+            host.StartMenu("1-1");
+            Assert.True(host.Tap("Start"), "Start");
+            host.WaitFor(() => host.Until<RaceRacingState>(1));
             host.Tap(512f, 400f);
-            Assert.True(host.Until<DisqualifiedScreen>(30), "disqualified");
+            Assert.True(host.Until<DisqualifiedScreen>(20500), "disqualified");
             Assert.Equal(DisqualifiedScreen.DisqualifiedReason.REASON_TIMEOUT, SceneState.TickGuarded<DisqualifiedScreen>().reason);
             Assert.Contains("Disqualified: the time to race is over.", host.Texts());
             host.TakeEntered();

@@ -145,27 +145,23 @@ namespace Game.Tests
             Assert.False(screen.IsActive());
         }
 
-        // Job 41: the loading screen asks for the AdMob banner while it shows and hides it when it
-        // closes (the race start, duel start, results, disqualified and pause screens do the same).
+        // Job 41: the race's loading screen asks for the AdMob banner, the race start menu keeps
+        // it, and the race hides it.
         [Fact]
-        public void LoadingScreenShowsAndHidesTheBanner()
+        public void RaceLoadingShowsTheBannerAndTheRaceHidesIt()
         {
             Host host = Start.Menu();
             AdMobPluginManager adMob = SceneState.Get<AdMobPluginManager>();
             Assert.False(adMob.ai());
-            // The track a level selection would have picked.
-            var config = (XmlGameUserConfig)SceneState.Get<App.Gameplay.UserConfigStore>().GetConfig();
-            XmlGameLevel level = ((XmlGameEdition)SceneState.Get<AppSettings>().edition).GetLevels()[0];
-            config.LevelName = level.Name;
-            config.TrackName = level.Tracks[0].Name;
-            App.States.LoadingScreen loading = SceneState.Get<App.States.LoadingScreen>();
-            loading.ImmediateLoad = true;
-            SceneState.Get<SignupScreen>().ak<App.States.LoadingScreen>();
-            Assert.True(loading.IsActive());
+            Assert.True(host.Tap("Play"), "Play");
+            Assert.True(host.Until<LevelSelectionMenu>(), "level selection");
+            host.Frames(5);
+            host.TakeEntered();
+            host.StartMenu("1-1");
+            Assert.Contains("LoadingScreen", host.TakeEntered());
             Assert.True(adMob.ai());
-            // Nothing is loading, so the screen closes at once, and the banner goes with it.
-            host.Frames(2);
-            Assert.False(loading.IsActive());
+            Assert.True(host.Tap("Start"), "Start");
+            Assert.True(host.Until<App.RaceResults.RaceRacingState>(), "racing");
             Assert.False(adMob.ai());
         }
 
