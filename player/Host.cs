@@ -16,6 +16,7 @@ namespace Player
     {
         private readonly HashSet<SceneState> active = new HashSet<SceneState>();
         private readonly List<string> entered = new List<string>();
+        private bool down;
 
         /// <summary>
         /// Sets up the engine for the platform, with the game's data under assets and saved data under data.
@@ -31,7 +32,45 @@ namespace Player
             Engine.PersistentDataPath = data;
             Directory.CreateDirectory(data);
             Engine.SceneBuilder = BuildScene;
+            // The Facebook SDK starts without a session, and without a user till Facebook() names one.
+            FB.LoginUser = null;
+            FB.Logout();
             Application.LoadLevel("Init");
+        }
+
+        /// <summary>
+        /// The Facebook user a login signs in to and that user's friends, separated by ';': the
+        /// user "ID,NAME[,EMAIL]" first, then each friend "ID,NAME[,installed]" (installed: the
+        /// friend has the game). Without it a login is cancelled.
+        /// </summary>
+        public void Facebook(string setting)
+        {
+            FB.TestUser user = null;
+            foreach (string entry in setting.Split(';'))
+            {
+                string[] fields = entry.Split(',').Select(f => f.Trim()).ToArray();
+                FB.TestUser person = new FB.TestUser { Id = fields[0], Name = fields[1] };
+                foreach (string field in fields.Skip(2))
+                {
+                    if (field == "installed")
+                    {
+                        person.Installed = true;
+                    }
+                    else
+                    {
+                        person.Email = field;
+                    }
+                }
+                if (user == null)
+                {
+                    user = person;
+                }
+                else
+                {
+                    user.Friends.Add(person);
+                }
+            }
+            FB.LoginUser = user;
         }
 
         private static Dictionary<System.Reflection.FieldInfo, object> initialStatics;
@@ -243,12 +282,55 @@ namespace Player
         }
 
         /// <summary>
-        /// Moves the pointer (mouse) to a point in GUI coordinates and runs a frame.
+        /// Puts a finger (on a desktop the mouse button) down at a point in GUI coordinates and
+        /// runs a frame: Move drags it, Up lifts it.
+        /// </summary>
+        public void Down(float x, float y)
+        {
+            Input.Hold(x, y);
+            down = true;
+            Frames(1);
+        }
+
+        /// <summary>
+        /// Moves the pointer (mouse), or the finger while it is down, to a point in GUI coordinates
+        /// and runs a frame.
         /// </summary>
         public void Move(float x, float y)
         {
-            Input.SetMousePosition(x, y);
+            if (down)
+            {
+                Input.Hold(x, y);
+            }
+            else
+            {
+                Input.SetMousePosition(x, y);
+            }
             Frames(1);
+        }
+
+        public void Up()
+        {
+            Input.Release();
+            down = false;
+            Frames(1);
+        }
+
+        /// <summary>
+        /// The app goes to the background (the engine's OnApplicationPause(true)); no frames run there.
+        /// </summary>
+        public void Pause()
+        {
+            Engine.Broadcast("OnApplicationPause", true);
+        }
+
+        /// <summary>
+        /// The app comes back (OnApplicationPause(false)) and runs frames.
+        /// </summary>
+        public void Resume()
+        {
+            Engine.Broadcast("OnApplicationPause", false);
+            Frames(3);
         }
 
         public void Key(KeyCode key)

@@ -7,8 +7,9 @@ namespace Player
 {
     /// <summary>
     /// The start: reads commands from standard input and prints the screen after each.
-    /// Commands: frames N, tap X Y, tap TEXT, move X Y, key NAME, type TEXT, quit.
+    /// Commands: frames N, tap X Y, tap TEXT, down X Y, move X Y, up, key NAME, type TEXT, pause, resume, quit.
     /// Options: --platform NAME (a RuntimePlatform, default LinuxPlayer), --data FOLDER (saved data),
+    /// --facebook USER;FRIEND... (the Facebook user a login signs in to, see Host.Facebook),
     /// --save-strings (writes Assets/Strings/Serialized.bytes from the workbooks, as the editor does, and ends).
     /// Other arguments are the game's own (the launcher's -magic -edition -game -versionhash -testserver).
     /// </summary>
@@ -18,6 +19,7 @@ namespace Player
         {
             RuntimePlatform platform = RuntimePlatform.LinuxPlayer;
             string data = Path.Combine(Directory.GetCurrentDirectory(), ".data");
+            string facebook = null;
             for (int i = 0; i < args.Length - 1; i++)
             {
                 if (args[i] == "--platform")
@@ -27,6 +29,10 @@ namespace Player
                 else if (args[i] == "--data")
                 {
                     data = Path.GetFullPath(args[i + 1]);
+                }
+                else if (args[i] == "--facebook")
+                {
+                    facebook = args[i + 1];
                 }
             }
             if (Array.IndexOf(args, "--save-strings") >= 0)
@@ -39,6 +45,10 @@ namespace Player
             }
             GameServer.Server server = Host.StartServer(8787, Path.Combine(data, "server"));
             Host host = new Host(platform, Host.FindAssets(), data);
+            if (facebook != null)
+            {
+                host.Facebook(facebook);
+            }
             string line;
             while (Engine.Running && (line = Console.ReadLine()) != null)
             {
@@ -61,9 +71,16 @@ namespace Player
                             Console.WriteLine("not on screen: " + rest);
                         }
                         break;
+                    case "down":
+                        string[] at = rest.Split(' ');
+                        host.Down(float.Parse(at[0], CultureInfo.InvariantCulture), float.Parse(at[1], CultureInfo.InvariantCulture));
+                        break;
                     case "move":
                         string[] to = rest.Split(' ');
                         host.Move(float.Parse(to[0], CultureInfo.InvariantCulture), float.Parse(to[1], CultureInfo.InvariantCulture));
+                        break;
+                    case "up":
+                        host.Up();
                         break;
                     case "key":
                         host.Key((KeyCode)Enum.Parse(typeof(KeyCode), rest, true));
@@ -71,13 +88,19 @@ namespace Player
                     case "type":
                         host.Type(rest);
                         break;
+                    case "pause":
+                        host.Pause();
+                        break;
+                    case "resume":
+                        host.Resume();
+                        break;
                     case "quit":
                         Application.Quit();
                         break;
                     case "":
                         continue;
                     default:
-                        Console.WriteLine("commands: frames N, tap X Y, tap TEXT, move X Y, key NAME, type TEXT, quit");
+                        Console.WriteLine("commands: frames N, tap X Y, tap TEXT, down X Y, move X Y, up, key NAME, type TEXT, pause, resume, quit");
                         continue;
                 }
                 Print(host);

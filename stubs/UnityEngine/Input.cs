@@ -74,8 +74,9 @@ namespace UnityEngine {
             s_Texts.Enqueue(text ?? "");
         }
 
-        /// Puts a finger (id 1) down at a point (GUI coordinates) and keeps it there till Release;
-        /// a further Hold while it is down moves it there (a swipe).
+        /// Puts a finger (id 1; on a desktop the mouse's left button) down at a point (GUI
+        /// coordinates) and keeps it there till Release; a further Hold while it is down moves it
+        /// there (a swipe).
         public static void Hold(float x, float y) {
             if (!s_Hold.HasValue || s_HoldEnded) {
                 s_HoldFrames = 0;
@@ -127,14 +128,17 @@ namespace UnityEngine {
                     touches.Add(MakeTouch(TouchPhase.Began));
                 }
             }
-            if (s_Hold.HasValue && touchPlatform) {
+            if (s_Hold.HasValue) {
                 Touch held = new Touch();
                 held.fingerId = 1;
                 held.position = new Vector2(s_Hold.Value.x, Screen.height - s_Hold.Value.y);
                 held.tapCount = 1;
                 held.phase = s_HoldEnded ? TouchPhase.Ended : (s_HoldFrames++ == 0 ? TouchPhase.Began : TouchPhase.Stationary);
-                touches.Add(held);
-                // Unity mirrors the touch to the mouse (Input.simulateMouseWithTouches), as for a tap.
+                if (touchPlatform) {
+                    touches.Add(held);
+                }
+                // Unity mirrors the touch to the mouse (Input.simulateMouseWithTouches), as for a
+                // tap; on a desktop the finger is the mouse's button.
                 s_MouseX = s_Hold.Value.x;
                 s_MouseY = s_Hold.Value.y;
                 s_ButtonDown[0] |= held.phase == TouchPhase.Began;
