@@ -1,4 +1,4 @@
-// Stands in for the Facebook SDK's FB class (init, login, Graph API, app requests, install and app events, canvas pay). No Facebook service is reachable: a login is cancelled unless a test sets FB.LoginUser. Graph answers come on the next frame.
+// Stands in for the Facebook SDK's FB class (init, login, Graph API, app requests, install and app events, canvas pay). No Facebook service is reachable: a login signs in to FB.LoginUser (the start program's Facebook setting) or is cancelled. Graph answers come on the next frame.
 using System;
 using System.Collections.Generic;
 using System.Text.Json;
@@ -7,8 +7,9 @@ using UnityEngine;
 
 public static class FB {
     /// <summary>
-    /// Test hook: the account a login signs in to. Null (the default) means there is no Facebook
-    /// service, so every login ends as cancelled and the user stays logged out.
+    /// The account a login signs in to, as the start program's Facebook setting names it. Null
+    /// (the default) means there is no Facebook service, so every login ends as cancelled and the
+    /// user stays logged out.
     /// </summary>
     public static TestUser LoginUser;
 
