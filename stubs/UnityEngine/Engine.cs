@@ -150,6 +150,7 @@ namespace UnityEngine {
             Input.Reset();
             GUI.Reset();
             PlayerPrefs.Reset();
+            Resources.Reset();
         }
 
         /// Sends a message to every live, active and enabled behaviour (e.g. "OnApplicationPause" with true).
