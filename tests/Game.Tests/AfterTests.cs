@@ -25,7 +25,8 @@ namespace Game.Tests
         // Job 39: no achievement is earned by one race from a new profile (a track gives at most
         // 2 of the 18 stars), so the player has 7 stars of other tracks when the Sprint is raced to
         // the finish: its 2 stars reach half of all, the results award it (half stars) and it
-        // shows earned on the achievements screen the track selection opens, with its name and text.
+        // shows earned on the achievements screen the track selection opens, with its name and text;
+        // a swipe shows the second page.
         // (A guest's are not sent: the code sends them only with a logged-in player's race credit.)
         [Fact]
         public void EarnedAchievementShowsOnTheAchievementsScreen()
@@ -63,6 +64,15 @@ namespace Game.Tests
             host.Frames(5);
             Assert.Contains("Half way", host.Texts());
             Assert.Contains("1 x", host.Texts());
+            // A swipe to the left shows the second page, whose first icon is "Rich".
+            host.Down(500, 300);
+            for (float x = 450; x >= 300; x -= 50)
+            {
+                host.Move(x, 300);
+            }
+            host.Up();
+            host.Tap(65, 165);
+            Assert.Contains("Rich", host.Texts());
         }
 
         // The counting rules: half the stars rounds up, coins spent add up to 2000 (a store gain

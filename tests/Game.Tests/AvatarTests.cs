@@ -49,14 +49,12 @@ namespace Game.Tests
         /// </summary>
         private static void SwipeBikes(Host host)
         {
-            Input.Hold(300, 210);
-            host.Frames(1);
+            host.Down(300, 210);
             for (float x = 280; x >= 60; x -= 20)
             {
-                Input.Hold(x, 210);
-                host.Frames(1);
+                host.Move(x, 210);
             }
-            Input.Release();
+            host.Up();
             host.Frames(5);
         }
 

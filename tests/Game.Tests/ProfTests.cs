@@ -278,12 +278,12 @@ namespace Game.Tests
             host.Settings();
             Assert.Contains("SchemeControlsA", host.Texts());
             // A short swipe over the scheme pages to the left: one page on.
-            for (float x = 900; x >= 700; x -= 40)
+            host.Down(900, 520);
+            for (float x = 860; x >= 700; x -= 40)
             {
-                Input.Hold(x, 520);
-                host.Frames(1);
+                host.Move(x, 520);
             }
-            Input.Release();
+            host.Up();
             host.Frames(5);
             Assert.True(host.Tap("Back"), string.Join("|", host.Texts()));
             host.Frames(10);
