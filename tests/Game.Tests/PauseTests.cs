@@ -87,10 +87,8 @@ namespace Game.Tests
             Host host = Start.Race();
             host.Tap(512f, 400f);
             host.Frames(60);
-            Engine.Broadcast("OnApplicationPause", true);
-            host.Frames(3);
-            Engine.Broadcast("OnApplicationPause", false);
-            host.Frames(3);
+            host.Pause();
+            host.Resume();
             Assert.True(SceneState.TickGuarded<RaceSummaryState>().IsActive());
             Assert.Contains("Resume", host.Texts());
             Assert.Equal(0f, Time.timeScale);

@@ -70,16 +70,16 @@ namespace Game.Tests
         public void RateDialogOpensOnResumeOnceAppStartsReachTheThreshold()
         {
             string data = Start.NewFolder();
-            Start.Menu(data: data);
-            UserConfig().RateDialog.AppStarts = 5;
-            SceneState.TickGuarded<UserConfigStore>().SaveConfig();
-
-            // Start 6: one short of the threshold of 7.
-            Host host = Start.Init(data: data);
-            Assert.True(host.Until<MainMenuState>());
-            host.Frames(30);
-            Engine.Broadcast("OnApplicationPause", true);
-            Engine.Broadcast("OnApplicationPause", false);
+            Host host = Start.Menu(data: data);
+            // Starts 2 to 6: the 6th is one short of the threshold of 7.
+            for (int start = 2; start <= 6; start++)
+            {
+                host = Start.Init(data: data);
+                Assert.True(host.Until<MainMenuState>());
+                host.Frames(30);
+            }
+            host.Pause();
+            host.Resume();
             host.Frames(10);
             Assert.False(SceneState.TickGuarded<WelcomeScreen>().IsActive());
 
@@ -88,8 +88,8 @@ namespace Game.Tests
             Assert.True(host.Until<MainMenuState>());
             host.Frames(30);
             Assert.Equal(7, UserConfig().RateDialog.AppStarts);
-            Engine.Broadcast("OnApplicationPause", true);
-            Engine.Broadcast("OnApplicationPause", false);
+            host.Pause();
+            host.Resume();
             Assert.True(host.Until<WelcomeScreen>(30));
             host.Frames(5);
             Assert.True(host.Tap("Later"), string.Join("|", host.Texts()));
