@@ -330,6 +330,9 @@ namespace Game.Tests
             Assert.False(SceneState.TickGuarded<LocationSelectState>().IsActive());
         }
 
+        // Job 42: in a release build the corner tap does nothing; a developer build (TouchToggle
+        // and DebugOptions set in the shipped ApplicationSettings resource, as the README says)
+        // opens the debug menu there, and its "Clear Config" as well as the settings screen's clears.
         [Fact]
         public void DebugMenuOpensByCornerTapOnlyWithTheTouchToggleFlag()
         {
@@ -339,16 +342,23 @@ namespace Game.Tests
             host.Tap(20, 20);
             Assert.False(menu.CanvasContent.IsVisible);
 
-            // The build's runtime flags (Core.Logger.IsFlagSet reads them by the flag's value).
-            bool[] flags = new bool[22];
-            flags[(int)App2.DebugFlags.TouchToggle] = true;
-            Core.Logger.g().GsRuntimeFlags = flags;
+            string path = Path.Combine(Host.FindAssets(), "Resources", "ApplicationSettings.xml");
+            string release = File.ReadAllText(path);
+            int slot = 0;
+            string developer = System.Text.RegularExpressions.Regex.Replace(release, "<boolean>false</boolean>", m =>
+            {
+                int flag = slot++;
+                return flag == (int)App2.DebugFlags.TouchToggle || flag == (int)App2.DebugFlags.DebugOptions ? "<boolean>true</boolean>" : m.Value;
+            });
             try
             {
+                File.WriteAllText(path, developer);
+                host = Start.Menu();
+                menu = SceneState.TickGuarded<EconomyDebugMenu>();
                 host.Tap(20, 20);
                 Assert.True(menu.CanvasContent.IsVisible);
                 Assert.True(host.Tap("Functions"), string.Join("|", host.Texts()));
-                UserConfig().MainMenuVisits = 4;
+                Assert.True(UserConfig().MainMenuVisits > 0);
                 Assert.True(host.Tap("Clear Config"), string.Join("|", host.Texts()));
                 Assert.Equal(-1, UserConfig().MainMenuVisits);
                 Assert.False(UserConfig().AcceptedLicense);
@@ -357,10 +367,15 @@ namespace Game.Tests
                 Assert.Contains("Functions", host.Texts());
                 host.Tap(20, 20);
                 Assert.False(menu.CanvasContent.IsVisible);
+
+                host = Start.Menu().Settings();
+                Assert.True(host.Tap("Clear Config"), string.Join("|", host.Texts()));
+                Assert.Equal(-1, UserConfig().MainMenuVisits);
+                Assert.False(UserConfig().AcceptedLicense);
             }
             finally
             {
-                Core.Logger.g().GsRuntimeFlags = null;
+                File.WriteAllText(path, release);
             }
         }
 
