@@ -167,22 +167,10 @@ namespace Game.Tests
         public void FacebookFriendsSeeEachOtherOnTheRanking()
         {
             string tag = Guid.NewGuid().ToString("N").Substring(0, 8);
-            FB.TestUser first = new FB.TestUser { Id = "1" + tag, Name = "Fay", Installed = true };
-            FB.TestUser second = new FB.TestUser { Id = "2" + tag, Name = "Gus", Installed = true };
-            first.Friends.Add(second);
-            second.Friends.Add(first);
             string a = NewName("F");
             string b = NewName("G");
-            try
-            {
-                Assert.Equal(new[] { a }, FacebookFriendsBoard(a, first, 0));
-                Assert.Equal(new[] { a, b }, FacebookFriendsBoard(b, second, 40));
-            }
-            finally
-            {
-                FB.LoginUser = null;
-                FB.Logout();
-            }
+            Assert.Equal(new[] { a }, FacebookFriendsBoard(a, "1" + tag + ",Fay;2" + tag + ",Gus,installed", 0));
+            Assert.Equal(new[] { a, b }, FacebookFriendsBoard(b, "2" + tag + ",Gus;1" + tag + ",Fay,installed", 40));
         }
 
         private static string NewName(string prefix)
@@ -192,12 +180,14 @@ namespace Game.Tests
 
         /// <summary>
         /// Registers the account, races track 1-1 (the throttle held after the given frames) to the
-        /// results, connects to Facebook as the user through the Ranking tab's Friends button and
-        /// returns the names on the Facebook-friends board, top down.
+        /// results, connects to Facebook as the start program's Facebook user (its setting) through
+        /// the Ranking tab's Friends button and returns the names on the Facebook-friends board, top down.
         /// </summary>
-        private static List<string> FacebookFriendsBoard(string name, FB.TestUser user, int delay)
+        private static List<string> FacebookFriendsBoard(string name, string facebook, int delay)
         {
             Host host = Start.Account(name, "secret1", true);
+            host.Facebook(facebook);
+            string user = facebook.Split(';')[0].Split(',')[1];
             host.StartMenu("1-1");
             Assert.True(host.Tap("Start"));
             host.WaitFor(() => host.Until<App.RaceResults.RaceRacingState>(1));
@@ -206,13 +196,10 @@ namespace Game.Tests
             host.Frames(80);
             Assert.True(host.Tap("Ranking"));
             host.Frames(5);
-            // a new device: no Facebook session yet
-            FB.Logout();
-            FB.LoginUser = user;
             Assert.True(host.Tap("Friends"));
             host.Frames(5);
             Assert.True(host.TapLast("OK"), "connect to Facebook");
-            host.WaitFor(() => host.Texts().Any(t => t.Contains("connected with Facebook as " + user.Name)));
+            host.WaitFor(() => host.Texts().Any(t => t.Contains("connected with Facebook as " + user)));
             Assert.True(host.TapLast("OK"), "connected");
             host.WaitFor(() => SceneState.TickGuarded<Ads.FacebookRankingHandler>().IsConnected());
             Assert.True(SceneState.TickGuarded<Ads.FacebookRankingHandler>().IsConnected(), "Facebook-friends board");

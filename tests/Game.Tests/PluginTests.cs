@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Net.Http;
 using Ads;
 using App.FriendDuels;
 using App.Screens;
@@ -53,67 +52,65 @@ namespace Game.Tests
             }
         }
 
-        // Job 36: connect (login, user info, FacebookConnectRequest to the server), then the invite
-        // the main menu chains to it, a post, and logout with the profile's deletion.
+        // Jobs 36 and 35: with the start program's Facebook user a registered player connects
+        // through the user bar's Connect (login, user info, FacebookConnectRequest to the server)
+        // with its coin gift, the invite to the user's friend follows, a new star of the next race
+        // is posted from the results' Share with its gift, and the user bar's Logout logs out of
+        // Facebook and removes the profile.
         [Fact]
         public void ConnectsInvitesPostsAndLogsOutThroughFbPluginManager()
         {
-            Host host = Start.Menu();
-            string name = OnlineProfile();
-            FB.LoginUser = Ann();
-            try
-            {
-                SignupScreen menu = SceneState.Get<SignupScreen>();
-                menu.ak<FacebookConnectHandler>();
-                host.Frames(5);
-                Assert.Contains("Connect your profile with Facebook?", host.Texts());
-                Assert.True(host.Tap("OK"));
-                host.Frames(60);
-                var player = SceneState.Get<ProfileStore>().GetCurrentProfile().Player;
-                Assert.Equal("1001", player.SocialId);
-                Assert.Contains(host.Texts(), t => t.Contains("connected with Facebook as Ann"));
-                if (Start.Server != null)
-                {
-                    Assert.Equal("1001", Start.Server.Accounts.Find(name).FbId);
-                }
-                Assert.True(host.Tap("OK"));
-                host.Frames(10);
-                // The menu goes on to the invite, which the stand-in sends to Ann's friend.
-                Assert.True(SceneState.Get<FacebookInviteHandler>().IsConnected());
+            string name = "rider" + Guid.NewGuid().ToString("N").Substring(0, 8);
+            Host host = Start.Account(name, "secret1", true);
+            host.Facebook("1001,Ann,ann@mail.example;1002,Bob,installed");
+            App.HealthEconomy economy = SceneState.Get<App.HealthEconomy>();
+            int coins = economy.GetCoins();
+            Assert.True(host.Tap("Connect"));
+            host.Frames(5);
+            Assert.Contains("Connect your profile with Facebook?", host.Texts());
+            Assert.True(host.TapLast("OK"));
+            host.WaitFor(() => host.Texts().Any(t => t.Contains("connected with Facebook as Ann")));
+            Assert.Equal("1001", SceneState.Get<ProfileStore>().GetCurrentProfile().Player.SocialId);
+            Assert.Equal("1001", Start.Server.Accounts.Find(name).FbId);
+            Assert.Equal(coins + 30, economy.GetCoins());
+            Assert.True(host.TapLast("OK"));
+            host.Frames(10);
+            Assert.True(SceneState.Get<FacebookInviteHandler>().IsConnected());
 
-                FacebookPostHandler post = SceneState.Get<FacebookPostHandler>();
-                post.MessageTemplate = "%name% races";
-                menu.ak<FacebookPostHandler>();
-                host.Frames(10);
-                Assert.True(post.IsConnected());
+            host.StartMenu("1-1");
+            Assert.True(host.Tap("Start"));
+            host.WaitFor(() => host.Until<App.RaceResults.RaceRacingState>(1));
+            host.Drive();
+            host.WaitFor(() => host.Until<App.RaceResults.RaceResultScreen>(1));
+            host.Frames(80);
+            coins = economy.GetCoins();
+            Assert.True(host.Tap("Share"));
+            host.WaitFor(() => !SceneState.Get<FacebookPostHandler>().IsActive());
+            Assert.True(SceneState.Get<FacebookPostHandler>().IsConnected());
+            Assert.Equal(coins + 20, economy.GetCoins());
 
-                menu.ak<FacebookLogoutHandler>();
-                host.Frames(5);
-                Assert.True(host.Tap("OK"));
-                host.Frames(10);
-                Assert.False(FB.IsLoggedIn);
-                Assert.True(SceneState.Get<ProfileStore>().GetCurrentProfile().IsDefaultProfile);
-            }
-            finally
-            {
-                FB.LoginUser = null;
-                FB.Logout();
-            }
+            Assert.True(host.Tap("Home"));
+            host.Frames(60);
+            Assert.True(host.Tap("Logout"));
+            host.Frames(5);
+            Assert.True(host.TapLast("OK"));
+            host.Frames(10);
+            Assert.False(FB.IsLoggedIn);
+            Assert.True(SceneState.Get<ProfileStore>().GetCurrentProfile().IsDefaultProfile);
         }
 
-        // A login nobody completes (no Facebook user) ends the connect with the error message and
+        // A login nobody completes (no Facebook setting) ends the connect with the error message and
         // without a social id.
         [Fact]
         public void ConnectWithoutFacebookUserLeavesTheProfileUnconnected()
         {
-            Host host = Start.Menu();
-            OnlineProfile();
-            SceneState.Get<SignupScreen>().ak<FacebookConnectHandler>();
+            Host host = Start.Account("rider" + Guid.NewGuid().ToString("N").Substring(0, 8), "secret1", true);
+            Assert.True(host.Tap("Connect"));
             host.Frames(5);
-            Assert.True(host.Tap("OK"));
+            Assert.True(host.TapLast("OK"));
             host.Frames(10);
             Assert.Contains("Facebook could not be reached. Please try again later.", host.Texts());
-            Assert.True(host.Tap("OK"));
+            Assert.True(host.TapLast("OK"));
             Assert.True(string.IsNullOrEmpty(SceneState.Get<ProfileStore>().GetCurrentProfile().Player.SocialId));
             Assert.False(SceneState.Get<FacebookConnectHandler>().IsActive());
         }
@@ -235,28 +232,6 @@ namespace Game.Tests
                 Engine.Log = old;
             }
             return log.ToString();
-        }
-
-        /// <summary>
-        /// An account on the server and the game's profile for it, as after a login.
-        /// </summary>
-        private static string OnlineProfile()
-        {
-            string name = "rider" + Guid.NewGuid().ToString("N").Substring(0, 8);
-            using (HttpClient client = new HttpClient())
-            {
-                var form = new FormUrlEncodedContent(new Dictionary<string, string> { { "cmd", "register" }, { "nickname", name }, { "password", "secret" } });
-                Assert.StartsWith("error=0", client.PostAsync("http://127.0.0.1:8787/", form).Result.Content.ReadAsStringAsync().Result);
-            }
-            SceneState.Get<ProfileStore>().LoginOrCreate(name, "secret");
-            return name;
-        }
-
-        private static FB.TestUser Ann()
-        {
-            FB.TestUser ann = new FB.TestUser { Id = "1001", Name = "Ann", Email = "ann@mail.example" };
-            ann.Friends.Add(new FB.TestUser { Id = "1002", Name = "Bob", Installed = true });
-            return ann;
         }
     }
 }

@@ -44,6 +44,7 @@ namespace Game.Tests
         public void ShareOpensMailAndSmsThenBackAndInvite()
         {
             Host host = Start.Menu();
+            host.Facebook("1001,Ann;1002,Bob,installed");
             Assert.True(host.Tap("Share"), string.Join("|", host.Texts()));
             Assert.True(host.Until<ShareState>(30));
             host.Frames(5);
@@ -64,6 +65,8 @@ namespace Game.Tests
             Assert.True(host.Tap("Invite friends"), string.Join("|", host.Texts()));
             host.Frames(10);
             Assert.Contains("FacebookInviteHandler", host.TakeEntered());
+            // sent to the friend of the start program's Facebook user
+            Assert.True(SceneState.TickGuarded<Ads.FacebookInviteHandler>().IsConnected());
         }
 
         [Fact]
