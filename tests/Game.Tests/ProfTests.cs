@@ -44,6 +44,7 @@ namespace Game.Tests
         public void ShareOpensMailAndSmsThenBackAndInvite()
         {
             Host host = Start.Menu();
+            host.Facebook("1001,Ann;1002,Bob,installed");
             Assert.True(host.Tap("Share"), string.Join("|", host.Texts()));
             Assert.True(host.Until<ShareState>(30));
             host.Frames(5);
@@ -64,22 +65,24 @@ namespace Game.Tests
             Assert.True(host.Tap("Invite friends"), string.Join("|", host.Texts()));
             host.Frames(10);
             Assert.Contains("FacebookInviteHandler", host.TakeEntered());
+            // sent to the friend of the start program's Facebook user
+            Assert.True(SceneState.TickGuarded<Ads.FacebookInviteHandler>().IsConnected());
         }
 
         [Fact]
         public void RateDialogOpensOnResumeOnceAppStartsReachTheThreshold()
         {
             string data = Start.NewFolder();
-            Start.Menu(data: data);
-            UserConfig().RateDialog.AppStarts = 5;
-            SceneState.TickGuarded<UserConfigStore>().SaveConfig();
-
-            // Start 6: one short of the threshold of 7.
-            Host host = Start.Init(data: data);
-            Assert.True(host.Until<MainMenuState>());
-            host.Frames(30);
-            Engine.Broadcast("OnApplicationPause", true);
-            Engine.Broadcast("OnApplicationPause", false);
+            Host host = Start.Menu(data: data);
+            // Starts 2 to 6: the 6th is one short of the threshold of 7.
+            for (int start = 2; start <= 6; start++)
+            {
+                host = Start.Init(data: data);
+                Assert.True(host.Until<MainMenuState>());
+                host.Frames(30);
+            }
+            host.Pause();
+            host.Resume();
             host.Frames(10);
             Assert.False(SceneState.TickGuarded<WelcomeScreen>().IsActive());
 
@@ -88,8 +91,8 @@ namespace Game.Tests
             Assert.True(host.Until<MainMenuState>());
             host.Frames(30);
             Assert.Equal(7, UserConfig().RateDialog.AppStarts);
-            Engine.Broadcast("OnApplicationPause", true);
-            Engine.Broadcast("OnApplicationPause", false);
+            host.Pause();
+            host.Resume();
             Assert.True(host.Until<WelcomeScreen>(30));
             host.Frames(5);
             Assert.True(host.Tap("Later"), string.Join("|", host.Texts()));
@@ -278,12 +281,12 @@ namespace Game.Tests
             host.Settings();
             Assert.Contains("SchemeControlsA", host.Texts());
             // A short swipe over the scheme pages to the left: one page on.
-            for (float x = 900; x >= 700; x -= 40)
+            host.Down(900, 520);
+            for (float x = 860; x >= 700; x -= 40)
             {
-                Input.Hold(x, 520);
-                host.Frames(1);
+                host.Move(x, 520);
             }
-            Input.Release();
+            host.Up();
             host.Frames(5);
             Assert.True(host.Tap("Back"), string.Join("|", host.Texts()));
             host.Frames(10);
@@ -330,6 +333,9 @@ namespace Game.Tests
             Assert.False(SceneState.TickGuarded<LocationSelectState>().IsActive());
         }
 
+        // Job 42: in a release build the corner tap does nothing; a developer build (TouchToggle
+        // and DebugOptions set in the shipped ApplicationSettings resource, as the README says)
+        // opens the debug menu there, and its "Clear Config" as well as the settings screen's clears.
         [Fact]
         public void DebugMenuOpensByCornerTapOnlyWithTheTouchToggleFlag()
         {
@@ -339,16 +345,23 @@ namespace Game.Tests
             host.Tap(20, 20);
             Assert.False(menu.CanvasContent.IsVisible);
 
-            // The build's runtime flags (Core.Logger.IsFlagSet reads them by the flag's value).
-            bool[] flags = new bool[22];
-            flags[(int)App2.DebugFlags.TouchToggle] = true;
-            Core.Logger.g().GsRuntimeFlags = flags;
+            string path = Path.Combine(Host.FindAssets(), "Resources", "ApplicationSettings.xml");
+            string release = File.ReadAllText(path);
+            int slot = 0;
+            string developer = System.Text.RegularExpressions.Regex.Replace(release, "<boolean>false</boolean>", m =>
+            {
+                int flag = slot++;
+                return flag == (int)App2.DebugFlags.TouchToggle || flag == (int)App2.DebugFlags.DebugOptions ? "<boolean>true</boolean>" : m.Value;
+            });
             try
             {
+                File.WriteAllText(path, developer);
+                host = Start.Menu();
+                menu = SceneState.TickGuarded<EconomyDebugMenu>();
                 host.Tap(20, 20);
                 Assert.True(menu.CanvasContent.IsVisible);
                 Assert.True(host.Tap("Functions"), string.Join("|", host.Texts()));
-                UserConfig().MainMenuVisits = 4;
+                Assert.True(UserConfig().MainMenuVisits > 0);
                 Assert.True(host.Tap("Clear Config"), string.Join("|", host.Texts()));
                 Assert.Equal(-1, UserConfig().MainMenuVisits);
                 Assert.False(UserConfig().AcceptedLicense);
@@ -357,10 +370,15 @@ namespace Game.Tests
                 Assert.Contains("Functions", host.Texts());
                 host.Tap(20, 20);
                 Assert.False(menu.CanvasContent.IsVisible);
+
+                host = Start.Menu().Settings();
+                Assert.True(host.Tap("Clear Config"), string.Join("|", host.Texts()));
+                Assert.Equal(-1, UserConfig().MainMenuVisits);
+                Assert.False(UserConfig().AcceptedLicense);
             }
             finally
             {
-                Core.Logger.g().GsRuntimeFlags = null;
+                File.WriteAllText(path, release);
             }
         }
 
