@@ -114,6 +114,7 @@ namespace Player
             }
             GameServer.Server server = new GameServer.Server();
             server.Start(port, data, Path.Combine(Path.GetDirectoryName(FindAssets()), "stubs", "GameServer", "files"));
+            server.AssetsFolder = FindAssets();
             return server;
         }
 

@@ -26,6 +26,8 @@ namespace GameServer {
 
         public string DataFolder;
         public string FilesFolder;
+        /// <summary>The Assets folder whose folders are the bundles (GAME_SERVER_ASSETS, else as set, else ./Assets when it exists).</summary>
+        public string AssetsFolder;
         /// <summary>The country the "country" command answers (GAME_SERVER_COUNTRY, default DE).</summary>
         public string Country = "DE";
         /// <summary>Track ids the calendar and the duels use (GAME_SERVER_TRACKS, default 1,2,3).</summary>
@@ -59,6 +61,7 @@ namespace GameServer {
                 FilesFolder = "./stubs/GameServer/files";
             }
             FilesFolder = string.IsNullOrEmpty(FilesFolder) ? null : Path.GetFullPath(FilesFolder);
+            AssetsFolder = Environment.GetEnvironmentVariable("GAME_SERVER_ASSETS") ?? AssetsFolder ?? (Directory.Exists("./Assets") ? Path.GetFullPath("./Assets") : null);
             string country = Environment.GetEnvironmentVariable("GAME_SERVER_COUNTRY");
             if (!string.IsNullOrEmpty(country)) {
                 Country = country;

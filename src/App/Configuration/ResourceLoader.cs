@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using App2;
+using ClientUpdate;
 using Startup;
 using UnityEngine;
 
@@ -11,7 +12,9 @@ namespace App.Configuration {
 	/// <summary>
 	/// Loads what states ask for, one step per frame: bundles first, then scenes, then post-loading
 	/// actions once no bundle or scene is pending. A bundle is the folder of that name in the
-	/// project's Assets folder (Application.dataPath), opened as an AssetBundle; assets are named by
+	/// project's Assets folder (Application.dataPath), opened as an AssetBundle, or, where the version
+	/// history names it (UpdateManager.TryGetBundle), that folder downloaded as a gzip-compressed tar
+	/// into the download cache (persistent Versions/{name}_v{version}); assets are named by
 	/// their path below Assets ("Gui/Textures/Logo.png") and are taken from the loaded bundle that
 	/// holds them, else from Resources.
 	/// </summary>
@@ -40,6 +43,7 @@ namespace App.Configuration {
 			public Callbacks.Callback Action;
 			public bool Additive;
 			public bool SceneIssued;
+			public WWW Download;
 		}
 
 		private readonly List<Request> requests = new List<Request>();
@@ -48,6 +52,8 @@ namespace App.Configuration {
 
 		private readonly HashSet<string> bundlesToUnload = new HashSet<string>();
 
+		private readonly Dictionary<string, int> cachedVersions = new Dictionary<string, int>();
+
 		private SceneInfo currentScene;
 
 		private int filesTotal;
@@ -55,6 +61,10 @@ namespace App.Configuration {
 		private int filesLoaded;
 
 		private int filesFailed;
+
+		private int bytesLoaded;
+
+		private int bytesTarget;
 
 		public ResourceLoader() {
 		}
@@ -136,11 +146,12 @@ namespace App.Configuration {
 		}
 
 		/// <summary>
-		/// The version of a bundle held in the download cache, -1 when it is not cached. Bundles
-		/// ship with the client here, so none is.
+		/// The version of a bundle loaded from the download cache, -1 when it is not loaded from
+		/// there: a newer version of a loaded bundle is only reached after a restart.
 		/// </summary>
 		public int g(string bundleName) {
-			return -1;
+			int version;
+			return this.cachedVersions.TryGetValue(bundleName, out version) ? version : -1;
 		}
 
 		public SceneInfo w() {
@@ -169,6 +180,7 @@ namespace App.Configuration {
 				if (loader.bundles.TryGetValue(name, out bundle)) {
 					bundle.Unload(false);
 					loader.bundles.Remove(name);
+					loader.cachedVersions.Remove(name);
 					Core.Logger.B(LogCat.STREAMING, "ResourceLoader: bundle " + name + " unloaded", null);
 				}
 			}
@@ -246,11 +258,12 @@ namespace App.Configuration {
 		}
 
 		/// <summary>
-		/// Bytes downloaded and to download (none: bundles are local), pending and failed requests.
+		/// Bytes downloaded and to download (the sizes the version history gives) since loading last
+		/// went idle, pending and failed requests.
 		/// </summary>
 		public void GetProgress(out int loaded, out int target, out int pending, out int failed) {
-			loaded = 0;
-			target = 0;
+			loaded = this.bytesLoaded;
+			target = this.bytesTarget;
 			pending = this.requests.Count;
 			failed = this.filesFailed;
 		}
@@ -260,8 +273,8 @@ namespace App.Configuration {
 		/// last went idle.
 		/// </summary>
 		public void A(out int loaded, out int total, out int loadedFiles, out int totalFiles) {
-			loaded = 0;
-			total = 0;
+			loaded = this.bytesLoaded;
+			total = this.bytesTarget;
 			loadedFiles = this.filesLoaded;
 			totalFiles = this.filesTotal;
 		}
@@ -272,11 +285,16 @@ namespace App.Configuration {
 				this.filesTotal = 0;
 				this.filesLoaded = 0;
 				this.filesFailed = 0;
+				this.bytesLoaded = 0;
+				this.bytesTarget = 0;
 				return;
 			}
 			Request bundle = this.requests.FirstOrDefault(x => x.Kind == RequestKind.Bundle);
 			if (bundle != null) {
-				this.Complete(bundle, this.LoadBundle(bundle.Name));
+				bool? loaded = this.LoadBundle(bundle);
+				if (loaded.HasValue) {
+					this.Complete(bundle, loaded.Value);
+				}
 				return;
 			}
 			Request scene = this.requests.FirstOrDefault(x => x.Kind == RequestKind.Scene);
@@ -304,6 +322,13 @@ namespace App.Configuration {
 			if (request.Kind != RequestKind.PostAction) {
 				this.filesTotal++;
 			}
+			if (request.Kind == RequestKind.Bundle && !this.bundles.ContainsKey(request.Name)) {
+				string url;
+				int version;
+				int size;
+				this.FindBundle(request.Name, out url, out version, out size);
+				this.bytesTarget += size;
+			}
 		}
 
 		/// <summary>
@@ -327,19 +352,88 @@ namespace App.Configuration {
 			}
 		}
 
-		private bool LoadBundle(string name) {
+		/// <summary>
+		/// The folder a bundle loads from: where the version history names it, its folder in the
+		/// download cache (version: the one named), with the URL and size to download when the cache
+		/// lacks it (else null and 0); otherwise the Assets folder's (version -1).
+		/// </summary>
+		private string FindBundle(string name, out string url, out int version, out int size) {
+			UpdateManager updates = SceneState.TickGuarded<UpdateManager>();
+			if (updates == null || !updates.GetActivationLevel() || !updates.TryGetBundle(name, out url, out version, out size)) {
+				url = null;
+				version = -1;
+				size = 0;
+				return Path.Combine(Application.dataPath, name);
+			}
+			string path = Path.Combine(Core.Logger.c(), UpdateManager.VersionsFolder, name + UpdateManager.VersionSeparator + version);
+			if (Directory.Exists(path)) {
+				url = null;
+				size = 0;
+			}
+			return path;
+		}
+
+		/// <summary>
+		/// Loads a bundle, downloading it into the download cache first where FindBundle gives a
+		/// URL (null while the download runs).
+		/// </summary>
+		private bool? LoadBundle(Request request) {
+			string name = request.Name;
 			if (this.bundles.ContainsKey(name)) {
 				this.bundlesToUnload.Remove(name);
 				return true;
 			}
-			AssetBundle bundle = AssetBundle.CreateFromFile(Path.Combine(Application.dataPath, name));
+			string url;
+			int version;
+			int size;
+			string path = this.FindBundle(name, out url, out version, out size);
+			if (url != null) {
+				if (request.Download == null) {
+					Core.Logger.B(LogCat.STREAMING, "ResourceLoader: downloading bundle " + name + ", version " + version + " from " + url, null);
+					request.Download = new WWW(url);
+					return null;
+				}
+				if (!request.Download.isDone) {
+					return null;
+				}
+				WWW download = request.Download;
+				request.Download = null;
+				this.bytesLoaded += size;
+				if (download.error != null || !Unpack(download.bytes, name, path)) {
+					Core.Logger.LogError("ResourceLoader: download of bundle " + name + " from " + url + " failed: " + download.error);
+					return false;
+				}
+			}
+			AssetBundle bundle = AssetBundle.CreateFromFile(path);
 			if (bundle == null) {
-				Core.Logger.LogError("ResourceLoader: bundle " + name + " not found in " + Application.dataPath);
+				Core.Logger.LogError("ResourceLoader: bundle " + name + " not found in " + Path.GetDirectoryName(path));
 				return false;
 			}
 			this.bundles.Add(name, bundle);
+			if (version >= 0) {
+				this.cachedVersions[name] = version;
+			}
 			Core.Logger.B(LogCat.STREAMING, "ResourceLoader: bundle " + name + " loaded", null);
 			return true;
+		}
+
+		/// <summary>
+		/// Unpacks a downloaded bundle into its cache folder, in place of the bundle's other
+		/// versions; false when the data is no bundle.
+		/// </summary>
+		private static bool Unpack(byte[] data, string name, string folder) {
+			try {
+				Directory.CreateDirectory(folder);
+				foreach (string old in Directory.GetDirectories(Path.GetDirectoryName(folder), name + UpdateManager.VersionSeparator + "*").Where(x => x != folder)) {
+					Directory.Delete(old, true);
+				}
+				System.Formats.Tar.TarFile.ExtractToDirectory(new MemoryStream(BundleCompression.A(data)), folder, true);
+				return true;
+			} catch (Exception e) {
+				Core.Logger.LogException("ResourceLoader: bundle " + name + " unreadable", e, null);
+				Directory.Delete(folder, true);
+				return false;
+			}
 		}
 
 		private void Complete(Request request, bool success) {
