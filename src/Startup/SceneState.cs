@@ -255,6 +255,7 @@ namespace Startup {
           loader.a(this, request.Name);
           break;
         case ResourceKind.Bundle:
+          request.Status = ResourceRequest.State.STOPPED;
           loader.A(this, request.Name);
           break;
         case ResourceKind.PostAction:
