@@ -71,12 +71,15 @@ namespace Game.Tests
             {
                 return;
             }
+            // the bundles are downloaded at the first start
+            string data = Start.NewFolder();
+            Assert.True(Start.Init(data: data).Until<LoadWaitState>());
             GameServer.Server server = Start.Server;
             server.Stop();
             Host host;
             try
             {
-                host = Start.Init();
+                host = Start.Init(data: data);
                 host.Frames(300);
                 Assert.Contains("Retry", host.Texts());
                 Assert.DoesNotContain("EconomyInitState", host.TakeEntered());

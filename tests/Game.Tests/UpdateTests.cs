@@ -2,6 +2,7 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.IO.Compression;
+using System.Linq;
 using System.Net.Http;
 using System.Text;
 using App.Configuration;
@@ -99,30 +100,115 @@ namespace Game.Tests
             Assert.Contains("SafeMode=\"true\"", File.ReadAllText(Path.Combine(data, "UpdateManager", "cachedversion.xml")));
         }
 
-        // A bundle that fails: ErrorState "Download failed"; Retry loads it once it is back.
+        // A bundle download that fails: ErrorState "Download failed"; Retry loads it once the server has it back.
         [Fact]
         public void FailedBundleRetriesOnceItIsBack()
         {
             Start.Init();
-            string project = Directory.GetCurrentDirectory();
-            string root = Start.NewFolder();
-            string assets = Path.Combine(root, "Assets");
-            Copy(Host.FindAssets(), assets);
-            Directory.Move(Path.Combine(assets, "Fonts"), Path.Combine(root, "Fonts"));
+            string assets = Start.Server.AssetsFolder;
+            Start.Server.AssetsFolder = Start.NewFolder();
             try
             {
-                Host host = new Host(RuntimePlatform.Android, assets, Path.Combine(root, "data"));
+                Host host = Start.Init();
                 Assert.True(host.Until<ErrorState>());
                 host.Frames(2);
                 Assert.Contains("Download failed", host.Texts());
-                Directory.Move(Path.Combine(root, "Fonts"), Path.Combine(assets, "Fonts"));
+                Start.Server.AssetsFolder = assets;
                 Assert.True(host.Tap("Retry"));
                 Assert.True(host.Until<LoadWaitState>(60));
             }
             finally
             {
-                Directory.SetCurrentDirectory(project);
+                Start.Server.AssetsFolder = assets;
             }
+        }
+
+        // Job 2: the first start downloads the bundles the version history names, the splash showing
+        // the bytes loaded of their sizes; the second start loads them from the cache, needing no server.
+        [Fact]
+        public void BundlesAreDownloadedOnceThenLoadedFromTheCache()
+        {
+            string data = Start.NewFolder();
+            Host host = Start.Init(data: data);
+            Assert.True(host.Until<ConfigLoadState>());
+            System.Collections.Generic.List<string> shown = new System.Collections.Generic.List<string>();
+            for (int i = 0; i < 300 && !SceneState.TickGuarded<LoadWaitState>().IsActive(); i++)
+            {
+                host.Frames(1);
+                shown.AddRange(host.Texts());
+            }
+            byte[] shipped = File.ReadAllBytes(Path.Combine(Host.FindAssets(), "Resources", "__VERSIONHISTORY__", "clientversionhistory.bytes"));
+            int target = System.Xml.Linq.XDocument.Parse(Encoding.UTF8.GetString(BundleCompression.A(shipped))).Descendants("Bundle").Sum(b => (int)b.Attribute("Size"));
+            Assert.Equal(SplashScreenState.FormatProgress(0, target), shown.First(t => t != null && t.Contains("/")));
+            string assets = Start.Server.AssetsFolder;
+            Start.Server.AssetsFolder = Start.NewFolder();
+            try
+            {
+                Host again = Start.Init(data: data);
+                Assert.True(again.Until<LoadWaitState>(), string.Join("|", again.Texts()));
+            }
+            finally
+            {
+                Start.Server.AssetsFolder = assets;
+            }
+        }
+
+        // On Android "Cancel Download" during the download enters safe mode and restarts.
+        [Fact]
+        public void CancelDownloadEntersSafeModeAndRestarts()
+        {
+            string data = Start.NewFolder();
+            Host host = Start.Init(data: data);
+            for (int i = 0; i < 300 && !host.Texts().Contains("Cancel Download"); i++)
+            {
+                host.Frames(1);
+            }
+            host.TakeEntered();
+            Assert.True(host.Tap("Cancel Download"));
+            host.Frames(10);
+            Assert.Contains("GestureState", host.TakeEntered());
+            Assert.Contains("SafeMode=\"true\"", File.ReadAllText(Path.Combine(data, "UpdateManager", "cachedversion.xml")));
+        }
+
+        // A newer version needs a bundle loaded at an older version: the check before logging in
+        // answers "restart required", and the restart downloads and loads the new version.
+        [Fact]
+        public void NewerBundleVersionRestartsIntoIt()
+        {
+            string history = null;
+            Serve(folder =>
+            {
+                history = Path.Combine(folder, Target, "_default.txt.bin");
+                File.Move(history, history + ".away");
+            }, () =>
+            {
+                string data = Start.NewFolder();
+                Host host = Start.Menu(data: data);
+                string url = "http://127.0.0.1:8787/bundles/Strings_v2.txt.bin";
+                File.WriteAllBytes(history, Gzip(Encoding.UTF8.GetBytes(Encoding.UTF8.GetString(BundleCompression.A(File.ReadAllBytes(history + ".away"))).Replace("</VersionHistory>",
+                    "<Version Id=\"2\" Mandatory=\"true\"><Bundles><Bundle Name=\"Strings\" UrlLive=\"" + url + "\" UrlTest=\"" + url + "\" Size=\"1\" /></Bundles><Servers>" +
+                    "<Server Type=\"LIVE\">http://127.0.0.1:8787/,http://127.0.0.1:8787/</Server></Servers></Version></VersionHistory>"))));
+                Assert.True(host.Tap("Play"));
+                host.Frames(60);
+                Assert.True(host.Tap("Login"));
+                host.Frames(30);
+                host.Tap(512, 305);
+                host.Frames(30);
+                foreach (GUI.DrawCall field in host.Screen.Where(c => c.Kind == "TextField").ToList())
+                {
+                    host.Tap(field.Rect.center.x, field.Rect.center.y);
+                    host.Type("someone");
+                }
+                host.Tap(914, 718);
+                host.Frames(10);
+                Assert.Contains(host.Texts(), t => t.Contains("The game restarts to apply it"));
+                host.TakeEntered();
+                Assert.True(host.Tap("Retry"));
+                Assert.True(host.Until<LoadWaitState>());
+                Assert.Contains("GestureState", host.TakeEntered());
+                Assert.Equal(2, SceneState.TickGuarded<ResourceLoader>().g("Strings"));
+                Assert.Contains("Id=\"2\"", File.ReadAllText(Path.Combine(data, "UpdateManager", "cachedversion.xml")));
+            });
         }
 
         // Job 3: the live-asset archive is fetched at start, cached under "par" and overrides the AppConfig content.
