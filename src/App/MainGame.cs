@@ -19,6 +19,7 @@ namespace App
 		{
 			SceneState.aM <ProfileStore>().aF();		
 			SceneState.aM <UserConfigStore>().aF();
+			SceneState.aM <OfflineProfileStore>().aF();
 			// The inventory is created and started before the economy is reset.
 			H.IViewHost inventory = CreateInventory();
 			inventory.aE();
