@@ -25,6 +25,7 @@ namespace App.FriendDuels
 		public override void OnDeactivate()
 		{
 			SceneState.TickGuarded<UserConfigStore>().ae();
+			SceneState.TickGuarded<ProfileStore>().ae();
 			SceneState.TickGuarded<MenuBarManager>().RequestStateChange( this );
 			base.OnDeactivate();
 		}
