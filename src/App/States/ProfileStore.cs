@@ -20,7 +20,6 @@ namespace App.States
 			if(GetConfig().ProfilList == null || GetConfig().ProfilList.Count == 0)
 			{
 				base.OnChildRemoved((XmlProfiles)null);
-				return null;
 			}
 
 			// Clamping fixes a stale index left in storage, for example 5 with 3 profiles becomes
