@@ -134,10 +134,11 @@ namespace Game.Tests
         /// <summary>
         /// Boots to the main menu and, through the user bar on the level selection, registers the
         /// account (register) or logs in with it, as AccountsTests does; stops on the level selection.
+        /// Given a host at the main menu, starts from there.
         /// </summary>
-        public static Host Account(string name, string password, bool register)
+        public static Host Account(string name, string password, bool register, Host host = null)
         {
-            Host host = Menu();
+            host = host ?? Menu();
             host.Ready().Frames(30);
             Assert.True(host.Tap("Play"), "Play");
             host.Frames(60);
