@@ -183,7 +183,7 @@ namespace H
 			public string ItemId;
 		}
 
-		/// <summary>A consumable purchase (aMs) was redeemed into items.</summary>
+		/// <summary>A consumable purchase (aMs) was redeemed into items, or items were moved (aMs null).</summary>
 		public class ItemConsumedEvent
 		{
 			public Purchase aMs;
@@ -402,6 +402,7 @@ namespace H
 						GainAmount = transfer.Transfer.DestCount
 					}
 				}, true);
+				ControlNode.RaiseRootEvent(new ItemConsumedEvent(), true);
 			}
 		}
 
