@@ -1193,6 +1193,8 @@ namespace App
 				// Regeneration is HealthPointsPerHour scaled to elapsed seconds and truncated;
 				// e.g. 12 per hour over 600 s gives (int)(12/3600*600) = 2 points.
 				var regenerated = (int) (CurrentArmor().HealthPointsPerHour/3600d*seconds);
+				// Only the time turned into points is used up; the rest counts towards the next point.
+				state.Timestamp = now.AddSeconds(regenerated*3600d/CurrentArmor().HealthPointsPerHour - seconds);
 				var remaining = regenerated;
 				// Regenerated points first pay back state.Version before any of them reach
 				// freeHealth.

@@ -12,12 +12,18 @@ namespace App2 {
 	public static class AssetLoader {
 
 		/// <summary>
-		/// The device's clock, as the game's server time source.
+		/// The device's clock, as the game's server time source: read once at the start, then
+		/// advanced by the engine's real time, as a clock synchronized once is.
 		/// </summary>
 		public class Clock {
 
+			private static DateTime started;
+
 			public DateTime GetTime() {
-				return DateTime.Now;
+				if (started == DateTime.MinValue) {
+					started = DateTime.Now.AddSeconds(-Time.realtimeSinceStartup);
+				}
+				return started.AddSeconds(Time.realtimeSinceStartup);
 			}
 		}
 
