@@ -1,5 +1,6 @@
 using System.Linq;
 using App;
+using App.Achievements;
 using App.FriendDuels;
 using App.Gameplay;
 using App.Hud;
@@ -107,6 +108,143 @@ namespace Game.Tests
 
             Assert.True(Start.Init(data: data).Until<MainMenuState>(900), "main menu after the restart");
             Assert.True(Profile().IsDefaultProfile);
+        }
+
+        /// <summary>
+        /// From the main menu: the race of track 1-1, ridden off the road's edge twice (two crashes,
+        /// as RaceEndTests does), then on to the finish and the results.
+        /// </summary>
+        private static void CrashAndFinish(Host host)
+        {
+            host.ToRace("1-1");
+            RaceManager race = SceneState.TickGuarded<RaceManager>();
+            host.Tap(512f, 400f);
+            DrivingControls controls = (DrivingControls)(race.ResetSubstate() as ControlSchemeSelector).MarkDirty();
+            Rect throttle = controls.GetThrottleButton().Bounds;
+            Rect right = controls.UpdateTouches().Bounds;
+            GameModeBase rules = race.GetWorld().PlayerBiker.GetRaceMode();
+            for (int crash = 1; crash <= 2; crash++)
+            {
+                Input.Hold(right.center.x, Screen.height - right.center.y);
+                bool turning = true;
+                for (int i = 0; i < 300 && rules.GetLapCount() < crash; i++)
+                {
+                    // Facing across the road, the finger moves to the throttle (lifted for a frame).
+                    if (turning && race.GetWorld().PlayerBiker.GetBikeState().CurrentPosition().X > 1f)
+                    {
+                        Input.Release();
+                        turning = false;
+                    }
+                    else if (turning && i % 2 == 0)
+                    {
+                        Input.QueueTap(throttle.center.x, Screen.height - throttle.center.y);
+                    }
+                    else if (!turning)
+                    {
+                        Input.Hold(throttle.center.x, Screen.height - throttle.center.y);
+                    }
+                    host.Frames(1);
+                }
+                Input.Release();
+                Assert.Equal(crash, rules.GetLapCount());
+                // Back at the gate 0.5 s later.
+                host.Frames(20);
+            }
+            host.Drive();
+            Assert.True(host.Until<RaceResultScreen>(300), "results");
+        }
+
+        /// <summary>
+        /// Runs frames till the health reaches health (at most 6000); returns the frames run.
+        /// </summary>
+        private static int FramesTill(Host host, int health)
+        {
+            int frames = 0;
+            for (; frames < 6000 && SceneState.TickGuarded<HealthEconomy>().CurrentHealth() < health; frames++)
+            {
+                host.Frames(1);
+            }
+            return frames;
+        }
+
+        /// <summary>
+        /// The user bar's coin label: the label drawn before the wallet button.
+        /// </summary>
+        private static string Coins(Host host)
+        {
+            return host.Screen[host.Screen.FindIndex(c => c.Text == "Coins") - 1].Text;
+        }
+
+        // Job 32: after a crash, health comes back in the menus at the armour's 20 points an hour;
+        // Heal and an item bought in the shop change the coin label at once; the coins spent
+        // count towards the spending achievement, also after a restart.
+        [Fact]
+        public void HealthComesBackAndTheCoinLabelFollowsRepairAndPurchase()
+        {
+            string data = Start.NewFolder();
+            Host host = Start.Menu(data: data);
+            CrashAndFinish(host);
+            HealthEconomy economy = SceneState.TickGuarded<HealthEconomy>();
+            Assert.Equal(80, economy.CurrentHealth());
+            // Back from the results and the race start menu to the track selection.
+            for (int i = 0; i < 2; i++)
+            {
+                host.Frames(160);
+                Assert.True(host.Tap("Back"), string.Join("|", host.Texts()));
+            }
+            Assert.True(host.Until<TrackSelectionScreen>(300), "track selection");
+            // An hour to repair: the "repaired" notification waits with its texts.
+            Plugins.Notifications.LocalNotifications.Pending repaired = Plugins.Notifications.LocalNotifications.Scheduled.Last();
+            Assert.Equal(new[] { "Your armour is repaired", "Armour repaired" }, new[] { repaired.Ticker, repaired.Title });
+            FramesTill(host, 81);
+            // A point every 180 s: 5400 frames, give or take the economy's update once a second.
+            Assert.InRange(FramesTill(host, 82), 5370, 5430);
+
+            int coins = economy.GetCoins();
+            int cost = economy.CoinsToFullHeal();
+            Assert.Equal(coins.ToString(), Coins(host));
+            Assert.True(host.Tap("Heal"), "Heal");
+            host.Frames(10);
+            Assert.True(host.Tap("OK"), "OK");
+            host.Frames(2);
+            Assert.Equal(100, economy.CurrentHealth());
+            Assert.Equal((coins - cost).ToString(), Coins(host));
+            Assert.DoesNotContain(repaired, Plugins.Notifications.LocalNotifications.Scheduled);
+            Assert.True(host.Tap("Shop"), "Shop");
+            host.Frames(30);
+            Assert.True(host.Tap("Buy"), "Buy");
+            host.Frames(10);
+            Assert.True(host.Tap("OK"), "OK on the confirmation");
+            host.Frames(10);
+            Assert.Equal((coins - cost - 80).ToString(), Coins(host));
+
+            Assert.True(Start.Init(data: data).Until<MainMenuState>(900), "main menu after the restart");
+            Assert.Equal(cost + 80, SceneState.TickGuarded<AchievementManager>().GetTriggeredProgress(73));
+        }
+
+        // Job 11: the quick help ("?") of each menu screen that offers it shows that screen's text.
+        [Fact]
+        public void QuickHelpShowsTextOnEveryMenuScreen()
+        {
+            Host host = Start.Menu();
+            string[] taps = { "Play", "Level 1", "Settings", "Rider", "Shop" };
+            string[] helps = { "Pick a level", "Pick a track", "Set the language", "Your bikes", "Buy coins" };
+            for (int i = 0; i < taps.Length; i++)
+            {
+                // Rider and Shop are opened after Back from the screen before.
+                if (i > 2)
+                {
+                    Assert.True(host.Tap("Back"), "Back");
+                    host.Frames(30);
+                }
+                Assert.True(host.Tap(taps[i]), taps[i]);
+                host.Frames(30);
+                Assert.True(host.Tap("?"), "? after " + taps[i]);
+                Assert.True(host.Until<QuickHelpScreen>(5), "quick help after " + taps[i]);
+                Assert.Contains(host.Texts(), t => t.StartsWith(helps[i]));
+                Assert.True(host.Tap("OK"));
+                host.Frames(5);
+            }
         }
     }
 }
