@@ -9,6 +9,7 @@ namespace H {
     public class HV : GhostData {
         public HV(SceneState l, string m, InAppInventory.InventoryTransfer n) : base(l, "inventorytransfer") {
             AddParameter("edition", m);
+            AddParameter("installation", Core.Logger.f());
             AddParameter("sourceid", n.SourceId);
             AddParameter("sourcecount", n.SourceCount);
             AddParameter("destid", n.DestId);

@@ -3,8 +3,8 @@ using Startup;
 
 namespace H {
     /// <summary>
-    /// Shop-server handshake for an edition: answers with the shop login token (alx) and the
-    /// inventory stored on the server (alX, ItemCounts text).
+    /// Shop-server handshake for an edition and installation: answers with the shop login token
+    /// (alx) and the inventory stored on the server (alX, ItemCounts text).
     /// </summary>
     public class Ht : GhostData {
         public string alx;
@@ -12,6 +12,7 @@ namespace H {
 
         public Ht(SceneState l, string m) : base(l, "shophandshake") {
             AddParameter("edition", m);
+            AddParameter("installation", Core.Logger.f());
         }
 
         public override bool ParseResponse() {

@@ -52,10 +52,10 @@ namespace GameServer {
 
         /// <summary>
         /// The shop account of a call: the logged-in account, else (the shop connection is
-        /// anonymous) the edition the call names.
+        /// anonymous) the installation the call names.
         /// </summary>
         public ShopAccount For(Call call) {
-            string key = call.Account != null ? "account:" + Accounts.Key(call.Account.Name) : "edition:" + call.Text("edition");
+            string key = call.Account != null ? "account:" + Accounts.Key(call.Account.Name) : "installation:" + call.Text("installation");
             ShopAccount account;
             if (!Data.Accounts.TryGetValue(key, out account)) {
                 account = new ShopAccount();

@@ -103,7 +103,7 @@ namespace Game.Tests
             Assert.False(SceneState.TickGuarded<H.IViewHost>().aF().IsEmpty());
             if (Start.Server != null)
             {
-                Assert.NotEmpty(Start.Server.Shop.Data.Accounts["edition:default"].Inventory);
+                Assert.NotEmpty(Start.Server.Shop.Data.Accounts["installation:" + Core.Logger.f()].Inventory);
             }
             host.TakeEntered();
             Host again = Start.Init(data: data);

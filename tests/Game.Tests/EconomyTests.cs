@@ -149,6 +149,28 @@ namespace Game.Tests
             Assert.Equal(150, SceneState.Get<HealthEconomy>().MaxHealth());
         }
 
+        // Job 7: each guest install has its own shop account: what one buys reaches the server
+        // under its installation, and a second install starts with its own coins, not with those.
+        [Fact]
+        public void GuestInstallsKeepTheirOwnCoinsAndPurchases()
+        {
+            Host host = Ready();
+            OpenShop(host);
+            Assert.True(host.Tap("Buy"), "Buy");
+            host.Frames(10);
+            Assert.True(host.Tap("OK"), "OK on the confirmation");
+            host.Frames(10);
+            // leaving the level selection sends the purchase to the server
+            Assert.True(host.Tap("Back"), "Back");
+            host.Frames(10);
+            Assert.True(host.Tap("Back"), "Back");
+            host.WaitFor(() => SceneState.Get<IViewHost>().GetInventory().Transfers().Count == 0);
+
+            Ready();
+            Assert.Equal(100, Count(HealthEconomy.CoinsKey));
+            Assert.Equal(0, Count("ar1"));
+        }
+
         // Too few coins: the level's Buy is refused and nothing is taken.
         [Fact]
         public void TooFewCoinsIsRefused()

@@ -41,14 +41,8 @@ namespace Game.Tests
                 }
             }
             string folder = data ?? NewFolder();
-            bool newDevice = !Directory.Exists(folder);
             // The new host first lets the last one's requests reach the server.
             Host host = new Host(platform, Host.FindAssets(), folder);
-            if (Server != null && newDevice)
-            {
-                // A new device: the server knows guests by edition only, so their shop account starts anew.
-                Server.Shop.Data.Accounts.Clear();
-            }
             return host;
         }
 
