@@ -286,7 +286,8 @@ namespace Ads {
                 this.Finish();
                 return;
             }
-            if (this.GetCommandGroup() == null) {
+            // A connection that failed sends no more: a retry opens a fresh one.
+            if (this.GetCommandGroup() == null || !this.GetCommandGroup().C()) {
                 this.CreateCommandGroup();
             }
             this.completedCount = 0;

@@ -113,6 +113,31 @@ namespace Game.Tests
             Assert.DoesNotContain("NetworkTransferState", again.TakeEntered().SkipWhile(s => s != "EconomyInitState"));
         }
 
+        // Job 7: the server stops answering while the start loads the coins: Retry is offered,
+        // and once the server is back Retry sends again and the start goes on to the main menu.
+        [Fact]
+        public void ShopRetryGoesOnOnceTheServerAnswers()
+        {
+            Start.EnsureServer();
+            GameServer.Server server = Start.Server;
+            Host host = Start.Init();
+            Assert.True(host.Until<EconomyInitState>(900), "economy start");
+            server.Stop();
+            try
+            {
+                host.WaitFor(() => host.Texts().Contains("Retry"));
+                Assert.Contains("Could not load your coins. Please check your internet connection.", host.Texts());
+            }
+            finally
+            {
+                server.Start(server.Port, server.DataFolder, server.FilesFolder);
+            }
+            Assert.True(TapLast(host, "Retry"));
+            host.Ready();
+            Assert.Contains("Play", host.Texts());
+            Assert.True(SceneState.TickGuarded<UserConfigStore>().GetConfig().ShopServerRegistered);
+        }
+
         // Job 8: after the shop registration the device's push token reaches the server.
         [Fact]
         public void PushTokenReachesTheServer()
