@@ -113,7 +113,7 @@ namespace GameServer {
                 account.Edition = call.Text("edition");
             }
             reply.Session = OpenSession(account);
-            reply.Add("showagb", !account.TermsAccepted);
+            reply.Add("showagb", !account.TermsAccepted || server.AskTerms);
         }
 
         private void Register(Call call, Reply reply) {

@@ -28,6 +28,8 @@ namespace GameServer {
         public string FilesFolder;
         /// <summary>The country the "country" command answers (GAME_SERVER_COUNTRY, default DE).</summary>
         public string Country = "DE";
+        /// <summary>Every login asks for the terms again (GAME_SERVER_ASK_TERMS=1).</summary>
+        public bool AskTerms;
         /// <summary>Track ids the calendar and the duels use (GAME_SERVER_TRACKS, default 1,2,3).</summary>
         public int[] Tracks = { 1, 2, 3 };
 
@@ -63,6 +65,7 @@ namespace GameServer {
             if (!string.IsNullOrEmpty(country)) {
                 Country = country;
             }
+            AskTerms = Environment.GetEnvironmentVariable("GAME_SERVER_ASK_TERMS") == "1";
             string tracks = Environment.GetEnvironmentVariable("GAME_SERVER_TRACKS");
             if (!string.IsNullOrEmpty(tracks)) {
                 List<int> ids = new List<int>();

@@ -215,35 +215,45 @@ namespace Game.Tests
             Assert.Equal("3", Profile().Settings["Dress"]);
         }
 
-        // Job 17: when the server asks for its terms again, the next login leads through them to
-        // the profile editor (the basic form: ModeGameMenu opens no other); it shows the e-mail
-        // the server holds and saves a changed one, which the editor shows after the next login.
+        // Job 17: with the server's setting to ask for its terms again (GAME_SERVER_ASK_TERMS=1),
+        // a login leads through them to the profile editor (the basic form: ModeGameMenu opens no
+        // other); it shows the e-mail the server holds and saves a changed one, which the editor
+        // shows after the next login.
         [Fact]
         public void EditedEmailComesBackAfterTheNextLogin()
         {
-            string name = "R" + Guid.NewGuid().ToString("N").Substring(0, 10);
-            Start.Account(name, "secret1", true);
-            if (Start.Server == null)
+            Start.EnsureServer();
+            GameServer.Server server = Start.Server;
+            Environment.SetEnvironmentVariable("GAME_SERVER_ASK_TERMS", "1");
+            server.Stop();
+            server.Start(server.Port, server.DataFolder, server.FilesFolder);
+            try
             {
-                return;
+                string name = "R" + Guid.NewGuid().ToString("N").Substring(0, 10);
+                Start.Account(name, "secret1", true);
+                Host host = EditProfile(name, name + "@mail.example");
+                Assert.True(TapLast(host, name + "@mail.example"));
+                host.Type(new string('\b', (name + "@mail.example").Length) + name + "@new.example");
+                Assert.True(TapLast(host, "Save"));
+                host.WaitFor(() => !SceneState.TickGuarded<RegisterScreen>().IsActive());
+                Assert.Equal(name + "@new.example", server.Accounts.Find(name).Email);
+                Assert.Equal(name, Profile().Player.Nickname);
+                EditProfile(name, name + "@new.example");
             }
-            Host host = EditProfile(name, name + "@mail.example");
-            Assert.True(TapLast(host, name + "@mail.example"));
-            host.Type(new string('\b', (name + "@mail.example").Length) + name + "@new.example");
-            Assert.True(TapLast(host, "Save"));
-            host.WaitFor(() => !SceneState.TickGuarded<RegisterScreen>().IsActive());
-            Assert.Equal(name + "@new.example", Start.Server.Accounts.Find(name).Email);
-            Assert.Equal(name, Profile().Player.Nickname);
-            EditProfile(name, name + "@new.example");
+            finally
+            {
+                Environment.SetEnvironmentVariable("GAME_SERVER_ASK_TERMS", null);
+                server.Stop();
+                server.Start(server.Port, server.DataFolder, server.FilesFolder);
+            }
         }
 
         /// <summary>
-        /// On a new device, logs in to an account whose terms the server asks for again, accepts
-        /// them and waits for the profile editor to show the e-mail.
+        /// On a new device, logs in to the account, accepts the terms the server asks for and
+        /// waits for the profile editor to show the e-mail.
         /// </summary>
         private static Host EditProfile(string name, string email)
         {
-            Start.Server.Accounts.Find(name).TermsAccepted = false;
             Host host = Start.Account(name, "secret1", false);
             Assert.True(host.Tap("I accept the terms"));
             Assert.True(TapLast(host, "Next"));
