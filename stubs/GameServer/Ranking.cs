@@ -126,11 +126,12 @@ namespace GameServer {
                 RaceEntry old = Find(board, pending.Player);
                 if (old == null) {
                     board.Entries.Add(pending);
-                } else if (Better(pending.Time, old.Time)) {
+                } else if (pending.Time < old.Time) {
                     board.Entries[board.Entries.IndexOf(old)] = pending;
                 }
             }
-            board.Entries.Sort((a, b) => Better(a.Time, b.Time) ? -1 : Better(b.Time, a.Time) ? 1 : a.Utc.CompareTo(b.Utc));
+            // Every submitted value is a result (a Points race submits negative ones): the lower first.
+            board.Entries.Sort((a, b) => a.Time != b.Time ? a.Time.CompareTo(b.Time) : a.Utc.CompareTo(b.Utc));
             return board;
         }
 

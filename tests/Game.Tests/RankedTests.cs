@@ -19,20 +19,21 @@ namespace Game.Tests
     public class RankedTests
     {
         /// <summary>
-        /// Registers a new account, starts the tournament race of track 1-1 through the race entry
-        /// at the server, holds the throttle to the finish and waits for the results after the submit.
+        /// Registers a new account, starts the tournament race of the track through the race entry
+        /// at the server, holds the throttle (after the given frames) to the finish and waits for
+        /// the results after the submit.
         /// </summary>
-        private Host RankedRace(string name)
+        private Host RankedRace(string name, string track = "1-1", int delay = 0)
         {
             Host host = Start.Account(name, "secret1", true);
-            host.StartMenu("1-1");
+            host.StartMenu(track);
             Assert.Equal(Magic.Game.Common.User.RaceType.TOURNAMENT, SceneState.TickGuarded<RaceManager>().GetNextSibling());
             host.TakeEntered();
             Assert.True(host.Tap("Start"), "Start");
             host.WaitFor(() => host.Until<RaceRacingState>(1));
             Assert.Contains("RaceEntryState", host.TakeEntered());
             RaceManager race = SceneState.TickGuarded<RaceManager>();
-            GameModeBase rules = host.Drive();
+            GameModeBase rules = host.Drive(700, delay);
             Assert.True(rules.IsCompleted(), "race finished: active=" + race.GetWorld().IsRaceActive + " failed=" + rules.IsFailed() + " elapsed=" + rules.GetElapsedTime() + " entered=" + string.Join(",", host.TakeEntered()));
             host.WaitFor(() => host.Until<RaceResultScreen>(1));
             Assert.Contains("BillingCheckState", host.TakeEntered());
@@ -56,6 +57,26 @@ namespace Game.Tests
             GameServer.Board board = Start.Server.Ranking.Data.Boards.Values.First(b => b.Entries.Any(e => e.Player == name));
             Assert.Equal((board.Entries.FindIndex(e => e.Player == name) + 1).ToString(), texts[at - 1]);
             Assert.Equal(time, texts[at + 2]);
+        }
+
+        // Job 26: two players' results on the Points track 1-2 (negative without a gate passed)
+        // stand ranked on its Ranking tab, the lower value first.
+        [Fact]
+        public void PointsResultsStandRankedOnTheRanking()
+        {
+            string first = "pa" + Guid.NewGuid().ToString("N").Substring(0, 6);
+            string second = "pb" + Guid.NewGuid().ToString("N").Substring(0, 6);
+            RankedRace(first, "1-2");
+            int firstValue = SceneState.TickGuarded<RaceManager>().GetWorld().ng.B().GetCheckpointTotal();
+            Host host = RankedRace(second, "1-2", 40);
+            int secondValue = SceneState.TickGuarded<RaceManager>().GetWorld().ng.B().GetCheckpointTotal();
+            Assert.NotEqual(firstValue, secondValue);
+            Assert.True(host.Tap("Ranking"), "Ranking tab");
+            host.Frames(5);
+            var texts = host.Texts();
+            int firstRank = int.Parse(texts[texts.IndexOf(first) - 1]);
+            int secondRank = int.Parse(texts[texts.IndexOf(second) - 1]);
+            Assert.Equal(firstValue < secondValue, firstRank < secondRank);
         }
 
         // Job 28: on the start menu's Ghosts choice, the ghost of rank 1 is fetched from the
