@@ -94,13 +94,37 @@ namespace Game.Tests
             host.Frames(60);
             Assert.True(SceneState.TickGuarded<UserConfigStore>().GetConfig().ShopServerRegistered);
             Assert.False(SceneState.TickGuarded<H.IViewHost>().aF().IsEmpty());
-            Assert.NotEmpty(Start.Server.Shop.Data.Accounts["edition:default"].Inventory);
+            Assert.NotEmpty(Start.Server.Shop.Data.Accounts["installation:" + Core.Logger.f()].Inventory);
             host.TakeEntered();
             Host again = Start.Init(data: data);
             Assert.True(again.Until<MainMenuState>());
             again.Frames(100);
             // no shop transfer after the economy start this time
             Assert.DoesNotContain("NetworkTransferState", again.TakeEntered().SkipWhile(s => s != "EconomyInitState"));
+        }
+
+        // Job 7: the server stops answering while the start loads the coins: Retry is offered,
+        // and once the server is back Retry sends again and the start goes on to the main menu.
+        [Fact]
+        public void ShopRetryGoesOnOnceTheServerAnswers()
+        {
+            GameServer.Server server = Start.Server;
+            Host host = Start.Init();
+            Assert.True(host.Until<EconomyInitState>(900), "economy start");
+            server.Stop();
+            try
+            {
+                host.WaitFor(() => host.Texts().Contains("Retry"));
+                Assert.Contains("Could not load your coins. Please check your internet connection.", host.Texts());
+            }
+            finally
+            {
+                server.Start(server.Port, server.DataFolder, server.FilesFolder);
+            }
+            Assert.True(TapLast(host, "Retry"));
+            host.Ready();
+            Assert.Contains("Play", host.Texts());
+            Assert.True(SceneState.TickGuarded<UserConfigStore>().GetConfig().ShopServerRegistered);
         }
 
         // Jobs 16 and 17: from the user bar a new account registers, logs out, logs in again with its
@@ -164,31 +188,44 @@ namespace Game.Tests
             Assert.Equal("3", Profile().Settings["Dress"]);
         }
 
-        // Job 17: when the server asks for its terms again, the next login leads through them to
-        // the profile editor (the basic form: ModeGameMenu opens no other); it shows the e-mail
-        // the server holds and saves a changed one, which the editor shows after the next login.
+        // Job 17: with the server's setting to ask for its terms again (GAME_SERVER_ASK_TERMS=1),
+        // a login leads through them to the profile editor (the basic form: ModeGameMenu opens no
+        // other); it shows the e-mail the server holds and saves a changed one, which the editor
+        // shows after the next login.
         [Fact]
         public void EditedEmailComesBackAfterTheNextLogin()
         {
-            string name = "R" + Guid.NewGuid().ToString("N").Substring(0, 10);
-            Start.Account(name, "secret1", true);
-            Host host = EditProfile(name, name + "@mail.example");
-            Assert.True(TapLast(host, name + "@mail.example"));
-            host.Type(new string('\b', (name + "@mail.example").Length) + name + "@new.example");
-            Assert.True(TapLast(host, "Save"));
-            host.WaitFor(() => !SceneState.TickGuarded<RegisterScreen>().IsActive());
-            Assert.Equal(name + "@new.example", Start.Server.Accounts.Find(name).Email);
-            Assert.Equal(name, Profile().Player.Nickname);
-            EditProfile(name, name + "@new.example");
+            GameServer.Server server = Start.Server;
+            Environment.SetEnvironmentVariable("GAME_SERVER_ASK_TERMS", "1");
+            server.Stop();
+            server.Start(server.Port, server.DataFolder, server.FilesFolder);
+            try
+            {
+                string name = "R" + Guid.NewGuid().ToString("N").Substring(0, 10);
+                Start.Account(name, "secret1", true);
+                Host host = EditProfile(name, name + "@mail.example");
+                Assert.True(TapLast(host, name + "@mail.example"));
+                host.Type(new string('\b', (name + "@mail.example").Length) + name + "@new.example");
+                Assert.True(TapLast(host, "Save"));
+                host.WaitFor(() => !SceneState.TickGuarded<RegisterScreen>().IsActive());
+                Assert.Equal(name + "@new.example", server.Accounts.Find(name).Email);
+                Assert.Equal(name, Profile().Player.Nickname);
+                EditProfile(name, name + "@new.example");
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("GAME_SERVER_ASK_TERMS", null);
+                server.Stop();
+                server.Start(server.Port, server.DataFolder, server.FilesFolder);
+            }
         }
 
         /// <summary>
-        /// On a new device, logs in to an account whose terms the server asks for again, accepts
-        /// them and waits for the profile editor to show the e-mail.
+        /// On a new device, logs in to the account, accepts the terms the server asks for and
+        /// waits for the profile editor to show the e-mail.
         /// </summary>
         private static Host EditProfile(string name, string email)
         {
-            Start.Server.Accounts.Find(name).TermsAccepted = false;
             Host host = Start.Account(name, "secret1", false);
             Assert.True(host.Tap("I accept the terms"));
             Assert.True(TapLast(host, "Next"));

@@ -47,17 +47,9 @@ namespace Game.Tests
         /// </summary>
         public static Host Init(RuntimePlatform platform = RuntimePlatform.Android, string data = null)
         {
-            GameServer.Server own = Server;
-            string folder = data ?? NewFolder();
-            bool newDevice = !Directory.Exists(folder);
+            Assert.NotNull(Server);
             // The new host first lets the last one's requests reach the server.
-            Host host = new Host(platform, Host.FindAssets(), folder);
-            if (newDevice)
-            {
-                // A new device: the server knows guests by edition only, so their shop account starts anew.
-                own.Shop.Data.Accounts.Clear();
-            }
-            return host;
+            return new Host(platform, Host.FindAssets(), data ?? NewFolder());
         }
 
         /// <summary>
