@@ -343,9 +343,9 @@ namespace Core {
         // time
 
         /// <summary>
-        /// Game time in seconds.
+        /// Seconds for the GUI's own timers, unaffected by the time scale (the results screen runs at 0).
         /// </summary>
-        public static float A() { return UnityEngine.Time.time; }
+        public static float A() { return UnityEngine.Time.realtimeSinceStartup; }
         // ElapsedTimer reads this as its REALTIME base: it runs on while the race's timeScale is 0.
         public static float i() { return UnityEngine.Time.realtimeSinceStartup; }
         public static float GetTime() { return UnityEngine.Time.time; }

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using App;
 using App.Hud;
@@ -11,7 +12,7 @@ using Xunit;
 namespace Game.Tests
 {
     /// <summary>
-    /// Jobs 23 (Escape on the pause menu) and 28 (a server ghost raced against).
+    /// Jobs 23 (Escape on the pause menu), 28 (a server ghost raced against), 25 and 35 (notices).
     /// </summary>
     [Collection("engine")]
     public class RaceScreenTests
@@ -68,6 +69,53 @@ namespace Game.Tests
             host.Tap(512f, 400f);
             host.Frames(200);
             Assert.True(race.GetWorld().Bikers[1].GetSpeed() > 1f, "ghost rides");
+        }
+
+        // Jobs 35 and 25: the sign-up gift's notice shows at its place and goes; after the race
+        // the new stars' and the coins' notices show one after another, each at its place for
+        // its 5 s (on the results screen, whose time scale is 0), and go.
+        [Fact]
+        public void NoticesShowOneAfterAnotherAndGo()
+        {
+            Host host = Start.Account("nt" + Guid.NewGuid().ToString("N").Substring(0, 6), "secret1", true);
+            Assert.EndsWith("coins for signing up!", Assert.Single(Notices(host, 300)).Key);
+            host.StartMenu("1-1");
+            Assert.True(host.Tap("Start"), "Start");
+            host.WaitFor(() => host.Until<RaceRacingState>(1));
+            host.Drive();
+            List<KeyValuePair<string, int>> shown = Notices(host, 700);
+            Assert.Equal(2, shown.Count);
+            Assert.EndsWith("new stars!", shown[0].Key);
+            Assert.EndsWith("coins for racing!", shown[1].Key);
+            Assert.All(shown, n => Assert.InRange(n.Value, 120, 150));
+        }
+
+        /// <summary>
+        /// Runs the frames and returns the notices' titles in the order they were drawn at their
+        /// place (the dialog at the top), each with the frames it stood there; none is drawn at the end.
+        /// </summary>
+        private static List<KeyValuePair<string, int>> Notices(Host host, int frames)
+        {
+            List<KeyValuePair<string, int>> shown = new List<KeyValuePair<string, int>>();
+            for (int i = 0; i < frames; i++)
+            {
+                host.Frames(1);
+                GUI.DrawCall title = host.Screen.FirstOrDefault(c => c.Rect.x == 322f && c.Rect.y == 20f);
+                if (title != null)
+                {
+                    int at = shown.FindIndex(n => n.Key == title.Text);
+                    if (at < 0)
+                    {
+                        shown.Add(new KeyValuePair<string, int>(title.Text, 1));
+                    }
+                    else
+                    {
+                        shown[at] = new KeyValuePair<string, int>(title.Text, shown[at].Value + 1);
+                    }
+                }
+            }
+            Assert.DoesNotContain(host.Screen, c => shown.Any(n => n.Key == c.Text));
+            return shown;
         }
     }
 }

@@ -234,6 +234,7 @@ namespace App.Gameplay {
 					bNeedRestart	= false;
 					ChangeActiveSubstate(GuiReader.A(this, "StateNotificationPopup"));
 					GetNextSibling().a();
+					GetNextSibling().InvokeLayout();
 					fAnimationYMinOld = CanvasDialog.GetBounds().y;
 					// The hidden position is one dialog height above the top edge.
 					v2SkinSizeMax	=  new U.Vector2(CanvasDialog.GetBounds().x, -CanvasDialog.GetBounds().height);
