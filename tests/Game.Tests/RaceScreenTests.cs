@@ -12,7 +12,7 @@ using Xunit;
 namespace Game.Tests
 {
     /// <summary>
-    /// Jobs 23 (Escape on the pause menu), 28 (a server ghost raced against), 25 and 35 (notices).
+    /// Jobs 23 (Escape on the pause menu), 28 (a server ghost raced against), 25 and 35 (notices), 21 (time attack's stars).
     /// </summary>
     [Collection("engine")]
     public class RaceScreenTests
@@ -88,6 +88,20 @@ namespace Game.Tests
             Assert.EndsWith("new stars!", shown[0].Key);
             Assert.EndsWith("coins for racing!", shown[1].Key);
             Assert.All(shown, n => Assert.InRange(n.Value, 120, 150));
+        }
+
+        // Job 21: time attack's value is the distance covered, higher is better: a run of a few
+        // metres earns the finish star but not the one of 60 m.
+        [Fact]
+        public void TimeAttackStarNeedsItsDistance()
+        {
+            Host host = Start.Race(Magic.Game.Common.User.GameMode.MINIMODE_TIMEATTACK);
+            Assert.InRange(host.Drive(300).GetDisplayValue(), 1f, 59f);
+            host.WaitFor(() => host.Until<RaceResultScreen>(1));
+            host.Frames(80);
+            Assert.True(host.Tap("Rewards"));
+            host.Frames(2);
+            Assert.Contains("1/2 Stars", host.Texts());
         }
 
         /// <summary>

@@ -24,7 +24,7 @@ namespace App.Hud {
 
 		override public global::App.Achievements.GameModeBase.ModeKind GetScoreKind() {
 
-			return global::App.Achievements.GameModeBase.ModeKind.Time;
+			return global::App.Achievements.GameModeBase.ModeKind.Score;
 		}
 
 
