@@ -328,8 +328,9 @@ namespace GameServer {
         }
 
         /// <summary>
-        /// An opponent from the qualifying leaderboards on the server's tracks: another player's
-        /// stored run, taken in turn.
+        /// An opponent from the qualifying leaderboards on the server's tracks or a challenger's
+        /// friend-duel run (the client's races enter tournaments only): another player's stored
+        /// run, taken in turn.
         /// </summary>
         private void PublicDuelCommand(Call call, Reply reply) {
             List<KeyValuePair<string, RaceEntry>> candidates = new List<KeyValuePair<string, RaceEntry>>();
@@ -344,6 +345,12 @@ namespace GameServer {
                     if (!Same(entry.Player, call.Account.Name) && entry.Time > 0 && !string.IsNullOrEmpty(entry.Data)) {
                         candidates.Add(new KeyValuePair<string, RaceEntry>(key, entry));
                     }
+                }
+            }
+            foreach (Duel played in Data.Duels) {
+                if (played.InviterPlayed && !Same(played.Inviter, call.Account.Name) && played.InviterTime > 0 && !string.IsNullOrEmpty(played.InviterGhost)) {
+                    candidates.Add(new KeyValuePair<string, RaceEntry>("q:" + played.Track + ":" + played.Weather + ":" + played.GameMode,
+                        new RaceEntry { Player = played.Inviter, Time = played.InviterTime, Data = played.InviterGhost, GhostId = played.InviterGhostId }));
                 }
             }
             if (candidates.Count == 0) {

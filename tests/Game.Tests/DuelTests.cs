@@ -136,6 +136,35 @@ namespace Game.Tests
             Assert.Contains(own.ajQ.ToString(), host.Texts());
         }
 
+        // Job 31: another player's run kept by the server (here a challenger's friend-duel run)
+        // is the public duel's opponent: Start duel races it, the server keeps the result and
+        // the duel's finish shows the player, its public-duel wins and the opponent.
+        [Fact]
+        public void PublicDuelIsRaced()
+        {
+            string a = NewName("Q");
+            string b = NewName("C");
+            Start.Account(a, "secret1", true);
+            Host host = Start.Account(b, "secret1", true);
+            OpenDuels(host, RaceType.DUEL_FRIEND);
+            TypeName(host, a);
+            Assert.True(host.Tap("Challenge"));
+            Settle(host);
+            RaceDuel(host, 40);
+
+            host = Start.Account(a, "secret1", false);
+            OpenDuels(host, RaceType.DUEL_PUBLIC);
+            Assert.True(host.Tap("Start duel"));
+            Settle(host);
+            RaceDuel(host, 0);
+            Assert.Equal(RaceType.DUEL_PUBLIC, SceneState.TickGuarded<App.Hud.RaceManager>().GetNextSibling());
+            host.WaitFor(() => host.Texts().Contains(a));
+            GameServer.PublicDuel played = Assert.Single(Start.Server.Duels.Data.PublicDuels, d => d.Player == a);
+            Assert.True(played.Played);
+            List<string> texts = host.Texts();
+            Assert.Equal(new[] { a, played.Won ? "1" : "0", played.Opponent }, texts.Skip(texts.IndexOf(a)).Take(3));
+        }
+
         // Jobs 22 and 26: a logged-in player's track is a tournament race; the results two
         // accounts submit with the submit commands (RaceSubmitScreen.SendRaceData) come back in
         // the global leaderboard the Ranking tab reads, the faster first.
@@ -223,17 +252,15 @@ namespace Game.Tests
         }
 
         /// <summary>
-        /// Picks Level 1 (the race settings a duel race loads with keep the level) and, from the
-        /// track selection, goes to the menu screen a duel race returns to (ModeGameArgs), which
-        /// opens the duel screen of that race type.
+        /// Picks Level 1 (the race settings a duel race loads with keep the level) and, on the
+        /// track selection, taps the duel button of that race type.
         /// </summary>
         private static void OpenDuels(Host host, RaceType type)
         {
             Assert.True(host.Tap("Level 1"));
             Assert.True(host.Until<TrackSelectionScreen>());
             host.Frames(5);
-            SceneState.TickGuarded<ModeGameArgs>().Ef = type;
-            SceneState.TickGuarded<TrackSelectionScreen>().ChangeToState(SceneState.TickGuarded<ModeGameArgs>());
+            Assert.True(host.Tap(type == RaceType.DUEL_PUBLIC ? "Public duel" : "Friend duel"));
             Settle(host);
         }
 

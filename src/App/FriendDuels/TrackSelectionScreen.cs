@@ -14,6 +14,8 @@ namespace App.FriendDuels {
 		public Button ButtonAvatar;
 		public Button ButtonBack;
 		public Button ButtonSettings;
+		public Button ButtonFriendDuel;
+		public Button ButtonPublicDuel;
 		public Canvas CanvasRootTracks;
 		public TrackSelectionScreen.TrackItem LastSelectedTrack;
 		public TrackSelectionScreen.TrackItem SelectedTrack;
@@ -237,6 +239,8 @@ namespace App.FriendDuels {
 			this.ButtonSettings.aQm = new global::System.Action<Button>(this.OnSettingsClicked);
 			this.ButtonAvatar.aQm = new global::System.Action<Button>(this.OnAvatarClicked);
 			this.ButtonAchievements.aQm = new global::System.Action<Button>(this.OnAchievementsClicked);
+			this.ButtonFriendDuel.aQm = new global::System.Action<Button>(this.OnDuelClicked);
+			this.ButtonPublicDuel.aQm = new global::System.Action<Button>(this.OnDuelClicked);
 			XmlGameUserConfig q = Startup.SceneState.TickGuarded<App.Gameplay.UserConfigStore>().GetConfig() as XmlGameUserConfig;
 			this.LabelLevelName.A(App2.StringTable.Translate(q.LevelName));
 			this.ImageLevel.A(App.Configuration.ResourceLoader.A(this, "Gui/Textures/ImageLevel" + q.LevelName + ".png") as UnityEngine.Texture2D);
@@ -550,6 +554,15 @@ namespace App.FriendDuels {
 		
 		private void OnAchievementsClicked(Button q) {
 			this.OnMenuButtonClicked(q);
+		}
+		
+		/// <summary>
+		/// A duel race keeps the level picked here; the menu screen it returns to opens the duel
+		/// screen of its race type.
+		/// </summary>
+		private void OnDuelClicked(Button q) {
+			Startup.SceneState.TickGuarded<ModeGameArgs>().Ef = q == this.ButtonPublicDuel ? Magic.Game.Common.User.RaceType.DUEL_PUBLIC : Magic.Game.Common.User.RaceType.DUEL_FRIEND;
+			this.EnsureRoot<ModeGameArgs>();
 		}
 		
 		private void OpenLevelSelection() {
