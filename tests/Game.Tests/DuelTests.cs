@@ -136,6 +136,20 @@ namespace Game.Tests
             Assert.Contains(own.ajQ.ToString(), host.Texts());
         }
 
+        // Duels are online only: on a guest's track selection a duel button offers the login
+        // instead of the duel screen.
+        [Fact]
+        public void GuestIsOfferedTheLoginForDuels()
+        {
+            Host host = Start.Menu();
+            Assert.True(host.Tap("Play"));
+            Assert.True(host.Until<LevelSelectionMenu>());
+            host.Frames(5);
+            OpenDuels(host, RaceType.DUEL_FRIEND);
+            Assert.Contains("Log in or register to race online.", host.Texts());
+            Assert.DoesNotContain("FriendDuelMenu", host.TakeEntered());
+        }
+
         // Job 31: another player's run kept by the server (here a challenger's friend-duel run)
         // is the public duel's opponent: Start duel races it, the server keeps the result and
         // the duel's finish shows the player, its public-duel wins and the opponent.

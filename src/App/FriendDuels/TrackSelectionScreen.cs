@@ -558,9 +558,14 @@ namespace App.FriendDuels {
 		
 		/// <summary>
 		/// A duel race keeps the level picked here; the menu screen it returns to opens the duel
-		/// screen of its race type.
+		/// screen of its race type. Duels are online only: the default profile is offered the
+		/// login first, as for an online-only track.
 		/// </summary>
 		private void OnDuelClicked(Button q) {
+			if (this.profileStore.GetCurrentProfile().IsDefaultProfile) {
+				Startup.SceneState.TickGuarded<App.UserBarMenu>().OpenHealPanel();
+				return;
+			}
 			Startup.SceneState.TickGuarded<ModeGameArgs>().Ef = q == this.ButtonPublicDuel ? Magic.Game.Common.User.RaceType.DUEL_PUBLIC : Magic.Game.Common.User.RaceType.DUEL_FRIEND;
 			this.EnsureRoot<ModeGameArgs>();
 		}
