@@ -340,6 +340,21 @@ namespace Player
             Frames(3);
         }
 
+        /// <summary>
+        /// Holds a key down and runs a frame; KeyUp lets it go.
+        /// </summary>
+        public void KeyDown(KeyCode key)
+        {
+            Input.HoldKey(key);
+            Frames(1);
+        }
+
+        public void KeyUp(KeyCode key)
+        {
+            Input.ReleaseKey(key);
+            Frames(1);
+        }
+
         public void Type(string text)
         {
             Input.QueueText(text);

@@ -7,7 +7,7 @@ namespace Player
 {
     /// <summary>
     /// The start: reads commands from standard input and prints the screen after each.
-    /// Commands: frames N, tap X Y, tap TEXT, down X Y, move X Y, up, key NAME, type TEXT, pause, resume, quit.
+    /// Commands: frames N, tap X Y, tap TEXT, down X Y, move X Y, up, key NAME, keydown NAME, keyup NAME, type TEXT, pause, resume, quit.
     /// Options: --platform NAME (a RuntimePlatform, default LinuxPlayer), --data FOLDER (saved data),
     /// --facebook USER;FRIEND... (the Facebook user a login signs in to, see Host.Facebook),
     /// --save-strings (writes Assets/Strings/Serialized.bytes from the workbooks, as the editor does, and ends).
@@ -85,6 +85,12 @@ namespace Player
                     case "key":
                         host.Key((KeyCode)Enum.Parse(typeof(KeyCode), rest, true));
                         break;
+                    case "keydown":
+                        host.KeyDown((KeyCode)Enum.Parse(typeof(KeyCode), rest, true));
+                        break;
+                    case "keyup":
+                        host.KeyUp((KeyCode)Enum.Parse(typeof(KeyCode), rest, true));
+                        break;
                     case "type":
                         host.Type(rest);
                         break;
@@ -100,7 +106,7 @@ namespace Player
                     case "":
                         continue;
                     default:
-                        Console.WriteLine("commands: frames N, tap X Y, tap TEXT, down X Y, move X Y, up, key NAME, type TEXT, pause, resume, quit");
+                        Console.WriteLine("commands: frames N, tap X Y, tap TEXT, down X Y, move X Y, up, key NAME, keydown NAME, keyup NAME, type TEXT, pause, resume, quit");
                         continue;
                 }
                 Print(host);
