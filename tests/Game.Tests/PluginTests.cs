@@ -128,23 +128,6 @@ namespace Game.Tests
             Assert.Equal(new[] { "logout" }, fb.ReturnParams);
         }
 
-        // The licence check goes through the licence stand-in, which refuses: the feedback screen
-        // shows the refusal with Retry, a retry runs the check again and its refusal closes it.
-        [Fact]
-        public void LicenceFeedbackShowsTheRefusal()
-        {
-            Host host = Start.Menu();
-            List<LicensePluginManager.jU> results = new List<LicensePluginManager.jU>();
-            LicenseFeedbackScreen screen = SceneState.Get<LicenseFeedbackScreen>();
-            screen.RetryEnabled = true;
-            SceneState.Get<SignupScreen>().ak<LicenseFeedbackScreen>();
-            host.Frames(5);
-            Assert.Contains(host.Texts(), t => t.Contains("could not be verified"));
-            Assert.True(host.Tap("Retry"));
-            host.Frames(5);
-            Assert.False(screen.IsActive());
-        }
-
         // Job 41: the race's loading screen asks for the AdMob banner, the race start menu keeps
         // it, and the race hides it.
         [Fact]

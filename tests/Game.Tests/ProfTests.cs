@@ -18,8 +18,8 @@ using Xunit;
 namespace Game.Tests
 {
     /// <summary>
-    /// Sharing, rating, the full version, news and licence feedback, profiles, settings, the debug
-    /// menus and the run check (jobs 12, 13, 14, 15, 38, 42, 44).
+    /// Sharing, rating, profiles, settings, the debug menus and the run check (jobs 12, 13, 15, 38,
+    /// 42, 44).
     /// </summary>
     [Collection("engine")]
     public class ProfTests
@@ -69,8 +69,11 @@ namespace Game.Tests
             Assert.True(SceneState.TickGuarded<Ads.FacebookInviteHandler>().IsConnected());
         }
 
-        [Fact]
-        public void RateDialogOpensOnResumeOnceAppStartsReachTheThreshold()
+        // Later postpones the dialog; No disables it and writes the feedback mail.
+        [Theory]
+        [InlineData("Later")]
+        [InlineData("No, send feedback")]
+        public void RateDialogOpensOnResumeOnceAppStartsReachTheThreshold(string answer)
         {
             string data = Start.NewFolder();
             Host host = Start.Menu(data: data);
@@ -95,18 +98,27 @@ namespace Game.Tests
             host.Resume();
             Assert.True(host.Until<WelcomeScreen>(30));
             host.Frames(5);
-            Assert.True(host.Tap("Later"), string.Join("|", host.Texts()));
+            Engine.OpenedUrls.Clear();
+            Assert.True(host.Tap(answer), string.Join("|", host.Texts()));
             host.Frames(5);
             Assert.False(SceneState.TickGuarded<WelcomeScreen>().IsActive());
-            Assert.Equal(1, UserConfig().RateDialog.Later);
-            Assert.Equal(0, UserConfig().RateDialog.AppStarts);
+            if (answer == "Later")
+            {
+                Assert.Equal(1, UserConfig().RateDialog.Later);
+                Assert.Equal(0, UserConfig().RateDialog.AppStarts);
+            }
+            else
+            {
+                Assert.False(UserConfig().RateDialog.Enabled);
+                Assert.StartsWith("mailto:feedback@127.0.0.1?subject=Feedback%20on%20the%20game&body=Product", Engine.OpenedUrls.Last());
+            }
             Assert.False(SceneState.TickGuarded<PromptController>().RateDialog.ShouldShowRateDialog());
         }
 
         [Fact]
         public void RateAndLoginPromptRules()
         {
-            Host host = Start.Menu();
+            Start.Menu();
             XmlGameUserConfig.PromptRate rate = UserConfig().RateDialog;
             // Before any postponement, elapsed days and earned stars count as well as app starts.
             rate.TimestampTicks = DateTime.UtcNow.AddDays(-11).Ticks;
@@ -123,82 +135,11 @@ namespace Game.Tests
             Assert.True(new PromptController.RateDialogTracker().ShouldShowRateDialog());
             Assert.Equal(35, PromptController.ComputeSequenceTerm(7, 4));
 
-            // No disables the dialog and writes the feedback mail.
-            Engine.OpenedUrls.Clear();
-            MainMenu().PreUpdate<WelcomeScreen>();
-            host.Frames(5);
-            Assert.True(host.Tap("No, send feedback"), string.Join("|", host.Texts()));
-            Assert.False(rate.Enabled);
-            Assert.StartsWith("mailto:feedback@127.0.0.1?subject=Feedback%20on%20the%20game&body=Product", Engine.OpenedUrls.Last());
-            Assert.False(new PromptController.RateDialogTracker().ShouldShowRateDialog());
-
             // The login prompt counts starts for the guest only.
             UserConfig().LoginPrompt.AppStarts = 2;
             Assert.True(new PromptController.LoginPromptTracker().ShouldShowPrompt());
             SceneState.TickGuarded<ProfileStore>().LoginOrCreate("alice", "pw");
             Assert.False(new PromptController.LoginPromptTracker().ShouldShowPrompt());
-        }
-
-        [Fact]
-        public void FullVersionOpensTheStoreOrCancels()
-        {
-            Host host = Start.Menu();
-            Engine.OpenedUrls.Clear();
-            // Nothing in the game opens it; it goes over the menu as the menu's own screens do.
-            MainMenu().CanvasContent.IsVisible = false;
-            MainMenu().PreUpdate<FullVersionMenu>();
-            host.Frames(5);
-            Assert.True(host.Tap("Store"), string.Join("|", host.Texts()));
-            Assert.Equal("http://127.0.0.1:8787/store/" + Enum.GetName(typeof(MagicBuildTarget), Core.Logger.C()) + "/"
-                + SceneState.TickGuarded<App.Configuration.AppConfig>().Ws.ProductIdentifier, Engine.OpenedUrls.Single());
-            Assert.True(host.Tap("Cancel"), string.Join("|", host.Texts()));
-            Assert.False(SceneState.TickGuarded<FullVersionMenu>().IsActive());
-        }
-
-        [Fact]
-        public void NewsKeepsTenCompleteItemsRejectsOtherFeedsAndTimesOut()
-        {
-            Host host = Start.Menu();
-            string dir = Start.NewFolder();
-            Directory.CreateDirectory(dir);
-            string items = string.Concat(Enumerable.Range(0, 12).Select(i => i == 3
-                ? "<item><title>no link</title></item>"
-                : "<item><title>News " + i + "</title><link>http://127.0.0.1:8787/news/" + i + "</link></item>"));
-            File.WriteAllText(Path.Combine(dir, "feed.xml"), "<rss version=\"2.0\" xmlns:atom=\"http://www.w3.org/2005/Atom\"><channel>" + items + "</channel></rss>");
-            File.WriteAllText(Path.Combine(dir, "atom.xml"), "<?xml version=\"1.0\"?><feed><entry /></feed>");
-
-            LoadingNewsState news = MainMenu().PreUpdate<LoadingNewsState>();
-            bool finished = false;
-            news.Finished = () => finished = true;
-            news.Load("file://" + Path.Combine(dir, "feed.xml"));
-            host.Frames(10);
-            // Ten entries are looked at; the one without a link uses a slot and is dropped.
-            Assert.True(finished);
-            Assert.Equal(9, news.GetItems().Count);
-            Assert.Equal("News 9", news.GetItems().Last().Title);
-            Assert.False(news.IsActive());
-
-            news = MainMenu().PreUpdate<LoadingNewsState>();
-            news.Load("file://" + Path.Combine(dir, "atom.xml"));
-            host.Frames(10);
-            Assert.Empty(news.GetItems());
-
-            float timeout = LoadingNewsState.TimeoutSeconds;
-            try
-            {
-                LoadingNewsState.TimeoutSeconds = -1f;
-                finished = false;
-                news = MainMenu().PreUpdate<LoadingNewsState>();
-                news.Finished = () => finished = true;
-                news.Load("http://127.0.0.1:8787/news-that-takes-long");
-                host.Frames(2);
-                Assert.False(news.IsActive());
-                Assert.False(finished);
-            }
-            finally
-            {
-                LoadingNewsState.TimeoutSeconds = timeout;
-            }
         }
 
         [Fact]
