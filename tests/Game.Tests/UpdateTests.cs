@@ -26,42 +26,16 @@ namespace Game.Tests
         private const string Target = "versions/game/Android/default/";
 
         // Job 2: the history fetched at boot is cached, and the check before going online lets the user on.
+        // Without a history from the server boot goes on with the shipped one, and the check offers Retry,
+        // which lets the user on once it is back.
         [Fact]
-        public void VersionCheckLetsTheUserOn()
+        public void VersionCheckRetriesUntilTheHistoryIsBackAndLetsTheUserOn()
         {
+            string name = "upd" + Guid.NewGuid().ToString("N").Substring(0, 8);
             string data = Start.NewFolder();
-            Host host = Start.Menu(data: data);
+            Start.Account(name, "secret1", true, Start.Menu(data: data));
             Assert.True(File.Exists(Path.Combine(data, "UpdateManager", "CachedVersionHistory.xml")));
             Assert.True(File.Exists(Path.Combine(data, "UpdateManager", "cachedversion.xml")));
-            VersionCheckState check = SceneState.TickGuarded<MainMenuState>().PushState<VersionCheckState>();
-            host.Frames(5);
-            Assert.False(check.IsActive());
-            Assert.True(check.IsUpdateSkipped);
-        }
-
-        // A version that needs a new client: the dialog sends the user to the store.
-        [Fact]
-        public void NewClientRequiredOpensTheStore()
-        {
-            Serve(folder => File.WriteAllBytes(Path.Combine(folder, Target, "_default.txt.bin"), Gzip(Encoding.UTF8.GetBytes(
-                "<VersionHistory><Version Id=\"1\" /><Version Id=\"2\" Mandatory=\"true\" MainBundle=\"true\"><Servers>" +
-                "<Server Type=\"LIVE\">http://127.0.0.1:8787/,http://127.0.0.1:8787/</Server></Servers></Version></VersionHistory>"))), () =>
-            {
-                Host host = Start.Menu();
-                VersionCheckState check = SceneState.TickGuarded<MainMenuState>().PushState<VersionCheckState>();
-                host.Frames(5);
-                Assert.Contains(host.Texts(), t => t.Contains("Google Play"));
-                Assert.True(host.Tap("Retry"));
-                Assert.Contains("http://127.0.0.1:8787/store?platform=Android&id=com.example.game", Engine.OpenedUrls);
-                Assert.False(check.IsActive());
-                Assert.False(check.IsUpdateSkipped);
-            });
-        }
-
-        // No history from the server: boot goes on with the shipped one, the check offers Retry, which passes once it is back.
-        [Fact]
-        public void MissingHistoryRetriesUntilItIsBack()
-        {
             string hidden = null;
             Serve(folder =>
             {
@@ -70,49 +44,59 @@ namespace Game.Tests
             }, () =>
             {
                 Host host = Start.Menu();
-                Assert.True(host.Until<MainMenuState>());
-                VersionCheckState check = SceneState.TickGuarded<MainMenuState>().PushState<VersionCheckState>();
-                host.Frames(30);
+                LogIn(host, name, "secret1");
+                host.WaitFor(() => host.Texts().Any(t => t != null && t.Contains("Could not check for a new version")));
                 Assert.Contains(host.Texts(), t => t.Contains("Could not check for a new version"));
                 File.Move(hidden + ".away", hidden);
                 Assert.True(host.Tap("Retry"));
-                host.Frames(30);
-                Assert.False(check.IsActive());
-                Assert.True(check.IsUpdateSkipped);
+                host.WaitFor(() => SceneState.TickGuarded<ProfileStore>().GetCurrentProfile().Player.Nickname == name);
+                Assert.Equal(name, SceneState.TickGuarded<ProfileStore>().GetCurrentProfile().Player.Nickname);
             });
         }
 
-        // A wrong cached history: ErrorState; Cancel enters safe mode and restarts.
+        // A version that needs a new client: the dialog sends the user to the store, and the login is not sent.
         [Fact]
-        public void WrongHistoryShowsErrorAndCancelEntersSafeMode()
+        public void NewClientRequiredOpensTheStore()
         {
-            string data = Start.NewFolder();
-            Directory.CreateDirectory(Path.Combine(data, "UpdateManager"));
-            File.WriteAllText(Path.Combine(data, "UpdateManager", "CachedVersionHistory.xml"), "not a history");
-            Host host = Start.Init(data: data);
-            Assert.True(host.Until<ErrorState>());
-            host.Frames(2);
-            Assert.Contains("Download failed", host.Texts());
-            host.TakeEntered();
-            Assert.True(host.Tap("Cancel"));
-            host.Frames(10);
-            Assert.Contains("GestureState", host.TakeEntered());
-            Assert.Contains("SafeMode=\"true\"", File.ReadAllText(Path.Combine(data, "UpdateManager", "cachedversion.xml")));
+            Serve(folder => File.WriteAllBytes(Path.Combine(folder, Target, "_default.txt.bin"), Gzip(Encoding.UTF8.GetBytes(
+                "<VersionHistory><Version Id=\"1\" /><Version Id=\"2\" Mandatory=\"true\" MainBundle=\"true\"><Servers>" +
+                "<Server Type=\"LIVE\">http://127.0.0.1:8787/,http://127.0.0.1:8787/</Server></Servers></Version></VersionHistory>"))), () =>
+            {
+                Host host = Start.Menu();
+                LogIn(host, "someone", "someone");
+                host.Frames(5);
+                Assert.Contains(host.Texts(), t => t.Contains("Google Play"));
+                host.TakeEntered();
+                Assert.True(host.Tap("Retry"));
+                host.Frames(5);
+                Assert.Contains("http://127.0.0.1:8787/store?platform=Android&id=com.example.game", Engine.OpenedUrls);
+                Assert.DoesNotContain("StateNetworkTransfer", host.TakeEntered());
+                Assert.DoesNotContain(host.Texts(), t => t.Contains("Google Play"));
+            });
         }
 
-        // A bundle download that fails: ErrorState "Download failed"; Retry loads it once the server has it back.
+        // A bundle download that fails: ErrorState "Download failed"; Cancel enters safe mode and restarts,
+        // and Retry loads the bundle once the server has it back.
         [Fact]
-        public void FailedBundleRetriesOnceItIsBack()
+        public void FailedBundleCancelsIntoSafeModeAndRetriesOnceItIsBack()
         {
             Start.Init();
             string assets = Start.Server.AssetsFolder;
             Start.Server.AssetsFolder = Start.NewFolder();
             try
             {
-                Host host = Start.Init();
+                string data = Start.NewFolder();
+                Host host = Start.Init(data: data);
                 Assert.True(host.Until<ErrorState>());
                 host.Frames(2);
                 Assert.Contains("Download failed", host.Texts());
+                host.TakeEntered();
+                Assert.True(host.Tap("Cancel"));
+                host.Frames(10);
+                Assert.Contains("GestureState", host.TakeEntered());
+                Assert.Contains("SafeMode=\"true\"", File.ReadAllText(Path.Combine(data, "UpdateManager", "cachedversion.xml")));
+                Assert.True(host.Until<ErrorState>());
+                host.Frames(2);
                 Start.Server.AssetsFolder = assets;
                 Assert.True(host.Tap("Retry"));
                 Assert.True(host.Until<LoadWaitState>(60));
@@ -188,18 +172,7 @@ namespace Game.Tests
                 File.WriteAllBytes(history, Gzip(Encoding.UTF8.GetBytes(Encoding.UTF8.GetString(BundleCompression.A(File.ReadAllBytes(history + ".away"))).Replace("</VersionHistory>",
                     "<Version Id=\"2\" Mandatory=\"true\"><Bundles><Bundle Name=\"Strings\" UrlLive=\"" + url + "\" UrlTest=\"" + url + "\" Size=\"1\" /></Bundles><Servers>" +
                     "<Server Type=\"LIVE\">http://127.0.0.1:8787/,http://127.0.0.1:8787/</Server></Servers></Version></VersionHistory>"))));
-                Assert.True(host.Tap("Play"));
-                host.Frames(60);
-                Assert.True(host.Tap("Login"));
-                host.Frames(30);
-                host.Tap(512, 305);
-                host.Frames(30);
-                foreach (GUI.DrawCall field in host.Screen.Where(c => c.Kind == "TextField").ToList())
-                {
-                    host.Tap(field.Rect.center.x, field.Rect.center.y);
-                    host.Type("someone");
-                }
-                host.Tap(914, 718);
+                LogIn(host, "someone", "someone");
                 host.Frames(10);
                 Assert.Contains(host.Texts(), t => t.Contains("The game restarts to apply it"));
                 host.TakeEntered();
@@ -274,6 +247,28 @@ namespace Game.Tests
             Assert.True(host.Until<InitState>(30));
             Assert.Equal(profile, File.ReadAllBytes(Path.Combine(data, DevProfileState.DevProfileFileName)));
             Assert.Equal("<dev />", Encoding.UTF8.GetString(LiveAssets.OnBundleLoadFailed(entry)));
+        }
+
+        /// <summary>
+        /// From the main menu, through the user bar's Login, logs in with that name and password as Start.Account
+        /// does, up to the tap on the login screen's button.
+        /// </summary>
+        private static void LogIn(Host host, string name, string password)
+        {
+            Assert.True(host.Tap("Play"), "Play");
+            host.Frames(60);
+            Assert.True(host.Tap("Login"), "Login");
+            host.Frames(30);
+            host.Tap(512, 305);
+            host.Frames(30);
+            string[] fields = { name, password };
+            for (int i = 0; i < fields.Length; i++)
+            {
+                GUI.DrawCall field = host.Screen.Where(c => c.Kind == "TextField").ElementAt(i);
+                host.Tap(field.Rect.center.x, field.Rect.center.y);
+                host.Type(fields[i]);
+            }
+            host.Tap(914, 718);
         }
 
         /// <summary>
