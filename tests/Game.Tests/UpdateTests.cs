@@ -274,7 +274,7 @@ namespace Game.Tests
         /// <summary>
         /// Runs body while the server stand-in serves a copy of its files that change altered.
         /// </summary>
-        private static void Serve(Action<string> change, Action body)
+        internal static void Serve(Action<string> change, Action body)
         {
             Start.Init();
             string shipped = Start.Server.FilesFolder;

@@ -105,24 +105,21 @@ namespace Game.Tests
             Assert.Empty(SceneState.Get<IViewHost>().GetInventory().Purchases());
         }
 
-        // A product whose Facebook page can't be read: the store is not available and the wallet
-        // shows its error.
+        // A product whose Facebook page the server doesn't have: the store is not available and the
+        // wallet shows its error.
         [Fact]
         public void UnlistedFacebookProductGivesTheWalletError()
         {
-            Host host = Ready();
-            string app = SceneState.Get<App.Configuration.AppConfig>().Ws.ProductIdentifier;
-            XmlInAppProduct product = App.Configuration.AppConfigLoader.GetSection<XmlInAppBilling>().GetProductsForApplication(app)[0];
-            product.FbObjectId = "http://127.0.0.1:8787/fb/products/missing.html";
-            IViewHost store = SceneState.Get<IViewHost>();
-            store.ah();
-            host.Frames(5);
-            Assert.Equal(IViewHost.SessionState.aMJ, store.aG());
-            Assert.True(host.Tap("Play"), "Play");
-            host.Frames(30);
-            Assert.True(host.Tap("Coins"), "wallet");
-            host.Frames(5);
-            Assert.Contains("The store is not available. Please try again later.", host.Texts());
+            UpdateTests.Serve(folder => File.Delete(Path.Combine(folder, "fb", "products", "coins_small.html")), () =>
+            {
+                Host host = Ready();
+                Assert.Equal(IViewHost.SessionState.aMJ, SceneState.Get<IViewHost>().aG());
+                Assert.True(host.Tap("Play"), "Play");
+                host.Frames(30);
+                Assert.True(host.Tap("Coins"), "wallet");
+                host.Frames(5);
+                Assert.Contains("The store is not available. Please try again later.", host.Texts());
+            });
         }
 
         // Job 15: the profiles and settings are kept in PlayerPrefs, not in files, across a restart.
@@ -131,11 +128,11 @@ namespace Game.Tests
         {
             string data = Start.NewFolder();
             Host host = Menu(data);
-            // What LoginMenu does after the server accepted the login.
-            ProfileStore profiles = SceneState.TickGuarded<ProfileStore>();
-            profiles.LoginOrCreate("alice", "pw1");
-            profiles.SaveConfig();
-            host.Settings();
+            string name = "web" + System.Guid.NewGuid().ToString("N").Substring(0, 8);
+            Start.Account(name, "secret1", true, host);
+            Assert.True(host.Tap("Settings"), string.Join("|", host.Texts()));
+            Assert.True(host.Until<OptionsMenu>(30));
+            host.Frames(5);
             Assert.True(host.Tap("Vibration: off"), string.Join("|", host.Texts()));
             host.Key(KeyCode.Escape);
             host.Frames(10);
@@ -143,7 +140,7 @@ namespace Game.Tests
             Assert.True(PlayerPrefs.HasKey("XmlUserConfig") && PlayerPrefs.HasKey("XmlProfiles"));
 
             Assert.True(Until<MainMenuState>(Start.Init(Web, data)));
-            Assert.Equal("alice", SceneState.TickGuarded<ProfileStore>().GetCurrentProfile().Player.Nickname);
+            Assert.Equal(name, SceneState.TickGuarded<ProfileStore>().GetCurrentProfile().Player.Nickname);
             Assert.True(((XmlGameUserConfig)SceneState.TickGuarded<UserConfigStore>().GetConfig()).Vibration);
             Assert.True(((XmlGameUserConfig)SceneState.TickGuarded<UserConfigStore>().GetConfig()).AcceptedLicense);
         }
