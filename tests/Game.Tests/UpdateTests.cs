@@ -96,7 +96,7 @@ namespace Game.Tests
                 Assert.Contains("GestureState", host.TakeEntered());
                 Assert.Contains("SafeMode=\"true\"", File.ReadAllText(Path.Combine(data, "UpdateManager", "cachedversion.xml")));
                 Assert.True(host.Until<ErrorState>());
-                host.Frames(2);
+                Assert.Contains("ErrorState", host.TakeEntered());
                 Start.Server.AssetsFolder = assets;
                 Assert.True(host.Tap("Retry"));
                 Assert.True(host.Until<LoadWaitState>(60));
@@ -116,7 +116,7 @@ namespace Game.Tests
             Host host = Start.Init(data: data);
             Assert.True(host.Until<ConfigLoadState>());
             System.Collections.Generic.List<string> shown = new System.Collections.Generic.List<string>();
-            for (int i = 0; i < 300 && !SceneState.TickGuarded<LoadWaitState>().IsActive(); i++)
+            for (int i = 0; i < 300 && !UnityEngine.Object.FindObjectsOfType<LoadWaitState>().Any(s => s.IsActive()); i++)
             {
                 host.Frames(1);
                 shown.AddRange(host.Texts());
