@@ -60,13 +60,7 @@ namespace Game.Tests
         {
             string a = NewName("W");
             string b = NewName("L");
-            Start.Account(a, "secret1", true);
-            Host host = Start.Account(b, "secret1", true);
-            OpenDuels(host, RaceType.DUEL_FRIEND);
-            TypeName(host, a);
-            Assert.True(host.Tap("Challenge"));
-            Settle(host);
-            RaceDuel(host, 40);
+            Host host = Challenged(a, b);
             Assert.False(SceneState.TickGuarded<App.Hud.RaceManager>().raceSession.ala);
 
             host = Start.Account(a, "secret1", false);
@@ -146,13 +140,7 @@ namespace Game.Tests
         {
             string a = NewName("Q");
             string b = NewName("C");
-            Start.Account(a, "secret1", true);
-            Host host = Start.Account(b, "secret1", true);
-            OpenDuels(host, RaceType.DUEL_FRIEND);
-            TypeName(host, a);
-            Assert.True(host.Tap("Challenge"));
-            Settle(host);
-            RaceDuel(host, 40);
+            Host host = Challenged(a, b);
 
             host = Start.Account(a, "secret1", false);
             OpenDuels(host, RaceType.DUEL_PUBLIC);
@@ -228,6 +216,22 @@ namespace Game.Tests
             host.Frames(5);
             Assert.True(host.Tap(type == RaceType.DUEL_PUBLIC ? "Public duel" : "Friend duel"));
             Settle(host);
+        }
+
+        /// <summary>
+        /// Registers A and B; B challenges A from the friend duels and races the duel first (B's
+        /// throttle waits 40 frames).
+        /// </summary>
+        private static Host Challenged(string a, string b)
+        {
+            Start.Account(a, "secret1", true);
+            Host host = Start.Account(b, "secret1", true);
+            OpenDuels(host, RaceType.DUEL_FRIEND);
+            TypeName(host, a);
+            Assert.True(host.Tap("Challenge"));
+            Settle(host);
+            RaceDuel(host, 40);
+            return host;
         }
 
         /// <summary>

@@ -160,34 +160,11 @@ namespace Game.Tests
             Host host = Start.Race(GameMode.DEFAULT);
             RaceManager race = SceneState.TickGuarded<RaceManager>();
             host.Tap(512f, 400f);
-            DrivingControls controls = (DrivingControls)(race.ResetSubstate() as ControlSchemeSelector).MarkDirty();
-            Rect throttle = controls.GetThrottleButton().Bounds;
-            Rect right = controls.UpdateTouches().Bounds;
             RunnerBase bike = race.GetWorld().PlayerBiker.GetBikeState();
             GameModeBase rules = race.GetWorld().PlayerBiker.GetRaceMode();
             HealthEconomy health = SceneState.TickGuarded<HealthEconomy>();
             int before = health.CurrentHealth();
-            Input.Hold(right.center.x, Screen.height - right.center.y);
-            bool turning = true;
-            for (int i = 0; i < 300 && rules.GetLapCount() == 0; i++)
-            {
-                // Facing across the road, the finger moves to the throttle (lifted for a frame).
-                if (turning && bike.CurrentPosition().X > 1f)
-                {
-                    Input.Release();
-                    turning = false;
-                }
-                else if (turning && i % 2 == 0)
-                {
-                    Input.QueueTap(throttle.center.x, Screen.height - throttle.center.y);
-                }
-                else if (!turning)
-                {
-                    Input.Hold(throttle.center.x, Screen.height - throttle.center.y);
-                }
-                host.Frames(1);
-            }
-            Input.Release();
+            host.Crash();
             Assert.Equal(1, rules.GetLapCount());
             Assert.InRange(bike.CurrentPosition().X, RaceScenes.HalfWidth - 2f, RaceScenes.HalfWidth);
             Assert.True(health.CurrentHealth() < before, "health " + before + " -> " + health.CurrentHealth());

@@ -119,33 +119,10 @@ namespace Game.Tests
             host.ToRace("1-1");
             RaceManager race = SceneState.TickGuarded<RaceManager>();
             host.Tap(512f, 400f);
-            DrivingControls controls = (DrivingControls)(race.ResetSubstate() as ControlSchemeSelector).MarkDirty();
-            Rect throttle = controls.GetThrottleButton().Bounds;
-            Rect right = controls.UpdateTouches().Bounds;
             GameModeBase rules = race.GetWorld().PlayerBiker.GetRaceMode();
             for (int crash = 1; crash <= 2; crash++)
             {
-                Input.Hold(right.center.x, Screen.height - right.center.y);
-                bool turning = true;
-                for (int i = 0; i < 300 && rules.GetLapCount() < crash; i++)
-                {
-                    // Facing across the road, the finger moves to the throttle (lifted for a frame).
-                    if (turning && race.GetWorld().PlayerBiker.GetBikeState().CurrentPosition().X > 1f)
-                    {
-                        Input.Release();
-                        turning = false;
-                    }
-                    else if (turning && i % 2 == 0)
-                    {
-                        Input.QueueTap(throttle.center.x, Screen.height - throttle.center.y);
-                    }
-                    else if (!turning)
-                    {
-                        Input.Hold(throttle.center.x, Screen.height - throttle.center.y);
-                    }
-                    host.Frames(1);
-                }
-                Input.Release();
+                host.Crash();
                 Assert.Equal(crash, rules.GetLapCount());
                 // Back at the gate 0.5 s later.
                 host.Frames(20);

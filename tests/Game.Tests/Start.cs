@@ -203,6 +203,42 @@ namespace Game.Tests
         }
 
         /// <summary>
+        /// In a running race: turns right (a finger held on Right, tapping the throttle) and, once
+        /// facing across the road, holds the throttle till the rider rides off the road's edge and
+        /// the crash is counted (at most 300 frames).
+        /// </summary>
+        public static void Crash(this Host host)
+        {
+            App.Hud.RaceManager race = SceneState.TickGuarded<App.Hud.RaceManager>();
+            App.DrivingControls controls = (App.DrivingControls)(race.ResetSubstate() as App.ControlSchemeSelector).MarkDirty();
+            Rect throttle = controls.GetThrottleButton().Bounds;
+            Rect right = controls.UpdateTouches().Bounds;
+            App.Achievements.GameModeBase rules = race.GetWorld().PlayerBiker.GetRaceMode();
+            int crashes = rules.GetLapCount();
+            Input.Hold(right.center.x, Screen.height - right.center.y);
+            bool turning = true;
+            for (int i = 0; i < 300 && rules.GetLapCount() == crashes; i++)
+            {
+                // Facing across the road, the finger moves to the throttle (lifted for a frame).
+                if (turning && race.GetWorld().PlayerBiker.GetBikeState().CurrentPosition().X > 1f)
+                {
+                    Input.Release();
+                    turning = false;
+                }
+                else if (turning && i % 2 == 0)
+                {
+                    Input.QueueTap(throttle.center.x, Screen.height - throttle.center.y);
+                }
+                else if (!turning)
+                {
+                    Input.Hold(throttle.center.x, Screen.height - throttle.center.y);
+                }
+                host.Frames(1);
+            }
+            Input.Release();
+        }
+
+        /// <summary>
         /// Taps the topmost (last drawn) element with that text; false when none is drawn.
         /// </summary>
         public static bool TapLast(this Host host, string text)
