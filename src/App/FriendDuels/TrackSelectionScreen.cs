@@ -488,16 +488,13 @@ namespace App.FriendDuels {
 					// item.
 					TrackSelectionScreen.TrackItem z = new TrackItem(y);
 					XmlGameTrack aa = r[t];
-					string ab = App2.StringTable.TranslateOrDefault(aa.Name, aa.Name);
 					int ac = q.GetLevel(this.UserConfig.LevelName).Order;
 					int ad = t + 1;
 					z.LabelName.A(ac + "-" + ad);
 					z.TrackName = aa.Name;
 					z.TrackId = aa.Id;
 					z.GameTrack = aa;
-					// Stars are looked up by the translated name, or by the raw name when no
-					// translation exists.
-					z.SetStarCount(Startup.SceneState.TickGuarded<App.HealthEconomy>().GetLevelTrackStars(UserConfig.LevelName, ab));
+					z.SetStarCount(Startup.SceneState.TickGuarded<App.HealthEconomy>().GetLevelTrackStars(UserConfig.LevelName, aa.Name));
 					z.ApplyModeStyle(aa.GameMode);
 					z.ButtonTrack.aQm = new global::System.Action<Button>(
 						delegate(Button j) { this.SelectTrack(z); }
