@@ -64,7 +64,7 @@ namespace Game.Tests
             int coins = economy.GetCoins();
             Assert.True(host.Tap("Connect"));
             host.Frames(5);
-            Assert.Contains("Connect your profile with Facebook?", host.Texts());
+            Assert.Contains("Connect your profile with Facebook? You get coins for connecting.", host.Texts());
             Assert.True(host.TapLast("OK"));
             host.WaitFor(() => host.Texts().Any(t => t.Contains("connected with Facebook as Ann")));
             Assert.Equal("1001", SceneState.Get<ProfileStore>().GetCurrentProfile().Player.SocialId);

@@ -101,7 +101,7 @@ namespace Game.Tests
             host.Frames(80);
             Assert.True(host.Tap("Rewards"));
             host.Frames(2);
-            Assert.Contains("1/2 Stars", host.Texts());
+            Assert.Contains("1/2 stars", host.Texts());
         }
 
         /// <summary>

@@ -76,7 +76,7 @@ namespace Game.Tests
             Assert.Equal(2, SceneState.TickGuarded<HealthEconomy>().GetLevelTrackStars("Level1", "Sprint"));
             Assert.True(host.Tap("Rewards"));
             host.Frames(2);
-            Assert.Contains("2/2 Stars", host.Texts());
+            Assert.Contains("2/2 stars", host.Texts());
         }
 
         // Job 27: Replay on the results plays the recorded input back: the replay reaches the
