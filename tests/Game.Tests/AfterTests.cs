@@ -24,9 +24,9 @@ namespace Game.Tests
     {
         // Job 39: no achievement is earned by one race from a new profile (a track gives at most
         // 2 of the 18 stars), so the player has 7 stars of other tracks when the Sprint is raced to
-        // the finish: its 2 stars reach half of all, the results award it (half stars) and it
-        // shows earned on the achievements screen the track selection opens, with its name and text;
-        // a swipe shows the second page.
+        // the finish: its 2 stars reach half of all, the results award it (half stars) with its notice,
+        // and it shows earned on the achievements screen the track selection opens, with its name and
+        // text; a swipe shows the second page.
         // (A guest's are not sent: the code sends them only with a logged-in player's race credit.)
         [Fact]
         public void EarnedAchievementShowsOnTheAchievementsScreen()
@@ -48,6 +48,7 @@ namespace Game.Tests
             Assert.True(finished, "results");
             host.Frames(80);
             Assert.True(manager.GetChildAt((int)AchievementChecker.AchievementId.HalfStars), "earned at the results");
+            Assert.Contains("Achievement: Half way", host.Texts());
             Assert.True(host.Tap("Back"), "Back to the start menu");
             host.Frames(60);
             Assert.True(host.Tap("Back"), "Back to the track selection");

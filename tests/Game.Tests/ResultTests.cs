@@ -64,7 +64,7 @@ namespace Game.Tests
         }
 
         // Job 25: the finished Sprint shows its time and both stars (finish, under 60 s), the
-        // stars are kept in the profile and the rewards tab lists them.
+        // stars are kept in the profile and the rewards tab lists them and the race's coin gift.
         [Fact]
         public void FinishedRaceShowsResultStarsAndRewards()
         {
@@ -77,6 +77,7 @@ namespace Game.Tests
             Assert.True(host.Tap("Rewards"));
             host.Frames(2);
             Assert.Contains("2/2 stars", host.Texts());
+            Assert.Contains(host.Texts(), t => t.EndsWith(" coins"));
         }
 
         // Job 27: Replay on the results plays the recorded input back: the replay reaches the
