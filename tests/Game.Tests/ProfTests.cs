@@ -249,16 +249,8 @@ namespace Game.Tests
         public void HomeLocationIsAskedOnceAndTheHeldFlagKept()
         {
             string data = Start.NewFolder();
-            Host host = Start.Init(data: data);
-            Assert.True(host.Until<LicenseMenu>());
-            host.Ready().Frames(5);
-            Assert.True(host.Tap("Accept"));
-            Assert.True(host.Until<LocationSelectState>(10));
-            host.Frames(2);
-            Rect flag = host.Screen.First(c => c.Text == "FlagCH").Rect;
-            Input.Hold(flag.center.x, flag.center.y);
-            host.Frames(2);
-            Input.Release();
+            Host host = Start.LocationScreen(data);
+            host.HoldFlag("FlagCH");
             host.Frames(2);
             Assert.Equal(2, SceneState.TickGuarded<ProfileStore>().GetCurrentProfile().Player.Location);
             Assert.True(host.Tap("OK"));

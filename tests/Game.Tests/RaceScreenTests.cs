@@ -12,7 +12,7 @@ using Xunit;
 namespace Game.Tests
 {
     /// <summary>
-    /// Jobs 23 (Escape on the pause menu), 28 (a server ghost raced against), 25 and 35 (notices), 21 (time attack's stars).
+    /// Jobs 23 (Escape on the pause menu), 25 and 35 (notices), 21 (time attack's stars).
     /// </summary>
     [Collection("engine")]
     public class RaceScreenTests
@@ -31,44 +31,6 @@ namespace Game.Tests
             host.Frames(100);
             Assert.Equal(1f, Time.timeScale);
             Assert.True(SceneState.TickGuarded<RaceManager>().GetWorld().IsRaceActive);
-        }
-
-        // Job 28: a logged-in player who raced track 1-1 turns the ghost on, picks the ghost of
-        // rank 1 and starts the race again: the server's best run rides beside the rider.
-        [Fact]
-        public void GhostPickedByRankIsRacedAgainst()
-        {
-            Host host = Start.Account("gr" + Guid.NewGuid().ToString("N").Substring(0, 6), "secret1", true);
-            host.StartMenu("1-1");
-            Assert.True(host.Tap("Start"), "Start");
-            host.WaitFor(() => host.Until<RaceRacingState>(1));
-            host.Drive();
-            host.WaitFor(() => host.Until<RaceResultScreen>(1));
-            host.Frames(80);
-            Assert.True(host.Tap("Back"), "Back");
-            host.WaitFor(() => host.Texts().Contains("Ghosts"));
-            Assert.True(host.Tap("Ghosts"), "Ghosts");
-            Assert.True(host.Until<GhostReplayState>(5), "ghost choice");
-            host.Frames(2);
-            Assert.True(host.Tap("Ghost: off"));
-            Assert.Contains("Ghost: on", host.Texts());
-            while (!host.Texts().Contains("By rank"))
-            {
-                Assert.True(host.Tap("Ghost"));
-                host.Frames(2);
-            }
-            GUI.DrawCall field = host.Screen.First(c => c.Kind == "TextField");
-            host.Tap(field.Rect.center.x, field.Rect.center.y);
-            host.Type("1");
-            Assert.True(host.Tap("Back"), "Back");
-            host.Frames(5);
-            Assert.True(host.Tap("Start"), string.Join("|", host.Texts()));
-            host.WaitFor(() => host.Until<RaceRacingState>(1));
-            RaceManager race = SceneState.TickGuarded<RaceManager>();
-            Assert.Equal(2, race.GetWorld().Bikers.Count);
-            host.Tap(512f, 400f);
-            host.Frames(200);
-            Assert.True(race.GetWorld().Bikers[1].GetSpeed() > 1f, "ghost rides");
         }
 
         // Jobs 35 and 25: the sign-up gift's notice shows at its place and goes; after the race

@@ -41,6 +41,35 @@ namespace Game.Tests
             return host;
         }
 
+        /// <summary>
+        /// From the results: Back to the race start menu, then its Ghosts choice.
+        /// </summary>
+        private static void OpenGhostChoice(Host host)
+        {
+            Assert.True(host.Tap("Back"), "Back");
+            for (int i = 0; i < 400 && !host.Texts().Contains("Ghosts"); i++)
+            {
+                host.Frames(1);
+            }
+            Assert.True(host.Tap("Ghosts"), "Ghosts");
+            Assert.True(host.Until<GhostReplayState>(5), "ghost choice");
+        }
+
+        /// <summary>
+        /// On the ghost choice: the ghost type turned to "By rank" and rank 1 typed.
+        /// </summary>
+        private static void PickRankOne(Host host)
+        {
+            while (!host.Texts().Contains("By rank"))
+            {
+                Assert.True(host.Tap("Ghost"));
+                host.Frames(2);
+            }
+            GUI.DrawCall field = host.Screen.First(c => c.Kind == "TextField");
+            host.Tap(field.Rect.center.x, field.Rect.center.y);
+            host.Type("1");
+        }
+
         // Job 22: the logged-in player's tournament race is entered at the server, raced, submitted,
         // and its time stands on the Ranking tab at the rank the server gives it.
         [Fact]
@@ -85,21 +114,8 @@ namespace Game.Tests
         public void GhostByRankIsFetchedAndRaced()
         {
             Host host = RankedRace("gh" + Guid.NewGuid().ToString("N").Substring(0, 6));
-            Assert.True(host.Tap("Back"), "Back");
-            for (int i = 0; i < 400 && !host.Texts().Contains("Ghosts"); i++)
-            {
-                host.Frames(1);
-            }
-            Assert.True(host.Tap("Ghosts"), "Ghosts");
-            Assert.True(host.Until<GhostReplayState>(5), "ghost choice");
-            while (!host.Texts().Contains("By rank"))
-            {
-                Assert.True(host.Tap("Ghost"));
-                host.Frames(2);
-            }
-            GUI.DrawCall field = host.Screen.First(c => c.Kind == "TextField");
-            host.Tap(field.Rect.center.x, field.Rect.center.y);
-            host.Type("1");
+            OpenGhostChoice(host);
+            PickRankOne(host);
             host.Frames(2);
             Assert.True(host.Tap("Replay"), "Replay");
             host.WaitFor(() => host.Until<RaceRacingState>(1));
@@ -114,6 +130,28 @@ namespace Game.Tests
             {
                 Time.timeScale = 1f;
             }
+        }
+
+        // Job 28: a logged-in player who raced track 1-1 turns the ghost on, picks the ghost of
+        // rank 1 and starts the race again: the server's best run rides beside the rider.
+        [Fact]
+        public void GhostPickedByRankIsRacedAgainst()
+        {
+            Host host = RankedRace("gr" + Guid.NewGuid().ToString("N").Substring(0, 6));
+            OpenGhostChoice(host);
+            host.Frames(2);
+            Assert.True(host.Tap("Ghost: off"));
+            Assert.Contains("Ghost: on", host.Texts());
+            PickRankOne(host);
+            Assert.True(host.Tap("Back"), "Back");
+            host.Frames(5);
+            Assert.True(host.Tap("Start"), string.Join("|", host.Texts()));
+            host.WaitFor(() => host.Until<RaceRacingState>(1));
+            RaceManager race = SceneState.TickGuarded<RaceManager>();
+            Assert.Equal(2, race.GetWorld().Bikers.Count);
+            host.Tap(512f, 400f);
+            host.Frames(200);
+            Assert.True(race.GetWorld().Bikers[1].GetSpeed() > 1f, "ghost rides");
         }
     }
 }

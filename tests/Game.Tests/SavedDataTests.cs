@@ -78,18 +78,10 @@ namespace Game.Tests
         public void HomeFlagIsSentAtRegistrationAndLogoutKeepsTheGuest()
         {
             string data = Start.NewFolder();
-            Host host = Start.Init(data: data);
-            Assert.True(host.Until<LicenseMenu>());
-            host.Ready().Frames(5);
-            Assert.True(host.Tap("Accept"));
-            Assert.True(host.Until<LocationSelectState>(10));
-            host.Frames(2);
+            Host host = Start.LocationScreen(data);
             // The flag other than the one drawn at random for the new profile.
             int location = Profile().Player.Location == 2 ? 1 : 2;
-            Rect flag = host.Screen.First(c => c.Text == (location == 2 ? "FlagCH" : "FlagAT")).Rect;
-            Input.Hold(flag.center.x, flag.center.y);
-            host.Frames(2);
-            Input.Release();
+            host.HoldFlag(location == 2 ? "FlagCH" : "FlagAT");
             Assert.True(host.Tap("OK"));
             host.Frames(5);
 

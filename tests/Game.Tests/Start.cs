@@ -117,6 +117,32 @@ namespace Game.Tests
         }
 
         /// <summary>
+        /// Starts with the data folder of a new device, accepts the licence and stops on the
+        /// home-location screen a new user is asked.
+        /// </summary>
+        public static Host LocationScreen(string data)
+        {
+            Host host = Init(data: data);
+            Assert.True(host.Until<App.FriendDuels.LicenseMenu>());
+            host.Ready().Frames(5);
+            Assert.True(host.Tap("Accept"));
+            Assert.True(host.Until<App.FriendDuels.LocationSelectState>(10));
+            host.Frames(2);
+            return host;
+        }
+
+        /// <summary>
+        /// Holds a finger on the drawn flag for two frames.
+        /// </summary>
+        public static void HoldFlag(this Host host, string flag)
+        {
+            Rect rect = host.Screen.First(c => c.Text == flag).Rect;
+            Input.Hold(rect.center.x, rect.center.y);
+            host.Frames(2);
+            Input.Release();
+        }
+
+        /// <summary>
         /// Boots to the main menu and, through the user bar on the level selection, registers the
         /// account (register) or logs in with it, as AccountsTests does; stops on the level selection.
         /// Given a host at the main menu, starts from there.
