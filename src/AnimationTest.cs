@@ -129,13 +129,13 @@ public class AnimationTest : ScreenContext
             if (!AnimationRoot.IsPlaying(this.CyclingName))
             {
                 // The lean clips are started together with cycling so all three stay in phase.
-                this.AnimationRoot.Play(this.CyclingName);
+                this.AnimationRoot.Blend(this.CyclingName, 1.0f - Mathf.Abs(this.Lean), 0.0f);
 
                 // two in one
-                this.AnimationRoot.Play(this.LeanLeftName);
+                this.AnimationRoot.Blend(this.LeanLeftName, Mathf.Max(0.0f, this.Lean), 0.0f);
 
                 // two in one
-                this.AnimationRoot.Play(this.LeanRightName);
+                this.AnimationRoot.Blend(this.LeanRightName, Mathf.Max(0.0f, -this.Lean), 0.0f);
             }	
         }
 

@@ -186,6 +186,15 @@ namespace UnityEngine {
             return true;
         }
 
+        /// Plays the clip at the given weight, leaving the others playing; the fade is immediate.
+        public void Blend(string animation, float targetWeight, float fadeLength) {
+            AnimationState state = this[animation];
+            if (!state.IsPlaying) {
+                state.Start();
+            }
+            state.weight = targetWeight;
+        }
+
         public void CrossFade(string animation, float fadeLength, PlayMode mode) {
             Play(animation, mode);
         }
