@@ -59,6 +59,7 @@ namespace App.Achievements {
 					this.maxLevelOrder = xmlGameLevel2.Order;
 				}
 			}
+			this.treasureStars = 0;
 			foreach (XmlGameLevel xmlGameLevel3 in this.edition.GetLevels())
 			{
 				List<XmlGameTrack> tracks = this.edition.GetTracks(xmlGameLevel3.Name);
@@ -66,8 +67,8 @@ namespace App.Achievements {
 				{
 					foreach (XmlStar xmlStar in xmlGameTrack.Stars)
 					{
-						// A star with Value -1 counts as a treasure star. treasureStars is not
-						// reset here, so each activation adds to the previous count.
+						// A star with Value -1 counts as a treasure star. treasureStars is
+						// reset above, so each activation counts afresh.
 						if (xmlStar.Value == -1)
 						{
 							this.treasureStars++;
