@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Globalization;
 using ClientUpdate;
 using App.Configuration;
 using Core;
@@ -33,9 +34,9 @@ namespace App.Achievements
 					if (array3.Length == 2 || array3.Length == 3)
 					{
 						TrackDataLoader.TrackDataItem item = new TrackDataLoader.TrackDataItem();
-						// float.Parse uses the current culture and throws on bad numbers, which
+						// float.Parse uses the invariant culture and throws on bad numbers, which
 						// aborts the whole load.
-						item.EndDistance = float.Parse(array3[0]);
+						item.EndDistance = float.Parse(array3[0], CultureInfo.InvariantCulture);
 						item.Curvature = 0f;
 						item.Camber = 0f;
 						item.IsJump = 0f;
@@ -65,7 +66,7 @@ namespace App.Achievements
 						{
 							// An explicit value keeps only the sign from the flags, so a value
 							// given with neither r nor l yields 0.
-							item.Curvature = float.Parse(array3[2]) * MathUtil.Sign(item.Curvature);
+							item.Curvature = float.Parse(array3[2], CultureInfo.InvariantCulture) * MathUtil.Sign(item.Curvature);
 						}
 						// Each item spans at most its last 40 units, and never starts before the
 						// previous end. For example, ends at 100 then 120 give starts 60 and 100.
