@@ -355,6 +355,9 @@ namespace App.Achievements
 				float distance = (closest - flatPosition).b();
 				if (distance < bestDistance)
 				{
+					secondDistance = bestDistance;
+					secondFraction = bestFraction;
+					secondPoint = bestPoint;
 					bestDistance = distance;
 					bestFraction = fraction;
 					bestPoint = index;
