@@ -750,9 +750,9 @@ namespace App.Achievements
 						// Applies the effect before the respawn decision; the effect runs once per
 						// pickup because the slot is hidden on this same step.
 						this.ApplyItem(this.items[i].ItemType);
-						// Kinds whose enabled flag is false stay hidden for good: their object is
-						// switched off and no respawn timer is set, so they never come back.
-						if (this.IsFocused && !this.itemTypeEnabled[(int)this.items[i].ItemType])
+						// Every collected item is switched off; kinds whose enabled flag is false get
+						// no respawn timer, so they never come back.
+						if (this.IsFocused)
 						{
 							this.items[i].ItemObject.SetActive(false);
 						}
@@ -770,6 +770,10 @@ namespace App.Achievements
 					if (this.items[i].RespawnTimer <= 0f)
 					{
 						this.items[i].IsVisible = true;
+						if (this.IsFocused)
+						{
+							this.items[i].ItemObject.SetActive(true);
+						}
 					}
 				}
 			}
