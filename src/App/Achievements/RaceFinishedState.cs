@@ -346,8 +346,8 @@ public class RaceFinishedState : OnlineProfileSyncer {
         }
         if (this.isPublicDuel) {
             this.rankingGroups = new List<RankingGroup>();
-            this.rankingGroups.Add(new RankingGroup(this.FriendRanking, this.FindPlayerIndex(this.FriendRanking)));
             this.rankingGroups.Add(new RankingGroup(this.GlobalRanking, this.FindPlayerIndex(this.GlobalRanking)));
+            this.rankingGroups.Add(new RankingGroup(this.FriendRanking, this.FindPlayerIndex(this.FriendRanking)));
             Magic.Game.Common.Profile.XmlProfile xmlProfile = SceneState.TickGuarded<ProfileStore>().GetCurrentProfile();
             // The social ranking is added only for a Facebook-enabled edition whose profile uses
             // network type 2 and has a social id.
@@ -703,7 +703,7 @@ public class RaceFinishedState : OnlineProfileSyncer {
         }
         else {
             this.LabelWinsP1.A(race.raceSession.alR.ajS.ToString());
-            this.LabelWinsP2.A(race.raceSession.alq.ajS.ToString());
+            this.LabelWinsP2.A((race.raceSession.alq.ajS + 1).ToString());
         }
         // In a public duel the result panel gives way to the ranking after 5 seconds.
         if (this.isPublicDuel) {
@@ -886,8 +886,8 @@ public class RaceMessageHandler : SceneState {
     public override void OnChildRemoved(ControlNode q) {
         base.OnChildRemoved(q);
         StateNetworkTransfer transfer = q as StateNetworkTransfer;
-        // Any completed transfer, or one that ends any other way, returns to the game menu. An
-        // open transfer applies the rankings, invitations and duel result.
+        // A failed or cancelled transfer returns to the game menu. A successful transfer
+        // applies the rankings, invitations and duel result.
         if (transfer != null && !transfer.GetIsCompleted()) {
             RaceFinishedState finishedState = SceneState.TickGuarded<RaceFinishedState>();
             Hm ranking = transfer.GetChildrenOfType<Hm>();
