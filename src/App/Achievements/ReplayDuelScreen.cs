@@ -46,9 +46,12 @@ namespace App.Achievements
 				return false;
 			}
 			XmlGameOfflineProfile r = Startup.SceneState.TickGuarded<App.States.OfflineProfileStore>().GetCurrentOfflineProfile() as XmlGameOfflineProfile;
-			// Find returns null when no replay has a matching DuelId; s is used below without a
-			// check.
+			// Find returns null when no replay has a matching DuelId; nothing is loaded then.
 			App.RaceResults.DuelReplay s = r.DuelReplays.Find(new Predicate<App.RaceResults.DuelReplay>(f.MatchesReplay));
+			if (s == null)
+			{
+				return false;
+			}
 			RaceRecord t;
 			RaceRecord.TryLoad(s.Ghost.alJ.alk, out t);
 			q.SetBikerSetup(t, s.Ghost.alJ.alm);
