@@ -124,7 +124,7 @@ namespace App
 			if ( transfer == null )
 				return;
 			
-			// Results are applied only when the transfer reports it is not completed.
+			// Results are applied only when the transfer did not fail.
 			if ( !transfer.GetIsCompleted() )
 			{
 				AchievementStore.HandleCommandResult( transfer );
@@ -154,8 +154,9 @@ namespace App
 		
 		public override void OnDeactivate()
 		{
-			foreach ( AchievementEntry t in AchievementEntries )
-				t.ReleaseTexture();
+			if ( AchievementEntries != null )
+				foreach ( AchievementEntry t in AchievementEntries )
+					t.ReleaseTexture();
 			
 			if ( DetailEntry != null )
 				DetailEntry.ReleaseTexture();
