@@ -25,9 +25,9 @@ namespace App.Configuration {
 		}
 
 		public static void Reload(bool logErrors = true) {
-			// Only registers on first use. An already loaded config is left as it is, because
-			// reload is false.
-			ConfigManager.Instance.Register<AppConfigLoader>(AppConfigPath, "AppConfig", null, logErrors, false);
+			// Registers on first use. An already loaded config is read again, because
+			// reload is true.
+			ConfigManager.Instance.Register<AppConfigLoader>(AppConfigPath, "AppConfig", null, logErrors, true);
 		}
 
 		public static void LoadFrom(string path, bool logErrors) {
