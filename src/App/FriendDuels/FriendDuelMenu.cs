@@ -935,7 +935,7 @@ namespace App.FriendDuels
 				// Example of the rule: invitor 5000 and invitee 6000 gives true (lower score
 				// wins), and so does invitor 7000 with invitee 0. Invitor 0 with invitee 0 gives
 				// false.
-				bool invitorAWinner=(invitorScore>0 && inviteeScore==0) || invitorScore<inviteeScore;
+				bool invitorAWinner=invitorScore>0 && (inviteeScore==0 || invitorScore<inviteeScore);
 				// The duel counts as won only when the invitor side won and that side is the
 				// current player.
 				this.currentDuel.ala=invitorAWinner && replay.Ghost.alJ.alm.ajP.Equals(this.ownNick);
