@@ -220,9 +220,9 @@ namespace App.FriendDuels
                 }
             }
 
-            // This clears every stored replay in the profile, including those from other friends,
-            // not only the rows shown on this screen.
-            offlineProfile.DuelReplays.Clear();
+            // This removes the stored replays whose opponent is FriendName, matching the rows
+            // shown on this screen.
+            offlineProfile.DuelReplays.RemoveAll(IsFromFriend);
 
             LayoutLines();
         }
