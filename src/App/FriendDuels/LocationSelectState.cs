@@ -82,7 +82,7 @@ namespace App.FriendDuels
 					{
 						current = entry;
 					}
-					if ( entry.Image.ContainsPoint( Control.GetSafeAreaOrigin() ) )
+					if ( entry.Image != null && entry.Image.ContainsPoint( Control.GetSafeAreaOrigin() ) )
 					{
 						hit = true;
 						entry.SetSelected();
@@ -120,7 +120,7 @@ namespace App.FriendDuels
 				entry.Image = this.CanvasFlags.GetControlById<Image>( "ImageFlag" + i );
 				entry.Location = locations[i];
 				// A location with no matching ImageFlag control is still added to the list, but
-				// its Image is null. SetSelected on such an entry would dereference null.
+				// its Image is null. SetSelected on such an entry does nothing.
 				if ( entry.Image != null )
 				{
 					entry.Image.IsVisible = true;
@@ -148,7 +148,7 @@ namespace App.FriendDuels
 			virtual public void SetSelected( bool q = true )
 			{
 				// Uses the values of ActiveAlpha (1) and InactiveAlpha (0.3) directly.
-				this.Image.TintColor.a = ( q ? 1f : 0.3f );
+				if ( this.Image != null ) this.Image.TintColor.a = ( q ? 1f : 0.3f );
 			}
 		}
 
