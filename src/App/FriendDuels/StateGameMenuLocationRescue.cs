@@ -218,7 +218,7 @@ namespace App.FriendDuels
 		public void ShowLevelSelect()
 		{
 			SceneState.TickGuarded<ModeGameMenu>().SetBackgroundTexture( "BackgroundLevel.png" );
-			this.EnsureRoot<CreditsMenu>();
+			this.EnsureRoot<LevelSelectionMenu>();
 		}
 
 		private void UpdateSoundButton()
