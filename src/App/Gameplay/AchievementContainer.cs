@@ -53,9 +53,9 @@ namespace App.Gameplay
             catch (Exception exception)
             {
                 Core.Logger.A(LogCat.ACHIEVEMENTS, "AchievementManager.CreateSerializedString failed:", exception, null);
-                // Unlike Load, this dereferences InnerException without a null check, so it
-                // assumes the caught exception has one.
-                Core.Logger.a(LogCat.ACHIEVEMENTS, "InnerException:\n" + exception.InnerException.Message, null);
+                // Like Load, this falls back to the exception's own message when there is no
+                // inner exception.
+                Core.Logger.a(LogCat.ACHIEVEMENTS, "InnerException:\n" + ((exception.InnerException != null) ? exception.InnerException.Message : exception.Message), null);
             }
         }
 
