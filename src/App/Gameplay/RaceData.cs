@@ -60,8 +60,11 @@ namespace App.Gameplay
             catch (Exception exception)
             {
                 Logger.A("RaceData.CreateSerializedString failed:", exception, null);
-                // InnerException is used without a null check here.
-                Logger.a("InnerException:\n" + exception.InnerException.Message, null);
+                // InnerException is logged only when present.
+                if (exception.InnerException != null)
+                {
+                    Logger.a("InnerException:\n" + exception.InnerException.Message, null);
+                }
             }
             return string.Empty;
         }
