@@ -45,7 +45,7 @@ namespace App.Gameplay
         public bool IsNewAccount;
         public bool IsAutoFill { get; private set; }
         /// <summary>
-        /// One entry per visible consent canvas in order, so entry i belongs to "CanvasInfo" + (i +
+        /// One entry per consent canvas in order, hidden ones included, so entry i belongs to "CanvasInfo" + (i +
         /// 1) and "RegistrationInfoText" + (i + 1).
         /// </summary>
         private List<bool> acceptedValues;
@@ -161,12 +161,14 @@ namespace App.Gameplay
             Int32 idx = 1;
             Canvas cv;
             // Walks CanvasInfo1, CanvasInfo2, ... until one is missing; a canvas whose text is
-            // empty is hidden and gets no acceptedValues entry, so later indices shift if a middle
-            // text is empty.
+            // empty is hidden and gets a false acceptedValues entry, so indices stay aligned with
+            // the canvas ids.
             while ((cv = ((Control)(object)base.GetNextSibling()).GetControlById<Canvas>("CanvasInfo" + idx)) != null)
             {
                 string info = StringTable.TranslateOrDefault("RegistrationInfoText" + idx, string.Empty);
                 cv.IsVisible = !string.IsNullOrEmpty(info);
+                if (string.IsNullOrEmpty(info))
+                    acceptedValues.Add(false);
 
                 if (!string.IsNullOrEmpty(info))
                 {
