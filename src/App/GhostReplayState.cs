@@ -128,7 +128,7 @@ namespace App
 		public override void Tick()
 		{
 			base.Tick();
-			// Validation runs only when the text changed since the last tick, not every frame.
+			// Validation runs only when the text or ghost mode changed since the last tick, not every frame.
 			if (lastSearchText != TextInput.GetText())
 			{
 				lastSearchText = TextInput.GetText();
@@ -150,6 +150,7 @@ namespace App
 			// TIME starts with a valid default so the replay button is usable at once; other modes
 			// start empty.
 			TextInput.SetText(ghostMode == Ghost.GhostModes.TIME ? "01:00.0" : String.Empty);
+			lastSearchText = null;
 			TextInput.IsVisible = ghostMode == Ghost.GhostModes.NAME || ghostMode == Ghost.GhostModes.RANK || ghostMode == Ghost.GhostModes.TIME;
 			TextInput.InputFilter = ghostMode == Ghost.GhostModes.RANK ? "digits" : String.Empty;
 			TextInput.MaxLength = ghostMode == Ghost.GhostModes.TIME ? 7 : Int32.MaxValue;
