@@ -191,11 +191,11 @@ namespace App.Hud
 
             if (slideState == RunnerBase.RunnerState.Sliding) 
             {
-                // Velocity is summed every sliding frame. The click fires while the sum is below
+                // Velocity is summed every sliding frame. The click fires once the sum reaches
                 // the threshold, and the threshold is then subtracted.
                 mAccumSpeed += mBiker.GetBikeState().Velocity;
 
-                if (mAccumSpeed < mMinAccumDist)
+                if (mAccumSpeed >= mMinAccumDist)
                 {
                     if (!mSoundClick.IsPlaying)
                         mSoundClick.Play();
