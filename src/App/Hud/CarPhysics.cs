@@ -248,6 +248,7 @@ namespace App.Hud {
 				// Pushes back past the penetration depth plus a 0.1 margin so the next step does
 				// not start inside the obstacle.
 				this.position -= forward * (this.collisionDepth + 0.1f);
+				this.Body.Position -= forward * (this.collisionDepth + 0.1f);
 				this.canJump = false;
 				// A hit steeper than the CrashAngle threshold (dot below -0.7) is a crash; the
 				// check is skipped while falling.
