@@ -184,7 +184,7 @@ namespace App.Hud {
 							if (item.Kind == InteractiveManager.InteractiveKind.Static) {
 								if (item.ChildCount > 1) {
 									item.Root.transform.position = item.Position.A();
-									item.Root.transform.rotation = default(Quaternion);
+									item.Root.transform.rotation = Quaternion.identity;
 								} else {
 									item.State = InteractiveManager.InteractiveState.Idle;
 									item.Active = true;
