@@ -206,8 +206,10 @@ namespace App.Hud {
                                 hints.text = ">" + suffix;
                             else if (item.Camber > 0f)
                                 hints.text = "^" + suffix;
+                            else if (item.Camber < 0f)
+                                hints.text = "v" + suffix;
                             else
-                                hints.text = "JUMP!";
+                                hints.text = item.IsJump != 0f ? "JUMP!" : string.Empty;
                                 
                         }
                         steerInput = 0f;
