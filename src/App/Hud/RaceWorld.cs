@@ -534,6 +534,7 @@ namespace App.Hud
             this.WorldState.Reset();
 
             this.IsRaceActive = false;
+            mLevelFinished = false;
         }
 
         public void ResetBikers()
