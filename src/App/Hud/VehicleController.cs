@@ -224,6 +224,7 @@ namespace App.Hud
         public void AssignModel(UnityEngine.GameObject vehicleObject)
         {
             this.Physics2.VehicleObject = vehicleObject;
+            this.model = vehicleObject;
         }
 
         /// <summary>
