@@ -102,7 +102,7 @@ namespace App.RaceResults
 
 			UnityEngine.Vector2 uvTopLeft = new UnityEngine.Vector2(StartU, CurrentV);
 			UnityEngine.Vector2 uvBottomLeft = new UnityEngine.Vector2(EndU, CurrentV);
-			UnityEngine.Color32 white = new UnityEngine.Color32(255, 255, 255, 1);
+			UnityEngine.Color32 white = new UnityEngine.Color32(255, 255, 255, 255);
 			// When the point is rejected, the last pair of vertices is moved to the new position
 			// instead of appending a pair; the track still follows the wheel without adding
 			// geometry.
