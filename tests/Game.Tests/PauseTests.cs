@@ -1,3 +1,4 @@
+using System.Linq;
 using System.Reflection;
 using App;
 using App.Achievements;
@@ -78,6 +79,24 @@ namespace Game.Tests
             Assert.Contains(shown, host.Texts());
             Assert.False(SceneState.TickGuarded<RaceRacingState>().IsActive());
             Assert.Equal(1f, Time.timeScale);
+        }
+
+        // Job 23: a race left by Back is sent to the server as unfinished, with the results of the
+        // next race, which is sent as finished.
+        [Fact]
+        public void RaceLeftByBackIsSentAsUnfinished()
+        {
+            GameModeBase rules;
+            Host host = Paused(out rules);
+            int sent = Start.Server.Shop.Data.AdStats.Count;
+            Assert.True(host.Tap("Back"));
+            host.Frames(30);
+            Assert.True(host.Tap("Start"), "Start");
+            Assert.True(host.Until<RaceRacingState>(), "racing");
+            Assert.True(host.Drive().IsCompleted(), "race finished");
+            host.WaitFor(() => Start.Server.Shop.Data.AdStats.Skip(sent).Count(r => r.Line.StartsWith("race;")) >= 2);
+            string[] finished = Start.Server.Shop.Data.AdStats.Skip(sent).Where(r => r.Line.StartsWith("race;")).Select(r => r.Line.Split(';')[8]).ToArray();
+            Assert.Equal(new[] { "0", "1" }, finished);
         }
 
         // Job 23: the OS pausing the app pauses the race; its return leaves the pause menu up.

@@ -392,7 +392,7 @@ namespace App.RaceResults
             // 1000, so 12.5 gives 12500.
             var raceTime = raceStatus.OverallTime > 0 ? raceStatus.OverallTime : (int)(rankPosition * 1000); //in milliseconds
             var switches = raceStatus.GetLaps();
-            var finished = 1;
+            var finished = TimeoutReason == "finished" ? 1 : 0;
             var hasGolden = raceStatus.HasCheckpoints() ? 1 : 0;
             var isMulti = 0;
             var eventCoins = raceStatus.PlayerIndex;
