@@ -543,7 +543,7 @@ namespace App.RaceResults
 		private int FindOwnIndex(List<QualifyingEntry.RaceSetupInfo> entries)
 		{
 			int result = -1;
-			for (int i = 0; i < entries.Count; i++)
+			for (int i = 0; entries != null && i < entries.Count; i++)
 			{
 				if (entries[i].ajP == playerName)
 				{
