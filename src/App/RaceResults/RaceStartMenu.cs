@@ -116,6 +116,7 @@ namespace App.RaceResults
 				
 				// give the camera back its parent
 				cameraObject.transform.parent = this.cameraParent;
+				cameraObject.GetComponent<TargetCameraBase>().Pause = false;
 			}
 			
 			cameraObject = null;
