@@ -197,7 +197,7 @@ namespace App.RaceResults
 				// with 6 and 0.016 it is about 0.1.
 				cameraRotation = Quaternion.Slerp(cameraRotation, targetRotation, this.RotationSpeed * deltaTime);
 				cameraPosition -= cameraRotation * Vector3.forward * this.BehindOffset;
-				if (!this.ShakeEnabled)
+				if (this.ShakeEnabled)
 				{
 					// The shake grows from 0 at speed 10 to ShakeAmount at speed 40 and keeps
 					// rising above that. Example: speed 25 with amount 0.5 gives a range of ±0.125
