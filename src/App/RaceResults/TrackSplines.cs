@@ -42,6 +42,7 @@ namespace App.RaceResults
 
             world = new ConstraintHost(50f);
             world.Initialize();
+            time = 0f;
 
             RigCollisionSources sources = GetComponent<RigCollisionSources>();
 
@@ -332,6 +333,7 @@ namespace App.RaceResults
 
             world = new ConstraintHost(50f);
             world.Initialize();
+            time = 0f;
 
             ContactInfo matd = new ContactInfo(1, 0.85f);
             CollisionShape terrainShape = world.createFactory.createBox(new Vector3D(100, 1, 100));
