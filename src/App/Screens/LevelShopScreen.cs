@@ -46,8 +46,13 @@ namespace App.Screens
 			// null.
 			LevelBuyEntry entry = item as LevelBuyEntry;
 			// The buy area is visible only while the level is locked.
-			entry.CanvasBuy.IsVisible = item.IsLocked;
+			if (entry.CanvasBuy != null) {
+				entry.CanvasBuy.IsVisible = item.IsLocked;
+			}
 			if (item.IsLocked) {
+				if (entry.CanvasBuy == null) {
+					return;
+				}
 				int price = GetUnlockPrice(item);
 				entry.LabelPrice.A(aM <HealthEconomy>().FormatCurrency(price, false));
 				// Replaces the handler on every refresh so only one purchase callback stays
