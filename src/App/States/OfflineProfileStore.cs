@@ -61,9 +61,12 @@ namespace App.States
 				if(profile == null)
 				{
 					// The new profile is a copy of DefaultProfile. If no default exists this
-					// returns null, and null is added to the list.
+					// returns null, and nothing is added to the list.
 					profile = this.DumpTree(nickname);
-					GetConfig().ProfilList.Add(profile);
+					if(profile != null)
+					{
+						GetConfig().ProfilList.Add(profile);
+					}
 				}
 			}
 			return profile;
