@@ -227,7 +227,10 @@ namespace App2
             {
                 // Camera.main is remembered so the same camera gets re-enabled, even if another
                 // camera is main by then.
-                disabledCamera = Camera.main;
+                if (!disabledCamera)
+                {
+                    disabledCamera = Camera.main;
+                }
 
                 if (disabledCamera)
                 {
