@@ -170,12 +170,13 @@ namespace Core {
         }
 
         /// <summary>
-        /// A missing singleton is logged, but AddChild is still called with null.
+        /// A missing singleton is logged and null is returned without adding a child.
         /// </summary>
         public T AddSingletonChild<T>() where T : ControlNode {
             ControlNode singletonNode = FindSingletonChild(typeof(T));
             if(singletonNode == null) {
                 Logger.Error("ControlNode.AddSingletonNode: singleton node " + typeof(T).Name + " not found");
+                return null;
             }
             this.AddChild(singletonNode);
             return singletonNode as T;
