@@ -382,17 +382,23 @@ namespace Events
                 return null;
             }
             reader.a();
+            SkipWhitespace();
             // A leading comma before a key and a trailing comma before '}' are both accepted, and
             // "{}" gives an empty object.
             while (reader.A() != '}') {
                 if (reader.A() == ',') {
                     reader.a();
+                    SkipWhitespace();
                 }
                 if (reader.A() == '}') {
                     break;
                 }
                 SkipWhitespace();
-                String key = ParseKey().Trim();
+                String key = ParseKey();
+                if (key == null) {
+                    return null;
+                }
+                key = key.Trim();
                 SkipWhitespace();
                 // Key and value must be split by a single ':' after optional whitespace. That
                 // character is not checked.
@@ -470,6 +476,11 @@ namespace Events
                     return null;
                 }
 
+                if (reader.A() == -1) {
+                    UnityEngine.Debug.LogError("malformed json: input ended before reading ':'");
+                    return null;
+                }
+
                 key += ((char)reader.a()).ToString();
                 SkipWhitespace();
                 next = (char)reader.A();
@@ -542,6 +553,10 @@ namespace Events
             bool singleQuoted = (ushort)reader.A() == '\'';
             reader.a();
             while (true) {
+                if (reader.A() == -1) {
+                    UnityEngine.Debug.LogError("malformed json: input ended inside a string");
+                    return text;
+                }
                 char next = (char)reader.A();
                 if ((!singleQuoted && next == '"') ||
                     (singleQuoted && next == '\'')) {
@@ -560,6 +575,7 @@ namespace Events
         private List<IDescribable> ParseArray() {
             List<IDescribable> items = new List<IDescribable>();
             reader.a();
+            SkipWhitespace();
             while (true) {
                 char next = (char)reader.A();
                 if (next == ']') {
@@ -574,6 +590,10 @@ namespace Events
                 }
 
                 IDescribable item = ParseValue();
+                if (item == null) {
+                    UnityEngine.Debug.LogError("malformed json: unexpected character or end of input in array");
+                    return items;
+                }
                 items.Add(item);
                 SkipWhitespace();
             }
