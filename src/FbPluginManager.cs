@@ -23,10 +23,11 @@ public class FbPluginManager : SceneState {
 	/// </summary>
 	public void Call(string methodName, params string[] args)
     {
-		// Before init completes, every other call first reports "general;error" through Error and
-		// then still runs the command below.
+		// Before init completes, every other call reports "general;error" through Error and
+		// returns without running the command.
 		if (methodName != "init" && !Initialized) {
 			Error("FbPluginManager not initialized.");
+			return;
 		}
         // Cleared before every call so HasReturnParams stays false until this call's own result
         // arrives.
