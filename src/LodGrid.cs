@@ -229,7 +229,10 @@ public class LodGrid : MonoBehaviour
 			string str = child.name.Substring(lod.GetChild(i).name.Length - 1, 1);
 			if(int.TryParse(str, out res))
 			{
-				lgo.LodObjects[res] = child.gameObject;
+				if(res < lgo.LodObjects.Length)
+				{
+					lgo.LodObjects[res] = child.gameObject;
+				}
 
 				while(renderers.Count < res+1)
 				{
@@ -238,9 +241,9 @@ public class LodGrid : MonoBehaviour
 				renderers[res] = child.gameObject;
 			}
 		}
-		// Shrinks the array when fewer slots were used than there are children, e.g. 3 children
+		// Resizes the array when the slots used differ from the child count, e.g. 3 children
 		// with indices 0 and 1 give a length of 2.
-		if(renderers.Count < lod.childCount)
+		if(renderers.Count != lod.childCount)
 		{
 			lgo.LodObjects = renderers.ToArray();
 		}
@@ -300,11 +303,11 @@ public class LodGrid : MonoBehaviour
 	public void CombineCells()
 	{
 		CombineInstance ci;
-		DestroyMergedChildren();
 		if(merged == null || single == null)
 		{
 			ScanChildren(false);
 		}
+		DestroyMergedChildren();
 		
 		List<Transform> lodRoots = new List<Transform>();
 		int combinecount = 0;
@@ -434,7 +437,7 @@ public class LodGrid : MonoBehaviour
 						{
 							List<CombineInstance> partcis = new List<CombineInstance>();
 							int partsum = geo[marray][j].mesh.vertexCount;
-							while(j < geo[marray].Count && partsum < 65000)
+							while(j < geo[marray].Count && (partcis.Count == 0 || partsum < 65000))
 							{
 								partcis.Add(geo[marray][j]);
 								j++;
@@ -760,12 +763,26 @@ public class LodGrid : MonoBehaviour
 		Vector2 min = new Vector2(float.MaxValue, float.MaxValue);
 		Vector2 max = new Vector2(float.MinValue, float.MinValue);
 		int lodlevels = 0;
+		// LOD roots holding several parts are searched one level down.
+		List<GameObject> mergedObjects = new List<GameObject>();
 		for(int i = merged.childCount-1; i >= 0; i--)
 		{
-			CellInfo gp = ParseCellName(merged.GetChild(i).gameObject);
+			Transform mchild = merged.GetChild(i);
+			if(mchild.childCount == 0)
+			{
+				mergedObjects.Add(mchild.gameObject);
+			}
+			for(int k = 0; k < mchild.childCount; k++)
+			{
+				mergedObjects.Add(mchild.GetChild(k).gameObject);
+			}
+		}
+		for(int i = 0; i < mergedObjects.Count; i++)
+		{
+			CellInfo gp = ParseCellName(mergedObjects[i]);
 			if(gp == null)
 			{
-				Core.Logger.a("error, could not parse merged cell name "+merged.GetChild(i).name, null);
+				Core.Logger.a("error, could not parse merged cell name "+mergedObjects[i].name, null);
 			}
 			else
 			{
@@ -864,7 +881,10 @@ public class LodGrid : MonoBehaviour
 			{
 				for(int j = 0; j < lodi.LodObjects.Length; j++)
 				{
-					lodi.LodObjects[j].renderer.enabled = j == lod;
+					if(lodi.LodObjects[j] != null)
+					{
+						lodi.LodObjects[j].renderer.enabled = j == lod;
+					}
 				}
 			}
 		}
