@@ -73,9 +73,9 @@ namespace Magic.Game.Common.Profile
 		public void ClearTriggered()
 		{
 			this.ensureTriggeredProgress();
-			// Only the in-memory dictionary is cleared. Progress is not rewritten until the next
-			// save.
+			// The dictionary is cleared and Progress is rewritten and saved.
 			triggeredProgress.Clear();
+			this.saveTriggeredProgress();
 		}
 
 		public HashSet<int> GetTempTriggeredAchievements()
