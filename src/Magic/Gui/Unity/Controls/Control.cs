@@ -1068,9 +1068,10 @@ namespace Magic.Gui.Unity.Controls
 		{
 			if (GetParent() != null)
 			{
-				// Only the parent's list is changed. The child keeps its parent reference, so
-				// AddChild will refuse it until that reference is cleared.
+				// The parent's list is changed and the parent reference is cleared, so AddChild
+				// accepts this control under a new parent.
 				GetParent().GetChildren().Remove(this);
+				SetParent(null);
 			}
 		}
 
