@@ -56,7 +56,7 @@ public class ModeMenu : SceneState
 		}
 
 		var transfer = aMessage as StateNetworkTransfer;
-		// A settings upload finished; a failed transfer leaves OnlineSaved true, and play
+		// A settings upload finished; a failed transfer leaves OnlineSaved false, and play
 		// continues either way.
 		if (transfer != null && transfer.GetChildrenOfType<SettingsEntry>() != null)
 		{
