@@ -272,7 +272,8 @@ public class ScriptSoundGroup : App2.ScreenContext
             mFadeTimeTotal = time;
             mFadeTimeElapsed = time;
             mFadeStartVolume = Volume;
-            Volume = 0f;
+            _volume = 0f;
+            AudioSource.volume = 0f;
             mFadeIsRunning = true;
             mFadeIsIn = true;
         }
