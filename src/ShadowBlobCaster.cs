@@ -82,6 +82,9 @@ public class ShadowBlobCaster : MonoBehaviour {
         mShadowEnMeshDecaler.setVertex(new Vector3(offsetX, 0f, -offsetz), null, new Color32(0xff, 0xff, 0xff, 0xff), new Vector2(0.5f, 1f), null);
         mShadowEnMeshDecaler.setVertex(new Vector3(offsetX, 0f, offsetz), null, new Color32(0xff, 0xff, 0xff, 0xff), new Vector2(1f, 0f), null);
         mShadowEnMeshDecaler.setVertex(new Vector3(offsetX, 0f, -offsetz), null, new Color32(0xff, 0xff, 0xff, 0xff), new Vector2(1f, 1f), null);
+        if (mShadowDecalMesh != null) {
+            mShadowDecalMesh.register(mShadowEnMeshDecaler);
+        }
     }
 
     private List<Collider> TrackColiders;
