@@ -18,7 +18,7 @@ namespace Startup
 			StringTable.Destroy();
 			foreach(ControlNode node in FindObjectsOfType(typeof(ControlNode)))
 			{
-				if(node != ControlNode.GetRoot())
+				if(node != null && node != ControlNode.GetRoot())
 				{
 					DestroyImmediate(node.gameObject);
 				}
