@@ -252,6 +252,7 @@ namespace Startup {
         }
         switch (request.Kind) {
         case ResourceKind.Scene:
+          request.Status = ResourceRequest.State.STOPPED;
           loader.a(this, request.Name);
           break;
         case ResourceKind.Bundle:
@@ -259,6 +260,7 @@ namespace Startup {
           loader.A(this, request.Name);
           break;
         case ResourceKind.PostAction:
+          request.Status = ResourceRequest.State.STOPPED;
           loader.A(request.PostActionCallback);
           break;
         default:
@@ -716,10 +718,11 @@ namespace Startup {
         return;
       }
       if (request.Status != ResourceRequest.State.PENDING) {
-        // Unlike bundles, scenes and post actions are not marked STOPPED here, so a cancelled
-        // pending request stays PENDING.
+        // Unlike bundles, a scene or post action that has already completed keeps its status
+        // here. A cancelled pending request is marked STOPPED.
         return;
       }
+      request.Status = ResourceRequest.State.STOPPED;
       SceneState.TickGuarded<ResourceLoader>().a(this, q);
     }
 
@@ -735,6 +738,7 @@ namespace Startup {
       if (request.Status != ResourceRequest.State.PENDING) {
         return;
       }
+      request.Status = ResourceRequest.State.STOPPED;
       SceneState.TickGuarded<ResourceLoader>().A(request.PostActionCallback);
     }
 
