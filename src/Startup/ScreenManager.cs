@@ -167,8 +167,9 @@ namespace Startup
             int maxY = 0; // maximal available window size in editor
 
             // On desktop the last entry of Screen.resolutions is used as the native size and
-            // native aspect. This throws if the list is empty.
-            if (Application.platform != RuntimePlatform.Android && Application.platform != RuntimePlatform.IPhonePlayer)
+            // native aspect. An empty list leaves them unset.
+            if (Application.platform != RuntimePlatform.Android && Application.platform != RuntimePlatform.IPhonePlayer
+                && Screen.resolutions.Count() > 0)
             {
                 // LastOrDefault() oder bzw. .Count()-1 sind nicht auf allen platformen (PC, MAC,...) konsistent
                 maxX = Screen.resolutions.Last().width;
@@ -185,6 +186,11 @@ namespace Startup
             ScreenStateStore.RestoreResolution();
             viewWidth = ScreenStateStore.CurrentWidth();
             viewHeight = ScreenStateStore.CurrentHeight();
+            // Without a resolution list the current view gives the native aspect.
+            if (nativeAspect <= 0f)
+            {
+                nativeAspect = (float) viewWidth / (float) viewHeight;
+            }
 
             // ok: just in case Awake will be called twice
             windowedWidth = viewWidth;
