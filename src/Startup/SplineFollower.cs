@@ -280,18 +280,21 @@ namespace Startup {
             }
 
             // 如果是最后一点
+            float length;
             if (piece == this.samples.Length - 1) {
                 var lastRatio = (time - this.samples[piece].Time) / (1f - this.samples[piece].Time);
-                return (1f - lastRatio) * (piece - 1) * this.sampleLength +
-                       lastRatio * this.totalLength;
+                length = (1f - lastRatio) * piece * this.sampleLength +
+                         lastRatio * this.totalLength;
+            } else {
+                var ratio = (time - this.samples[piece].Time) / (this.samples[piece + 1].Time -
+                                                                  this.samples[piece].Time);
+                // This equals (piece + ratio) * sampleLength. Example: piece 3, ratio 0.5 and
+                // sampleLength 2 give 7.
+                length = ((1f - ratio) * piece + ratio * (piece + 1)) * this.sampleLength;
             }
-            var ratio = (time - this.samples[piece].Time) / (this.samples[piece + 1].Time -
-                                                              this.samples[piece].Time);
-            // This equals (piece + ratio) * sampleLength. Example: piece 3, ratio 0.5 and
-            // sampleLength 2 give 7.
-            var length = ((1f - ratio) * piece + ratio * (piece + 1)) * this.sampleLength;
             if (reversed) {
-                length = this.totalLength - length;
+                length -= this.totalLength;
+                piecesOfAroundI = -piecesOfAroundI;
             }
             var result = piecesOfAroundI * this.totalLength + length;
             if (result > this.totalLength) {
@@ -314,7 +317,7 @@ namespace Startup {
             // Example: start 5.7 and end 9 give range 3.3 and indices 5 to 8.
             var range = end - start;
             if (range < 0) {
-                range += this.totalLength;
+                range += this.samples.Length;
             }
             var count = this.samples.Length;
             var bestIndex = -1;
@@ -391,10 +394,15 @@ namespace Startup {
         /// <param name="length"></param>
         /// <returns></returns>
         public Vector3D GetPositionAtLength(float length) {
-            // Negative lengths clamp to the first sample. Open paths clamp at the far end to
-            // endPoint.
+            // Open paths clamp negative lengths to the first sample and the far end to endPoint.
+            // Closed paths add whole laps to negative lengths.
             if (length < 0) {
-                return this.samples[0].Position;
+                if (false == this.IsClosed) {
+                    return this.samples[0].Position;
+                }
+                while (length < 0) {
+                    length += this.totalLength;
+                }
             }
             if (length >= this.totalLength) {
                 if (false == this.IsClosed) {
