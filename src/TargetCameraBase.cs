@@ -53,8 +53,8 @@ public class TargetCameraBase : MonoBehaviour
 		if (!Target || Pause || usingDefaultPath) {
 			return;
 		}
-		cachedTransform.position = defaultPath.GetPosition(dTime).Get();
-		cachedTransform.rotation = defaultPath.GetRotation(dTime).Get();
+		cachedTransform.position = currentPath.GetPosition(dTime).Get();
+		cachedTransform.rotation = currentPath.GetRotation(dTime).Get();
 	}
 	
 	public virtual void Reset()
