@@ -18,7 +18,7 @@ public class XmlAdGroup
 	public float AdrectV1 = 1f;
 	[ProtoMember(5),XmlArray]
 	public List<string> Editions;
-	[XmlAttribute,ProtoMember(6)]
+	[XmlAttribute,ProtoMember(6, IsRequired = true)]
 	public int Id = -1;
 	[ProtoMember(7),XmlAttribute]
 	public string Name;
