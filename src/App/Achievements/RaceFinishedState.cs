@@ -504,7 +504,7 @@ public class RaceFinishedState : OnlineProfileSyncer {
 
     private int FindPlayerIndex(List<QualifyingEntry.RaceSetupInfo> q) {
         int result = -1;
-        for (int i = 0; i < q.Count; i++) {
+        for (int i = 0; q != null && i < q.Count; i++) {
             if (q[i].ajP == this.playerName) {
                 result = i;
                 break;
