@@ -15,7 +15,7 @@ public class XmlAdSlot
 	public List<float> AdRects = new List<float>();
 	[ProtoMember(2),XmlAttribute]
 	public bool DebugDrawAdRects;
-	[ProtoMember(3),XmlAttribute]
+	[ProtoMember(3, IsRequired = true),XmlAttribute]
 	public int Id = -1;
 	/// <summary>
 	/// The object's parents, the scene and the object, as AdManager.LoadSceneAds keys it: "Root|Track|sceneName|Banner01".
