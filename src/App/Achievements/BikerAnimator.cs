@@ -136,9 +136,9 @@ namespace App.Achievements
 					if (!animation.IsPlaying(CyclingClip) && !animation.IsPlaying(StartClip))
 					{
 						animation[CyclingClip].weight = 1;
-						animation.Play(CyclingClip);
-						animation.Play(LeanLeftClip);
-						animation.Play(LeanRightClip);
+						animation.Blend(CyclingClip, 1f, 0f);
+						animation.Blend(LeanLeftClip, 0f, 0f);
+						animation.Blend(LeanRightClip, 0f, 0f);
 					}
 				}
 				
