@@ -81,7 +81,7 @@ namespace App.States
 			blockingDialog = this.ak<NetworkTransferState>();
 
 			// OK and Cancel share one handler, which quits after an error or a denial and
-			// otherwise skips the check.
+			// otherwise shows the connection error with Retry.
 			blockingDialog.OkAction = blockingDialog.CancelAction = new System.Action(this.checkCallback);
 			blockingDialog.RetryAction = new System.Action(this.connectionFailed);
 			blockingDialog.SetText(StringTable.Translate("StateCheckCountry.Text"));
