@@ -60,7 +60,7 @@ public class ModeMenu : SceneState
 		// continues either way.
 		if (transfer != null && transfer.GetChildrenOfType<SettingsEntry>() != null)
 		{
-			GetState<ProfileStore>().GetCurrentProfile().Settings.OnlineSaved = !transfer.GetIsCompleted();
+			GetState<ProfileStore>().GetCurrentProfile().Settings.OnlineSaved = !transfer.GetIsAborted();
 			ActivateSubState<LoadingScreen>();
 			OnGotoModePlay();
 		}

@@ -812,7 +812,7 @@ namespace Ads
 			StateNetworkTransfer transfer = child as StateNetworkTransfer;
 			if (transfer != null)
 			{
-				if (!transfer.GetIsCompleted())
+				if (!transfer.GetIsAborted())
 				{
 					FacebookConnectRequest request = transfer.GetChildrenOfType<FacebookConnectRequest>();
 					if (request != null && !request.E())
@@ -1013,7 +1013,7 @@ namespace Ads
 				StateNetworkTransfer transfer2 = child as StateNetworkTransfer;
 				if (transfer2 != null)
 				{
-					if (!transfer2.GetIsCompleted())
+					if (!transfer2.GetIsAborted())
 					{
 						Hj hj = transfer2.GetChildrenOfType<Hj>();
 						if (hj != null && !hj.E())

@@ -125,7 +125,7 @@ namespace App
 				return;
 			
 			// Results are applied only when the transfer did not fail.
-			if ( !transfer.GetIsCompleted() )
+			if ( !transfer.GetIsAborted() )
 			{
 				AchievementStore.HandleCommandResult( transfer );
 				

@@ -43,9 +43,9 @@ namespace App
 		{
 			base.OnChildRemoved(child);
 			StateNetworkTransfer transfer = child as StateNetworkTransfer;
-			// The ghost is played only when the removed transfer reports it is not completed; any
+			// The ghost is played only when the removed transfer reports it was not aborted; any
 			// other child is ignored.
-			if (transfer != null && !transfer.GetIsCompleted())
+			if (transfer != null && !transfer.GetIsAborted())
 			{
 				var pair = transfer.GetChildrenOfType<Ghost>();
 				if (pair != null)

@@ -53,7 +53,7 @@ public class OnlineProfileSyncer : App.States.StateMenu {
     App.Gameplay.StateNetworkTransfer transfer = (ec as App.Gameplay.StateNetworkTransfer);
     if (transfer != null) {
       H.LocationEntry locationEntry = transfer.GetChildrenOfType<H.LocationEntry>();
-      if (locationEntry != null && !transfer.GetIsCompleted()) {
+      if (locationEntry != null && !transfer.GetIsAborted()) {
         XmlProfile xmlProfile = TickGuarded<App.States.ProfileStore>().GetCurrentProfile();
         xmlProfile.Player.OnlineSaved = true;
       }

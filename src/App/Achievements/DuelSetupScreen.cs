@@ -15,9 +15,9 @@ namespace App.Achievements
 		{
 			base.OnChildRemoved(q);
 			App.Gameplay.StateNetworkTransfer r = q as App.Gameplay.StateNetworkTransfer;
-			// DuelResultScreen is opened only when the transfer is not marked completed and still
+			// DuelResultScreen is opened only when the transfer is not marked aborted and still
 			// holds a DuelRequest; every other case returns to the menu.
-			if (r != null && r.GetIsCompleted() == false)
+			if (r != null && r.GetIsAborted() == false)
 			{
 				H.DuelRequest s = r.GetChildrenOfType<H.DuelRequest>();
 				if (s != null)

@@ -888,7 +888,7 @@ public class RaceMessageHandler : SceneState {
         StateNetworkTransfer transfer = q as StateNetworkTransfer;
         // A failed or cancelled transfer returns to the game menu. A successful transfer
         // applies the rankings, invitations and duel result.
-        if (transfer != null && !transfer.GetIsCompleted()) {
+        if (transfer != null && !transfer.GetIsAborted()) {
             RaceFinishedState finishedState = SceneState.TickGuarded<RaceFinishedState>();
             Hm ranking = transfer.GetChildrenOfType<Hm>();
             if (ranking != null) {

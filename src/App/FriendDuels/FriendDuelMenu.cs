@@ -95,7 +95,7 @@ namespace App.FriendDuels
 				if (serverRequestMessage!=null)
 				{
 					List<global::Client.gp> l=serverRequestMessage.AddSingletonChild<global::Client.gp>();
-					if (!serverRequestMessage.GetIsCompleted())
+					if (!serverRequestMessage.GetIsAborted())
 					{
 						foreach (global::Client.gp response in l)
 						{
@@ -103,7 +103,7 @@ namespace App.FriendDuels
 						}
 					}
 					global::H.Hq responseGroupList=serverRequestMessage.GetChildrenOfType<global::H.Hq>();
-					if (!serverRequestMessage.GetIsCompleted() && responseGroupList!=null)
+					if (!serverRequestMessage.GetIsAborted() && responseGroupList!=null)
 					{
 						this.UpdateAppFriends(responseGroupList.alr);
 						List<global::i.GhostData> invitations=this.CreateOutgoingInvitations();

@@ -67,8 +67,8 @@ namespace App.FriendDuels
 
             StateNetworkTransfer r = evt as StateNetworkTransfer;
             if (r != null) {
-                // A completed transfer is treated here as a failed update.
-                if (r.GetIsCompleted()) {
+                // An aborted transfer is treated here as a failed update.
+                if (r.GetIsAborted()) {
                     Result = ActivationResult.RESULT_UPDATE_FAILED;
                     RemoveSelf();
                     return;

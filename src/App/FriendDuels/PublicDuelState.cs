@@ -53,12 +53,12 @@ namespace App.FriendDuels
 		public override void OnChildRemoved( ControlNode q )
 		{
 			base.OnChildRemoved( q );
-			// A completed or missing transfer only redraws the cached ranking. Responses are read
-			// only while the transfer is not completed.
+			// An aborted or missing transfer only redraws the cached ranking. Responses are read
+			// only when the transfer was not aborted.
 			if ( q is StateNetworkTransfer )
 			{
 				StateNetworkTransfer transfer = q as StateNetworkTransfer;
-				if ( transfer != null && !transfer.GetIsCompleted() )
+				if ( transfer != null && !transfer.GetIsAborted() )
 				{
 					H.Hk duelResponse = transfer.GetChildrenOfType<H.Hk>();
 					if ( duelResponse != null && !duelResponse.E() )

@@ -113,14 +113,14 @@ namespace App.FriendDuels
 
                 // check if the group was loaded
                 CreateGroupRequest groupXml = m.GetChildrenOfType<CreateGroupRequest>();
-                if (groupXml != null && groupXml.E() == false && m.GetIsCompleted() == false) {
+                if (groupXml != null && groupXml.E() == false && m.GetIsAborted() == false) {
                     groupId = groupXml.GroupId;
                 }
 
                 // check the profiles, since we have four possible results we need to handle this sequentially
                 List<gp> userprofiles = m.AddSingletonChild<gp>();
                 foreach (gp profiles in userprofiles) {
-                    if (profiles != null && profiles.E() == false && m.GetIsCompleted() == false) {
+                    if (profiles != null && profiles.E() == false && m.GetIsAborted() == false) {
                         if (profiles.a() == gp.GroupType.FB) {
                             facebookFriends.Clear();
                             // The list from the result replaces the field rather than being
@@ -156,13 +156,13 @@ namespace App.FriendDuels
                 // check result of usermanagment
                 HE removeXml = m.GetChildrenOfType<HE>();
                 if (removeXml != null) {
-                    if (removeXml.E() == false && m.GetIsCompleted() == false) {
+                    if (removeXml.E() == false && m.GetIsAborted() == false) {
                         Close();
                     }
                 } else {
                     Hd unfriendXml = m.GetChildrenOfType<Hd>();
                     if (unfriendXml != null) {
-                        if (unfriendXml.E() == false && m.GetIsCompleted() == false) {
+                        if (unfriendXml.E() == false && m.GetIsAborted() == false) {
                             Close();
                         }
                     }

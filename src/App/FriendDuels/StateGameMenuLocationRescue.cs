@@ -34,9 +34,9 @@ namespace App.FriendDuels
 
 		protected override void OnUpdateAltitude( StateNetworkTransfer q )
 		{
-			// Completed transfers and failed responses are ignored; the base handler still runs in
+			// Aborted transfers and failed responses are ignored; the base handler still runs in
 			// every case.
-			if ( q != null && !q.GetIsCompleted() )
+			if ( q != null && !q.GetIsAborted() )
 			{
 				H.RaceStartedEvent raceStarted = q.GetChildrenOfType<H.RaceStartedEvent>();
 				if ( raceStarted != null && !raceStarted.E() )

@@ -61,9 +61,9 @@ namespace App.FriendDuels {
 					Startup.SceneState.TickGuarded<App.Gameplay.AchievementManager>().HandleCommandResult(r);
 					Client.ProfileDialogRequest s = r.GetChildrenOfType<Client.ProfileDialogRequest>();
 					// Ranks are applied only when the rank request is present, passes E(), and the
-					// transfer did not finish as completed. Every item is then refreshed, so the
+					// transfer was not aborted. Every item is then refreshed, so the
 					// stars and leaderboard reflect the new data.
-					if (s != null && !s.E() && !r.GetIsCompleted()) {
+					if (s != null && !s.E() && !r.GetIsAborted()) {
 						Startup.SceneState.TickGuarded<Ads.CompetitionRanks>().SetRanks(s.aKr);
 						IEnumerator<TrackSelectionScreen.TrackItem> t = this.trackItems.GetEnumerator();
 						try {
@@ -80,9 +80,9 @@ namespace App.FriendDuels {
 					}
 					H.TournamentInfo z = r.GetChildrenOfType<H.TournamentInfo>();
 					// A race starts from tournament data only when that data arrived and aLk is 0.
-					// When the transfer completed, or no tournament info came back, a selected
+					// When the transfer was aborted, or no tournament info came back, a selected
 					// track falls back to a normal race.
-					if (!r.GetIsCompleted() && z != null && !z.E()) {
+					if (!r.GetIsAborted() && z != null && !z.E()) {
 						this.tournamentData = z.aLf;
 						if (this.tournamentData != null && this.tournamentData.aLk == 0) {
 							this.StartRace(true);

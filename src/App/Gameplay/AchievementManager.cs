@@ -258,7 +258,7 @@ namespace App.Gameplay
         /// </summary>
         public void HandleCommandResult(StateNetworkTransfer q)
         {
-            if (!q.GetIsCompleted())
+            if (!q.GetIsAborted())
             {
                 Hb local = q.GetChildrenOfType<Hb>();
                 if (local != null)

@@ -68,7 +68,7 @@ namespace App.Gameplay
 			// the location and the profile sync.
 			if (transfer.CreateScriptProxy())
 			{
-				if (!transfer.GetIsCompleted())
+				if (!transfer.GetIsAborted())
 				{
 					var connection = GetState<StateNetworkTransfer>().GetActiveConnection();
 					XmlProfile profile = GetState<ProfileStore>().LoginOrCreate(connection.UserName, connection.Password);
@@ -105,7 +105,7 @@ namespace App.Gameplay
 		{
 			XmlProfile currentProfile = GetState<ProfileStore>().GetCurrentProfile();
 			LocationMessage location = transfer.GetChildrenOfType<LocationMessage>();
-			if (location != null && !transfer.GetIsCompleted())
+			if (location != null && !transfer.GetIsAborted())
 			{
 				currentProfile.Player.Location = location.Location;
 				currentProfile.Player.OnlineSaved = true;
@@ -139,7 +139,7 @@ namespace App.Gameplay
 			if (sync != null)
 			{
 				XmlProfile currentProfile = GetState<ProfileStore>().GetCurrentProfile();
-				if (!transfer.GetIsCompleted())
+				if (!transfer.GetIsAborted())
 				{
 					string appearance;
 					if (sync.Properties.TryGetValue(Property.APPEARANCE, out appearance))

@@ -56,7 +56,7 @@ namespace App.Gameplay
 
             StateNetworkTransfer transfer = child as StateNetworkTransfer;
             // Edit mode fills only the email and consents from the fetched profile.
-            if (transfer != null && !transfer.GetIsCompleted())
+            if (transfer != null && !transfer.GetIsAborted())
             {
                 GetProfileCommand profileData = transfer.GetChildrenOfType<GetProfileCommand>();
                 if (profileData != null)

@@ -99,7 +99,7 @@ namespace App.Gameplay {
             base.OnChildRemoved(child);
 
             StateNetworkTransfer transfer = child as StateNetworkTransfer;
-            if (transfer != null && !transfer.GetIsCompleted()) {
+            if (transfer != null && !transfer.GetIsAborted()) {
                 // Edit mode: the fetched profile fills the form; the country stays unchanged if
                 // its id is not in the list.
                 GetProfileCommand profileData = transfer.GetChildrenOfType<GetProfileCommand>();

@@ -69,9 +69,9 @@ namespace App.Gameplay
             }
 
             StateNetworkTransfer transfer = child as StateNetworkTransfer;
-            // Only an unfinished transfer is handled here; a completed one falls through with no
-            // effect.
-            if (transfer != null && !transfer.GetIsCompleted())
+            // Only a transfer that was not aborted is handled here; an aborted one falls through
+            // with no effect.
+            if (transfer != null && !transfer.GetIsAborted())
             {
                 UpdateProfileCommand updateCommand = transfer.GetChildrenOfType<UpdateProfileCommand>();
                 // A profile update (or PreUpdate) leads to the version check, whose removal then
@@ -89,9 +89,9 @@ namespace App.Gameplay
                 {
                     SaveOnlineStatistic(true);
                     J.DigaCommandSender connection = EngineCall<StateNetworkTransfer>().GetActiveConnection();
-                    Logger.Assert(transfer.GetIsCompleted() || connection != null);
+                    Logger.Assert(transfer.GetIsAborted() || connection != null);
 
-                    if (!transfer.GetIsCompleted() && connection != null)
+                    if (!transfer.GetIsAborted() && connection != null)
                     {
                         ProfileStore profiles = EngineCall<ProfileStore>();
                         XmlProfile currentXmlProfile = EngineCall<ProfileStore>().GetCurrentProfile();

@@ -40,7 +40,7 @@ namespace App.Gameplay {
 		/// fresh list instead of adding to the old one.
 		/// </summary>
 		private 			bool		bCmdList_Empty = true;
-		private 			bool		bIsCompleted;
+		private 			bool		bIsAborted;
 		/// <summary>
 		/// Counts commands that have reported back; the transfer finishes when it equals the list
 		/// size.
@@ -103,7 +103,7 @@ namespace App.Gameplay {
 			if( IsErrorShown && ( q is CommandStartedEvent || q is CommandFailedEvent || q is CommandCancelledEvent || q is CommandCompletedEvent ) ){
 				if( !(q is CommandCompletedEvent) )
 					Disconnect();
-				SetIsCompleted(true);
+				SetIsAborted(true);
 				SetIsErrorState(true);
 				FinishTransfer();
 			}
@@ -121,21 +121,21 @@ namespace App.Gameplay {
 				}
 			}
 			else if (q is CommandStartedEvent) {
-				SetIsCompleted(true);
+				SetIsAborted(true);
 				SetIsErrorState(true);
 				ShowGui();
 				Text.A(StringTable.Translate(Text.GetFullId() + ".ConnectFailed"));
 				SetDialog(CanvasOk);
 			}
 			else if (q is CommandFailedEvent) {
-				SetIsCompleted(true);
+				SetIsAborted(true);
 				SetIsErrorState(true);
 				ShowGui();
 				Text.A(StringTable.Translate(Text.GetFullId() + ".ConnectionClosed"));
 				SetDialog(CanvasOk);
 			}
 			else if (q is CommandCancelledEvent) {
-				SetIsCompleted(true);
+				SetIsAborted(true);
 				SetIsErrorState(true);
 				ShowGui();
 				Text.A(StringTable.Translate(Text.GetFullId() + ".ConnectionError"));
@@ -148,7 +148,7 @@ namespace App.Gameplay {
 			}
 			else if (q is CommandCompletedEvent) {
 				CommandCompletedEvent infoMessage = q as CommandCompletedEvent;
-				SetIsCompleted(true);
+				SetIsAborted(true);
 				SetIsErrorState(true);
 				ShowGui();
 				Text.A(infoMessage.atI);
@@ -159,7 +159,7 @@ namespace App.Gameplay {
 					actionNetworkCheck = new System.Action( OnInvalidVersion );
 				}
 			}
-			if (GetIsCompleted()) {
+			if (GetIsAborted()) {
 				SetRegistered(false);
 			}
 		}
@@ -182,7 +182,7 @@ namespace App.Gameplay {
 					iCommandNum++;
 					if (pCommand.E()) {
 						ShowGui();
-						SetIsCompleted(true);
+						SetIsAborted(true);
 						// The error text is used as a string-table key first; if it has no
 						// translation, the raw text is shown.
 						string sError = StringTable.TranslateOrDefault(pCommand.B(), string.Empty);
@@ -201,7 +201,7 @@ namespace App.Gameplay {
 			}
 			// Finishing needs every command answered and no error; an empty list never finishes
 			// here.
-			if ( !GetIsCompleted() && clList.a() > 0 && clList.a() == iCommandNum) {
+			if ( !GetIsAborted() && clList.a() > 0 && clList.a() == iCommandNum) {
 				RememberNetworkCorrection();
 				FinishTransfer();
 			}
@@ -375,7 +375,7 @@ namespace App.Gameplay {
 			SetDialog(CanvasCancel);
 			if( GetActiveConnection () != null) {
 				Text.A(string.IsNullOrEmpty(PendingMessage) ? StringTable.Translate(Text.GetFullId()) : PendingMessage);
-				SetIsCompleted(false);
+				SetIsAborted(false);
 				SetIsErrorState(false);
 				SetRegistered(true);
 				// With commands queued, the existing connection resends them; with none, the
@@ -405,13 +405,13 @@ namespace App.Gameplay {
 		}
 		private void OnNetworkCheck () {
 			Disconnect();
-			SetIsCompleted(true);
+			SetIsAborted(true);
 			SetIsBusy(true);
 			FinishTransfer();
 		}
 		private void OnInvalidVersion() {
 			Disconnect();
-			SetIsCompleted(true);
+			SetIsAborted(true);
 			SetIsBusy(true);
 			SceneState.TickGuarded<UpdateManager>().ResetDownload();
 			// The version check opens as a substate; removing that child later also removes this
@@ -420,7 +420,7 @@ namespace App.Gameplay {
 		}
 		private void StartTransfer()
 		{
-			SetIsCompleted(false);
+			SetIsAborted(false);
 			SetIsErrorState(false);
 			SetRegistered(true);
 			// Without an explicit login or register action, the queued commands need a live
@@ -538,8 +538,8 @@ namespace App.Gameplay {
 		private void SetIsBusy(bool q) { bIsBusy = q; }
 		public 	bool 		GetIsErrorState () 						{ return bIsErrorState; }
 		private void SetIsErrorState(bool q) { bIsErrorState = q; }
-		public 	bool 		GetIsCompleted () 						{ return bIsCompleted; }
-		private void SetIsCompleted(bool q) { bIsCompleted = q; }
+		public 	bool 		GetIsAborted () 						{ return bIsAborted; }
+		private void SetIsAborted(bool q) { bIsAborted = q; }
 		public 	DigaCommandSender 		GetActiveConnection () 						{ return cNetworkManager; }
 		private void SetActiveConnection(DigaCommandSender q) { cNetworkManager = q; }
 		/// <summary>

@@ -29,7 +29,7 @@ namespace App.Gameplay {
 		public override void OnChildRemoved(ControlNode q) {
 			base.OnChildRemoved(q);
 			StateNetworkTransfer pNetworkControl = q as StateNetworkTransfer;
-			if( null != pNetworkControl && !pNetworkControl.GetIsCompleted() ) {
+			if( null != pNetworkControl && !pNetworkControl.GetIsAborted() ) {
 				FindPlayersRequest	pCmd = pNetworkControl.GetChildrenOfType<FindPlayersRequest>();
 				if( null != pCmd && !pCmd.E() && null != pCmd.Players ) {
 					// Goes backwards, so that removing an entry does not skip the next one.

@@ -23,8 +23,8 @@ namespace App.RaceResults
             {
                 var ghostMessageQueuePanel = TickGuarded<global::App.Hud.RaceManager>();
                 TickGuarded<global::App.Gameplay.AchievementManager>().HandleCommandResult(ioGameHud);
-                // A completed transfer skips all reply handling and goes to the start menu.
-                if (!ioGameHud.GetIsCompleted())
+                // An aborted transfer skips all reply handling and goes to the start menu.
+                if (!ioGameHud.GetIsAborted())
                 {
                     var challengePlayerResponse = ioGameHud.GetChildrenOfType<global::H.RaceStartedEvent>();
                     // Notifies only when the pending duel count grows. For example, a stored 2 and

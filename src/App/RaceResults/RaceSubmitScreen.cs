@@ -15,14 +15,14 @@ namespace App.RaceResults
 	public class RaceSubmitScreen : SceneState
 	{
 		/// <summary>
-		/// Handles the end of the network transfer: a transfer not yet completed has its replies
+		/// Handles the end of the network transfer: a transfer that was not aborted has its replies
 		/// applied before the result screen is shown, and any other case returns to the start menu.
 		/// </summary>
 		public override void OnChildRemoved(ControlNode node)
 		{
 			base.OnChildRemoved(node);
 			StateNetworkTransfer transfer = node as StateNetworkTransfer;
-			if (!(transfer == null) && !transfer.GetIsCompleted())
+			if (!(transfer == null) && !transfer.GetIsAborted())
 			{
 				RaceManager raceManager = TickGuarded<RaceManager>();
 				RaceResultScreen resultScreen = TickGuarded<RaceResultScreen>();
