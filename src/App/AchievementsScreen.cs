@@ -199,7 +199,7 @@ namespace App
 				{
 					Image levelImage = LevelImages[ i ];
 					
-					if ( levelImage.ContainsPoint( Control.GetSafeAreaOrigin() ) )
+					if ( levelImage.ContainsPoint( Control.GetPointerPosition() ) )
 					{
 						Vector2 levelCenter = levelImage.GetCenter();
 						Vector2 currentPosition = new Vector2( ImageSelectorSmall.GetBounds().x, ImageSelectorSmall.GetBounds().y );

@@ -101,7 +101,7 @@ namespace i
 			{
 				if (apf != null)
 				{
-					Vector2 pointer = Control.GetSafeAreaOrigin();
+					Vector2 pointer = Control.GetPointerPosition();
 					apf(FindControlAt(Canvas, pointer), pointer);
 				}
 			}

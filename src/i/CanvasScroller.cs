@@ -35,7 +35,7 @@ namespace i
 				return;
 			}
 
-			float pointer = Along(Control.GetSafeAreaOrigin());
+			float pointer = Along(Control.GetPointerPosition());
 
 			if (Input.GetMouseButtonDown(0) && Canvas.IsMouseOver())
 			{

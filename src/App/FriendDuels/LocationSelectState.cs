@@ -82,7 +82,7 @@ namespace App.FriendDuels
 					{
 						current = entry;
 					}
-					if ( entry.Image != null && entry.Image.ContainsPoint( Control.GetSafeAreaOrigin() ) )
+					if ( entry.Image != null && entry.Image.ContainsPoint( Control.GetPointerPosition() ) )
 					{
 						hit = true;
 						entry.SetSelected();

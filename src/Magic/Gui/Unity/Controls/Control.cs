@@ -1296,7 +1296,7 @@ namespace Magic.Gui.Unity.Controls
 		/// <returns>
 		/// Return the Mouse or Touch Position
 		/// </returns>
-		public static Vector2 GetSafeAreaOrigin()
+		public static Vector2 GetPointerPosition()
 		{
 			// (-1,-1) is kept on touch platforms when no finger is down. After the conversion it
 			// lands outside any normal control.
@@ -1654,7 +1654,7 @@ namespace Magic.Gui.Unity.Controls
 		/// </summary>
 		public bool IsMouseOver()
 		{
-			return ContainsPoint(GetSafeAreaOrigin());			
+			return ContainsPoint(GetPointerPosition());			
 		}
 
 		/// <summary>

@@ -44,7 +44,7 @@ namespace Magic.Gui.Unity.Controls
 
 			if (GUI.enabled && Input.GetMouseButton(0) && IsMouseOver() && Bounds.width > 0)
 			{
-				float value = MinValue + (MaxValue - MinValue) * (GetSafeAreaOrigin().x - Bounds.x) / Bounds.width;
+				float value = MinValue + (MaxValue - MinValue) * (GetPointerPosition().x - Bounds.x) / Bounds.width;
 
 				if (value != mf_value)
 				{
