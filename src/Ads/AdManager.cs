@@ -94,7 +94,7 @@ namespace Ads
       }
       // Any state change of a command releases the current sender and unregisters its command.
       // SendDigaData creates a new sender if one is needed.
-      if (q is J.CommandStartedEvent || q is J.CommandFailedEvent || q is J.CommandCancelledEvent || q is J.CommandCompletedEvent)
+      if (q is J.ConnectFailedEvent || q is J.InvalidAnswerEvent || q is J.ConnectionLostEvent || q is J.LoginRefusedEvent)
       {
         if (this.commandSender != null)
         {

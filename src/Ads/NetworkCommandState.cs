@@ -41,7 +41,7 @@ namespace Ads {
             base.OnEvent(q, ref r);
             // These sender events mark the run both stopped and failed, which subclasses read in
             // OnFailed to skip their command error handling.
-            if (q is J.CommandStartedEvent || q is J.CommandFailedEvent || q is J.CommandCancelledEvent || q is J.CommandCompletedEvent) {
+            if (q is J.ConnectFailedEvent || q is J.InvalidAnswerEvent || q is J.ConnectionLostEvent || q is J.LoginRefusedEvent) {
                 this.SetIsStopped(true);
                 this.SetHasFailed(true);
                 this.OnFailed();

@@ -110,7 +110,7 @@ namespace Ads {
             base.OnEvent(q, ref r);
             // Any of these sender events is treated as an error that stops and removes the
             // transfer.
-            if (q is J.CommandStartedEvent || q is J.CommandFailedEvent || q is J.CommandCancelledEvent || q is J.CommandCompletedEvent) {
+            if (q is J.ConnectFailedEvent || q is J.InvalidAnswerEvent || q is J.ConnectionLostEvent || q is J.LoginRefusedEvent) {
                 this.SetIsStopped(true);
                 this.SetHasError(true);
                 this.Finish();

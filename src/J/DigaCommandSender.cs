@@ -35,10 +35,10 @@ namespace J {
      *             Client.TupleTokenizer).
      *
      * Failures are raised to the callback's state as events:
-     *   CommandStartedEvent    no answer before the connection was ever established (connect failed)
-     *   CommandCancelledEvent  no answer (or an HTTP error status) later; F() is true and b() resends
-     *   CommandFailedEvent     an answer without "error=" line (the connection is unusable)
-     *   CommandCompletedEvent  the login was refused: its message and error code
+     *   ConnectFailedEvent   no answer before the connection was ever established (connect failed)
+     *   ConnectionLostEvent  no answer (or an HTTP error status) later; F() is true and b() resends
+     *   InvalidAnswerEvent   an answer without "error=" line (the connection is unusable)
+     *   LoginRefusedEvent    the login was refused: its message and error code
      * A successful login raises Client.LoginSuccessMessage. Each answered command is parsed and
      * handed to its owner (GhostData.asl, else the callback's state) through OnChildRemoved(object).
      */
@@ -230,9 +230,9 @@ namespace J {
                     interrupted = true;
                     sending = false;
                     if (established) {
-                        callback.A(new CommandCancelledEvent());
+                        callback.A(new ConnectionLostEvent());
                     } else {
-                        callback.A(new CommandStartedEvent());
+                        callback.A(new ConnectFailedEvent());
                     }
                     yield break;
                 }
@@ -244,7 +244,7 @@ namespace J {
                     sending = false;
                     pending.Clear();
                     loggingIn = false;
-                    callback.A(new CommandFailedEvent());
+                    callback.A(new InvalidAnswerEvent());
                     yield break;
                 }
                 established = true;
@@ -254,7 +254,7 @@ namespace J {
                         opened = false;
                         sending = false;
                         pending.Clear();
-                        callback.A(new CommandCompletedEvent(message, code));
+                        callback.A(new LoginRefusedEvent(message, code));
                         yield break;
                     }
                     atK = Find(results, "showagb") == "1";

@@ -99,9 +99,9 @@ namespace App.Gameplay {
 		public override void OnEvent(object q, ref bool r) {
 			base.OnEvent(q, ref r);
 			// Once an error dialog is up, any further command event ends the transfer at once;
-			// only a completed event keeps the connection open.
-			if( IsErrorShown && ( q is CommandStartedEvent || q is CommandFailedEvent || q is CommandCancelledEvent || q is CommandCompletedEvent ) ){
-				if( !(q is CommandCompletedEvent) )
+			// only a refused login keeps the connection open.
+			if( IsErrorShown && ( q is ConnectFailedEvent || q is InvalidAnswerEvent || q is ConnectionLostEvent || q is LoginRefusedEvent ) ){
+				if( !(q is LoginRefusedEvent) )
 					Disconnect();
 				SetIsAborted(true);
 				SetIsErrorState(true);
@@ -120,21 +120,21 @@ namespace App.Gameplay {
 					FinishTransfer();	
 				}
 			}
-			else if (q is CommandStartedEvent) {
+			else if (q is ConnectFailedEvent) {
 				SetIsAborted(true);
 				SetIsErrorState(true);
 				ShowGui();
 				Text.A(StringTable.Translate(Text.GetFullId() + ".ConnectFailed"));
 				SetDialog(CanvasOk);
 			}
-			else if (q is CommandFailedEvent) {
+			else if (q is InvalidAnswerEvent) {
 				SetIsAborted(true);
 				SetIsErrorState(true);
 				ShowGui();
 				Text.A(StringTable.Translate(Text.GetFullId() + ".ConnectionClosed"));
 				SetDialog(CanvasOk);
 			}
-			else if (q is CommandCancelledEvent) {
+			else if (q is ConnectionLostEvent) {
 				SetIsAborted(true);
 				SetIsErrorState(true);
 				ShowGui();
@@ -146,8 +146,8 @@ namespace App.Gameplay {
 				else
 					SetDialog(CanvasOk);
 			}
-			else if (q is CommandCompletedEvent) {
-				CommandCompletedEvent infoMessage = q as CommandCompletedEvent;
+			else if (q is LoginRefusedEvent) {
+				LoginRefusedEvent infoMessage = q as LoginRefusedEvent;
 				SetIsAborted(true);
 				SetIsErrorState(true);
 				ShowGui();

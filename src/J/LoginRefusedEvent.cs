@@ -4,11 +4,11 @@ namespace J {
     /// <summary>
     /// Raised by DigaCommandSender when the server refused the login: its message and error code.
     /// </summary>
-    public class CommandCompletedEvent {
+    public class LoginRefusedEvent {
         public string atI;
         public GhostData.ErrorCodes ath;
 
-        public CommandCompletedEvent(string l, GhostData.ErrorCodes m) {
+        public LoginRefusedEvent(string l, GhostData.ErrorCodes m) {
             atI = l;
             ath = m;
         }

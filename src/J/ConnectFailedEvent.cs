@@ -2,6 +2,6 @@ namespace J {
     /// <summary>
     /// Raised by DigaCommandSender: The connection could not be established.
     /// </summary>
-    public class CommandStartedEvent {
+    public class ConnectFailedEvent {
     }
 }

@@ -2,6 +2,6 @@ namespace J {
     /// <summary>
     /// Raised by DigaCommandSender: The connection broke off; DigaCommandSender.b() can resend.
     /// </summary>
-    public class CommandCancelledEvent {
+    public class ConnectionLostEvent {
     }
 }
