@@ -13,13 +13,13 @@ using Xunit;
 namespace Game.Tests
 {
     /// <summary>
-    /// Jobs 6, 7, 8, 16, 17, 18: country check, shop registration, push token, login, registration,
+    /// Country check, shop registration, push token, login, registration,
     /// home location; all against the server stand-in.
     /// </summary>
     [Collection("engine")]
     public class AccountsTests
     {
-        // Job 6: the server's country is on the allow list: the start goes on to the shop
+        // The server's country is on the allow list: the start goes on to the shop
         // registration, and the country is kept under LocalStorage "c".
         [Fact]
         public void CountryOnTheAllowListPasses()
@@ -83,7 +83,7 @@ namespace Game.Tests
             Assert.Contains("EconomyInitState", host.TakeEntered());
         }
 
-        // Job 7: a first start registers with the shop server and uploads the initial inventory;
+        // A first start registers with the shop server and uploads the initial inventory;
         // the next start with the same data does not register again.
         [Fact]
         public void ShopRegistrationUploadsTheInventoryOnce()
@@ -103,7 +103,7 @@ namespace Game.Tests
             Assert.DoesNotContain("NetworkTransferState", again.TakeEntered().SkipWhile(s => s != "EconomyInitState"));
         }
 
-        // Job 7: the server stops answering while the start loads the coins: Retry is offered,
+        // The server stops answering while the start loads the coins: Retry is offered,
         // and once the server is back Retry sends again and the start goes on to the main menu.
         [Fact]
         public void ShopRetryGoesOnOnceTheServerAnswers()
@@ -127,7 +127,7 @@ namespace Game.Tests
             Assert.True(SceneState.TickGuarded<UserConfigStore>().GetConfig().ShopServerRegistered);
         }
 
-        // Jobs 16 and 17: from the user bar a new account registers, logs out, logs in again with its
+        // From the user bar a new account registers, logs out, logs in again with its
         // password; a wrong password is refused.
         [Fact]
         public void RegisterLogOutAndLogInAgain()
@@ -167,7 +167,7 @@ namespace Game.Tests
             Assert.False(SceneState.TickGuarded<LoginMenu>().IsActive());
         }
 
-        // Job 16: a profile setting changed while logged in goes to the server when the menu is
+        // A profile setting changed while logged in goes to the server when the menu is
         // left, and the next login brings it back onto a fresh device.
         [Fact]
         public void ProfileSettingsComeBackOnTheNextLogin()
@@ -188,7 +188,7 @@ namespace Game.Tests
             Assert.Equal("3", Profile().Settings["Dress"]);
         }
 
-        // Job 17: with the server's setting to ask for its terms again (GAME_SERVER_ASK_TERMS=1),
+        // With the server's setting to ask for its terms again (GAME_SERVER_ASK_TERMS=1),
         // a login leads through them to the profile editor (the basic form: ModeGameMenu opens no
         // other); it shows the e-mail the server holds and saves a changed one, which the editor
         // shows after the next login.

@@ -17,12 +17,12 @@ using Xunit;
 namespace Game.Tests
 {
     /// <summary>
-    /// Issue 10, what follows a race: so far jobs 29 (calendar, track activation) and 39 (achievements).
+    /// What follows a race: the calendar and track activation, and the achievements.
     /// </summary>
     [Collection("engine")]
     public class AfterTests
     {
-        // Job 39: no achievement is earned by one race from a new profile (a track gives at most
+        // No achievement is earned by one race from a new profile (a track gives at most
         // 2 of the 18 stars), so the player has 7 stars of other tracks when the Sprint is raced to
         // the finish: its 2 stars reach half of all, the results award it (half stars) with its notice,
         // and it shows earned on the achievements screen the track selection opens, with its name and
@@ -113,7 +113,7 @@ namespace Game.Tests
             Assert.True(manager.GetTriggeredProgress(47) <= 0);
         }
 
-        // Job 29: at the start's sync the competition calendar is fetched once: the server time
+        // At the start's sync the competition calendar is fetched once: the server time
         // is kept for the track activation.
         [Fact]
         public void CalendarIsFetchedAtTheSync()

@@ -9,7 +9,7 @@ using Xunit;
 namespace Game.Tests
 {
     /// <summary>
-    /// Issue 20: the art the screens load and the config sections a race reads ship with the game.
+    /// The art the screens load and the config sections a race reads ship with the game.
     /// </summary>
     [Collection("engine")]
     public class ArtTests

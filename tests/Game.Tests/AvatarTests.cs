@@ -12,7 +12,7 @@ using Xunit;
 namespace Game.Tests
 {
     /// <summary>
-    /// Issue 37 and the bike shop of issue 33: the rider menu (AvatarOptionsMenu, which the state
+    /// The rider menu (AvatarOptionsMenu, which the state
     /// system makes as its most derived class, the bike shop), its purchases and the avatar profile.
     /// </summary>
     [Collection("engine")]

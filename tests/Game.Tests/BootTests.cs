@@ -7,7 +7,7 @@ namespace Game.Tests
     [Collection("engine")]
     public class BootTests
     {
-        // Job 1: from the Init scene through config, strings and the country check to the main menu.
+        // From the Init scene through config, strings and the country check to the main menu.
         [Fact]
         public void BootsToTheMainMenu()
         {

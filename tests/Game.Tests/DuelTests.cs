@@ -14,13 +14,13 @@ using Xunit;
 namespace Game.Tests
 {
     /// <summary>
-    /// Jobs 30, 31, 26, 22: friend duels, public duels, leaderboards and the ranked race submit,
+    /// Friend duels, public duels, leaderboards and the ranked race submit,
     /// against the server stand-in with accounts made through the UI.
     /// </summary>
     [Collection("engine")]
     public class DuelTests
     {
-        // Job 30: B challenges A by name (player search, then the challenge); A logs in, sees the
+        // B challenges A by name (player search, then the challenge); A logs in, sees the
         // challenge on B's line and accepts it, which starts loading the duel race.
         [Fact]
         public void FriendDuelChallengeIsSeenAndAccepted()
@@ -52,7 +52,7 @@ namespace Game.Tests
             Assert.Contains(Start.Server.Duels.Data.Duels, d => d.Inviter == b && d.Invitee == a && d.State == 1 && d.Id == duel.aLY);
         }
 
-        // Job 30: the challenger B races the duel first from the duel start screen; A accepts it,
+        // The challenger B races the duel first from the duel start screen; A accepts it,
         // races the same duel against B's ghost, faster (B's throttle waits 40 frames), and the
         // duel result shows A as the winner.
         [Fact]
@@ -101,7 +101,7 @@ namespace Game.Tests
             Assert.DoesNotContain(Start.Server.Duels.Data.Duels, d => d.Inviter == a);
         }
 
-        // Job 31: the public duel screen asks the server for the duel ranking and shows it; the
+        // The public duel screen asks the server for the duel ranking and shows it; the
         // player is ranked among the players with public-duel wins.
         [Fact]
         public void PublicDuelScreenShowsTheServerRanking()
@@ -132,7 +132,7 @@ namespace Game.Tests
             Assert.DoesNotContain("FriendDuelMenu", host.TakeEntered());
         }
 
-        // Job 31: another player's run kept by the server (here a challenger's friend-duel run)
+        // Another player's run kept by the server (here a challenger's friend-duel run)
         // is the public duel's opponent: Start duel races it, the server keeps the result and
         // the duel's finish shows the player, its public-duel wins and the opponent.
         [Fact]
@@ -155,7 +155,7 @@ namespace Game.Tests
             Assert.Equal(new[] { a, played.Won ? "1" : "0", played.Opponent }, texts.Skip(texts.IndexOf(a)).Take(3));
         }
 
-        // Job 26: two accounts whose Facebook users are friends each race track 1-1; on the
+        // Two accounts whose Facebook users are friends each race track 1-1; on the
         // Ranking tab, Friends connects the profile to Facebook and then shows the Facebook-friends
         // board (FacebookRankingHandler: the friends' ids to the server's friendranking). The
         // second, slower, sees the first's result above its own.

@@ -12,7 +12,7 @@ using Xunit;
 namespace Game.Tests
 {
     /// <summary>
-    /// Issue 7: health and repair, the coin shop, real-money purchases and the coin gifts.
+    /// Health and repair, the coin shop, real-money purchases and the coin gifts.
     /// </summary>
     [Collection("engine")]
     public class EconomyTests
@@ -57,7 +57,7 @@ namespace Game.Tests
             host.Frames(30);
         }
 
-        // Job 32: a crash costs health; the user bar's Heal repairs it for coins.
+        // A crash costs health; the user bar's Heal repairs it for coins.
         [Fact]
         public void CrashCostsHealthAndRepairCostsCoins()
         {
@@ -122,7 +122,7 @@ namespace Game.Tests
             Assert.Equal(60, economy.CurrentHealth());
         }
 
-        // Job 33: an item bought with coins takes them and is still owned after a restart.
+        // An item bought with coins takes them and is still owned after a restart.
         [Fact]
         public void CoinPurchaseIsKeptAfterRestart()
         {
@@ -147,7 +147,7 @@ namespace Game.Tests
             Assert.Equal(150, SceneState.Get<HealthEconomy>().MaxHealth());
         }
 
-        // Job 7: each guest install has its own shop account: what one buys reaches the server
+        // Each guest install has its own shop account: what one buys reaches the server
         // under its installation, and a second install starts with its own coins, not with those.
         [Fact]
         public void GuestInstallsKeepTheirOwnCoinsAndPurchases()
@@ -184,7 +184,7 @@ namespace Game.Tests
             Assert.Equal(0, Count("Level2"));
         }
 
-        // Job 34: the store answers unpaid: nothing arrives and the error shows.
+        // The store answers unpaid: nothing arrives and the error shows.
         [Fact]
         public void RealMoneyPurchaseEndsUnpaid()
         {
@@ -244,7 +244,7 @@ namespace Game.Tests
             Assert.False(SceneState.Get<App.Screens.WalletErrorScreen>().IsActive());
         }
 
-        // Job 35: the sign-up gift arrives once.
+        // The sign-up gift arrives once.
         [Fact]
         public void SignUpGiftArrivesOnce()
         {

@@ -12,7 +12,7 @@ namespace Game.Tests
     [Collection("engine")]
     public class GuiMenuTests
     {
-        // Job 10: the main menu's buttons, the sound toggle and the web links.
+        // The main menu's buttons, the sound toggle and the web links.
         [Fact]
         public void MainMenuButtonsWork()
         {
@@ -43,7 +43,7 @@ namespace Game.Tests
             Assert.True(host.Until<LoginMenu>(5));
         }
 
-        // Job 11: the licence is shown over the main menu until accepted, and the acceptance is kept.
+        // The licence is shown over the main menu until accepted, and the acceptance is kept.
         [Fact]
         public void LicenceShownUntilAccepted()
         {
@@ -84,7 +84,7 @@ namespace Game.Tests
             Assert.DoesNotContain("Accept", host.Texts());
         }
 
-        // Job 11: Credits opens the credits screen; Back or a tap anywhere returns.
+        // Credits opens the credits screen; Back or a tap anywhere returns.
         [Fact]
         public void CreditsOpenAndReturn()
         {
@@ -107,7 +107,7 @@ namespace Game.Tests
             Assert.False(SceneState.TickGuarded<CreditsMenu>().IsActive());
         }
 
-        // Job 11: Exit asks to confirm; Cancel stays (the confirmation is modal), OK quits; Escape asks too.
+        // Exit asks to confirm; Cancel stays (the confirmation is modal), OK quits; Escape asks too.
         [Fact]
         public void ExitAsksToConfirm()
         {
@@ -133,7 +133,7 @@ namespace Game.Tests
             Assert.False(Engine.Running);
         }
 
-        // Job 11: the quick help of the current screen, over it and modal, closed with OK.
+        // The quick help of the current screen, over it and modal, closed with OK.
         [Fact]
         public void QuickHelpOverTheMenu()
         {
@@ -152,7 +152,7 @@ namespace Game.Tests
             Assert.True(SceneState.TickGuarded<MainMenuState>().IsActive());
         }
 
-        // Job 11: the help pages, paged within their count.
+        // The help pages, paged within their count.
         [Fact]
         public void HelpPagesStayInRange()
         {

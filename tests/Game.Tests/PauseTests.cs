@@ -30,7 +30,7 @@ namespace Game.Tests
             return host;
         }
 
-        // Job 23: Esc stops the race clock; Resume counts 3, 2, 1 on real time (the paused race's
+        // Esc stops the race clock; Resume counts 3, 2, 1 on real time (the paused race's
         // time scale is 0) and the race goes on.
         [Fact]
         public void ResumeCountsDownAndTheRaceGoesOn()
@@ -49,7 +49,7 @@ namespace Game.Tests
             Assert.True(rules.GetElapsedTime() > paused);
         }
 
-        // Job 23: Restart builds the race again from its start (the touch controls found anew).
+        // Restart builds the race again from its start (the touch controls found anew).
         [Fact]
         public void RestartRunsTheRaceAgain()
         {
@@ -65,7 +65,7 @@ namespace Game.Tests
             Assert.InRange(race.GetWorld().PlayerBiker.GetRaceMode().GetElapsedTime(), 0.1f, 1.5f);
         }
 
-        // Job 23: Quit leaves the race for the menu screen play started from (the track
+        // Quit leaves the race for the menu screen play started from (the track
         // selection), Back for the race start menu.
         [Theory]
         [InlineData("Quit", "1-1")]
@@ -81,7 +81,7 @@ namespace Game.Tests
             Assert.Equal(1f, Time.timeScale);
         }
 
-        // Job 23: a race left by Back is sent to the server as unfinished, with the results of the
+        // A race left by Back is sent to the server as unfinished, with the results of the
         // next race, which is sent as finished.
         [Fact]
         public void RaceLeftByBackIsSentAsUnfinished()
@@ -99,7 +99,7 @@ namespace Game.Tests
             Assert.Equal(new[] { "0", "1" }, finished);
         }
 
-        // Job 23: the OS pausing the app pauses the race; its return leaves the pause menu up.
+        // The OS pausing the app pauses the race; its return leaves the pause menu up.
         [Fact]
         public void AppPauseOpensThePauseMenu()
         {
@@ -113,7 +113,7 @@ namespace Game.Tests
             Assert.Equal(0f, Time.timeScale);
         }
 
-        // Job 24: a race with a starting time limit (every race type but training, here the
+        // A race with a starting time limit (every race type but training, here the
         // tournament race of a logged-in player) disqualifies for timeout when it runs out; the
         // screen gives the reason and offers Retry and Back.
         [Theory]

@@ -16,7 +16,7 @@ namespace Game.Tests
     [Collection("engine")]
     public class PluginTests
     {
-        // Job 9: Game.OnActivate starts Facebook, the audio plugin, AdMob, Flurry and HasOffers with
+        // Game.OnActivate starts Facebook, the audio plugin, AdMob, Flurry and HasOffers with
         // the ids of BuildInfo.xml; the game's state messages become Flurry events.
         [Fact]
         public void StartsEverySdkAndSendsStateMessagesToFlurry()
@@ -36,7 +36,7 @@ namespace Game.Tests
             Assert.Contains("Flurry event menu", log);
         }
 
-        // Job 8: after the shop start-up the push screen registers the device and sends the token to
+        // After the shop start-up the push screen registers the device and sends the token to
         // the game's server; the token is kept so an unchanged token is not sent again.
         [Fact]
         public void RegistersThePushTokenWithTheServer()
@@ -49,7 +49,7 @@ namespace Game.Tests
             Assert.Contains(Start.Server.Shop.Data.Push, p => p.Token == token && p.Edition == "default");
         }
 
-        // Jobs 36 and 35: with the start program's Facebook user a registered player connects
+        // With the start program's Facebook user a registered player connects
         // through the user bar's Connect (login, user info, FacebookConnectRequest to the server)
         // with its coin gift, the invite to the user's friend follows, a new star of the next race
         // is posted from the results' Share with its gift, and the user bar's Logout logs out of
@@ -128,7 +128,7 @@ namespace Game.Tests
             Assert.Equal(new[] { "logout" }, fb.ReturnParams);
         }
 
-        // Job 41: the race's loading screen asks for the AdMob banner, the race start menu keeps
+        // The race's loading screen asks for the AdMob banner, the race start menu keeps
         // it, and the race hides it.
         [Fact]
         public void RaceLoadingShowsTheBannerAndTheRaceHidesIt()
@@ -148,7 +148,7 @@ namespace Game.Tests
             Assert.False(adMob.ai());
         }
 
-        // Job 40: the shipped track's billboard is filled from Ads/Tracks/Track1.ad.xml when its
+        // The shipped track's billboard is filled from Ads/Tracks/Track1.ad.xml when its
         // scene loads and shows its banner while the race runs; the time it was seen is kept when
         // the scene ends (Next on the results), and the next results send it to the server.
         [Fact]

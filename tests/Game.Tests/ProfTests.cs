@@ -18,8 +18,7 @@ using Xunit;
 namespace Game.Tests
 {
     /// <summary>
-    /// Sharing, rating, profiles, settings, the debug menus and the run check (jobs 12, 13, 15, 38,
-    /// 42, 44).
+    /// Sharing, rating, profiles, settings, the debug menus and the run check.
     /// </summary>
     [Collection("engine")]
     public class ProfTests
@@ -212,7 +211,7 @@ namespace Game.Tests
             Assert.False(IsMusicOn());
         }
 
-        // Job 38: the control scheme is swiped to on the settings screen, kept in the profile's
+        // The control scheme is swiped to on the settings screen, kept in the profile's
         // controls when the screen is left, and the next race (after a restart) drives with it.
         [Fact]
         public void ControlSchemeChosenInSettingsDrivesTheNextRace()
@@ -243,7 +242,7 @@ namespace Game.Tests
             Assert.True(scheme.GetThrottleButton().Bounds.width > 1f);
         }
 
-        // Job 18: after the licence a new user is asked for the home location: one flag per
+        // After the licence a new user is asked for the home location: one flag per
         // edition location; the flag held is the profile's location; asked once only.
         [Fact]
         public void HomeLocationIsAskedOnceAndTheHeldFlagKept()
@@ -266,7 +265,7 @@ namespace Game.Tests
             Assert.False(SceneState.TickGuarded<LocationSelectState>().IsActive());
         }
 
-        // Job 42: in a release build the corner tap does nothing; a developer build (TouchToggle
+        // In a release build the corner tap does nothing; a developer build (TouchToggle
         // and DebugOptions set in the shipped ApplicationSettings resource, as the README says)
         // opens the debug menu there, and its "Clear Config" as well as the settings screen's clears.
         [Fact]

@@ -22,7 +22,7 @@ namespace Game.Tests
             return host.Drive(max);
         }
 
-        // Issue 9 / job 21: the held throttle drives the rider down the road and each mode ends
+        // The held throttle drives the rider down the road and each mode ends
         // by its own rule: Sprint at the finish gate with its time.
         [Fact]
         public void SprintEndsAtTheFinishWithItsTime()
@@ -149,7 +149,7 @@ namespace Game.Tests
             Assert.True(host.Until<App.RaceResults.RaceFlowScreen>(60), "race flow after the finish");
         }
 
-        // Job 24: leaving the road is a crash, as on a real track: the ground goes on beyond the
+        // Leaving the road is a crash, as on a real track: the ground goes on beyond the
         // road's edges, where the feature map marks it crash. The rider turns right (a finger held
         // on Right, tapping the throttle) and rides straight off the road's edge; the crash is
         // counted and costs health, and 0.5 s later the rider is back on the road at the gate,

@@ -12,12 +12,12 @@ using Xunit;
 namespace Game.Tests
 {
     /// <summary>
-    /// Jobs 23 (Escape on the pause menu), 25 and 35 (notices), 21 (time attack's stars).
+    /// Escape on the pause menu, the notices and time attack's stars.
     /// </summary>
     [Collection("engine")]
     public class RaceScreenTests
     {
-        // Job 23: Escape (back) on the pause menu resumes the race, as its Resume button does.
+        // Escape (back) on the pause menu resumes the race, as its Resume button does.
         [Fact]
         public void EscapeOnThePauseMenuResumes()
         {
@@ -33,7 +33,7 @@ namespace Game.Tests
             Assert.True(SceneState.TickGuarded<RaceManager>().GetWorld().IsRaceActive);
         }
 
-        // Jobs 35 and 25: the sign-up gift's notice shows at its place and goes; after the race
+        // The sign-up gift's notice shows at its place and goes; after the race
         // the new stars' and the coins' notices show one after another, each at its place for
         // its 5 s (on the results screen, whose time scale is 0), and go.
         [Fact]
@@ -52,7 +52,7 @@ namespace Game.Tests
             Assert.All(shown, n => Assert.InRange(n.Value, 120, 150));
         }
 
-        // Job 21: time attack's value is the distance covered, higher is better: a run of a few
+        // Time attack's value is the distance covered, higher is better: a run of a few
         // metres earns the finish star but not the one of 60 m.
         [Fact]
         public void TimeAttackStarNeedsItsDistance()

@@ -22,7 +22,7 @@ namespace Game.Tests
             return host;
         }
 
-        // Job 19: a level opens its tracks; the track picked is the one the race loads.
+        // A level opens its tracks; the track picked is the one the race loads.
         [Fact]
         public void PicksLevelAndTrack()
         {
@@ -71,7 +71,7 @@ namespace Game.Tests
             Assert.False(SceneState.TickGuarded<LevelInfoScreen>().IsActive());
         }
 
-        // Job 20: the picked track loads (scenes, physics, rider, HUD), the start menu starts the
+        // The picked track loads (scenes, physics, rider, HUD), the start menu starts the
         // race, and the first tap sets it running.
         [Fact]
         public void RaceLoadsAndStarts()
@@ -90,7 +90,7 @@ namespace Game.Tests
             Assert.False(SceneState.TickGuarded<ControlHintState>().IsActive());
         }
 
-        // Job 21: the track's game mode picks the rider's mode rules.
+        // The track's game mode picks the rider's mode rules.
         [Theory]
         [InlineData(GameMode.DEFAULT, "SprintGameMode")]
         [InlineData(GameMode.POINTRACE, "PointsGameMode")]

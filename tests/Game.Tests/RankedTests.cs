@@ -12,8 +12,8 @@ using Xunit;
 namespace Game.Tests
 {
     /// <summary>
-    /// Jobs 22 (a logged-in player's ranked race: entry, submit, leaderboard) and 28 (a ghost
-    /// chosen by rank from the server).
+    /// A logged-in player's ranked race (entry, submit, leaderboard) and a ghost chosen by rank
+    /// from the server.
     /// </summary>
     [Collection("engine")]
     public class RankedTests
@@ -70,7 +70,7 @@ namespace Game.Tests
             host.Type("1");
         }
 
-        // Job 22: the logged-in player's tournament race is entered at the server, raced, submitted,
+        // The logged-in player's tournament race is entered at the server, raced, submitted,
         // and its time stands on the Ranking tab at the rank the server gives it.
         [Fact]
         public void RankedRaceIsSubmittedAndShownOnTheRanking()
@@ -88,7 +88,7 @@ namespace Game.Tests
             Assert.Equal(time, texts[at + 2]);
         }
 
-        // Job 26: two players' results on the Points track 1-2 (negative without a gate passed)
+        // Two players' results on the Points track 1-2 (negative without a gate passed)
         // stand ranked on its Ranking tab, the lower value first.
         [Fact]
         public void PointsResultsStandRankedOnTheRanking()
@@ -108,7 +108,7 @@ namespace Game.Tests
             Assert.Equal(firstValue < secondValue, firstRank < secondRank);
         }
 
-        // Job 28: on the start menu's Ghosts choice, the ghost of rank 1 is fetched from the
+        // On the start menu's Ghosts choice, the ghost of rank 1 is fetched from the
         // server and its run is raced back to the finish with the board's best time.
         [Fact]
         public void GhostByRankIsFetchedAndRaced()
@@ -132,7 +132,7 @@ namespace Game.Tests
             }
         }
 
-        // Job 28: a logged-in player who raced track 1-1 turns the ghost on, picks the ghost of
+        // A logged-in player who raced track 1-1 turns the ghost on, picks the ghost of
         // rank 1 and starts the race again: the server's best run rides beside the rider.
         [Fact]
         public void GhostPickedByRankIsRacedAgainst()

@@ -14,7 +14,7 @@ using Xunit;
 namespace Game.Tests
 {
     /// <summary>
-    /// Issue 10, after the race: jobs 25 (results, stars, rewards, next track), 27 (replay), 28 (ghosts).
+    /// After the race: results, stars, rewards, next track, replay and ghosts.
     /// </summary>
     [Collection("engine")]
     public class ResultTests
@@ -63,7 +63,7 @@ namespace Game.Tests
             Assert.True(host.Until<RaceRacingState>(30), "racing again");
         }
 
-        // Job 25: the finished Sprint shows its time and both stars (finish, under 60 s), the
+        // The finished Sprint shows its time and both stars (finish, under 60 s), the
         // stars are kept in the profile and the rewards tab lists them and the race's coin gift.
         [Fact]
         public void FinishedRaceShowsResultStarsAndRewards()
@@ -80,7 +80,7 @@ namespace Game.Tests
             Assert.Contains(host.Texts(), t => t.EndsWith(" coins"));
         }
 
-        // Job 27: Replay on the results plays the recorded input back: the replay reaches the
+        // Replay on the results plays the recorded input back: the replay reaches the
         // finish with the run's own time and returns to the results; it can be watched again,
         // and watching brings no gift points.
         [Fact]
@@ -112,7 +112,7 @@ namespace Game.Tests
             }
         }
 
-        // Job 28 (part): the best run is kept in the profile as the training ghost of its
+        // The best run is kept in the profile as the training ghost of its
         // track, weather and mode, with its time.
         [Fact]
         public void BestRunIsKeptAsTrainingGhost()
@@ -129,7 +129,7 @@ namespace Game.Tests
             Assert.Equal(ghost.Time, record.GetCheckpointTotal());
         }
 
-        // Job 25: Next on the results loads the level's next track (1-2) and its race starts.
+        // Next on the results loads the level's next track (1-2) and its race starts.
         [Fact]
         public void NextStartsTheNextTrack()
         {
@@ -140,7 +140,7 @@ namespace Game.Tests
             Assert.Equal("Points", SceneState.TickGuarded<RaceManager>().TrackId);
         }
 
-        // Job 28: with the ghost shown, the track reloaded for a new run (as Next does) brings
+        // With the ghost shown, the track reloaded for a new run (as Next does) brings
         // the best run back as a ghost biker that races beside the rider.
         [Fact]
         public void BestRunRacesAsGhostBesideTheRider()
@@ -219,7 +219,7 @@ namespace Game.Tests
             }
         }
 
-        // Job 28: another player's run (slower than the player's own) is submitted; typed "By name"
+        // Another player's run (slower than the player's own) is submitted; typed "By name"
         // on the ghost choice, it is fetched from the server and raced back to the finish with its
         // time. "By time" with that time (rounded up to tenths) fetches the same run.
         [Fact]
@@ -238,7 +238,7 @@ namespace Game.Tests
             Assert.Equal(time, FetchGhost(host, "By time", tenths / 600 + ":" + (tenths / 10 % 60).ToString("00") + "." + tenths % 10));
         }
 
-        // Job 28: Delete on the training ghost screen removes the best run kept as ghost, and
+        // Delete on the training ghost screen removes the best run kept as ghost, and
         // its replay can no longer be started.
         [Fact]
         public void TrainingGhostIsDeleted()
@@ -256,7 +256,7 @@ namespace Game.Tests
             Assert.False(SceneState.TickGuarded<GhostTrainingState>().ButtonReplayOwnGhost.IsEnabled());
         }
 
-        // Job 27: taps on the replay panel's Faster and Slower buttons change the replay speed.
+        // Taps on the replay panel's Faster and Slower buttons change the replay speed.
         [Fact]
         public void ReplaySpeedFollowsTheFasterAndSlowerTaps()
         {

@@ -14,7 +14,7 @@ using Xunit;
 namespace Game.Tests
 {
     /// <summary>
-    /// Issue 22: what is saved on the device survives a restart (a new host on the same data
+    /// What is saved on the device survives a restart (a new host on the same data
     /// folder): the offline profile's ghost and achievements, the logout, the home flag; the coin
     /// label, health over time and the quick-help texts.
     /// </summary>
@@ -33,7 +33,7 @@ namespace Game.Tests
             return SceneState.TickGuarded<RaceManager>().GetWorld().ng.B().GetCheckpointTotal();
         }
 
-        // Job 28 after a restart: the best run stays the training ghost, a slower run after the
+        // After a restart the best run stays the training ghost, a slower run after the
         // restart doesn't replace it, and Replay ghost plays it back with its time.
         [Fact]
         public void BestRunGhostIsKeptAndReplayedAfterARestart()
@@ -72,7 +72,7 @@ namespace Game.Tests
             return SceneState.TickGuarded<ProfileStore>().GetCurrentProfile();
         }
 
-        // Jobs 15 and 18 after restarts: the flag held on the home-location screen is the one the
+        // After restarts the flag held on the home-location screen is the one the
         // registration sends; logging out of that only profile leaves the guest, also after a restart.
         [Fact]
         public void HomeFlagIsSentAtRegistrationAndLogoutKeepsTheGuest()
@@ -144,7 +144,7 @@ namespace Game.Tests
             return host.Screen[host.Screen.FindIndex(c => c.Text == "Coins") - 1].Text;
         }
 
-        // Job 32: after a crash, health comes back in the menus at the armour's 20 points an hour;
+        // After a crash, health comes back in the menus at the armour's 20 points an hour;
         // Heal and an item bought in the shop change the coin label at once; the coins spent
         // count towards the spending achievement, also after a restart.
         [Fact]
@@ -191,7 +191,7 @@ namespace Game.Tests
             Assert.Equal(cost + 80, SceneState.TickGuarded<AchievementManager>().GetTriggeredProgress(73));
         }
 
-        // Job 11: the quick help ("?") of each menu screen that offers it shows that screen's text.
+        // The quick help ("?") of each menu screen that offers it shows that screen's text.
         [Fact]
         public void QuickHelpShowsTextOnEveryMenuScreen()
         {

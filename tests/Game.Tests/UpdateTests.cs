@@ -25,7 +25,7 @@ namespace Game.Tests
     {
         private const string Target = "versions/game/Android/default/";
 
-        // Job 2: the history fetched at boot is cached, and the check before going online lets the user on.
+        // The history fetched at boot is cached, and the check before going online lets the user on.
         // Without a history from the server boot goes on with the shipped one, and the check offers Retry,
         // which lets the user on once it is back.
         [Fact]
@@ -107,7 +107,7 @@ namespace Game.Tests
             }
         }
 
-        // Job 2: the first start downloads the bundles the version history names, the splash showing
+        // The first start downloads the bundles the version history names, the splash showing
         // the bytes loaded of their sizes; the second start loads them from the cache, needing no server.
         [Fact]
         public void BundlesAreDownloadedOnceThenLoadedFromTheCache()
@@ -184,7 +184,7 @@ namespace Game.Tests
             });
         }
 
-        // Job 3: the live-asset archive is fetched at start, cached under "par" and overrides the AppConfig content.
+        // The live-asset archive is fetched at start, cached under "par" and overrides the AppConfig content.
         [Fact]
         public void LiveAssetsOverrideAppConfig()
         {
@@ -200,7 +200,7 @@ namespace Game.Tests
             Start.Init().Frames(120);
         }
 
-        // Job 4: the program runs with the updater's arguments and quits without them.
+        // The program runs with the updater's arguments and quits without them.
         [Fact]
         public void StandaloneNeedsTheUpdatersArguments()
         {
@@ -214,7 +214,7 @@ namespace Game.Tests
             Assert.DoesNotContain("Accept", without);
         }
 
-        // Job 43: a circle on the start screen opens the dev-profile download; the profile becomes a live-asset override.
+        // A circle on the start screen opens the dev-profile download; the profile becomes a live-asset override.
         [Fact]
         public async System.Threading.Tasks.Task CircleDownloadsTheDeveloperProfile()
         {

@@ -17,7 +17,7 @@ namespace Game.Tests
 {
     /// <summary>
     /// The web player (RuntimePlatform.WindowsWebPlayer): its start, its purchases through the
-    /// Facebook canvas and its saved data in PlayerPrefs (jobs 1, 2, 15 and 34 on the web player).
+    /// Facebook canvas and its saved data in PlayerPrefs.
     /// </summary>
     [Collection("engine")]
     public class WebTests
@@ -72,7 +72,7 @@ namespace Game.Tests
             return host;
         }
 
-        // Job 1/2: the web player has no cached version history: it boots on the one the update
+        // The web player has no cached version history: it boots on the one the update
         // server answers, and keeps no update cache.
         [Fact]
         public void WebPlayerBootsToTheMainMenu()
@@ -87,7 +87,7 @@ namespace Game.Tests
             Assert.IsType<ServiceBehaviour>(SceneState.Get<IViewHost>());
         }
 
-        // Job 34: the products come from their Facebook pages; canvas pay never pays.
+        // The products come from their Facebook pages; canvas pay never pays.
         [Fact]
         public void WebPurchaseEndsUnpaid()
         {
@@ -122,7 +122,7 @@ namespace Game.Tests
             });
         }
 
-        // Job 15: the profiles and settings are kept in PlayerPrefs, not in files, across a restart.
+        // The profiles and settings are kept in PlayerPrefs, not in files, across a restart.
         [Fact]
         public void ProfileAndSettingsSurviveARestartInPlayerPrefs()
         {
