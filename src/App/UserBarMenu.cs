@@ -84,7 +84,7 @@ public class UserBarMenu : Startup.SceneState {
   public override void OnEvent(object q, ref bool r) {
     if (q is App.States.ProfileStore.ProfileChangedMessage || q is App2.Locale.LocaleTag) {
       this.RefreshUserBar();
-    } else if (q is App.RaceResults.RaceResultScreen2.StarsEarnedEvent)
+    } else if (q is App.RaceResults.RaceResultTab.StarsEarnedEvent)
       this.RefreshUserBar();
 
     base.OnEvent(q, ref r);

@@ -91,10 +91,10 @@ namespace Game.Tests
             economy.RecordLevelStars(3, 0, "Level1", "Sprint");
             economy.RecordLevelStars(3, 0, "Level1", "Points");
             economy.RecordLevelStars(2, 0, "Level1", "Distance");
-            Core.ControlNode.RaiseRootEvent(new RaceResultScreen2.StarsEarnedEvent { LevelName = "Level1", TrackName = "Distance", Stars = new List<XmlStar>() }, true);
+            Core.ControlNode.RaiseRootEvent(new RaceResultTab.StarsEarnedEvent { LevelName = "Level1", TrackName = "Distance", Stars = new List<XmlStar>() }, true);
             Assert.False(triggered(67));
             economy.RecordLevelStars(1, 0, "Level1", "Timed");
-            Core.ControlNode.RaiseRootEvent(new RaceResultScreen2.StarsEarnedEvent { LevelName = "Level1", TrackName = "Timed", Stars = new List<XmlStar>() }, true);
+            Core.ControlNode.RaiseRootEvent(new RaceResultTab.StarsEarnedEvent { LevelName = "Level1", TrackName = "Timed", Stars = new List<XmlStar>() }, true);
             Assert.True(triggered(67));
             Assert.False(triggered(66));
 

@@ -82,18 +82,18 @@ namespace App.Achievements {
 		public override void OnEvent(object ed, ref bool ea)
 		{
 			base.OnEvent(ed, ref ea);
-			if (ed is RaceResultScreen2.StarsEarnedEvent)
+			if (ed is RaceResultTab.StarsEarnedEvent)
 			{
 				this.CheckAllStars();
 				this.CheckHalfStars();
-				this.CheckTreasure(ed as RaceResultScreen2.StarsEarnedEvent);
-				this.CheckSingleStar(ed as RaceResultScreen2.StarsEarnedEvent);
+				this.CheckTreasure(ed as RaceResultTab.StarsEarnedEvent);
+				this.CheckSingleStar(ed as RaceResultTab.StarsEarnedEvent);
 			}
-			else if (ed is RaceResultScreen2.LevelAward)
+			else if (ed is RaceResultTab.LevelAward)
 			{
-				this.CheckLastLevel(ed as RaceResultScreen2.LevelAward);
-				this.CheckHalfLevels(ed as RaceResultScreen2.LevelAward);
-				this.CheckPenultimateLevel(ed as RaceResultScreen2.LevelAward);
+				this.CheckLastLevel(ed as RaceResultTab.LevelAward);
+				this.CheckHalfLevels(ed as RaceResultTab.LevelAward);
+				this.CheckPenultimateLevel(ed as RaceResultTab.LevelAward);
 			}
 			else if (ed is IViewHost.InventoryEmptyEvent)
 			{
@@ -179,7 +179,7 @@ namespace App.Achievements {
 		/// Awarded when the level with order one below the highest is completed. For example, a max
 		/// order of 5 awards it for order 4.
 		/// </summary>
-		private void CheckPenultimateLevel(RaceResultScreen2.LevelAward award)
+		private void CheckPenultimateLevel(RaceResultTab.LevelAward award)
 		{
 			if (award.Level.Order == this.maxLevelOrder - 1)
 			{
@@ -228,7 +228,7 @@ namespace App.Achievements {
 			this.achievementManager.OnAchievementTriggered(75);
 		}
 
-		private void CheckHalfLevels(RaceResultScreen2.LevelAward award)
+		private void CheckHalfLevels(RaceResultTab.LevelAward award)
 		{
 			if (this.IsAchieved(68))
 			{
@@ -302,7 +302,7 @@ namespace App.Achievements {
 			}
 		}
 
-		private void CheckSingleStar(RaceResultScreen2.StarsEarnedEvent starsEvent)
+		private void CheckSingleStar(RaceResultTab.StarsEarnedEvent starsEvent)
 		{
 			AchievementChecker.TrackMatcher matcher = new AchievementChecker.TrackMatcher();
 			matcher.level = starsEvent;
@@ -359,7 +359,7 @@ namespace App.Achievements {
 			}
 		}
 
-		private void CheckTreasure(RaceResultScreen2.StarsEarnedEvent starsEvent)
+		private void CheckTreasure(RaceResultTab.StarsEarnedEvent starsEvent)
 		{
 			if (this.IsAchieved(69))
 			{
@@ -383,7 +383,7 @@ namespace App.Achievements {
 			}
 		}
 
-		private void CheckLastLevel(RaceResultScreen2.LevelAward award)
+		private void CheckLastLevel(RaceResultTab.LevelAward award)
 		{
 			if (award.Level.Order == this.maxLevelOrder)
 			{
@@ -423,7 +423,7 @@ namespace App.Achievements {
 
 		private sealed class TrackMatcher
 		{
-			internal RaceResultScreen2.StarsEarnedEvent level;
+			internal RaceResultTab.StarsEarnedEvent level;
 
 			internal bool MatchesTrack(XmlLevelTrack track)
 			{

@@ -22,8 +22,8 @@ namespace App.Achievements {
 		
 		public override void OnEvent(object q, ref bool r) {
 			base.OnEvent(q, ref r);
-			if (q is App.RaceResults.RaceResultScreen2.StarsEarnedEvent) {
-				App.RaceResults.RaceResultScreen2.StarsEarnedEvent s = q as App.RaceResults.RaceResultScreen2.StarsEarnedEvent;
+			if (q is App.RaceResults.RaceResultTab.StarsEarnedEvent) {
+				App.RaceResults.RaceResultTab.StarsEarnedEvent s = q as App.RaceResults.RaceResultTab.StarsEarnedEvent;
 				// Earned stars are counted only while the rate dialog is enabled.
 				if (this.userConfig.RateDialog.Enabled) {
 					this.userConfig.RateDialog.Stars += s.NewStars;

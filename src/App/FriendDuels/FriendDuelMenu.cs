@@ -60,14 +60,14 @@ namespace App.FriendDuels
 					this.OnChallengeLookupReceived(searchMessage.SelectedPlayer.PlayerName);
 				}
 			}
-			else if (message is FriendDuelMenu2)
+			else if (message is FriendDuelWatchMenu)
 			{
 				Magic.Gui.Unity.Controls.Canvas line;
 				Magic.Gui.Unity.Controls.Canvas canvasWatch;
 				Magic.Gui.Unity.Controls.Label labelWatch;
 				Magic.Gui.Unity.Controls.Button buttonWatch;
 				int replayCount;
-				FriendDuelMenu2 pFriendWatch=message as FriendDuelMenu2;
+				FriendDuelWatchMenu pFriendWatch=message as FriendDuelWatchMenu;
 				if (pFriendWatch.SelectedReplay != null)
 				{
 					this.ProcessReplaySelected(pFriendWatch.SelectedReplay,pFriendWatch.SelectedReplay.OpponentNick);
@@ -612,8 +612,8 @@ namespace App.FriendDuels
 				imageVS.TintColor.a=watch.IsEnabled() ? WatchAlphaEnabled : WatchAlphaDisabled;
 				buttonWatch.aQm=delegate(Magic.Gui.Unity.Controls.Button button)
 				{
-					global::Startup.SceneState.TickGuarded<FriendDuelMenu2>().FriendName=friendName;
-					this.PreUpdate<FriendDuelMenu2>();
+					global::Startup.SceneState.TickGuarded<FriendDuelWatchMenu>().FriendName=friendName;
+					this.PreUpdate<FriendDuelWatchMenu>();
 				};
 				buttonWatch.TooltipText=global::App2.StringTable.Translate("StateGameMenuFriendDuel.TooltipWatch");
 				Magic.Gui.Unity.Controls.Button buttonRemove=line.GetControlById<Magic.Gui.Unity.Controls.Button>("ButtonRemove");
@@ -908,8 +908,8 @@ namespace App.FriendDuels
 			imageVS.TintColor.a=watch.IsEnabled() ? WatchAlphaEnabled : WatchAlphaDisabled;
 			buttonWatch.aQm=delegate(Magic.Gui.Unity.Controls.Button button)
 			{
-				global::Startup.SceneState.TickGuarded<FriendDuelMenu2>().FriendName=user;
-				this.PreUpdate<FriendDuelMenu2>();
+				global::Startup.SceneState.TickGuarded<FriendDuelWatchMenu>().FriendName=user;
+				this.PreUpdate<FriendDuelWatchMenu>();
 			};
 			buttonWatch.TooltipText=global::App2.StringTable.Translate("StateGameMenuFriendDuel.TooltipWatch");
 			Magic.Gui.Unity.Controls.Button buttonRemove=line.GetControlById<Magic.Gui.Unity.Controls.Button>("ButtonRemove");

@@ -752,9 +752,9 @@ namespace App.RaceResults
 			CanvasResult.IsVisible = false;
 			// Only one tab's sub-state may be active; the other tab hosts are removed before this
 			// one is shown.
-			if (SceneState.TickGuarded<RaceResultScreen2>().IsActive())
+			if (SceneState.TickGuarded<RaceResultTab>().IsActive())
 			{
-				SceneState.TickGuarded<RaceResultScreen2>().RemoveSelf();
+				SceneState.TickGuarded<RaceResultTab>().RemoveSelf();
 			}
 			if (SceneState.TickGuarded<RewardsScreen>().IsActive())
 			{
@@ -835,11 +835,11 @@ namespace App.RaceResults
 			{
 				SceneState.TickGuarded<RewardsScreen>().RemoveSelf();
 			}
-			if (!SceneState.TickGuarded<RaceResultScreen2>().IsActive())
+			if (!SceneState.TickGuarded<RaceResultTab>().IsActive())
 			{
-				SceneState.TickGuarded<RaceResultScreen2>().CanvasRoot = CanvasResult;
-				SceneState.TickGuarded<RaceResultScreen2>().IsNewRecord = isNewRecord;
-				PreUpdate<RaceResultScreen2>();
+				SceneState.TickGuarded<RaceResultTab>().CanvasRoot = CanvasResult;
+				SceneState.TickGuarded<RaceResultTab>().IsNewRecord = isNewRecord;
+				PreUpdate<RaceResultTab>();
 			}
 		}
 
@@ -848,9 +848,9 @@ namespace App.RaceResults
 			CanvasRanking.IsVisible = false;
 			CanvasRewards.IsVisible = true;
 			CanvasResult.IsVisible = false;
-			if (SceneState.TickGuarded<RaceResultScreen2>().IsActive())
+			if (SceneState.TickGuarded<RaceResultTab>().IsActive())
 			{
-				SceneState.TickGuarded<RaceResultScreen2>().RemoveSelf();
+				SceneState.TickGuarded<RaceResultTab>().RemoveSelf();
 			}
 			if (!SceneState.TickGuarded<RewardsScreen>().IsActive())
 			{

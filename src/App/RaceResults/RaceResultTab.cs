@@ -14,7 +14,7 @@ namespace App.RaceResults
 	using System.Linq;
 	using UnityEngine;
 
-	public class RaceResultScreen2 : SceneState
+	public class RaceResultTab : SceneState
 	{
 		public Magic.Gui.Unity.Controls.Canvas CanvasRoot;
 		public bool IsNewRecord;

@@ -23,7 +23,7 @@ namespace App.FriendDuels
     /// Lists the stored duel replays whose opponent is FriendName, one cloned row per replay, each
     /// of which can be watched or deleted.
     /// </summary>
-    public class FriendDuelMenu2 : SceneState
+    public class FriendDuelWatchMenu : SceneState
     {
         public Button ButtonBack;
         public Button ButtonRemoveAll;
@@ -40,7 +40,7 @@ namespace App.FriendDuels
 
         private List<Canvas> replayLines = new List<Canvas>();
 
-        public FriendDuelMenu2()
+        public FriendDuelWatchMenu()
         {
         }
 
