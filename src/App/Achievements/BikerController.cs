@@ -450,7 +450,7 @@ namespace App.Achievements
 			GetBikeState().PendingBonus = FrontLiftInput;
 			GetBikeState().PendingDrop = ThrottleInput;
 			GetBikeState().SpeedMultiplier = LeanInput;
-			GetBikeState().IsFalling = RaceMode.IsCompleted();
+			GetBikeState().IsFinished = RaceMode.IsCompleted();
 			
 			// The position before the step is kept so a new crash can be given the velocity from
 			// this tick's movement.

@@ -257,7 +257,7 @@ namespace App.Hud {
 		{
 			this.groundContacts = new List<GroundContact>();
 			this.isGrounded = false;
-			this.IsFalling = false;
+			this.IsFinished = false;
 			this.wasGrounded = true;
 			this.IsCrashed = false;
 			base.SetState(RunnerState.Idle);
@@ -500,7 +500,7 @@ namespace App.Hud {
 						}
 					}
 				}
-				if (hitCount > 0 && !this.IsFalling) {
+				if (hitCount > 0 && !this.IsFinished) {
 					if (this.contactChanged) {
 						Logger.Log(LogCat.PHYSICS, "doing box check against ground mesh");
 					}
@@ -539,7 +539,7 @@ namespace App.Hud {
 						Logger.Log(LogCat.PHYSICS, "more than 5 collisions/sec triggered crash");
 						crash = true;
 					}
-					if (crash && !this.IsFalling) {
+					if (crash && !this.IsFinished) {
 						this.GetSpinAngle();
 						Logger.Log(LogCat.PHYSICS, "collision crash, " + hitCount + " points");
 						return true;
@@ -560,7 +560,7 @@ namespace App.Hud {
 					if (this.contactChanged) {
 						Logger.Log(LogCat.PHYSICS, "translate " + this.FormatVector(translation) + ", l = " + translation.Length().ToString("0.00"));
 					}
-					if (translation.Length() >= 1f && !this.IsFalling) {
+					if (translation.Length() >= 1f && !this.IsFinished) {
 						Logger.Error(LogCat.PHYSICS, "crash, large translation: " + this.FormatVector(translation), null);
 						this.GetSpinAngle();
 						return true;
@@ -568,7 +568,7 @@ namespace App.Hud {
 					result = true;
 				}
 				// Any contact counts toward the unfiltered rate, even when it is not a wall.
-				if (anyContact && this.GetBlendWeight() && !this.IsFalling) {
+				if (anyContact && this.GetBlendWeight() && !this.IsFinished) {
 					Logger.Log(LogCat.PHYSICS, "exceeded unfiltered collision limit, crash");
 					this.GetSpinAngle();
 					return true;
@@ -606,7 +606,7 @@ namespace App.Hud {
 			if (this.steerAngle != 0f) {
 				this.PendingJumpBoost = this.steerAngle;
 			}
-			if (this.IsFalling) {
+			if (this.IsFinished) {
 				this.SpeedMultiplier = 1f;
 				this.PendingDrop = 0f;
 				this.PendingJumpBoost = 0f;
@@ -921,9 +921,9 @@ namespace App.Hud {
 			// The drawn body sits 0.2 below the ride position, minus any spring overshoot.
 			this.framePosition = bodyPosition - this.up * (0.2f * (1f - suspensionDrop));
 			this.previousPosition = this.position;
-			// A collision while falling freezes the bike in place. Otherwise the bike moves and
+			// A collision after the finish freezes the bike in place. Otherwise the bike moves and
 			// its speed comes from the actual motion.
-			if (!collided || !this.IsFalling) {
+			if (!collided || !this.IsFinished) {
 				this.position = nextPosition;
 				this.Velocity = this.PositionDelta.Length();
 			} else {
@@ -1045,12 +1045,12 @@ namespace App.Hud {
 		}
 
 		/// <summary>
-		/// Marks the crash and stops the bike. Nothing happens while falling, and a repeat call
+		/// Marks the crash and stops the bike. Nothing happens after the finish, and a repeat call
 		/// only warns.
 		/// </summary>
 		protected void GetSpinAngle()
 		{
-			if (this.IsFalling) {
+			if (this.IsFinished) {
 				return;
 			}
 			if (this.IsCrashed) {
@@ -1532,10 +1532,10 @@ namespace App.Hud {
 					this.backSuspension.Compression.ToString("0.0")
 				}));
 			}
-			// A steep wall at the front while clipping is a crash, or while falling a step back to
+			// A steep wall at the front while clipping is a crash, or after the finish a step back to
 			// the previous position.
 			if (frontHeight > this.SecondaryContact.ContactPoint.Y && frameClip > 0f && MathUtil.Abs(frontNormal.Dot(Vector3D.Up)) < 0.1f && !placing) {
-				if (this.IsFalling) {
+				if (this.IsFinished) {
 					pos = this.previousPosition;
 				} else {
 					Logger.Log(LogCat.PHYSICS, "collision bug, crashing");

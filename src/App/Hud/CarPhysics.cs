@@ -119,7 +119,7 @@ namespace App.Hud {
 		public CarPhysics(global::Physics.PhysicsWorld world, RaceWorld raceWorld) : base(world, raceWorld) {
 			this.canJump = false;
 			this.collided = false;
-			this.IsFalling = false;
+			this.IsFinished = false;
 			this.wasGrounded = true;
 			this.IsCrashed = false;
 			this.SetState(RunnerBase.RunnerState.Idle);
@@ -202,7 +202,7 @@ namespace App.Hud {
 			if (this.currentSteer != 0f) {
 				this.PendingJumpBoost = this.currentSteer;
 			}
-			if (this.IsFalling) {
+			if (this.IsFinished) {
 				this.SpeedMultiplier = 0.8f;
 				this.PendingDrop = 0f;
 				this.PendingJumpBoost = 0f;
@@ -251,8 +251,8 @@ namespace App.Hud {
 				this.Body.Position -= forward * (this.collisionDepth + 0.1f);
 				this.canJump = false;
 				// A hit steeper than the CrashAngle threshold (dot below -0.7) is a crash; the
-				// check is skipped while falling.
-				if (angle < -0.7f && !this.IsFalling) {
+				// check is skipped after the finish.
+				if (angle < -0.7f && !this.IsFinished) {
 					this.Crash();
 					global::Core.Logger.A(LogCat.PHYSICS, "collision crash, angle = " + angle);
 					return;

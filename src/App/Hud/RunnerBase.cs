@@ -21,7 +21,7 @@ namespace App.Hud {
         public bool IsGrounded;
         public float SpeedMultiplier, TargetLane;
         public bool IsCrashed;
-        public bool IsFalling;
+        public bool IsFinished;
         public float PendingBonus;
         public float Distance;
         private RunnerState state;
