@@ -59,7 +59,7 @@ namespace App.States
 				{
 					// A failed lookup shows a connection error. Cancel then quits, because
 					// noConnectionToServer is set.
-					noConnectionToSkip();
+					showConnectionError();
 				}
 				else if(checkCountryTask.GetIsStopped())
 				{
@@ -83,7 +83,7 @@ namespace App.States
 			// OK and Cancel share one handler, which quits after an error or a denial and
 			// otherwise shows the connection error with Retry.
 			blockingDialog.OkAction = blockingDialog.CancelAction = new System.Action(this.checkCallback);
-			blockingDialog.RetryAction = new System.Action(this.connectionFailed);
+			blockingDialog.RetryAction = new System.Action(this.retry);
 			blockingDialog.SetText(StringTable.Translate("StateCheckCountry.Text"));
 			blockingDialog.ShowCancel(true, true, false);
 
@@ -158,11 +158,11 @@ namespace App.States
 			}
 			else
 			{
-				this.noConnectionToSkip();
+				this.showConnectionError();
 			}
 		}
 
-		private void connectionFailed()
+		private void retry()
 		{
 			this.al<CountryCheckState>();
 		}
@@ -197,7 +197,7 @@ namespace App.States
 			blockingDialog.ShowCancel(false, true, true);
 		}
 
-		private void noConnectionToSkip()
+		private void showConnectionError()
 		{
 			noConnectionToServer = true;
 
