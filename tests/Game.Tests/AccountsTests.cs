@@ -121,7 +121,7 @@ namespace Game.Tests
             {
                 server.Start(server.Port, server.DataFolder, server.FilesFolder);
             }
-            Assert.True(TapLast(host, "Retry"));
+            Assert.True(host.TapLast("Retry"));
             host.Ready();
             Assert.Contains("Play", host.Texts());
             Assert.True(SceneState.TickGuarded<UserConfigStore>().GetConfig().ShopServerRegistered);
@@ -141,7 +141,7 @@ namespace Game.Tests
             Assert.Equal(name + "@mail.example", Start.Server.Accounts.Find(name).Email);
 
             Assert.True(host.Tap("Logout"));
-            Assert.True(TapLast(host, "OK"));
+            Assert.True(host.TapLast("OK"));
             host.Frames(60);
             Assert.True(Profile().IsDefaultProfile);
             // back to the main menu and in again: the user bar offers Login
@@ -154,7 +154,7 @@ namespace Game.Tests
             host.Frames(30);
             Login(host, name, "wrong");
             Assert.Contains("wrong password", host.Texts());
-            Assert.True(TapLast(host, "OK"));
+            Assert.True(host.TapLast("OK"));
             host.Frames(30);
             Assert.True(Profile().IsDefaultProfile);
             Assert.True(SceneState.TickGuarded<LoginMenu>().IsActive());
@@ -204,9 +204,9 @@ namespace Game.Tests
                 string name = "R" + Guid.NewGuid().ToString("N").Substring(0, 10);
                 Start.Account(name, "secret1", true);
                 Host host = EditProfile(name, name + "@mail.example");
-                Assert.True(TapLast(host, name + "@mail.example"));
+                Assert.True(host.TapLast(name + "@mail.example"));
                 host.Type(new string('\b', (name + "@mail.example").Length) + name + "@new.example");
-                Assert.True(TapLast(host, "Save"));
+                Assert.True(host.TapLast("Save"));
                 host.WaitFor(() => !SceneState.TickGuarded<RegisterScreen>().IsActive());
                 Assert.Equal(name + "@new.example", server.Accounts.Find(name).Email);
                 Assert.Equal(name, Profile().Player.Nickname);
@@ -228,7 +228,7 @@ namespace Game.Tests
         {
             Host host = Start.Account(name, "secret1", false);
             Assert.True(host.Tap("I accept the terms"));
-            Assert.True(TapLast(host, "Next"));
+            Assert.True(host.TapLast("Next"));
             host.WaitFor(() => host.Texts().Contains(email));
             Assert.True(SceneState.TickGuarded<RegisterScreen>().IsActive());
             Assert.Contains(email, host.Texts());
@@ -259,30 +259,6 @@ namespace Game.Tests
         }
 
         /// <summary>
-        /// Taps the n-th text field on screen and types text into it.
-        /// </summary>
-        private static void TypeInto(Host host, int n, string text)
-        {
-            GUI.DrawCall field = host.Screen.Where(c => c.Kind == "TextField").ElementAt(n);
-            host.Tap(field.Rect.center.x, field.Rect.center.y);
-            host.Type(text);
-        }
-
-        /// <summary>
-        /// Taps the topmost (last drawn) element with that text.
-        /// </summary>
-        private static bool TapLast(Host host, string text)
-        {
-            GUI.DrawCall call = host.Screen.LastOrDefault(c => c.Text == text);
-            if (call == null)
-            {
-                return false;
-            }
-            host.Tap(call.Rect.center.x, call.Rect.center.y);
-            return true;
-        }
-
-        /// <summary>
         /// User bar Login, then Register on the sign-up screen (its buttons show the coin gift, not a
         /// text), the terms, and the form.
         /// </summary>
@@ -294,16 +270,16 @@ namespace Game.Tests
             host.Tap(512, 395);
             host.Frames(30);
             Assert.True(host.Tap("I accept the terms"));
-            Assert.True(TapLast(host, "Next"));
+            Assert.True(host.TapLast("Next"));
             host.Frames(30);
-            TypeInto(host, 0, name);
-            TypeInto(host, 1, password);
-            TypeInto(host, 2, password);
-            TypeInto(host, 3, email);
-            Assert.True(TapLast(host, "Register"));
+            host.TypeInto(0, name);
+            host.TypeInto(1, password);
+            host.TypeInto(2, password);
+            host.TypeInto(3, email);
+            Assert.True(host.TapLast("Register"));
             host.Frames(200);
             // the Facebook connect offer that follows a registration
-            TapLast(host, "Cancel");
+            host.TapLast("Cancel");
             host.Frames(30);
         }
 
@@ -317,8 +293,8 @@ namespace Game.Tests
                 host.Tap(512, 305);
                 host.Frames(30);
             }
-            TypeInto(host, 0, name);
-            TypeInto(host, 1, password);
+            host.TypeInto(0, name);
+            host.TypeInto(1, password);
             host.Tap(914, 718);
             host.Frames(200);
         }

@@ -165,9 +165,7 @@ namespace Game.Tests
                 string[] fields = { name, password, password, name + "@mail.example" };
                 for (int i = 0; i < fields.Length; i++)
                 {
-                    GUI.DrawCall field = host.Screen.Where(c => c.Kind == "TextField").ElementAt(i);
-                    host.Tap(field.Rect.center.x, field.Rect.center.y);
-                    host.Type(fields[i]);
+                    host.TypeInto(i, fields[i]);
                 }
                 Assert.True(TapLast(host, "Register"), "Register");
                 WaitFor(host, () => SceneState.TickGuarded<App.States.ProfileStore>().GetCurrentProfile().Player.Nickname == name);
@@ -177,16 +175,7 @@ namespace Game.Tests
             }
             else
             {
-                host.Tap(512, 305);
-                host.WaitFor(() => host.Screen.Count(c => c.Kind == "TextField") >= 2);
-                string[] fields = { name, password };
-                for (int i = 0; i < fields.Length; i++)
-                {
-                    GUI.DrawCall field = host.Screen.Where(c => c.Kind == "TextField").ElementAt(i);
-                    host.Tap(field.Rect.center.x, field.Rect.center.y);
-                    host.Type(fields[i]);
-                }
-                host.Tap(914, 718);
+                host.SubmitLogin(name, password);
                 WaitFor(host, () => SceneState.TickGuarded<App.States.ProfileStore>().GetCurrentProfile().Player.Nickname == name);
             }
             Assert.Equal(name, SceneState.TickGuarded<App.States.ProfileStore>().GetCurrentProfile().Player.Nickname);
@@ -262,6 +251,29 @@ namespace Game.Tests
                 host.Frames(1);
             }
             Input.Release();
+        }
+
+        /// <summary>
+        /// Taps the n-th text field on screen and types text into it.
+        /// </summary>
+        public static void TypeInto(this Host host, int n, string text)
+        {
+            GUI.DrawCall field = host.Screen.Where(c => c.Kind == "TextField").ElementAt(n);
+            host.Tap(field.Rect.center.x, field.Rect.center.y);
+            host.Type(text);
+        }
+
+        /// <summary>
+        /// On the login screen: its Login, then the name and password typed into the form and the
+        /// form's button tapped.
+        /// </summary>
+        public static void SubmitLogin(this Host host, string name, string password)
+        {
+            host.Tap(512, 305);
+            host.WaitFor(() => host.Screen.Count(c => c.Kind == "TextField") >= 2);
+            host.TypeInto(0, name);
+            host.TypeInto(1, password);
+            host.Tap(914, 718);
         }
 
         /// <summary>

@@ -259,16 +259,7 @@ namespace Game.Tests
             host.Frames(60);
             Assert.True(host.Tap("Login"), "Login");
             host.Frames(30);
-            host.Tap(512, 305);
-            host.Frames(30);
-            string[] fields = { name, password };
-            for (int i = 0; i < fields.Length; i++)
-            {
-                GUI.DrawCall field = host.Screen.Where(c => c.Kind == "TextField").ElementAt(i);
-                host.Tap(field.Rect.center.x, field.Rect.center.y);
-                host.Type(fields[i]);
-            }
-            host.Tap(914, 718);
+            host.SubmitLogin(name, password);
         }
 
         /// <summary>
