@@ -94,9 +94,10 @@ namespace Game.Tests
             Assert.True(host.Tap("Start"), "Start");
             Assert.True(host.Until<RaceRacingState>(), "racing");
             Assert.True(host.Drive().IsCompleted(), "race finished");
-            host.WaitFor(() => Start.Server.Shop.Data.AdStats.Skip(sent).Count(r => r.Line.StartsWith("race;")) >= 2);
-            string[] finished = Start.Server.Shop.Data.AdStats.Skip(sent).Where(r => r.Line.StartsWith("race;")).Select(r => r.Line.Split(';')[8]).ToArray();
-            Assert.Equal(new[] { "0", "1" }, finished);
+            // Field 8 of a race line is its finished flag.
+            System.Func<string[]> finished = () => Start.Server.Shop.Data.AdStats.Skip(sent).Where(r => r.Line.StartsWith("race;")).Select(r => r.Line.Split(';')[8]).ToArray();
+            host.WaitFor(() => finished().Length >= 2);
+            Assert.Equal(new[] { "0", "1" }, finished());
         }
 
         // The OS pausing the app pauses the race; its return leaves the pause menu up.
