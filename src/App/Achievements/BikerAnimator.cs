@@ -150,7 +150,8 @@ namespace App.Achievements
 					speedValue = 0.5f + normTilt * 0.1f;
 				animation[CyclingClip].speed = speedValue;
 				// The bike's lean (at most 0.5 either way) times maxLean 2 ranges from -1 to 1, so the
-				// weights share one unit between cycling and one lean side. At lean 0.4, cycling gets 0.6 and lean left 0.4.
+				// weights share one unit between cycling and one lean side. At lean 0.4, cycling gets
+				// 0.6 and lean left 0.4.
 				animation[CyclingClip].weight = 1 - Mathf.Abs(normMoveDir);
 				animation[LeanLeftClip].speed = speedValue;
 				animation[LeanLeftClip].weight = Mathf.Max(0, normMoveDir);
