@@ -67,10 +67,10 @@ public class IsometricCam : MonoBehaviour {
 		{
 			if(FPDebug == false)
 			{
-				// The offset is Vector3D.One turned about Up by Angle and scaled by Distance, so
+				// The offset is (1,-1,1) turned about Up by Angle and scaled by Distance, so
 				// with the defaults the camera stays about 26 units (15 times the length of
-				// (1,1,1)) from the target, behind and above it, looking along the offset.
-				Vector3D initial = Vector3D.One.RotateAround ( Vector3D.Up, Angle ) * Distance;
+				// (1,-1,1)) from the target, behind and above it, looking along the offset.
+				Vector3D initial = new Vector3D(1f, -1f, 1f).RotateAround ( Vector3D.Up, Angle ) * Distance;
 				mMyTransform.position = Target.position - initial.ToUVector3();
 				mMyTransform.rotation = Quaternion.LookRotation ( initial.ToUVector3() );
 			}else
@@ -157,7 +157,7 @@ public class IsometricCam : MonoBehaviour {
 
 		if(!FPDebug)
 		{
-			Vector3D offset = Vector3D.One.RotateAround ( Vector3D.Up, Angle ) * Distance;
+			Vector3D offset = new Vector3D(1f, -1f, 1f).RotateAround ( Vector3D.Up, Angle ) * Distance;
 
 			// Subtracting Vector3.back moves the look point 2 units along +z from the followed
 			// position.

@@ -88,6 +88,8 @@ namespace Game.Tests
             host.Frames(5);
             Assert.True(race.GetWorld().IsRaceActive);
             Assert.False(SceneState.TickGuarded<ControlHintState>().IsActive());
+            // The race camera follows the rider from above.
+            Assert.True(UnityEngine.GameObject.Find("Camera").transform.position.y > race.GetWorld().PlayerBiker.CamTarget.position.y);
         }
 
         // The track's game mode picks the rider's mode rules.

@@ -125,8 +125,7 @@ namespace App.Hud
 
 		/// <summary>
 		/// Despite the name, this returns the sideways grip force; false and a zero force when the
-		/// wheel is off the ground. SlipRatio is only updated while airborne or when the force
-		/// exceeds the cap.
+		/// wheel is off the ground. SlipRatio is 0 unless the force exceeds the cap.
 		/// </summary>
 		public bool ComputeSpringForce(out Vector3D force, float deltaTime)
 		{
@@ -166,6 +165,7 @@ namespace App.Hud
 			float maxLateralForce = 25000f * gripLimit;
 			// Only the slip ratio records the excess; the returned force itself is not clamped to
 			// the cap.
+			SlipRatio = 0f;
 			if (maxLateralForce < magnitude)
 			{
 				float ratio = maxLateralForce / magnitude;

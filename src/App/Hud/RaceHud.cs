@@ -145,11 +145,11 @@ namespace App.Hud
 
         protected void RefreshRivalFinish()
         {
+            rivalsStopped = false;
             foreach (b.BikerController rider in hudManager.GetWorld().Bikers)
             {
                 rivalsStopped |= rider.IsStopped;
             }
-            rivalsStopped = false;
         }
 
         public virtual void HandleRivalEvent(b.TouchDriveInput input) {}
