@@ -163,9 +163,9 @@ namespace App.Hud
 			// floor of 0.7 keeps the cap at least 17500.
 			gripLimit = MathUtil.Max(0.7f, gripLimit);
 			float maxLateralForce = 25000f * gripLimit;
+			SlipRatio = 0f;
 			// Only the slip ratio records the excess; the returned force itself is not clamped to
 			// the cap.
-			SlipRatio = 0f;
 			if (maxLateralForce < magnitude)
 			{
 				float ratio = maxLateralForce / magnitude;
